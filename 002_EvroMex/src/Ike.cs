@@ -1,0 +1,26 @@
+using ElteVex.EnumTools;
+
+namespace EvroMex
+{
+	/// <summary>
+	/// Retirement account kind, stored as a character code; None when the account is neither.
+	/// </summary>
+	public class Ike : EnumerationChar<Ike, Ike.IkeValue>
+	{
+		public enum IkeValue
+		{
+			Unknow = -1,
+			None = 78,
+			IKE = 89,
+			IKZE = 90
+		}
+
+		public static implicit operator Ike(IkeValue someValue)
+		{
+			return new Ike
+			{
+				_value = someValue
+			};
+		}
+	}
+}

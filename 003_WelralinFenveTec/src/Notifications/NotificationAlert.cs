@@ -1,0 +1,20 @@
+using EvroMex.MessagesReceived;
+using Sitana.Framework;
+using Sitana.Framework.Cs;
+using EvroMex;
+using Welralin.CommonUi;
+
+namespace Welralin.FenveTec.Notifications
+{
+	/// <summary>
+	/// Takes a news message but reads no fields from it, so it carries no data.
+	/// </summary>
+	public class NotificationAlert : NotificationBase
+	{
+		public readonly bool Buy;
+
+		public NotificationAlert(News news)
+		{
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace ElteVex.Enums
+{
+	/// <summary>
+	/// None means no biometric sign-in is offered.
+	/// </summary>
+	public enum BiometricAuthenticationType
+	{
+		None,
+		TouchID,
+		FaceID,
+	}
+}

@@ -1,0 +1,14 @@
+namespace ElteVex.Enums
+{
+	/// <summary>
+	/// Zero stands for an unknown unit.
+	/// </summary>
+	public enum TradingUnit
+	{
+		Unknow = 0,
+		Currency = 1,
+		Percentages = 2,
+		Points = 3,
+		PercentagesPoints = 4
+	}
+}

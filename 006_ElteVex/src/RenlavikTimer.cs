@@ -1,0 +1,108 @@
+using System;
+using System.Threading;
+
+namespace ElteVex
+{
+    /// <summary>
+    /// Timer jednorazowy wywołujący zdarzenie Callback.
+    /// Przy AutoRise=true uruchamia się ponownie po każdym wywołaniu.
+    /// </summary>
+    public sealed class RenlavikTimer : IDisposable
+    {
+        public event EventHandler Callback;
+        public int ElpaseTime { get; private set; }
+
+        readonly object _renlavikTimerLocker = new object();
+
+        public bool AutoRise
+        {
+            get
+            {
+                lock (_renlavikTimerLocker)
+                {
+                    return _autoRise;
+                }
+            }
+            set
+            {
+                lock (_renlavikTimerLocker)
+                {
+                    this._autoRise = value;
+                }
+            }
+        }
+
+        Timer _timer;
+        bool _autoRise = false;
+
+        public RenlavikTimer(int elpaseTime)
+        {
+            ElpaseTime = elpaseTime;
+        }
+
+        public void Dispose()
+        {
+            lock (_renlavikTimerLocker)
+            {
+                if (_timer != null)
+                {
+                    _timer.Dispose();
+                    _timer = null;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Any pending firing is cancelled first, then the one-shot timer is armed with ElpaseTime
+        /// milliseconds.
+        /// </summary>
+        public void Start()
+        {
+            Stop();
+
+            lock (_renlavikTimerLocker)
+            {
+                if (_timer == null)
+                {
+                    // Period -1 means one firing only; repeats come from restarting in the
+                    // callback.
+                    _timer = new Timer(TimerCallBack, this, this.ElpaseTime, -1);
+                }
+                else
+                {
+                    _timer.Change(ElpaseTime, -1);
+                }
+            }
+        }
+        public void Stop()
+        {
+            lock (_renlavikTimerLocker)
+            {
+                if (_timer != null)
+                {
+                    // Pauses but keeps the timer, so Start can rearm it with Change.
+                    _timer.Change(-1, -1);
+                }
+            }
+
+        }
+
+        void TimerCallBack(object state)
+        {
+            try
+            {
+                this.Callback?.Invoke(this, EventArgs.Empty);
+
+                // The restart runs after the handler returns, so intervals count from the end of
+                // the handler and firings never overlap.
+                if (AutoRise)
+                {
+                    Start();
+                }
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+    }
+}
