@@ -1,0 +1,13 @@
+// Stand-in servers: one trade of the stand-in market.
+using System;
+
+namespace Servers.Market
+{
+    public class Trade
+    {
+        public int No { get; set; }
+        public DateTime Time { get; set; }
+        public double Price { get; set; }
+        public long Volume { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in servers: a user known to every stand-in server (Data/users.json).
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace Servers.Users
+{
+    public class User
+    {
+        [JsonProperty("login")] public string Login { get; set; }
+        [JsonProperty("password")] public string Password { get; set; }
+        [JsonProperty("group")] public string Group { get; set; }
+        [JsonProperty("activation")] public string Activation { get; set; }
+        [JsonProperty("name")] public string Name { get; set; }
+        [JsonProperty("accounts")] public List<UserAccount> Accounts { get; set; } = new List<UserAccount>();
+    }
+}
