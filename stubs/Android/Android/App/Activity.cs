@@ -1,0 +1,43 @@
+// Stand-in for the Android API: android.app.Activity. The host drives the lifecycle through the
+// Perform* methods, as the system does on a device.
+using System.Collections.Generic;
+using Android.Content;
+using Android.OS;
+
+namespace Android.App
+{
+    public class Activity : Context
+    {
+        public Activity() { FragmentManager = new FragmentManager(this); }
+
+        public FragmentManager FragmentManager { get; }
+
+        public bool IsFinishing { get; private set; }
+
+        /// <summary>Permissions asked for with RequestPermissions, oldest first; the host grants them in GrantedPermissions.</summary>
+        public IList<string> RequestedPermissions { get; } = new List<string>();
+
+        public void PerformCreate(Bundle savedInstanceState = null) => OnCreate(savedInstanceState);
+
+        public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
+
+        public void PerformDestroy() => OnDestroy();
+
+        protected virtual void OnCreate(Bundle savedInstanceState) { }
+
+        protected virtual void OnNewIntent(Intent intent) { }
+
+        /// <summary>By default back finishes the activity.</summary>
+        public virtual void OnBackPressed() => Finish();
+
+        protected virtual void OnDestroy() { }
+
+        public void Finish() => IsFinishing = true;
+
+        public void RequestPermissions(string[] permissions, int requestCode)
+        {
+            foreach (string permission in permissions)
+                RequestedPermissions.Add(permission);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the Android API: android.view.Window feature ids.
+namespace Android.Views
+{
+    public enum WindowFeatures
+    {
+        NoTitle = 1,
+    }
+}
