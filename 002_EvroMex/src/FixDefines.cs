@@ -65,5 +65,21 @@ namespace EvroMex
 		/// characters; checksums cover everything before it.
 		/// </summary>
 		public static readonly int CheckSumPartLength = 7;
+
+		public const int TagAccount = FixFieldCode.AccountNumber;
+
+		public const int TagOrdType = FixFieldCode.OrderType;
+
+		public const int TagTimeInForce = FixFieldCode.ValidityOrderType;
+
+		public const int TagTradeDate = FixFieldCode.TradeDate;
+
+		public const int TagExpireDate = FixFieldCode.ExpireDate;
+
+		public const int TagMDEntryType = FixFieldCode.MDEntryType;
+
+		public const int TagTotNumReports = FixFieldCode.TotalNumberReports;
+
+		public const int TagLastRptRequested = FixFieldCode.LastRptRequested;
 	}
 }

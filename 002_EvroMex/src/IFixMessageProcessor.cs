@@ -18,7 +18,7 @@ namespace EvroMex
 
         void OnLogOut(Logout logout);
 
-        void OnTestRequest(TestRequest testRequest);
+        void OnTestRequest(MessagesReceived.TestRequest testRequest);
 
         void OnHB(HB hb);
 

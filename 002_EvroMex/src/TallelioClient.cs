@@ -911,7 +911,7 @@ namespace EvroMex
 			}
 		}
 
-		void IFixMessageProcessor.OnTestRequest(TestRequest testRequest)
+		void IFixMessageProcessor.OnTestRequest(MessagesReceived.TestRequest testRequest)
 		{
 			Send(new HeartBeat { TestRequestId = testRequest.TestReqId });
 		}

@@ -12,7 +12,7 @@ using Welralin.CommonUi.DataObjects;
 
 namespace Welralin.FenveTec
 {
-	public class AuthorizationSettingsBos : AuthorizationSettings
+	public class AuthorizationSettingsNorsavan : AuthorizationSettings
 	{
         protected override string DeserializeSettingsPath
 		{
@@ -84,7 +84,7 @@ namespace Welralin.FenveTec
 
         public static void Init()
         {
-            AuthorizationSettingsBos instance = new AuthorizationSettingsBos();
+            AuthorizationSettingsNorsavan instance = new AuthorizationSettingsNorsavan();
             instance.Initialize();
 
             Services.Register(instance, false);

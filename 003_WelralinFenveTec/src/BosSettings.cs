@@ -19,7 +19,7 @@ namespace Welralin.FenveTec
 	/// <summary>
 	/// Broker settings.
 	/// </summary>
-	public class BosSettings : SingletonSettings<BosSettings>
+	public class NorsavanSettings : SingletonSettings<NorsavanSettings>
 	{
 		#region constants
 
@@ -226,7 +226,7 @@ namespace Welralin.FenveTec
 			// The market code is joined to "Currency" to look up the property, e.g. "LSE" gives
 			// CurrencyLSE. Setting it through the property still raises MarketCurrencyChanged and
 			// saves. An unknown market is silently ignored.
-			PropertyInfo propertyInfo = typeof(BosSettings).GetProperty("Currency" + market);
+			PropertyInfo propertyInfo = typeof(NorsavanSettings).GetProperty("Currency" + market);
 			if (propertyInfo != null)
 			{
 				propertyInfo.SetValue(this, currencyType);
@@ -236,7 +236,7 @@ namespace Welralin.FenveTec
 
 		public Currency.ValueType GetMarketCurrency(string market)
 		{
-			PropertyInfo propertyInfo = typeof(BosSettings).GetProperty("Currency" + market);
+			PropertyInfo propertyInfo = typeof(NorsavanSettings).GetProperty("Currency" + market);
 			if (propertyInfo != null)
 			{
 				return (Currency.ValueType)propertyInfo.GetValue(this);

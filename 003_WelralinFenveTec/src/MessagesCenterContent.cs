@@ -2,7 +2,7 @@ using Welralin.FenveTec.Controllers;
 using Sitana.Framework.Ui.Core;
 using Welralin.CommonUi;
 using Welralin.FenveTec.Logic;
-using Welralin.CommonUi.Views.UiDispositionAndContent;
+using static Welralin.CommonUi.Views.UiDispositionAndContent;
 using Sitana.Framework.Ui.Views;
 
 namespace Welralin.FenveTec

@@ -220,7 +220,7 @@ namespace Welralin.FenveTec
 
 				Data = new CommisionData
 				{
-					AccountId = Settings.SingletonSettings<NorsavanSettings>.Instance.ActiveAccountNumber,
+					AccountId = Sitana.Framework.Settings.SingletonSettings<NorsavanSettings>.Instance.ActiveAccountNumber,
 					OrderSide = orderSide,
 					DateFrom = DateTime.Now,
 					DateTo = DateTime.Now,
@@ -345,7 +345,7 @@ namespace Welralin.FenveTec
 				return GetInitialCount(_offerIndex);
 			}
 
-			switch (Settings.SingletonSettings<NorsavanSettings>.Instance.DerivateOrderValueType)
+			switch (Sitana.Framework.Settings.SingletonSettings<NorsavanSettings>.Instance.DerivateOrderValueType)
 			{
 				case DerivateOrderValueType.AmountSymbolsOrOffers:
 					return GetInitialCount(_offerIndex);
@@ -369,7 +369,7 @@ namespace Welralin.FenveTec
 
 			if (RequestedProperties.IsCashSegment())
 			{
-				switch (Settings.SingletonSettings<NorsavanSettings>.Instance.ShareOrderValueType)
+				switch (Sitana.Framework.Settings.SingletonSettings<NorsavanSettings>.Instance.ShareOrderValueType)
 				{
 					case ShareOrderValueType.AccountBalance:
 						return CalculateShareAccountBalance(_orderQuoty);
@@ -383,12 +383,12 @@ namespace Welralin.FenveTec
 			}
 			else
 			{
-				switch (Settings.SingletonSettings<NorsavanSettings>.Instance.DerivateOrderValueType)
+				switch (Sitana.Framework.Settings.SingletonSettings<NorsavanSettings>.Instance.DerivateOrderValueType)
 				{
 					case DerivateOrderValueType.AmountSymbolsOrOffers:
 						return CalculateDefaultCount(offer, false);
 					case DerivateOrderValueType.Amount:
-						return Settings.SingletonSettings<NorsavanSettings>.Instance.DerivateOrderValue;
+						return Sitana.Framework.Settings.SingletonSettings<NorsavanSettings>.Instance.DerivateOrderValue;
 					case DerivateOrderValueType.AmountOffers:
 						return OrdersHelper.CalculateDerivateAmountOffers(Data.OrderSide.Value, DataReceiver.CurrentBuyVolume, DataReceiver.CurrentSellVolume);
 					case DerivateOrderValueType.AmountOffersCumulative:
@@ -713,7 +713,7 @@ namespace Welralin.FenveTec
 					// GPW symbols always settle in PLN. Otherwise a caller-supplied currency
 					// override wins over the market's configured currency. SAME then resolves to
 					// the quote currency, and UNKNOWN to GBP.
-					Currency.ValueType defaultCurrency = ((!RequestedSymbol.Market.IsFromGpw()) ? (_currencyOverride?.Value ?? Settings.SingletonSettings<NorsavanSettings>.Instance.GetMarketCurrency(RequestedSymbol.Market.ShortName)) : Currency.ValueType.PLN);
+					Currency.ValueType defaultCurrency = ((!RequestedSymbol.Market.IsFromGpw()) ? (_currencyOverride?.Value ?? Sitana.Framework.Settings.SingletonSettings<NorsavanSettings>.Instance.GetMarketCurrency(RequestedSymbol.Market.ShortName)) : Currency.ValueType.PLN);
 					if (defaultCurrency == Currency.ValueType.SAME)
 					{
 						defaultCurrency = RequestedProperties.Currency.Value;

@@ -14,6 +14,8 @@ using EvroMex;
 using EvroMex.Accounts;
 using ElteVex.Provider;
 using ElteVex.EnumTools;
+using Enums = ElteVex.Enums;
+using MessagesSend = EvroMex.MessagesSend;
 
 namespace Welralin.FenveTec
 {

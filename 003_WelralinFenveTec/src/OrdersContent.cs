@@ -43,7 +43,7 @@ namespace Welralin.FenveTec
 		{
             get
             {
-                BosServiceProvider provider = Services.Get<BosServiceProvider>();
+                NorsavanServiceProvider provider = Services.Get<NorsavanServiceProvider>();
                 if (provider == null)
                 {
                     return false;

@@ -39,6 +39,7 @@ namespace Welralin.CommonUi
             buySelecion,
             sellSelecion,
             detailScreen,
+            enterScreen = buySelecion,
         };
 
         public bool SymbolOffersReceived { get; private set; }
@@ -297,14 +298,14 @@ namespace Welralin.CommonUi
             if (_requestedSymbol != null)
                 ProvidersManager.Instance.Get(_requestedSymbol.ProviderCode).StopSubscribeSymbol(new UnSubscribeParams() { Symbol = _requestedSymbol, DataReceiver = this });
 
-            Value.Set(default);
-            ChangePt.Set(default);
-            ChangePrc.Set(default);
-            BuyValue.Set(default);
-            SellValue.Set(default);
-            BuyVolume.Set(default);
-            SellVolume.Set(default);
-            Trade.Set(default);
+            Value.Set(default(FieldValue));
+            ChangePt.Set(default(FieldValue));
+            ChangePrc.Set(default(FieldValue));
+            BuyValue.Set(default(FieldValue));
+            SellValue.Set(default(FieldValue));
+            BuyVolume.Set(default(FieldValue));
+            SellVolume.Set(default(FieldValue));
+            Trade.Set(default(FieldValue));
 
             _requestedSymbol = null;
 
@@ -680,8 +681,8 @@ namespace Welralin.CommonUi
                         }
                         else if (i == 0)
                         {
-                            SellValue.Set(default);
-                            SellVolume.Set(default);
+                            SellValue.Set(default(FieldValue));
+                            SellVolume.Set(default(FieldValue));
                         }
 
                         if (offer.Buy != 0)
@@ -701,8 +702,8 @@ namespace Welralin.CommonUi
                         }
                         else if (i == 0)
                         {
-                            BuyValue.Set(default);
-                            BuyVolume.Set(default);
+                            BuyValue.Set(default(FieldValue));
+                            BuyVolume.Set(default(FieldValue));
                         }
                     }
 

@@ -9,7 +9,7 @@ using Sitana.Framework.Ui.Toasts;
 using Welralin.CommonUi.Views;
 using Sitana.Framework.Content;
 using ElteVex.Provider;
-using ElteVex.Provider.AvailableProviders;
+using static ElteVex.Provider.AvailableProviders;
 using ElteVex.Interfaces;
 using ElteVex.Containers;
 using ElteVex.Provider.Components.History;

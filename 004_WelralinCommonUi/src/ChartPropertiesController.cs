@@ -10,7 +10,7 @@ using ElteVex.Enums;
 using Welralin.CommonUi.Serialization;
 using Sitana.Framework.Ui.Binding;
 using System.Threading.Tasks;
-using Welralin.CommonUi.Views.UiDispositionAndContent;
+using static Welralin.CommonUi.Views.UiDispositionAndContent;
 using Welralin.CommonUi.Charts;
 using Welralin.CommonUi.Logic;
 

@@ -7,7 +7,7 @@ using Sitana.Framework.Cs;
 using Sitana.Framework.Ui.DefinitionFiles;
 using Sitana.Framework.Ui.Views;
 using Sitana.Framework.Ui.Binding;
-using Welralin.CommonUi.Views.UiDispositionAndContent;
+using static Welralin.CommonUi.Views.UiDispositionAndContent;
 using ElteVex.Provider;
 using ElteVex.Containers;
 
@@ -218,7 +218,7 @@ namespace Welralin.CommonUi
 				new InvokeParam("InitialSymbolList", initialSymbolList));
 			}
 
-		public static void Show(Side side, OnAssetDelegate onAsset, bool showAllSubscribedSymbolsWhenEmpty)
+		public static void Show(Side side, OnAssetDelegate onAsset, bool showAllSubscribedSymbolsWhenEmpty = false)
 			{
             Disposition.ShowScreen("Views/ChooseAsset", false, side,
 				new InvokeParam("OnAsset", onAsset),

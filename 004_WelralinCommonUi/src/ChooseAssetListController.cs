@@ -7,7 +7,6 @@ using ElteVex.Mapper.Serialization;
 
 namespace Welralin.CommonUi
 	{
-	public delegate void OnSymbolDelegate(Symbol symbol);
 	
 	/// <summary>
 	/// Builds the instrument list, either from a search or from a default set when the search is

@@ -3,6 +3,7 @@ using Welralin.CommonUi.Charts;
 using Welralin.CommonUi.Logic;
 using Welralin.CommonUi.Views;
 using ElteVex;
+using Provider = ElteVex.Provider;
 using ElteVex.Enums;
 using Sitana.Framework;
 using Sitana.Framework.Cs;

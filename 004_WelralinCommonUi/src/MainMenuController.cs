@@ -29,7 +29,7 @@ using Welralin.CommonUi.Panels;
 using Welralin.CommonUi.Controllers.Alerts;
 using Welralin.CommonUi.Controllers.Content;
 using Welralin.CommonUi.Logic;
-using Welralin.CommonUi.Views.UiDispositionAndContent;
+using static Welralin.CommonUi.Views.UiDispositionAndContent;
 
 namespace Welralin.CommonUi
 {
@@ -334,7 +334,7 @@ namespace Welralin.CommonUi
             var attachment = new MemoryStream(Encoding.UTF8.GetBytes(log));
 
             var message = new MimeMessage();
-            message.From.Add(new MailboxAddress(from));
+            message.From.Add(new MailboxAddress(null, from));
             message.To.Add(new MailboxAddress(@"crashlog@reports.example", @"crashlog@reports.example"));
 
             message.Subject = subject;
@@ -565,7 +565,7 @@ namespace Welralin.CommonUi
             MessageBox.Message((AppDictionary.Instance)[@":SendingAppState"], @"");
 
             var message = new MimeMessage();
-            message.From.Add(new MailboxAddress(from));
+            message.From.Add(new MailboxAddress(null, from));
             message.To.Add(new MailboxAddress(@"crashlog@reports.example", @"crashlog@reports.example"));
             
             message.Subject = subject;

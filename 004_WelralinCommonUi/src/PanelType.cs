@@ -18,6 +18,13 @@ namespace Welralin.CommonUi
         InformationsServices = 0x40,
         Mobile      = 0x80,
         Tablet      = 0x100,
-        AlertsManager = 0x200
+        AlertsManager = 0x200,
+        // Names the brand panels use for the same kinds
+        Instrument  = Operational,
+        Small       = Operational,
+        MessageCenter = Messages,
+        InformationCenter = InformationsServices,
+        STS         = InformationsServices,
+        StraightFromMarket = InformationsServices
     }
 }

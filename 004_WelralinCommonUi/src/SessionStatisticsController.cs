@@ -6,7 +6,7 @@ using Welralin.CommonUi.DataObjects;
 using ElteVex.Containers;
 using ElteVex.Interfaces;
 using ElteVex.Provider;
-using ElteVex.Provider.AvailableProviders;
+using static ElteVex.Provider.AvailableProviders;
 using Sitana.Framework;
 using Sitana.Framework.Cs;
 using Sitana.Framework.Content;

@@ -288,7 +288,7 @@ namespace Welralin.CommonUi
             _tabs.Selected.Content.GoLandscape(landscape);
         }
 
-        public void AddContent(PanelContent content, bool select, TabbedPanelController.Tab before = null)
+        public void AddContent(PanelContent content, bool select = true, TabbedPanelController.Tab before = null)
         {
             if (content.CanAttachPanel(PanelType))
             {

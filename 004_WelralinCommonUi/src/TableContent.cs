@@ -20,7 +20,7 @@ using Sitana.Framework.Serialization;
 using Sitana.Framework.IO;
 using Welralin.CommonUi.Logic;
 using Welralin.CommonUi.Controllers.Alerts;
-using Welralin.CommonUi.Views.UiDispositionAndContent;
+using static Welralin.CommonUi.Views.UiDispositionAndContent;
 using Welralin.CommonUi.Controllers.Content;
 
 namespace Welralin.CommonUi

@@ -12,5 +12,14 @@ namespace ElteVex
         Evrarex,
         Multi,
         Lanvolia,
+        ProstaTradingNet,
+        ProstaApp,
+        Bos,
+        Client,
+        GALRATOR,
+        // Upper-case names callers use (the names differ only in case, so lower-cased they agree).
+        EVRAREX = Evrarex,
+        MULTI = Multi,
+        BELVANEX = Belvanex,
 	}
 }

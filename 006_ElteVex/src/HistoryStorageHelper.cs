@@ -145,7 +145,7 @@ namespace ElteVex
                     }
 
                     // FileMode.Create replaces any earlier file with the same name.
-                    using (IsolatedStorageFileStream dataFile = new IsolatedStorageFileStream(GetDataFilename(targetDirectory, targetFile), FileMode.Create, FileAccess.Write))
+                    using (IsolatedStorageFileStream dataFile = new IsolatedStorageFileStream(GetDataFilename(targetDirectory, targetFile), FileMode.Create, FileAccess.Write, isolatedStorage))
                     {
                         using (StreamWriter writer = new StreamWriter(dataFile))
                         {
@@ -175,7 +175,7 @@ namespace ElteVex
                         isolatedStorage.CreateDirectory(targetDirectory);
                     }
 
-                    using (IsolatedStorageFileStream dataFile = new IsolatedStorageFileStream(GetDataFilename(targetDirectory, targetFile), FileMode.Create, FileAccess.Write))
+                    using (IsolatedStorageFileStream dataFile = new IsolatedStorageFileStream(GetDataFilename(targetDirectory, targetFile), FileMode.Create, FileAccess.Write, isolatedStorage))
                     {
                         XFile file = XFile.Create(targetFile);
                         XNode serializatorNode = new XNode(file, "Serializator");
@@ -212,7 +212,7 @@ namespace ElteVex
                         return false;
                     }
 
-                    using (IsolatedStorageFileStream dataFile = new IsolatedStorageFileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    using (IsolatedStorageFileStream dataFile = new IsolatedStorageFileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read, isolatedStorage))
                     {
                         using (StreamReader reader = new StreamReader(dataFile))
                         {
@@ -250,7 +250,7 @@ namespace ElteVex
                         return false;
                     }
 
-                    using (IsolatedStorageFileStream dataFile = new IsolatedStorageFileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    using (IsolatedStorageFileStream dataFile = new IsolatedStorageFileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read, isolatedStorage))
                     {
                         XFile file = XFile.LoadBinary(dataFile, targetFile);
                         XSerializer serialize = new XSerializer(file);

@@ -7,7 +7,7 @@ namespace ElteVex
     /// Timer jednorazowy wywołujący zdarzenie Callback.
     /// Przy AutoRise=true uruchamia się ponownie po każdym wywołaniu.
     /// </summary>
-    public sealed class RenlavikTimer : IDisposable
+    public sealed class NomTimer : IDisposable
     {
         public event EventHandler Callback;
         public int ElpaseTime { get; private set; }
@@ -35,7 +35,7 @@ namespace ElteVex
         Timer _timer;
         bool _autoRise = false;
 
-        public RenlavikTimer(int elpaseTime)
+        public NomTimer(int elpaseTime)
         {
             ElpaseTime = elpaseTime;
         }

@@ -10,6 +10,16 @@ namespace ElteVex
 		Lop,
 		Open,
 		Min,
-		Max
+		Max,
+		// Other names callers use for the same series.
+		VALUE = Value,
+		ValueSeriesId = Value,
+		VOLUME = Volume,
+		VolumeSeriesId = Volume,
+		LOP = Lop,
+		LopSeriesId = Lop,
+		RTableLowValues = Min,
+		RTableHighValues = Max,
+		RTableCloseValues = Open,
 	}
 }

@@ -13,7 +13,7 @@ namespace ElteVex
         /// Reads digits in [index, index + length); a length below zero means to the end. Example:
         /// "-42" gives -42.
         /// </summary>
-        public static int ParseInt32(StringBuilder stringBuilder, int index = 0, int length = -1)
+        public static int ParseInt32(this StringBuilder stringBuilder, int index = 0, int length = -1)
         {
             int result = 0;
             int sign = 1;

@@ -11,5 +11,14 @@ namespace ElteVex
 		iOsTablet,
 		AndroidTablet,
 		WindowsTablet,
+		UNKNOWN,
+		Mac,
+		// Other names callers use.
+		IOS = iOS,
+		Apple = iOS,
+		ANDROID = Android,
+		AndroidFinTech = AndroidTablet,
+		WINDOWS = WindowsPhone,
+		Windows = WindowsPhone,
 	}
 }

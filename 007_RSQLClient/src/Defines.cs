@@ -12,23 +12,14 @@ namespace RSQLClient
 		public static readonly String TimeFormat = "HHmmss";
 		public static readonly String DateTimeFormat = DateFormat + TimeFormat;
 
-		public static readonly String IPCluster1 = "cluster1.quotes.example";
-		public static readonly String IPCluster2 = "cluster2.quotes.example";
+		public static String IPCluster1 = "cluster1.quotes.example";
+		public static String IPCluster2 = "cluster2.quotes.example";
 		public static readonly String HistoryDateFormat = "yyMMdd";
 
-		public static int MainServerPort
-		{
-			get { return 710; }
-		}
+		public static int MainServerPort { get; set; } = 710;
 
-		public static int HistoryServerPort
-		{
-			get { return 709; }
-		}
-		public static int ClusterPort
-		{
-			get { return 19011; }
-		}
+		public static int HistoryServerPort { get; set; } = 709;
+		public static int ClusterPort { get; set; } = 19011;
 		public static int IntervalConnectedToServer
 		{
 			get { return 3000; }

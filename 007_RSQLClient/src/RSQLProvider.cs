@@ -15,7 +15,7 @@ using ElteVex.Provider;
 using ElteVex.Enums;
 using ElteVex.Containers;
 using ElteVex.Interfaces;
-using ElteVex.Containers.OffersLines;
+using static ElteVex.Containers.OffersLines;
 using ElteVex.Debugging;
 
 namespace RSQLClient {

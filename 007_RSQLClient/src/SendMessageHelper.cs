@@ -14,7 +14,7 @@ namespace RSQLClient
 			return Encoding.UTF8.GetBytes(result);
 		}
 
-		public static byte[] CreateBosAuthorizationData(RsqlAuthorizationBos authorizationData, TargetPlatform targetPlatform) {
+		public static byte[] CreateNorsavanAuthorizationData(RsqlAuthorizationNorsavan authorizationData, TargetPlatform targetPlatform) {
 			var messageBytesList = new List<Byte>();
 			String messageStart = String.Format("SH40010,{0},", TargetPlatformHelper.PlatformToProviderString(targetPlatform));
 			var messageStartArray = Encoding.UTF8.GetBytes(messageStart);
@@ -103,7 +103,7 @@ namespace RSQLClient
 			return FormatMessage("S300");
 		}
 
-		internal static byte[] FormatHistory(Symbol symbol, DateTime day, Enums.TorneraInterval torneraInterval) {
+		internal static byte[] FormatHistory(Symbol symbol, DateTime day, Enums.StaticaInterval torneraInterval) {
 			return FormatMessage(String.Format("HI,{0},{1},{2},{3}", symbol.Isin, day.ToString(Defines.HistoryDateFormat),
 				symbol.Market.ShortName.ToLowerInvariant(), (Int32)torneraInterval));
 		}

@@ -8,7 +8,7 @@ using ElteVex.Enums;
 using ElteVex.EventArguments;
 using ElteVex.Interfaces;
 using ElteVex.Provider;
-using ElteVex.Provider.AvailableProviders;
+using static ElteVex.Provider.AvailableProviders;
 using WasClient.ConnectionEngine;
 using WasClient.ConnectionEngine.Settings;
 using WasClient.ConnectionEngine.Enum;
@@ -46,7 +46,7 @@ namespace WasClient {
         private bool _sourceStructureInitialized;
         
         // settings & state
-        private WasNorsavanSettings _settings;
+        private WasBosSettings _settings;
         private readonly object _settingsLock = new();
 
         private bool _connectedState;
@@ -76,7 +76,7 @@ namespace WasClient {
         /// Wstrzyknięcie zestawu ustawień do połączenia
         /// </summary>
         /// <param name="settings">Prawidłowe Ustawienie połączenia</param>
-        public void SetWasSettings(WasNorsavanSettings settings) {
+        public void SetWasSettings(WasBosSettings settings) {
             lock (_settingsLock) {
                 _settings = settings;
                 // Without a received token the connection cannot authorize, so the app is told an
@@ -107,7 +107,7 @@ namespace WasClient {
         }
 
         private Task<bool> InitializeConnectionCookie() {
-            WasNorsavanSettings currSettings;
+            WasBosSettings currSettings;
             // The settings are copied under the lock so one connection attempt uses a single
             // consistent settings object, even if SetWasSettings replaces it meanwhile.
             lock (_settingsLock) { currSettings = _settings; }
@@ -129,7 +129,7 @@ namespace WasClient {
         }
 
         private void ConnectWas() {
-            WasNorsavanSettings currSettings;
+            WasBosSettings currSettings;
             lock (_settingsLock) { currSettings = _settings; }
             CallStatusEvent(new ProviderStatusEventArgs(MainServerStatus.Connecting));
             
@@ -259,7 +259,7 @@ namespace WasClient {
             }
         }
 
-        private Authorization GenerateAuthenticationMessage(WasNorsavanSettings settings) {
+        private Authorization GenerateAuthenticationMessage(WasBosSettings settings) {
             return new Authorization {
                 key = $"{settings.GetUsername()}:{settings.GetPassword()}", 
                 app = TargetPlatformHelper.PlatformToProviderString(_appPlatform), 
@@ -442,7 +442,7 @@ namespace WasClient {
                 _socket.Disconnect();
                 return;
             }
-            WasNorsavanSettings currSettings;
+            WasBosSettings currSettings;
             lock (_settingsLock) { currSettings = _settings; }
             // Renewal is scheduled at 90% of the ttl the server grants, in the same units as ttl.
             // For example, a ttl of 3600 gives 3240, so the login is resent before it expires.

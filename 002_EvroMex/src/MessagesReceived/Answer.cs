@@ -1,4 +1,4 @@
-using TallelioDataParser;
+using static EvroMex.TallelioDataParser;
 using ElteVex.Debugging;
 using System;
 using System.Collections.Generic;

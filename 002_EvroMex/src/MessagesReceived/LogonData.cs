@@ -1,5 +1,5 @@
 using EvroMex.Accounts;
-using TallelioDataParser;
+using static EvroMex.TallelioDataParser;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
 using EvroMex.Enums;
-using TallelioDataParser;
+using static EvroMex.TallelioDataParser;
 
 namespace EvroMex.MessagesReceived
 {

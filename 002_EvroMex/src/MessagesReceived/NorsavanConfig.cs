@@ -1,4 +1,4 @@
-using TallelioDataParser;
+using static EvroMex.TallelioDataParser;
 using System;
 
 namespace EvroMex.MessagesReceived

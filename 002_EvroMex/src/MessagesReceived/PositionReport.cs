@@ -1,5 +1,5 @@
 using EvroMex.Accounts;
-using TallelioDataParser;
+using static EvroMex.TallelioDataParser;
 using Welralin.CommonUi.DataObjects;
 using ElteVex;
 using ElteVex.EnumTools;

@@ -143,7 +143,7 @@ namespace EvroMex.MessagesSend
             StopProcess = true;
         }
 
-        internal override void OnFinancialHistory(Client.TallelioClient tallelioClient, FinancialHistoryResponse financialHistoryResponse)
+        internal override void OnFinancialHistory(TallelioClient tallelioClient, FinancialHistoryResponse financialHistoryResponse)
         {
             if (StopProcess)
                 return;

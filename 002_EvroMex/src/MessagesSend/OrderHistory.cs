@@ -219,7 +219,7 @@ namespace EvroMex.MessagesSend
             StopProcess = true;
         }
 
-        internal override void OnExecutionReport(Client.TallelioClient tallelioClient, MessagesReceived.OrderExecutionReport executionReport)
+        internal override void OnExecutionReport(TallelioClient tallelioClient, MessagesReceived.OrderExecutionReport executionReport)
         {
             if (StopProcess)
                 return;

@@ -38,7 +38,7 @@ namespace Welralin.FenveTec.Controllers
             UpdateAccount();
             // Subscribes to a singleton; ViewRemoved must unsubscribe or this controller stays
             // reachable and keeps updating.
-            SingletonSettings<BosSettings>.Instance.ActiveAccountSet += UpdateAccount;
+            SingletonSettings<NorsavanSettings>.Instance.ActiveAccountSet += UpdateAccount;
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace Welralin.FenveTec.Controllers
         public void ShowAccountsList(UiView sender)
         {
             var list = new List<ChoosePopupController.Item>();
-            foreach (var account in Services.Get<BosServiceProvider>().GetAllBrokerAccounts())
+            foreach (var account in Services.Get<NorsavanServiceProvider>().GetAllBrokerAccounts())
             {
                 // Accounts without the right to order are left out, so the list can be empty.
                 if(!account.HasRightToOrder()) continue;
@@ -75,7 +75,7 @@ namespace Welralin.FenveTec.Controllers
         /// </summary>
         public virtual void ViewRemoved()
         {
-            SingletonSettings<BosSettings>.Instance.ActiveAccountSet -= UpdateAccount;
+            SingletonSettings<NorsavanSettings>.Instance.ActiveAccountSet -= UpdateAccount;
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace Welralin.FenveTec.Controllers
         {
             // Setting the active number raises ActiveAccountSet, which calls UpdateAccount on
             // every subscribed controller.
-            SingletonSettings<BosSettings>.Instance.ActiveAccountNumber = (string) id;
+            SingletonSettings<NorsavanSettings>.Instance.ActiveAccountNumber = (string) id;
         }
 
         /// <summary>
@@ -94,12 +94,12 @@ namespace Welralin.FenveTec.Controllers
         private void UpdateAccount()
         {
             foreach (BrokerAccount brokerAccount in
-                Services.Get<BosServiceProvider>().GetAllBrokerAccounts())
+                Services.Get<NorsavanServiceProvider>().GetAllBrokerAccounts())
             {
                 // If no account matches the active number, the previous subtitle text stays
                 // unchanged.
                 if (brokerAccount.Number ==
-                    SingletonSettings<BosSettings>.Instance.ActiveAccountNumber)
+                    SingletonSettings<NorsavanSettings>.Instance.ActiveAccountNumber)
                 {
                     SelectedAccount.StringValue = CreateAccountDescription(brokerAccount);
                     // The subtitle panel may not exist yet while the constructor runs, hence the

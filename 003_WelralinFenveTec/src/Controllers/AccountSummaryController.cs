@@ -3,7 +3,7 @@ using EvroMex.MessagesReceived;
 using Welralin.FenveTec.DataObjects;
 using Welralin.FenveTec.Logic;
 using Welralin.CommonUi;
-using ElteVex.MarketSegment;
+using static ElteVex.MarketSegment;
 using Sitana.Framework;
 using Sitana.Framework.Cs;
 using Sitana.Framework.Settings;

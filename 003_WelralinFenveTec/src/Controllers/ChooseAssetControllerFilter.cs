@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Welralin.CommonUi;
-using Welralin.CommonUi.Views.UiDispositionAndContent;
+using static Welralin.CommonUi.Views.UiDispositionAndContent;
 using Sitana.Framework.Cs;
 using Sitana.Framework.Ui.Binding;
 using Sitana.Framework.Ui.DefinitionFiles;

@@ -25,7 +25,7 @@ namespace Welralin.FenveTec.Controllers
         /// <summary>
         ///     BOS service provider.
         /// </summary>
-        private readonly BosServiceProvider _bosServiceProvider;
+        private readonly NorsavanServiceProvider _bosServiceProvider;
 
         /// <summary>
         ///     Timer for refresh RSQL status.
@@ -144,7 +144,7 @@ namespace Welralin.FenveTec.Controllers
             // timer, while the broker link pushes changes through BosStatusChangedHandler.
             _rsqlStatusTimer.Callback += _rsqlStatusTimer_Callback;
             _nomServicesProvider = Services.Get<NomServiceProvider>();
-            _bosServiceProvider = Services.Get<BosServiceProvider>();
+            _bosServiceProvider = Services.Get<NorsavanServiceProvider>();
             // This subscription holds a reference to the controller from the provider;
             // OnViewRemoved must run to drop it.
             _bosServiceProvider.BosStatusChangedHandler +=Bos_StatusChangedHandler;
@@ -228,10 +228,10 @@ namespace Welralin.FenveTec.Controllers
             // args is captured, so the status shown is the one from this event, not a fresh read.
             Sitana.Framework.UiTask.BeginInvoke(() =>
             {
-                BosStatus.StringValue = BosStatusAnalyzer.StatusToString(args.BosClientStatus);
+                BosStatus.StringValue = BosStatusAnalyzer.StatusToString(args.NorsavanClientStatus);
 
-                UpdateVisibilityBosIcon(args.BosClientStatus);
-                UpdateVisibilityButtons(_nomServicesProvider.RsqlProviderStatus, args.BosClientStatus);
+                UpdateVisibilityBosIcon(args.NorsavanClientStatus);
+                UpdateVisibilityButtons(_nomServicesProvider.RsqlProviderStatus, args.NorsavanClientStatus);
             });
         }
 

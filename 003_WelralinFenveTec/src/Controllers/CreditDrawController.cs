@@ -114,7 +114,7 @@ namespace Welralin.FenveTec.Controllers
             {
 				UiTask.BeginInvoke(delegate ()
 					{
-						NorsavanMessageBox.Show(":creditDrawError", ":creditInfo_Title", args);
+						BosMessageBox.Show(":creditDrawError", ":creditInfo_Title", args);
 					});	
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using EvroMex.MessagesReceived;
+using Welralin.CommonUi;
 using Welralin.CommonUi.Controllers;
 using Welralin.CommonUi.Controllers.Panels;
 using Welralin.CommonUi.Logic;

@@ -28,10 +28,10 @@ namespace Welralin.FenveTec.Controllers
 		protected override void UpdateCredit(CreditInfo credit)
 		{
 			base.UpdateCredit(credit);
-			if(_creditInfoResponse.BosMaxPayback != null)
+			if(_creditInfoResponse.NorsavanMaxPayback != null)
 			{
-				MaxAmount.StringValue = Welralin.CommonUi.Logic.NumberFormatter.FormatNumberWithSpaces(_creditInfoResponse.BosMaxPayback.Value, 2, 0, true, null);
-				_maxAmount = _creditInfoResponse.BosMaxPayback.Value;
+				MaxAmount.StringValue = Welralin.CommonUi.Logic.NumberFormatter.FormatNumberWithSpaces(_creditInfoResponse.NorsavanMaxPayback.Value, 2, 0, true, null);
+				_maxAmount = _creditInfoResponse.NorsavanMaxPayback.Value;
 			}
 			else
 			{
@@ -45,7 +45,7 @@ namespace Welralin.FenveTec.Controllers
 		public void Accept()
 		{
 			// Demo accounts never reach the server; only a notice is shown.
-			if (Welralin.CommonUi.Services.Get<AuthorizationSettingsBos>().Demo)
+			if (Welralin.CommonUi.Services.Get<AuthorizationSettingsNorsavan>().Demo)
 			{
 				Welralin.CommonUi.MessageBox.Message(":demoModeText", ":demoModeCaption");
 				return;
@@ -57,13 +57,13 @@ namespace Welralin.FenveTec.Controllers
 				ClearCreditPay();
 				_creditPay = new EvroMex.MessagesSend.CreditPay()
 				{
-					AccountNumber = SingletonSettings<BosSettings>.Instance.ActiveAccountNumber,
-					BosCreditNumber = _creditInfo.CreditNumber,
-					BosCreditLimit = _creditInfo.BosCreditLimit.GetValueOrDefault(),
-					BosCreditDepth = _creditInfo.BosCreditDepth.GetValueOrDefault(),
-					BosMaxDraw = _creditInfoResponse.BosMaxDraw.GetValueOrDefault(),
-					BosDrawAmount = _amount,
-					BosDrawDate = _operationDate
+					AccountNumber = SingletonSettings<NorsavanSettings>.Instance.ActiveAccountNumber,
+					NorsavanCreditNumber = _creditInfo.CreditNumber,
+					NorsavanCreditLimit = _creditInfo.NorsavanCreditLimit.GetValueOrDefault(),
+					NorsavanCreditDepth = _creditInfo.NorsavanCreditDepth.GetValueOrDefault(),
+					NorsavanMaxDraw = _creditInfoResponse.NorsavanMaxDraw.GetValueOrDefault(),
+					NorsavanDrawAmount = _amount,
+					NorsavanDrawDate = _operationDate
 				};
 				_creditPay.CreditPayHandler += OnCreditPayHandler;
 				// The handler is attached before the confirmation dialog, so declining leaves it

@@ -6,7 +6,7 @@ using Welralin.FenveTec.Logic;
 using Welralin.CommonUi;
 using Welralin.CommonUi.Logic;
 using Welralin.CommonUi.Views;
-using Welralin.CommonUi.Views.UiDispositionAndContent;
+using static Welralin.CommonUi.Views.UiDispositionAndContent;
 using Sitana.Framework;
 using Sitana.Framework.Cs;
 using Sitana.Framework.Ui.Binding;

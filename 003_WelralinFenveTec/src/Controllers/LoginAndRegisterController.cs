@@ -849,13 +849,13 @@ namespace Welralin.FenveTec.Controllers
 
 				IBiometricPasswordManager manager = Services.Get<IBiometricPasswordManager>();
 				
-				NorsavanLoginDataManager loginDataManager = Services.Get<NorsavanLoginDataManager>();
+				BosLoginDataManager loginDataManager = Services.Get<BosLoginDataManager>();
 
 				// Missing or unreadable stored data falls back to an empty record, which leads to
 				// a password logon with empty user and hash.
 				var loadProp = loginDataManager.GetData(await manager.LoadAsync());
 
-				loadProp = loadProp ?? new NorsavanLoginDataManager();
+				loadProp = loadProp ?? new BosLoginDataManager();
 
 				NorsavanSettings.Demo =										loadProp.DemoUser;
 				NorsavanSettings.FirstName =									loadProp.FirstName;
@@ -896,7 +896,7 @@ namespace Welralin.FenveTec.Controllers
 			}
 		}
 
-		bool GetCanRunDemo(NorsavanLoginDataManager loadProp)
+		bool GetCanRunDemo(BosLoginDataManager loadProp)
 		{
 			return !string.IsNullOrEmpty(loadProp.FirstName) &&
 				!string.IsNullOrEmpty(loadProp.LastName) &&

@@ -4,7 +4,7 @@ using ElteVex;
 using ElteVex.Enums;
 using Welralin.FenveTec.DataObject;
 using Welralin.CommonUi.Controllers;
-using Welralin.CommonUi.Views.UiHorizontalSelector;
+using static Welralin.CommonUi.Views.UiHorizontalSelector;
 using Welralin.CommonUi.Extensions;
 using Sitana.Framework;
 using Sitana.Framework.Cs;
@@ -193,7 +193,7 @@ namespace Welralin.FenveTec.Controllers
 
         private void _tallelioClient_StatusChangedHandler(object sender, TallelioClientStatusEventArgs args)
         {
-            if (args.BosClientStatus == TallelioClientStatus.Synchronised
+            if (args.NorsavanClientStatus == TallelioClientStatus.Synchronised
                 && !SubscribeWhenVisibleDisconect(_isVisible))
                 CheckAndUpdateState();
         }

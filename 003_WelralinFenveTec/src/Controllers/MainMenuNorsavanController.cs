@@ -17,7 +17,6 @@ using Sitana.Framework;
 using Sitana.Framework.Content;
 using Sitana.Framework.Cs;
 using Sitana.Framework.Management;
-using Sitana.Framework.Platform.Android.AndroidJava;
 using Sitana.Framework.Settings;
 using Sitana.Framework.Ui;
 using Sitana.Framework.Ui.DefinitionFiles;
@@ -29,7 +28,7 @@ using Welralin.CommonUi.Controllers;
 using Welralin.CommonUi.DataObjects;
 using Welralin.CommonUi.Logic;
 using Welralin.CommonUi.Views;
-using Welralin.CommonUi.Views.UiDispositionAndContent;
+using static Welralin.CommonUi.Views.UiDispositionAndContent;
 using Sitana.Framework.Ui.Binding;
 using Sitana.Framework.Ui.Core;
 
@@ -735,7 +734,7 @@ namespace Welralin.FenveTec.Controllers
 					{
 						confirm = args.IsValid;
 						// A failure reply is shown to the user. A timeout shows nothing.
-						if (!confirm) Logic.NorsavanMessageBox.Show(string.Empty, Helper.Dictionary(":BiometricAuthneticationTitle"), args);
+						if (!confirm) Logic.BosMessageBox.Show(string.Empty, Helper.Dictionary(":BiometricAuthneticationTitle"), args);
 						resetEvent.Set();
 					};
 					Services.Get<TallelioClient>().SendNorsavanApp(confirmMsg);

@@ -2,7 +2,7 @@ using EvroMex;
 using EvroMex.MessagesSend;
 using Sitana.Framework.Ui.DefinitionFiles;
 using Welralin.CommonUi;
-using Welralin.CommonUi.Views.UiDispositionAndContent;
+using static Welralin.CommonUi.Views.UiDispositionAndContent;
 using ElteVex.Enums;
 using ElteVex.Provider;
 

@@ -4,6 +4,7 @@ using System.Linq;
 using Sitana.Framework.Cs;
 using Welralin.CommonUi.DataObjects;
 using Welralin.FenveTec.Logic;
+using Welralin.FenveTec.OrderSummary;
 using Welralin.CommonUi.Logic;
 using ElteVex.Provider;
 using ElteVex.Enums;
@@ -112,7 +113,7 @@ namespace Welralin.FenveTec.Controllers
                 // is shown and the screen closes.
                 if (!args.IsValid)
                 {
-                    NorsavanMessageBox.Show(string.Empty, ":orderError_Title", args);
+                    BosMessageBox.Show(string.Empty, ":orderError_Title", args);
                     Close();
                 }
                 else
@@ -1788,7 +1789,7 @@ namespace Welralin.FenveTec.Controllers
                     return;
                 UiTask.BeginInvoke(() =>
                 {
-                    NorsavanMessageBox.Show("", ":orderError_Title", args);
+                    BosMessageBox.Show("", ":orderError_Title", args);
                     _order = null;
                     _orderCalculate = null;
                 });
@@ -1901,7 +1902,7 @@ namespace Welralin.FenveTec.Controllers
             {
                 UiTask.BeginInvoke(() =>
                 {
-                    NorsavanMessageBox.Show("", ":orderError_Title", args);
+                    BosMessageBox.Show("", ":orderError_Title", args);
                     _orderCalculate = null;
                 });
             }

@@ -17,7 +17,7 @@ using Welralin.FenveTec.Logic;
 using Sitana.Framework;
 using Welralin.CommonUi.Logic;
 using ElteVex.Provider;
-using Welralin.CommonUi.Views.UiDispositionAndContent;
+using static Welralin.CommonUi.Views.UiDispositionAndContent;
 using Sitana.Framework.Ui.DefinitionFiles;
 using ElteVex.EnumTools;
 using Sitana.Framework.Ui;
@@ -114,7 +114,7 @@ namespace Welralin.FenveTec.Controllers
 
 		private bool _canValidate;
 
-		private readonly BosServiceProvider _bosServiceProvider;
+		private readonly NorsavanServiceProvider _bosServiceProvider;
 		private readonly TallelioClient _tallelioClient;
 
 		/// <summary>
@@ -127,8 +127,8 @@ namespace Welralin.FenveTec.Controllers
 		/// </summary>
 		private System.DateTime MinDate => _data.SecInfoResponse.TradeDate ?? System.DateTime.Today;
 
-		private System.TimeSpan MaxTime => _data.SecInfoResponse.BosCloseTime.HasValue
-			? _data.SecInfoResponse.BosCloseTime.Value.TimeOfDay
+		private System.TimeSpan MaxTime => _data.SecInfoResponse.NorsavanCloseTime.HasValue
+			? _data.SecInfoResponse.NorsavanCloseTime.Value.TimeOfDay
 			: new System.TimeSpan(23, 59, 59);
 
 		/// <summary>
@@ -142,17 +142,17 @@ namespace Welralin.FenveTec.Controllers
 			{
 				if (_data.Data.DateFrom.Date > System.DateTime.Today)
 				{
-					return _data.SecInfoResponse.BosOpenTime.HasValue
-					 ? _data.SecInfoResponse.BosOpenTime.Value.TimeOfDay
+					return _data.SecInfoResponse.NorsavanOpenTime.HasValue
+					 ? _data.SecInfoResponse.NorsavanOpenTime.Value.TimeOfDay
 					 : TimeSpan.FromTicks(0);
 				}
 				else
 				{
-					if (_data.SecInfoResponse.BosOpenTime.HasValue)
+					if (_data.SecInfoResponse.NorsavanOpenTime.HasValue)
 					{
-						if(_data.SecInfoResponse.BosOpenTime.Value.TimeOfDay> System.DateTime.Now.TimeOfDay)
+						if(_data.SecInfoResponse.NorsavanOpenTime.Value.TimeOfDay> System.DateTime.Now.TimeOfDay)
 						{
-							return _data.SecInfoResponse.BosOpenTime.Value.TimeOfDay;
+							return _data.SecInfoResponse.NorsavanOpenTime.Value.TimeOfDay;
 						}
 					}
 					return System.DateTime.Now.TimeOfDay;
@@ -172,7 +172,7 @@ namespace Welralin.FenveTec.Controllers
 
 			LimitLabel.StringValue = AppDictionary.Instance[":OrderLimit"];
 
-			_bosServiceProvider = Services.Get<BosServiceProvider>();
+			_bosServiceProvider = Services.Get<NorsavanServiceProvider>();
 			_tallelioClient = Services.Get<TallelioClient>();
 		}
 
@@ -802,11 +802,11 @@ namespace Welralin.FenveTec.Controllers
 		{
 			base.Update(time);
 
-			if(_data.ShouldGetBosSecInfo && _data.PropertiesReceived && _secInfoRequest == null)
+			if(_data.ShouldGetNorsavanSecInfo && _data.PropertiesReceived && _secInfoRequest == null)
 			{
 				SendSecInfoRequest();
 				ShowWaitForResponse();
-				_data.OnGetBosSecInfo();
+				_data.OnGetNorsavanSecInfo();
 			}
 		}
 		
@@ -1168,8 +1168,8 @@ namespace Welralin.FenveTec.Controllers
 			if (symbol.ProviderCode != AvailableProviders.ProviderCode.BossaFeed && !foreignOrderAllowed)
 			{
 				HideWaitForResponse();
-				Services.Get<BosServiceProvider>().SendDispositionRequest(
-					EvroMex.Enums.BosAppRequestType.BosOrderForeigns,
+				Services.Get<NorsavanServiceProvider>().SendDispositionRequest(
+					EvroMex.Enums.NorsavanAppRequestType.BosOrderForeigns,
 					onSymbolIsCorrect,
 					onDispositionFailed
 				);
@@ -1352,10 +1352,10 @@ namespace Welralin.FenveTec.Controllers
 			OnCollarCheck(
 				onYes: () =>
 				{
-					_order.BosCollarHigh = _orderCalculateResponse.BosCollarHigh;
-					if (!_order.BosCollarHigh.HasValue)
+					_order.NorsavanCollarHigh = _orderCalculateResponse.NorsavanCollarHigh;
+					if (!_order.NorsavanCollarHigh.HasValue)
 					{
-						_order.BosCollarLow = _orderCalculateResponse.BosCollarLow;
+						_order.NorsavanCollarLow = _orderCalculateResponse.NorsavanCollarLow;
 					}
 					ShowModifySummary();
 				},
@@ -1403,10 +1403,10 @@ namespace Welralin.FenveTec.Controllers
 			OnCollarCheck(
 				onYes: () =>
 				{
-					_order.BosCollarHigh = _orderCalculateResponse.BosCollarHigh;
-					if(!_order.BosCollarHigh.HasValue)
+					_order.NorsavanCollarHigh = _orderCalculateResponse.NorsavanCollarHigh;
+					if(!_order.NorsavanCollarHigh.HasValue)
 					{
-						_order.BosCollarLow = _orderCalculateResponse.BosCollarLow;
+						_order.NorsavanCollarLow = _orderCalculateResponse.NorsavanCollarLow;
 					}
 					ShowSummary(_orderCalculateResponse);
 					_order = null;
@@ -1430,22 +1430,22 @@ namespace Welralin.FenveTec.Controllers
 		/// </summary>
 		private void OnCollarCheck(EmptyArgsVoidDelegate onYes, EmptyArgsVoidDelegate onNo, EmptyArgsVoidDelegate onSkip)
 		{
-			if (_orderCalculateResponse.BosCollarHigh.HasValue)
+			if (_orderCalculateResponse.NorsavanCollarHigh.HasValue)
 			{
 				string message = string.Format(
 					_order.Side.Value == OrderSide.SideValue.Buy ? AppDictionary.Instance[":OrderSummaryBosCollarHighBuy"] : AppDictionary.Instance[":OrderSummaryBosCollarHighSell"],
-					string.Format(EditNumberCulture, _valueFormat, _orderCalculateResponse.BosCollarHigh),
+					string.Format(EditNumberCulture, _valueFormat, _orderCalculateResponse.NorsavanCollarHigh),
 					_data.DataReceiver.Unit);
 				UiTask.BeginInvoke(() =>
 				{
 					MessageBox.CustomTwoButtons(message, ":orderCollarModify_Title", () => onYes(), () => onNo(), ":OrderConfirmationCollarOK", ":OrderConfirmationCollarEnchance");
 				});
 			}
-			else if (_orderCalculateResponse.BosCollarLow.HasValue)
+			else if (_orderCalculateResponse.NorsavanCollarLow.HasValue)
 			{
 				string message = string.Format(
 					_order.Side.Value == OrderSide.SideValue.Buy ? AppDictionary.Instance[":OrderSummaryBosCollarLowBuy"] : AppDictionary.Instance[":OrderSummaryBosCollarLowSell"],
-					string.Format(EditNumberCulture, _valueFormat, _orderCalculateResponse.BosCollarLow),
+					string.Format(EditNumberCulture, _valueFormat, _orderCalculateResponse.NorsavanCollarLow),
 					_data.DataReceiver.Unit);
 				UiTask.BeginInvoke(() =>
 				{
@@ -1537,7 +1537,7 @@ namespace Welralin.FenveTec.Controllers
 				}
 				if (args.IsValid)
 				{
-					_data.UpdateBosSecInfo(args.SecInfoResponse);
+					_data.UpdateNorsavanSecInfo(args.SecInfoResponse);
 					// Defaults are applied before the allowed lists are rebuilt, and the exchange
 					// rate last, since it depends on validity.
 					UpdateAfterBosSecInfo();
@@ -1587,7 +1587,7 @@ namespace Welralin.FenveTec.Controllers
 		{
 			if (ElteVex.Provider.SymbolsTools.IsCashSegment(_data.RequestedProperties) && !Modify.Value)
 			{
-				switch (SingletonSettings<BosSettings>.Instance.ShareOrderValueType)
+				switch (SingletonSettings<NorsavanSettings>.Instance.ShareOrderValueType)
 				{
 					case ShareOrderValueType.AccountBalance :
 						if (_data.Data.OrderSide.Value == OrderSide.SideValue.Buy)
@@ -1599,7 +1599,7 @@ namespace Welralin.FenveTec.Controllers
 					case ShareOrderValueType.OrderValue :
 						if (_data.Data.OrderSide.Value != OrderSide.SideValue.NoSide)
 						{
-							PrepareCalculateBeforeSetOrder(SingletonSettings<BosSettings>.Instance.ShareOrderValue);
+							PrepareCalculateBeforeSetOrder(SingletonSettings<NorsavanSettings>.Instance.ShareOrderValue);
 							return;
 						}
 						break;
@@ -1636,8 +1636,8 @@ namespace Welralin.FenveTec.Controllers
 			if (_data.RequestedSymbol.ProviderCode == AvailableProviders.ProviderCode.CboeFeed)
 			{
 				MarketName.StringValue = _data.RequestedProperties != null
-					? BosDataHelper.FormatMarketCurrency(_data.RequestedSymbol.Market, _data.RequestedProperties.Currency)
-					: BosDataHelper.FormatMarketCurrency(_data.RequestedSymbol.Market);
+					? NorsavanDataHelper.FormatMarketCurrency(_data.RequestedSymbol.Market, _data.RequestedProperties.Currency)
+					: NorsavanDataHelper.FormatMarketCurrency(_data.RequestedSymbol.Market);
 			}
 			else
 			{
@@ -1703,18 +1703,18 @@ namespace Welralin.FenveTec.Controllers
 		private void UpdateAfterBosSecInfo()
 		{
 			bool validityEdit = _data.SecInfoResponse.ValidityType.HasFlag(SecInfoResponse.ValidityTypeEx.fixedDate);
-			if (_data.SecInfoResponse.BosDefaultTimeInForce != null && !_data.IsModifying)
+			if (_data.SecInfoResponse.NorsavanDefaultTimeInForce != null && !_data.IsModifying)
 			{
-				_data.Data.TimeInForce = TimeInForceInternal.FromValidity(_data.SecInfoResponse.BosDefaultTimeInForce.Value, false);
+				_data.Data.TimeInForce = TimeInForceInternal.FromValidity(_data.SecInfoResponse.NorsavanDefaultTimeInForce.Value, false);
 			}
 
 			if (!_data.IsModifying)
 			{
 				if (validityEdit)
 				{
-					if (_data.SecInfoResponse.BosCloseTime.HasValue)
+					if (_data.SecInfoResponse.NorsavanCloseTime.HasValue)
 					{
-						_data.Data.TimeTo = _data.SecInfoResponse.BosCloseTime.Value.TimeOfDay;
+						_data.Data.TimeTo = _data.SecInfoResponse.NorsavanCloseTime.Value.TimeOfDay;
 					}
 				}
 
@@ -1777,7 +1777,7 @@ namespace Welralin.FenveTec.Controllers
 			// Only new orders that are not resends take the broker's initial count.
 			if(!Modify.Value && !_resend)
 			{
-				int? initial = _data.GetInitialCountAfterBosSec();
+				int? initial = _data.GetInitialCountAfterNorsavanSec();
 
 				if (initial.HasValue)
 				{

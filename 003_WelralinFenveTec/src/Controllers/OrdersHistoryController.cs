@@ -17,7 +17,7 @@ using Welralin.CommonUi;
 using Welralin.CommonUi.Controllers;
 using Welralin.CommonUi.Views;
 using ElteVex.Containers;
-using ElteVex.Containers.LatestTransactions;
+using static ElteVex.Containers.LatestTransactions;
 using ElteVex.Enums;
 using ElteVex.EnumTools;
 using ElteVex.Provider;

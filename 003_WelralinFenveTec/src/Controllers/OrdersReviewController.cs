@@ -163,7 +163,7 @@ namespace Welralin.FenveTec.Controllers
             {
                 parent.AddDetachController(this);
 
-                BosSettings.Instance.ActiveAccountChanged += HandleChangeAccount;
+                NorsavanSettings.Instance.ActiveAccountChanged += HandleChangeAccount;
                 _tallelioClient.StatusChangedHandler += TallelioStatusChangedHandler;
                 _tallelioClient.TransExecutionHandler += OnTallelioTransExecutionHandler;
 
@@ -177,7 +177,7 @@ namespace Welralin.FenveTec.Controllers
 
                 _quoteCurrencyEnabled = parent.ValuationCurrencyReview.Value == DataObjects.ValuationCurrencyType.Quote;
 
-                HasMulticurrencyAccount.Value = Services.Get<BosServiceProvider>().GetSpecificBrokerAccount(account => account.IsMulticurrencyAccount) != null;
+                HasMulticurrencyAccount.Value = Services.Get<NorsavanServiceProvider>().GetSpecificBrokerAccount(account => account.IsMulticurrencyAccount) != null;
 
                 // History can only be requested once the client has started. Otherwise
                 // TallelioStatusChangedHandler starts loading when the status changes.
@@ -193,7 +193,7 @@ namespace Welralin.FenveTec.Controllers
             OrdersController parent = Parent as OrdersController;
             if (parent != null)
             {
-                BosSettings.Instance.ActiveAccountChanged -= HandleChangeAccount;
+                NorsavanSettings.Instance.ActiveAccountChanged -= HandleChangeAccount;
                 _tallelioClient.StatusChangedHandler -= TallelioStatusChangedHandler;
                 _tallelioClient.TransExecutionHandler -= OnTallelioTransExecutionHandler;
 
@@ -225,7 +225,7 @@ namespace Welralin.FenveTec.Controllers
 
         public void ChangeDirectionFilter(UiView sender)
         {
-            ChooseOption.ShowPopup(BosDataHelper.PopupOrderSideItems, sender,
+            ChooseOption.ShowPopup(NorsavanDataHelper.PopupOrderSideItems, sender,
             (id) =>
             {
                 lock (_ordersLock)
@@ -454,7 +454,7 @@ namespace Welralin.FenveTec.Controllers
         private void UpdateFilterDescription()
         {
             FilterDescription.Clear();
-            FilterDescription.StringValue = BosDataHelper.FormatCaptionFilter(OrderReviewFilter.GetFilterDescriptionList());
+            FilterDescription.StringValue = NorsavanDataHelper.FormatCaptionFilter(OrderReviewFilter.GetFilterDescriptionList());
         }
 
         public void ShowAll()
@@ -542,11 +542,11 @@ namespace Welralin.FenveTec.Controllers
 
         private void TallelioStatusChangedHandler(object sender, TallelioClientStatusEventArgs args)
         {
-            if (args.BosClientStatus == TallelioClientStatus.Started)
+            if (args.NorsavanClientStatus == TallelioClientStatus.Started)
             {
                 UiTask.BeginInvoke(() =>
                 {
-                    HasMulticurrencyAccount.Value = Services.Get<BosServiceProvider>().GetSpecificBrokerAccount(account => account.IsMulticurrencyAccount) != null;
+                    HasMulticurrencyAccount.Value = Services.Get<NorsavanServiceProvider>().GetSpecificBrokerAccount(account => account.IsMulticurrencyAccount) != null;
 
                     // An account reload starts only if no history request is already running, so a
                     // status change during paging does not restart it.
@@ -613,7 +613,7 @@ namespace Welralin.FenveTec.Controllers
         {
             // Passing !_activeAll asks for only the orders not yet shown by default. After ShowAll
             // it asks for all active orders, including future-dated ones.
-            List<Order> orders = Services.Get<TallelioClient>().GetActiveOrdesForAccount(BosSettings.Instance.ActiveAccountNumber, !_activeAll);
+            List<Order> orders = Services.Get<TallelioClient>().GetActiveOrdesForAccount(NorsavanSettings.Instance.ActiveAccountNumber, !_activeAll);
 
             bool change = UpdateOrdersList(orders, _activeOrdersUnfiltered);
 
@@ -638,7 +638,7 @@ namespace Welralin.FenveTec.Controllers
             // The show-all button stays in both the unfiltered and visible lists while
             // future-dated active orders exist and ShowAll has not been pressed. It is added to
             // ActiveOrders directly so it appears even when no rebuild happens.
-            if (_activeAll || !Services.Get<TallelioClient>().HasActiveOrdersForFuture(BosSettings.Instance.ActiveAccountNumber))
+            if (_activeAll || !Services.Get<TallelioClient>().HasActiveOrdersForFuture(NorsavanSettings.Instance.ActiveAccountNumber))
             {
                 if (_activeOrdersUnfiltered.Contains(_showAllButton))
                 {
@@ -671,7 +671,7 @@ namespace Welralin.FenveTec.Controllers
             // Archive rows come from two sources: orders the client already holds and pages
             // fetched through order history. A row survives while either source still contains its
             // Order.
-            List<Order> Archiveorders = Services.Get<TallelioClient>().GetArchiveOrdesForAccount(BosSettings.Instance.ActiveAccountNumber);
+            List<Order> Archiveorders = Services.Get<TallelioClient>().GetArchiveOrdesForAccount(NorsavanSettings.Instance.ActiveAccountNumber);
 
             List<Order> orderHistory = _orderHistoryList;
 
@@ -930,11 +930,11 @@ namespace Welralin.FenveTec.Controllers
                 int page = _archiveOrdersPage;
 
                 _orderHistoryRequest = OrderHistory.GetArchiveOrderHistoryRequest();
-                _orderHistoryRequest.AccountNumber = BosSettings.Instance.ActiveAccountNumber;
+                _orderHistoryRequest.AccountNumber = NorsavanSettings.Instance.ActiveAccountNumber;
                 _orderHistoryRequest.StartDate = System.DateTime.Today;
                 _orderHistoryRequest.EndDate = System.DateTime.Today;
-                _orderHistoryRequest.BosPageNumber = page;
-                _orderHistoryRequest.BosPageRowNumber = _requestNumberToGet;
+                _orderHistoryRequest.NorsavanPageNumber = page;
+                _orderHistoryRequest.NorsavanPageRowNumber = _requestNumberToGet;
                 _orderHistoryRequest.OrderHistoryHandler += OrderHistoryHandler;
 
                 Services.Get<TallelioClient>().SendOrderHistory(_orderHistoryRequest);
@@ -952,7 +952,7 @@ namespace Welralin.FenveTec.Controllers
             {
                 if (e.IsValid && e.HistoryOrders.Count > 0)
                 {
-                    List<Order> orders = Services.Get<TallelioClient>().GetArchiveOrdesForAccount(BosSettings.Instance.ActiveAccountNumber);
+                    List<Order> orders = Services.Get<TallelioClient>().GetArchiveOrdesForAccount(NorsavanSettings.Instance.ActiveAccountNumber);
                     if (orders == null || orders.Count == 0)
                     {
                         _orderHistoryList.AddRange(e.HistoryOrders);

@@ -3,7 +3,7 @@ using ElteVex;
 using ElteVex.Enums;
 using ElteVex.EnumTools;
 using ElteVex.Interfaces;
-using ElteVex.MarketSegment;
+using static ElteVex.MarketSegment;
 using ElteVex.Provider;
 using EvroMex;
 using EvroMex.Accounts;

@@ -4,6 +4,7 @@ using ElteVex;
 using Welralin.CommonUi;
 using Welralin.FenveTec;
 using Welralin.FenveTec.Logic;
+using Welralin.FenveTec.OrderSummary;
 using Sitana.Framework;
 using Sitana.Framework.Cs;
 using Sitana.Framework.Ui;

@@ -94,7 +94,7 @@ namespace Welralin.FenveTec.Controllers
             {
                 UiTask.BeginInvoke(() =>
                 {
-                    NorsavanMessageBox.Show(string.Format(AppDictionary.Instance[":cancelError_Text"], Summary.Order.DisplayOrderId), ":orderError_Title", args);
+                    BosMessageBox.Show(string.Format(AppDictionary.Instance[":cancelError_Text"], Summary.Order.DisplayOrderId), ":orderError_Title", args);
 
                     Close();
                 });

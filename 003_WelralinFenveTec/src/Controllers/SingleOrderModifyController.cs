@@ -101,7 +101,7 @@ namespace Welralin.FenveTec.Controllers
             {
                 UiTask.BeginInvoke(() =>
                 {
-                    NorsavanMessageBox.Show(string.Format(AppDictionary.Instance[":modifyError_Text"], Summary.NewOrderId), ":orderError_Title", args);
+                    BosMessageBox.Show(string.Format(AppDictionary.Instance[":modifyError_Text"], Summary.NewOrderId), ":orderError_Title", args);
                 });
             }
         }

@@ -10,7 +10,7 @@ using Welralin.CommonUi;
 using Welralin.CommonUi.Controllers;
 using Welralin.CommonUi.Views;
 using Welralin.CommonUi.Views.Keys;
-using Welralin.CommonUi.Views.UiDispositionAndContent;
+using static Welralin.CommonUi.Views.UiDispositionAndContent;
 using Sitana.Framework;
 using Sitana.Framework.Cs;
 using Sitana.Framework.Ui.Core;
@@ -160,7 +160,7 @@ namespace Welralin.FenveTec.Controllers
                     UiTask.BeginInvoke(
                         () =>
                         {
-                            NorsavanMessageBox.Show(
+                            BosMessageBox.Show(
                                 ":orderError_Text",
                                 ":orderError_Title",
                                 args

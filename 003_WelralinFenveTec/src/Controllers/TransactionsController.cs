@@ -8,7 +8,7 @@ using Welralin.CommonUi;
 using Welralin.CommonUi.DataObjects;
 using ElteVex;
 using ElteVex.Containers;
-using ElteVex.Containers.LatestTransactions;
+using static ElteVex.Containers.LatestTransactions;
 using ElteVex.Enums;
 using ElteVex.Interfaces;
 using ElteVex.Provider;

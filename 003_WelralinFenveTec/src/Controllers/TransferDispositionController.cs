@@ -166,7 +166,7 @@ namespace Welralin.FenveTec.Controllers
                 {
                     // The error box is shown off the UI thread, and the screen closes only after
                     // Show returns.
-                    NorsavanMessageBox.Show(":transferError_Text", ":transferInfo_Title", args);
+                    BosMessageBox.Show(":transferError_Text", ":transferInfo_Title", args);
                     UiTask.BeginInvoke(() => { Close(); });
                 });
             }
@@ -441,7 +441,7 @@ namespace Welralin.FenveTec.Controllers
                 // button state recomputed for the current amount.
                 Task.Factory.StartNew(() =>
                 {
-                    NorsavanMessageBox.Show(":transferError_Text", ":transferInfo_Title", args);
+                    BosMessageBox.Show(":transferError_Text", ":transferInfo_Title", args);
                     ValidateDate();
                     ChangeAvailabilityAcceptButton(false);
                 });

@@ -43,9 +43,9 @@ namespace Welralin.FenveTec.DataObject
             Number = BrokerAccount.Number;
             Description = BrokerAccount.NumberDescription(false);
             CurrencyDesc = Currency.GetSafeValueDesc(currency);
-            Owner = transferDataResponse.BosTransferAccountOwner;
+            Owner = transferDataResponse.NorsavanTransferAccountOwner;
             // A missing amount clears the displayed value instead of showing 0.
-            SetAmount(transferDataResponse.BosTrnansferFreeFunds);
+            SetAmount(transferDataResponse.NorsavanTrnansferFreeFunds);
             
             // Stays subscribed until ReleaseResources is called.
             _tallelioClient.PositionReportHandler += _tallelioClient_PositionReportHandler;
@@ -115,7 +115,7 @@ namespace Welralin.FenveTec.DataObject
             {
                 if (args.IsValid)
                 {
-                    SetAmount(args.TransferDataResponse.BosTrnansferFreeFunds);                    
+                    SetAmount(args.TransferDataResponse.NorsavanTrnansferFreeFunds);                    
                 }
             });
         }

@@ -233,13 +233,13 @@ namespace Welralin.FenveTec.DataObject
             {
                 IsHtmlViewVisible.Value = true;
                 IsRichViewVisible.Value = false;
-                Body.StringValue = "<html><body>" + _papNews.BosPapText + "</body></html>";
+                Body.StringValue = "<html><body>" + _papNews.NorsavanPapText + "</body></html>";
             }
             else
             {
                 IsRichViewVisible.Value = true;
                 IsHtmlViewVisible.Value = false;
-                Body.StringValue = "<html><body>" + _papNews.BosPapText + "</body></html>";
+                Body.StringValue = "<html><body>" + _papNews.NorsavanPapText + "</body></html>";
             }
 
             ReceivedBody = true;
@@ -257,7 +257,7 @@ namespace Welralin.FenveTec.DataObject
             // Treats only an explicit false as no access.
             NoAccess.Value = _papNews.Access == false;
 
-            if (string.IsNullOrWhiteSpace(_papNews.BosPapText))
+            if (string.IsNullOrWhiteSpace(_papNews.NorsavanPapText))
             {
                 if (_papNews.Chapters != null)
                 {
@@ -269,7 +269,7 @@ namespace Welralin.FenveTec.DataObject
             }
             else
             {
-                bool containsTableMark = _papNews.BosPapText.IndexOf("table", StringComparison.OrdinalIgnoreCase) >= 0;
+                bool containsTableMark = _papNews.NorsavanPapText.IndexOf("table", StringComparison.OrdinalIgnoreCase) >= 0;
                 ProcessPapBody(containsTableMark);
             }
 

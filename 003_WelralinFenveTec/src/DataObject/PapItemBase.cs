@@ -6,7 +6,7 @@ namespace Welralin.FenveTec.DataObject
     /// <summary>
     /// Base for PAP grid entries, adding attachment link resolution.
     /// </summary>
-    public class PapItemBase: LinkResolveProcessor
+    public abstract class PapItemBase: LinkResolveProcessor
     {
     }
 }

@@ -9,5 +9,10 @@ namespace Welralin.FenveTec.DataObject
     /// </summary>
     public class PapItemMore : PapItemBase
     {
+        // The "more" entry has no attachments.
+        protected override AttachmentRequest GetAttachmentsRequest(int bosAttachmentId, int parentId)
+        {
+            return null;
+        }
     }
 }

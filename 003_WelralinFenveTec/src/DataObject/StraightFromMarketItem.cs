@@ -18,7 +18,7 @@ using Sitana.Framework.Content;
 using EvroMex.MessagesReceived;
 using EvroMex.MessagesSend;
 using Welralin.CommonUi.Controllers;
-using Html = Welralin.FenveTec.HtmlHelper;
+using Html = Welralin.FenveTec.DataObject.HtmlHelper;
 
 namespace Welralin.FenveTec.DataObject
 {

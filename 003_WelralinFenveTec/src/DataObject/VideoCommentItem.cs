@@ -66,6 +66,8 @@ namespace Welralin.FenveTec.DataObject
             Singleton<RemoteImageCache>.Instance.RemoveClient(this);
         }
 
+        public int CompareTo(VideoCommentItem other) { return _publishDate.CompareTo(other._publishDate); }
+
         internal bool HasTheSameId(Youtube.Item item)
         {
             // The comparison ignores case; a null item or snippet yields false.

@@ -58,7 +58,7 @@ namespace Welralin.FenveTec.DataObjects
 
             foreach (var currency in currencySequence)
             {
-                var report = _tallelioClient.FindPositionReportFinancial(SingletonSettings<BosSettings>.Instance.ActiveAccountNumber, new Currency(currency));
+                var report = _tallelioClient.FindPositionReportFinancial(SingletonSettings<NorsavanSettings>.Instance.ActiveAccountNumber, new Currency(currency));
 
                 if (report == null)
                 {

@@ -10,7 +10,7 @@ using Welralin.FenveTec.Logic;
 using Welralin.CommonUi;
 using Welralin.CommonUi.Controllers;
 using Welralin.CommonUi.DataObjects;
-using Welralin.CommonUi.Views.UiDispositionAndContent;
+using static Welralin.CommonUi.Views.UiDispositionAndContent;
 using Sitana.Framework;
 using Sitana.Framework.Cs;
 using Sitana.Framework.Ui.Core;

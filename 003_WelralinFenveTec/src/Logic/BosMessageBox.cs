@@ -32,7 +32,7 @@ namespace Welralin.FenveTec.Logic
 			catch(Exception){}
 		}
 		
-		public static void ShowDisposition(BosAppAnswer message, EmptyArgsVoidDelegate onAccept = null, EmptyArgsVoidDelegate onCancel = null)
+		public static void ShowDisposition(NorsavanAppAnswer message, EmptyArgsVoidDelegate onAccept = null, EmptyArgsVoidDelegate onCancel = null)
 		{
 			try
 			{

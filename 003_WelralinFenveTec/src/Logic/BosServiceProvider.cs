@@ -31,7 +31,7 @@ using MessageBox = Welralin.CommonUi.MessageBox;
 
 namespace Welralin.FenveTec.Logic
 {
-    public class BosServiceProvider : NomServiceProvider
+    public class NorsavanServiceProvider : NomServiceProvider
     {
         #region consts
 
@@ -104,7 +104,7 @@ namespace Welralin.FenveTec.Logic
         }
 
         public bool AlreadyTallelioLoggedIn { get; private set; }
-        public override IAlertsConnectionTokenProvider TokenProvider { get; } = new BosAlertsConnectionTokenProvider();
+        public override IAlertsConnectionTokenProvider TokenProvider { get; } = new NorsavanAlertsConnectionTokenProvider();
 
         #endregion properties
 
@@ -114,7 +114,7 @@ namespace Welralin.FenveTec.Logic
 
         #endregion
 
-        protected BosServiceProvider() { }
+        protected NorsavanServiceProvider() { }
 
         #region public methods
         /// <summary>
@@ -123,7 +123,7 @@ namespace Welralin.FenveTec.Logic
         /// </summary>
         public static void Create(TargetPlatform platform)
         {
-            BosServiceProvider provider = new BosServiceProvider();
+            NorsavanServiceProvider provider = new NorsavanServiceProvider();
             provider.Init(platform);
         }
 
@@ -266,18 +266,18 @@ namespace Welralin.FenveTec.Logic
         /// </summary>
         public bool ShowCboeInfo()
         {
-            AuthorizationSettingsBos authorization = Services.Get<AuthorizationSettingsBos>();
+            AuthorizationSettingsNorsavan authorization = Services.Get<AuthorizationSettingsNorsavan>();
             if (authorization != null && authorization.CboeInfoWasShowed)
             {
                 return false;
             }
 
-            BosConfig configData = _tallelioClient?.ConfigData;
+            NorsavanConfig configData = _tallelioClient?.ConfigData;
             if (configData == null)
             {
                 // When _tallelioClient is null, the ?. above yields null and this line throws.
-                _tallelioClient.BosConfigHandler -= OnTallelioBosConfigHandler;
-                _tallelioClient.BosConfigHandler += OnTallelioBosConfigHandler;
+                _tallelioClient.NorsavanConfigHandler -= OnTallelioBosConfigHandler;
+                _tallelioClient.NorsavanConfigHandler += OnTallelioBosConfigHandler;
                 return false;
             }
 
@@ -368,7 +368,7 @@ namespace Welralin.FenveTec.Logic
         private void OnTallelioBosConfigHandler(object sender, EventArgs e)
         {
             // One-shot handler that unsubscribes itself before showing the notice.
-            _tallelioClient.BosConfigHandler -= OnTallelioBosConfigHandler;
+            _tallelioClient.NorsavanConfigHandler -= OnTallelioBosConfigHandler;
             OnShowCboeInfo(_tallelioClient.ConfigData);
         }
 
@@ -376,7 +376,7 @@ namespace Welralin.FenveTec.Logic
         /// Nothing is shown, and the shown flag is not saved, while another message box is visible,
         /// so the notice can appear on a later call. A failure to save the flag is ignored.
         /// </summary>
-        private bool OnShowCboeInfo(BosConfig configData)
+        private bool OnShowCboeInfo(NorsavanConfig configData)
         {
             if (configData != null)
             {
@@ -392,7 +392,7 @@ namespace Welralin.FenveTec.Logic
                         MessageBox.YesNo(":CboeActivateQuestion", ":CboeMessageCaption",
                             () =>
                             {
-                                MainController.Current.ShowMainMenu(new[] { MainMenuBosController.GetShowCboeInvokeParam() });
+                                MainController.Current.ShowMainMenu(new[] { MainMenuNorsavanController.GetShowCboeInvokeParam() });
                             },
                             null,
                             null);
@@ -405,7 +405,7 @@ namespace Welralin.FenveTec.Logic
 
                     try
                     {
-                        AuthorizationSettingsBos authorization = Services.Get<AuthorizationSettingsBos>();
+                        AuthorizationSettingsNorsavan authorization = Services.Get<AuthorizationSettingsNorsavan>();
                         authorization.CboeInfoWasShowed = true;
                         authorization.Serialize();
                     }
@@ -551,43 +551,43 @@ namespace Welralin.FenveTec.Logic
         /// </summary>
         private void RefreshActiveBrokerAccount()
         {
-            if (SingletonSettings<BosSettings>.Instance.ActiveAccountNumber == null)
+            if (SingletonSettings<NorsavanSettings>.Instance.ActiveAccountNumber == null)
             {
                 lock (_nomServiceLock)
                 {
-                    SingletonSettings<BosSettings>.Instance.ActiveAccountNumber =
+                    SingletonSettings<NorsavanSettings>.Instance.ActiveAccountNumber =
                         _brokerAccounts[0].Number;
                 }
 
-                SingletonSettings<BosSettings>.Instance.Serialize();
+                SingletonSettings<NorsavanSettings>.Instance.Serialize();
             }
             else
             {
                 BrokerAccount activeBrokerAccount =
                     _brokerAccounts.Find(
-                        account => account.Number == SingletonSettings<BosSettings>.Instance.ActiveAccountNumber);
+                        account => account.Number == SingletonSettings<NorsavanSettings>.Instance.ActiveAccountNumber);
 
                 if (activeBrokerAccount == null)
                 {
                     lock (_nomServiceLock)
                     {
-                        SingletonSettings<BosSettings>.Instance.ActiveAccountNumber =
+                        SingletonSettings<NorsavanSettings>.Instance.ActiveAccountNumber =
                             _brokerAccounts[0].Number;
                     }
 
-                    SingletonSettings<BosSettings>.Instance.Serialize();
+                    SingletonSettings<NorsavanSettings>.Instance.Serialize();
                 }
                 else
                 {
-                    SingletonSettings<BosSettings>.Instance.ActiveAccountNumber = activeBrokerAccount.Number;
+                    SingletonSettings<NorsavanSettings>.Instance.ActiveAccountNumber = activeBrokerAccount.Number;
                 }
             }
         }
 
         private void ClearActiveBrokerAccount()
         {
-            SingletonSettings<BosSettings>.Instance.ActiveAccountNumber = null;
-            SingletonSettings<BosSettings>.Instance.Serialize();
+            SingletonSettings<NorsavanSettings>.Instance.ActiveAccountNumber = null;
+            SingletonSettings<NorsavanSettings>.Instance.Serialize();
         }
 
         /// <summary>
@@ -631,13 +631,13 @@ namespace Welralin.FenveTec.Logic
             {
                 lock (_nomServiceLock)
                 {
-                    _tallelioStatus.Status = eventArgs.BosClientStatus;
+                    _tallelioStatus.Status = eventArgs.NorsavanClientStatus;
                     _tallelioStatus.AdditionalInfo = eventArgs.AdditionalInfo;
                 }
                     
                 RefreshCommonStatus();
 
-                switch (eventArgs.BosClientStatus)
+                switch (eventArgs.NorsavanClientStatus)
                 {
                     case TallelioClientStatus.Disconnected:
                         ResetReportsFlag();
@@ -676,13 +676,13 @@ namespace Welralin.FenveTec.Logic
             {
                 lock (_nomServiceLock)
                 {
-                    _tallelioStatus.Status = eventArgs.BosClientStatus;
+                    _tallelioStatus.Status = eventArgs.NorsavanClientStatus;
                     _tallelioStatus.AdditionalInfo = eventArgs.AdditionalInfo;
                 }
                     
                 RefreshCommonStatus();
 
-                switch (eventArgs.BosClientStatus)
+                switch (eventArgs.NorsavanClientStatus)
                 {
                     // Disconnects navigate to the connection status screen only when no login
                     // screen was waiting for the result.
@@ -820,7 +820,7 @@ namespace Welralin.FenveTec.Logic
         {
             return
                 GetSpecificBrokerAccount(
-                    account => account.Number == SingletonSettings<BosSettings>.Instance.ActiveAccountNumber);
+                    account => account.Number == SingletonSettings<NorsavanSettings>.Instance.ActiveAccountNumber);
         }
 
         /// <summary>
@@ -894,13 +894,13 @@ namespace Welralin.FenveTec.Logic
 
         #endregion
 
-        public void SendDispositionRequest(BosAppRequestType requestType, Action onDispositionIsAccept = null, Action onDispositionIsFailed = null)
+        public void SendDispositionRequest(NorsavanAppRequestType requestType, Action onDispositionIsAccept = null, Action onDispositionIsFailed = null)
         {
             try
             {
                 MainController.Current.ShowWait(true);
                 ManualResetEventSlim resetEvent = new ManualResetEventSlim(false);
-                BosAppRequest request = new BosAppRequest()
+                NorsavanAppRequest request = new NorsavanAppRequest()
                 {
                     AppType = requestType
                 };
@@ -916,7 +916,7 @@ namespace Welralin.FenveTec.Logic
                     }
                 };
 
-                request.BosAppAnswerHandler += (object obj, BosAppAnswer message) =>
+                request.NorsavanAppAnswerHandler += (object obj, NorsavanAppAnswer message) =>
                 {
                     resetEvent.Set();
                     BosMessageBox.ShowDisposition(
@@ -938,7 +938,7 @@ namespace Welralin.FenveTec.Logic
                 };
 
                 TallelioClient tallelioClient = Services.Get<TallelioClient>();
-                tallelioClient.SendBosAppRequest(request);
+                tallelioClient.SendNorsavanAppRequest(request);
 
                 // Waits up to 30 seconds, or until the first confirm or answer arrives, whichever
                 // comes first. The wait indicator stays up for that whole time. If neither comes,
@@ -951,7 +951,7 @@ namespace Welralin.FenveTec.Logic
             }
         }
 
-        private void SendDisposition(BosAppAnswer message, Action onDispositionIsAccept, Action onDispositionIsFailed)
+        private void SendDisposition(NorsavanAppAnswer message, Action onDispositionIsAccept, Action onDispositionIsFailed)
         {
             ManualResetEventSlim resetEvent;
 
@@ -961,13 +961,13 @@ namespace Welralin.FenveTec.Logic
                 resetEvent = new ManualResetEventSlim(false);
 
                 //find the first valid account, where the user has also the OWN right
-                BrokerAccount account = Services.Get<BosServiceProvider>()?.GetSpecificBrokerAccount(
+                BrokerAccount account = Services.Get<NorsavanServiceProvider>()?.GetSpecificBrokerAccount(
                     acc => acc.AccountOwnType.Value == AccountOwnType.OwnTypeValue.Own &&
                            acc.AccountType.Value == BrokerAccountType.AccountTypeValue.Margin);
 
                 // When no account matches, the message is built with an empty account number
                 // instead of failing.
-                BosApp outMessage = BosAppFactory.Create(message, account?.Number ?? string.Empty);
+                NorsavanApp outMessage = NorsavanAppFactory.Create(message, account?.Number ?? string.Empty);
                 outMessage.ConfirmHandler += delegate (object obj, ConfirmationRequestEventArgs args)
                 {
                     resetEvent.Set();
@@ -982,7 +982,7 @@ namespace Welralin.FenveTec.Logic
                 };
 
                 TallelioClient tallelioClient = Services.Get<TallelioClient>();
-                tallelioClient.SendBosApp(outMessage);
+                tallelioClient.SendNorsavanApp(outMessage);
 
                 // As in SendDispositionRequest, a timeout returns silently, and neither
                 // onDispositionIsAccept nor onDispositionIsFailed is called.

@@ -20,7 +20,7 @@ namespace Welralin.FenveTec.Logic
         public double Quantity { get; set; }
         public DateTime ExpireDate { get; set; }
         public DateTime TradeDate { get; set; }
-        public EvroMex.DdmOrderType BosDdmOrderType;
+        public EvroMex.DdmOrderType NorsavanDdmOrderType;
         public double ActivationLimitHint { get; set; }
 
         public double Limit { get; set; }

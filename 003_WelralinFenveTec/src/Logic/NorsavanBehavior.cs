@@ -108,7 +108,7 @@ namespace Welralin.FenveTec.Logic
             DefinedSymbols.Define("dev");
 
             AuthorizationSettingsNorsavan.Init();
-            TableItemNorsavan.Register();
+            TableItemBos.Register();
             EmptyContent.RegisterControllerType(typeof(NorsavanEmptyController));
 
             Singleton<GlobalVariables>.Instance.SetValue("PapHtmlContainerWidth",
@@ -188,7 +188,7 @@ namespace Welralin.FenveTec.Logic
             if (file is null)
                 return null;
 
-            var controller = new DetailsNorsavanController(content);
+            var controller = new DetailsBosController(content);
 
             var view = (UiView)file.CreateInstance(controller, null);
             view.Controller = controller;

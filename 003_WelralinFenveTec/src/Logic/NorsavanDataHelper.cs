@@ -5,12 +5,12 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Welralin.CommonUi.DataObjects;
-using Welralin.CommonUi.Controllers.ChoosePopupController;
+using static Welralin.CommonUi.Controllers.ChoosePopupController;
 using Sitana.Framework;
 using ElteVex;
 using EvroMex.Accounts;
 using EvroMex;
-using EvroMex.Ike;
+using static EvroMex.Ike;
 
 namespace Welralin.FenveTec.Logic
 {

@@ -152,7 +152,7 @@ namespace Welralin.FenveTec.Logic
                     : commissionData.CurrentCommisionData.OrderType.Label());
 
             string priceLabel = null;
-            bool bosActPercent = commissionData.SecInfoResponse.BosActPercent.GetValueOrDefault();
+            bool bosActPercent = commissionData.SecInfoResponse.NorsavanActPercent.GetValueOrDefault();
 
             // priceLabel stays null for DDM types not listed here, and it is passed on to the
             // sub-commissions.
@@ -175,13 +175,13 @@ namespace Welralin.FenveTec.Logic
 
                 // The first branch tests commissionData's DDM type while the later tests use
                 // order.BosDdmOrderType. If neither branch matches, only the label is written.
-                if (commissionData.DdmOrderType.Value == DdmOrderType.DdmOrderTypeValue.DdmSell || commissionData.DdmOrderType.Value == DdmOrderType.DdmOrderTypeValue.DdmStopSell || order.BosDdmOrderType.Value == DdmOrderType.DdmOrderTypeValue.DdmStop)
+                if (commissionData.DdmOrderType.Value == DdmOrderType.DdmOrderTypeValue.DdmSell || commissionData.DdmOrderType.Value == DdmOrderType.DdmOrderTypeValue.DdmStopSell || order.NorsavanDdmOrderType.Value == DdmOrderType.DdmOrderTypeValue.DdmStop)
                 {
                     // When the activation is a percentage, it is shown with fixed 2 decimals and
                     // then the suffix.
                     output2 += string.Format("**{0}**", NumberFormatter.FormatNumberWithSpaces(commissionData.CurrentCommisionData.ActivationLimit.Value, bosActPercent ? 2 : precision, bosActPercent ? 2 : maxPrecision)) + " &nbsp;" + commissionData.ActivationLimitSuffix;
                 }
-                else if (order.BosDdmOrderType.Value == DdmOrderType.DdmOrderTypeValue.DDM || order.BosDdmOrderType.Value == DdmOrderType.DdmOrderTypeValue.DdmOco)
+                else if (order.NorsavanDdmOrderType.Value == DdmOrderType.DdmOrderTypeValue.DDM || order.NorsavanDdmOrderType.Value == DdmOrderType.DdmOrderTypeValue.DdmOco)
                 {
                     output2 += string.Format("**{0}**", NumberFormatter.FormatNumberWithSpaces(commissionData.CurrentCommisionData.ActivationLimit.GetValueOrDefault(), precision, maxPrecision));
                 }

@@ -15,7 +15,7 @@ using Welralin.CommonUi.Logic;
 using Welralin.FenveTec.Controllers;
 using Welralin.CommonUi.DataObjects;
 using EvroMex.Enums;
-using Welralin.CommonUi.Views.UiDispositionAndContent;
+using static Welralin.CommonUi.Views.UiDispositionAndContent;
 using Sitana.Framework.Ui.DefinitionFiles;
 
 namespace Welralin.FenveTec.Logic
@@ -64,7 +64,7 @@ namespace Welralin.FenveTec.Logic
 
 			// Left empty when the calculation returns no quote value, so no exchange rate is
 			// shown.
-			summary.ExchangeRate.StringValue = response.BosQtnValue.HasValue ? string.Format(AppDictionary.Instance[":OrderExchangeRateFormat"], response.BosQtnValue.Value) : string.Empty;
+			summary.ExchangeRate.StringValue = response.NorsavanQtnValue.HasValue ? string.Format(AppDictionary.Instance[":OrderExchangeRateFormat"], response.NorsavanQtnValue.Value) : string.Empty;
 
 			summary.Update(order, symbol, properties);
 			summary.FillPositionsNewOrder(order, response, properties, secInfoResponse);
@@ -154,7 +154,7 @@ namespace Welralin.FenveTec.Logic
 			else
 			{
 				Name.StringValue = symbol.ShortName;
-				NameSuffix.StringValue = "(" + BosDataHelper.FormatMarketCurrencyNoEllipsis(symbol.Market, ccy) + " " + symbol.Isin + ")";
+				NameSuffix.StringValue = "(" + NorsavanDataHelper.FormatMarketCurrencyNoEllipsis(symbol.Market, ccy) + " " + symbol.Isin + ")";
 			}
 			Count.Format("{0}", order.OrderQty);
 

@@ -90,7 +90,7 @@ namespace Welralin.FenveTec.Logic
 
 			// Null amounts in the response are shown as 0.00 instead of being skipped.
 			Positions.Add(new Position { Label = AppDictionary.Instance[":OrderSummaryCommisionWithCharge"], 
-                                         Value = NumberFormatter.FormatNumberWithSpaces(response.BosNetValue ?? 0, 2, 0, true),
+                                         Value = NumberFormatter.FormatNumberWithSpaces(response.NorsavanNetValue ?? 0, 2, 0, true),
                                          Currency = settlementCurrency.ValueDesc.ToLowerInvariant() });
 
 			Positions.Add(new Position { Label = AppDictionary.Instance[":OrderSummaryCommisionCharge"], 
@@ -125,7 +125,7 @@ namespace Welralin.FenveTec.Logic
                                          Currency = settlementCurrency.ValueDesc.ToLowerInvariant() });
 
             Positions.Add(new Position { Label = AppDictionary.Instance[":OrderSummaryCommisionWithCharge"], 
-                                         Value = NumberFormatter.FormatNumberWithSpaces(response.BosNetValue ?? 0, 2, 0, true),
+                                         Value = NumberFormatter.FormatNumberWithSpaces(response.NorsavanNetValue ?? 0, 2, 0, true),
                                          Currency = settlementCurrency.ValueDesc.ToLowerInvariant() });
             
             Positions.Add(new Position { Label = AppDictionary.Instance[":OrderSummaryCommisionCharge"], 
@@ -164,7 +164,7 @@ namespace Welralin.FenveTec.Logic
             Positions.Add(new Position
             { 
                 Label = AppDictionary.Instance[":OrderSummaryCommisionValue"],
-                Value = NumberFormatter.FormatNumberWithSpaces(response.BosGrossValue ?? 0, 2, 0, true),
+                Value = NumberFormatter.FormatNumberWithSpaces(response.NorsavanGrossValue ?? 0, 2, 0, true),
                 Currency = settlementCurrency.ValueDesc.ToLowerInvariant() 
             });
 

@@ -2,7 +2,7 @@ using Sitana.Framework.Cs;
 using Welralin.CommonUi.DataObjects;
 using Welralin.FenveTec.Controllers;
 using ElteVex.Enums;
-using Welralin.CommonUi.Views.UiDispositionAndContent;
+using static Welralin.CommonUi.Views.UiDispositionAndContent;
 
 namespace Welralin.FenveTec.Logic
 {

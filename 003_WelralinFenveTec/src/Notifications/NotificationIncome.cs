@@ -23,7 +23,7 @@ namespace Welralin.FenveTec.Notifications
 		/// </summary>
 		public NotificationIncome(News news)
 		{
-			var account = Services.Get<BosServiceProvider>().GetSpecificBrokerAccount(a => a.Number == news.AccountNumer);
+			var account = Services.Get<NorsavanServiceProvider>().GetSpecificBrokerAccount(a => a.Number == news.AccountNumer);
 
 			Currency = news.ACR.ToLowerInvariant();
 			Account = account.Number + " " + account.NumberDescription(false);

@@ -39,12 +39,12 @@ namespace Welralin.FenveTec.OrderSummary
         /// </summary>
         public bool SubCommisionVisible(int idx)
         {
-            if (Order.BosDdmOrderType.Value == EvroMex.DdmOrderType.DdmOrderTypeValue.DdmSell || Order.BosDdmOrderType.Value == EvroMex.DdmOrderType.DdmOrderTypeValue.DdmStop)
+            if (Order.NorsavanDdmOrderType.Value == EvroMex.DdmOrderType.DdmOrderTypeValue.DdmSell || Order.NorsavanDdmOrderType.Value == EvroMex.DdmOrderType.DdmOrderTypeValue.DdmStop)
                 return false;
 
             if (idx == 1)
             {
-                if (Order.BosDdmOrderType.Value == EvroMex.DdmOrderType.DdmOrderTypeValue.DdmOco)
+                if (Order.NorsavanDdmOrderType.Value == EvroMex.DdmOrderType.DdmOrderTypeValue.DdmOco)
                     return true;
 
                 return false;

@@ -465,7 +465,7 @@ namespace Welralin.FenveTec.Panels
 
         private void _tallelioClient_StatusChangedHandler(object sender, TallelioClientStatusEventArgs args)
         {
-            if (args.BosClientStatus == TallelioClientStatus.Login && !SubscribePapWhenVisibleDisconect())
+            if (args.NorsavanClientStatus == TallelioClientStatus.Login && !SubscribePapWhenVisibleDisconect())
             {
                 CheckAndUpdateState();
             }

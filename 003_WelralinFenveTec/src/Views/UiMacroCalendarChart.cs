@@ -1,5 +1,5 @@
 using Microsoft.Xna.Framework;
-using EvroMex.ChartType;
+using static EvroMex.ChartType;
 using Welralin.FenveTec.DataObject;
 using Sitana.Framework.Ui.DefinitionFiles;
 using Sitana.Framework.Ui.Views;

@@ -64,6 +64,7 @@ namespace Welralin.CommonUi.Charts
             Linear = 0,
             Stick = 1,
             CandleStick = 2,
+            Candle = CandleStick,
             Tree = 3,
             ColumnWithBase = 4
         }

@@ -1,5 +1,5 @@
 using System;
-using ElteVex.Containers.CurrentState;
+using static ElteVex.Containers.CurrentState;
 using Sitana.Framework.Cs;
 
 namespace Welralin.CommonUi.DataObjects

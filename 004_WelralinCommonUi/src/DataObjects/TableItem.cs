@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework;
 using ElteVex.Enums;
 using ElteVex.Interfaces;
 using ElteVex.Provider;
-using ElteVex.Provider.AvailableProviders;
+using static ElteVex.Provider.AvailableProviders;
 using Welralin.CommonUi.Charts;
 using Welralin.CommonUi.Controllers.Content;
 using Welralin.CommonUi.Logic;

@@ -20,10 +20,11 @@ namespace Welralin.CommonUi.DataObjects
 
         /// <summary>
         /// The icon is loaded here, at add time, not when the item is shown.
+        /// selected enables the item; checkbox shows it as selected (the names the alerts manager uses).
         /// </summary>
-        public void AddItem(string name, string icon, bool enabled, EmptyArgsVoidDelegate action, bool selected = false)
+        public void AddItem(string title, string iconFileName, bool selected, EmptyArgsVoidDelegate onClick, bool checkbox = false)
         {
-            Items.Add(new ToolbarItem(name, icon, enabled, action, selected));
+            Items.Add(new ToolbarItem(title, iconFileName, selected, onClick, checkbox));
         }
 
         /// <summary>

@@ -95,7 +95,7 @@ namespace Welralin.CommonUi.Logic
                 var totalVolume = currentState.TotalVolume;
                 var turnOver = currentState.TurnOver;
 
-                if (vwap.Value.Value != null)
+                if (vwap.Value.Value.HasValue)
                 {
                     if (totalVolume.IsChanged || turnOver.IsChanged)
                     {

@@ -62,7 +62,7 @@ namespace Welralin.CommonUi.Logic
             return String.Format("{0:00}.{1:00}.{2:00}", date.Day, date.Month, date.Year % 100);
         }
 
-        public static string FormatShortDate(DateTime date,bool shortYear = false)
+        public static string FormatShortDate(this DateTime date,bool shortYear = false)
         {
             // With shortYear the year is reduced by 2000, e.g. 2024 gives 24; years before 2000
             // would turn negative.
@@ -74,13 +74,13 @@ namespace Welralin.CommonUi.Logic
             return String.Format("{0} {1} ", date.Day, MonthsShort[date.Month - 1]).TrimEnd();
         }
 
-        public static string FormatTime(TimeSpan time)
+        public static string FormatTime(this TimeSpan time)
         {
             // Hours only, so spans of a day or more lose the days, e.g. 1 day 02:30 shows "02:30".
             return String.Format("{0:00}:{1:00}", time.Hours, time.Minutes).TrimEnd();
         }
 
-        public static string FormatTimeWithSeconds(TimeSpan time)
+        public static string FormatTimeWithSeconds(this TimeSpan time)
         {
             return String.Format("{0:00}:{1:00}:{2:00}", time.Hours, time.Minutes, time.Seconds).TrimEnd();
         }

@@ -188,7 +188,7 @@ namespace Welralin.CommonUi.Logic
             stringBuilder.AppendFormat(_numericWithSpacesCulture, format, number);
         }
 
-        public static string FormatNumberWithSpaces(double number, int precission, int maxprecission = 0, bool showZeros = false, string postfix = null)
+        public static string FormatNumberWithSpaces(this double number, int precission, int maxprecission = 0, bool showZeros = false, string postfix = null)
         {
             if ((number == 0) && (!showZeros)) return string.Empty;
 
@@ -229,7 +229,7 @@ namespace Welralin.CommonUi.Logic
             return String.Format(_numericWithoutSpacesCulture, format, number);
         }
 
-        public static int FormatNumber(StringBuilder tempBuilder, string format, int maxWidth, UiFont font, double value)
+        public static int FormatNumber(this StringBuilder tempBuilder, string format, int maxWidth, UiFont font, double value)
         {
             return NumberFormatter.FormatNumber(tempBuilder, format, format, string.Empty, maxWidth, font.Font, (int)font.Spacing, font.Scale, false, value);
         }

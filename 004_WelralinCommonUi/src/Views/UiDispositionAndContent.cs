@@ -28,7 +28,15 @@ namespace Welralin.CommonUi.Views
 		{
 			None,
 			Left,
-			Right
+			Right,
+			// Older names: Default keeps the current side, the order and message screens open on
+			// the right, details on the left
+			Default = None,
+			Up = Right,
+			buy = Right,
+			OrderSmartAndDark = Right,
+			Back = Right,
+			Detail = Left
 		}
 
 		private UiDispositionNavigation _dispositionView;

@@ -29,7 +29,29 @@ namespace ElteVex.Containers
             LimitMax,
             DynamicMax,
             DynamicMin,
-            Settlement
+            Settlement,
+            // Other names callers use for the same fields.
+            ExchangeRate = Value,
+            TransactionTurnover = Two,
+            SessionVolume = TotalVolume,
+            TransactionsCount = TransactionCount,
+            SessionTransactionCount = TransactionCount,
+            TurnOver = Turnover,
+            SessionTurnover = Turnover,
+            VolumeStep = Lop,
+            Open = DailyOpen,
+            Close = DailyClose,
+            ReferencePrice = Reference,
+            Max = DailyMax,
+            DailyHigh = DailyMax,
+            Min = DailyMin,
+            DailyLow = DailyMin,
+            StaticMinCollars = LimitMin,
+            StaticMaxCollars = LimitMax,
+            DynamicMaxCollars = DynamicMax,
+            DynamicMinCollars = DynamicMin,
+            DailySettlements = Settlement,
+            SessionSettlementValue = Settlement,
         }
         /// <summary>
         /// Never assigned, so it always reads as no value and no change. The getters return it to
@@ -182,7 +204,7 @@ namespace ElteVex.Containers
             get { return !_noTransactionsReceived; }
         }
 
-        public FieldValue<Double> GetTko(Boolean considerAbsolute)
+        public FieldValue<Double> GetTko(Boolean considerAbsolute = false)
         {
             return considerAbsolute || _tkoPriority ? _tko : _null;
         }

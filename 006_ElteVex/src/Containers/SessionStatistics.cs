@@ -17,7 +17,12 @@ namespace ElteVex.Containers
       /// <summary>
       /// Marks the end of the list, not a real type; passing it throws.
       /// </summary>
-      ETheHighestStatisticsAmount
+      ETheHighestStatisticsAmount,
+      // Names of the block positions 0..3 of the RSQL statistics message, in the same order.
+      Trend = TheHighestIncrease,
+      Ascendant = TheHighestDecrease,
+      Descendant = TheHighestTurnOver,
+      Neutral = TheHighestTransactionCount,
     }
 
     public readonly ChangeData DecreaseData;

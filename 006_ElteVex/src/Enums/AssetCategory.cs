@@ -63,6 +63,9 @@ namespace ElteVex.Enums
             ETF = 0x05, //T - ETF 
             StructuredProduct = 0x06, //W - Produtky strukturyzowane
             Option = 0x07, //X - Opcje
+            // Other names callers use for the contract categories.
+            Commodities = FuturesContract,
+            Fx = Option,
         }
     }
 }

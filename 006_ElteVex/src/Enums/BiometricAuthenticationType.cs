@@ -8,5 +8,10 @@ namespace ElteVex.Enums
 		None,
 		TouchID,
 		FaceID,
+		// Other names callers use.
+		NotSet = None,
+		FingerPrint = TouchID,
+		Fingerprint = TouchID,
+		FaceId = FaceID,
 	}
 }

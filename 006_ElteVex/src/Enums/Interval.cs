@@ -12,6 +12,9 @@ namespace ElteVex.Enums
 		Day = 4,
 		Week = 5,
 		Month = 6,
-		Year = 7
+		Year = 7,
+		// Names callers use for Second (the providers serve it from ticks).
+		IntraDay = Second,
+		TickPT = Second,
 	}
 }

@@ -13,7 +13,39 @@ namespace ElteVex.Enums
         {
             Unknow = -1,
             Buy = 1,
-            Sell = 2     
+            Sell = 2,
+            Any = 0,
+            SellShort = 5,
+            // Other names callers use.
+            BUY = Buy,
+            buy = Buy,
+            Forward = Buy,
+            sell = Sell,
+            Revert = Sell,
+            notset = Any,
+            Both = Any,
+            None = Unknow,
+            Invalid = Unknow,
+            NoSide = Unknow,
+            NonValue = Unknow,
+            Blank = Unknow,
+        }
+
+        public static OrderSide Buy => SideValue.Buy;
+        public static OrderSide Sell => SideValue.Sell;
+        public static OrderSide Invalid => SideValue.Unknow;
+
+        /// <summary>
+        /// Sides compare by value, so "side == OrderSide.Buy" holds for any Buy instance.
+        /// </summary>
+        public static bool operator ==(OrderSide left, OrderSide right)
+        {
+            return Equals(left, right);
+        }
+
+        public static bool operator !=(OrderSide left, OrderSide right)
+        {
+            return !Equals(left, right);
         }
 
         public bool IsBuySide

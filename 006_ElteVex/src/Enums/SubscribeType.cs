@@ -12,6 +12,21 @@ namespace ElteVex.Enums
 		CurrentState = 2,
 		Offers = 4,
 		LatestTransactions = 8,
-		History = 16
+		History = 16,
+		None = 0,
+		// Sets the views ask for, by what each view shows.
+		LastValue = CurrentState,
+		OperationalInformation = CurrentState,
+		ChangePrc = CurrentState,
+		Volume = CurrentState,
+		SymbolProperties = CurrentState,
+		OfferLine = Offers,
+		Transactions = LatestTransactions,
+		LastTransaction = LatestTransactions,
+		Bar = Records | History,
+		Ultimate = CurrentState | Offers,
+		StockAndIndex = CurrentState | Offers,
+		ExpandedQuote = CurrentState | Offers,
+		Full = Records | CurrentState | Offers | LatestTransactions,
 	}
 }

@@ -9,6 +9,11 @@ namespace ElteVex.Enums
 		Currency = 1,
 		Percentages = 2,
 		Points = 3,
-		PercentagesPoints = 4
+		PercentagesPoints = 4,
+		// Other names callers use.
+		Unit = Unknow,
+		CurrencyUnit = Currency,
+		Percentage = Percentages,
+		PercentagePoints = PercentagesPoints,
 	}
 }

@@ -20,6 +20,20 @@ namespace ElteVex.Pointers
             return new PointerType { _value = someValue };
         }
 
+        public static PointerType None => PointerTypeValue.None;
+        public static PointerType SAR => PointerTypeValue.SAR;
+        public static PointerType BollingerBands => PointerTypeValue.BBANDS;
+        public static PointerType MACD => PointerTypeValue.MACD;
+        public static PointerType STOCH => PointerTypeValue.STOCHBASE;
+        // Colour-table keys of the six moving-average slots: colours 1..3 for the SMA slots and,
+        // in the same order, for the EMA slots.
+        public static PointerType EMA => PointerTypeValue.MA1SMA;
+        public static PointerType SMA => PointerTypeValue.MA2SMA;
+        public static PointerType WMA => PointerTypeValue.MA3SMA;
+        public static PointerType VIDYA => PointerTypeValue.MA1EMA;
+        public static PointerType MAMA => PointerTypeValue.MA2EMA;
+        public static PointerType FAMA => PointerTypeValue.MA3EMA;
+
         public string Label(bool withDesc = false)
         {
             switch (Value)
@@ -130,6 +144,17 @@ namespace ElteVex.Pointers
             MACD,
             OBV,
             ADX,
+            // Other names callers use: the paired moving-average rows of the pointer chooser
+            // (SMA variant, EMA variant per slot), and placeholders for "no pointer".
+            MeanDirection = MA1SMA,
+            MeanVelocityDirection = MA1EMA,
+            CMNV = MA2SMA,
+            CMNVD = MA2EMA,
+            Most_like_velocity = MA3SMA,
+            Most_like_velocity_direction = MA3EMA,
+            MeanVelocity = None,
+            Unknown = None,
+            EMA_originalVersion_BASE = None,
         }
     }
 }

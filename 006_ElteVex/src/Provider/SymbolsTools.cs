@@ -12,12 +12,12 @@ namespace ElteVex.Provider
         public static readonly Market GPWMarket = new Market("GPW");
         public static readonly Currency CurrencyPLN = Currency.FromCurrencyString("PLN");
 
-        public static bool IsFromGpw(Market market)
+        public static bool IsFromGpw(this Market market)
         {
             return GPWMarket.Equals(market);
         }
 
-        public static bool IsFromForeign(Market market)
+        public static bool IsFromForeign(this Market market)
         {
             // Any short name outside this list, including GPW, counts as not foreign.
             switch (market.ShortName)
@@ -46,7 +46,7 @@ namespace ElteVex.Provider
         /// Cash and Fis segments, and Contracted ones, are transactional. The one exception is the
         /// Sdm instrument FW20. Every other segment is not transactional.
         /// </summary>
-        public static bool IsTransactionAsset(Symbol asset, SymbolProperties properties)
+        public static bool IsTransactionAsset(this Symbol asset, SymbolProperties properties)
         {
             switch (properties.MarketSegment.Value)
             {
@@ -64,7 +64,7 @@ namespace ElteVex.Provider
             }
         }
 
-        public static bool IsCashSegment(SymbolProperties properties)
+        public static bool IsCashSegment(this SymbolProperties properties)
         {
             if (properties.MarketSegment.Value == MarketSegment.ValueMarket.Cash)
             {

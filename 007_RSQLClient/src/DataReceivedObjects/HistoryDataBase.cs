@@ -92,7 +92,7 @@ namespace RSQLClient.DataReceivedObjects
         {
             try
             {
-                HistoryStorageHelper.ReadFile<History>(HistoryFolder, PrepareHistoryPath(), ref _history);
+                HistoryStorageHelper.ReadFile<History>(HistoryFolder, PrepareHistoryPath(), out _history);
             }
             catch (Exception)
             {

@@ -9,6 +9,7 @@ namespace RSQLClient.Enums
         Minute = 1,
         TenMinutes = 10,
         Hour = 60,
-        EoD = 1440
+        EoD = 1440,
+        EndOfDay = EoD
     }
 }

@@ -1,5 +1,5 @@
 using ElteVex;
-using ElteVex.Containers.OffersLines;
+using static ElteVex.Containers.OffersLines;
 
 namespace RSQLClient.ReceivedMessagesParams
 {

@@ -171,7 +171,8 @@ namespace WasClient.ConnectionEngine
         public string HistoryRestServer => _currentEntryObj.HistoryRestServer;
         public string Target => _currentEntryObj.Target;
 
-        public string OperationsResource => "https://operations.example/api/instruments";
+        public static string OperationsServer = "https://operations.example/api/instruments";
+        public string OperationsResource => OperationsServer;
         public string OperationsAuthKey => "YOUR_OPERATIONS_AUTH_KEY";
 
         /// <summary>

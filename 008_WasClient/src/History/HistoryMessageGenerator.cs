@@ -2,7 +2,7 @@ using System;
 using ElteVex;
 using ElteVex.HistoryData.Column;
 using ElteVex.Provider;
-using WasClient.ConnectionEngine.WasHistory;
+using static WasClient.ConnectionEngine.WasHistory;
 
 namespace WasClient.History
 {

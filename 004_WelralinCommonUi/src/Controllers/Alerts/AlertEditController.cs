@@ -161,7 +161,7 @@ namespace Welralin.CommonUi.Controllers.Alerts
         /// Returns null without opening a second screen while one is already shown. Otherwise it
         /// returns the instance that the screen's constructor set in _current.
         /// </summary>
-        public static AlertEditController Show(Views.UiDispositionAndContent.Side side, Symbol symbol, AlertDefinitionModel Data)
+        public static AlertEditController Show(Views.UiDispositionAndContent.Side side, Symbol symbol = null, AlertDefinitionModel Data = null)
         {
             // _current is cleared only in Clear, when the view is removed. A screen that is closed
             // but not yet removed still blocks a new one.

@@ -13,5 +13,6 @@ namespace Welralin.CommonUi.Views.Drawables
         None = 0,
         Invalid = 0x200,
         Required = 0x400,
+        Focused = 0x800,
     }
 }

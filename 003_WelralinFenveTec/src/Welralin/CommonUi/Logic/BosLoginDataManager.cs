@@ -20,7 +20,7 @@ namespace Welralin.CommonUi.Logic
 
 		public bool AuthorizationDataIsValid()
 		{
-			AuthorizationSettingsBos	pAuthorizationSettings = Services.Get<AuthorizationSettingsBos>();
+			AuthorizationSettingsNorsavan	pAuthorizationSettings = Services.Get<AuthorizationSettingsNorsavan>();
 
 			if (pAuthorizationSettings.Demo)
 			{
@@ -43,7 +43,7 @@ namespace Welralin.CommonUi.Logic
 		{
 			try
 			{
-				AuthorizationSettingsBos	pAuthorizationSettings = Services.Get<AuthorizationSettingsBos>();
+				AuthorizationSettingsNorsavan	pAuthorizationSettings = Services.Get<AuthorizationSettingsNorsavan>();
 
 				BosLoginDataManager pLoginDataManager = new BosLoginDataManager()
 				{
@@ -89,7 +89,7 @@ namespace Welralin.CommonUi.Logic
 		{
 			try
 			{
-				AuthorizationSettingsBos pAuthorizationSettings = Services.Get<AuthorizationSettingsBos>();
+				AuthorizationSettingsNorsavan pAuthorizationSettings = Services.Get<AuthorizationSettingsNorsavan>();
 				BosLoginDataManager pLoginData = JsonConvert.DeserializeObject<BosLoginDataManager>(Data.ToString());
 
 				// No update is needed only for a non-demo login whose user name matches ignoring

@@ -27,6 +27,25 @@ namespace Welralin.CommonUi.DataObjects
             PLN = 985,
             XXX = 999,
             GBX = 1000,
+            // Choices that are no currency (never given to the Value setter).
+            NULL = 0,
+            Quote = -1,
+            SAME = -2,
+            // Other names callers use.
+            ISOCode826 = GBP,
+            ISOCode840 = USD,
+            ISOCode978 = EUR,
+            ISOCode985 = PLN,
+            ISOCode999 = XXX,
+            UNKNOWN = XXX,
+            Unknown = XXX,
+            Pln = PLN,
+            pln = PLN,
+            cad = CAD,
+            chf = CHF,
+            eur = EUR,
+            gbp = GBP,
+            usd = USD,
         }    
 
         public ValueType Value

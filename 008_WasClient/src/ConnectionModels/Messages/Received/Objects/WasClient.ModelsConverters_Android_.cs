@@ -2,7 +2,7 @@ namespace WasClient.ConnectionModels.Messages.Received.Objects
 {
     using System;
     using System.Linq;
-    using ElteVex.Containers.OffersLines;
+    using static ElteVex.Containers.OffersLines;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Converters;
 

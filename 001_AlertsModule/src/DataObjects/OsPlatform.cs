@@ -1,0 +1,7 @@
+namespace AlertsModule.DataObjects
+{
+    public enum OsPlatform
+    {
+        Android = 1
+    }
+}

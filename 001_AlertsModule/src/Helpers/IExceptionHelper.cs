@@ -1,0 +1,9 @@
+using System.Net;
+
+namespace AlertsModule.Helpers
+{
+    public interface IExceptionHelper
+    {
+        bool ProcessWebException(WebException Excep);
+    }
+}

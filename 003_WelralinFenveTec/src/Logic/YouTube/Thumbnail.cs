@@ -1,0 +1,7 @@
+namespace Youtube
+{
+    public class Thumbnail
+    {
+        public string url;
+    }
+}

@@ -1,0 +1,117 @@
+// Stand-in servers: one alert definition stored by the alerts cloud stand-in (AlertsCloud), and
+// the check of its buy and sell conditions against a trade of the stand-in market.
+using System;
+using Newtonsoft.Json.Linq;
+using Servers.Market;
+
+namespace Servers.Alerts
+{
+    public class CloudAlert
+    {
+        // Kinds as the client numbers them (AlertsModule BuySellItemType): 0 none (inactive side),
+        // 2 price, 5/6 change from the reference (signed/absolute), 7/8 the same in percent,
+        // 9 session volume, 10 trades today. The stand-in market has no order book, so the offer
+        // and spread kinds are never met.
+        const int KindPrice = 2, KindChange = 5, KindChangeAbs = 6, KindPercent = 7, KindPercentAbs = 8, KindVolume = 9, KindTrades = 10;
+        static readonly string[] Sides = { "buy", "sell" };
+
+        readonly bool[] _met = new bool[2];
+        // Until the first event only this side (0 buy, 1 sell) may fire; -1 either.
+        int _firstSide = -1;
+
+        public int Id { get; }
+        public string Login { get; }
+        public DateTime Created { get; }
+        public JObject Data { get; private set; }
+        public bool Finished { get; private set; }
+
+        public CloudAlert(int id, string login, JObject data)
+        {
+            Id = id;
+            Login = login;
+            Created = DateTime.UtcNow;
+            Set(data);
+        }
+
+        public string Isin => (string)Data["isin"];
+
+        // Takes the client's fields; the conditions start again (start_from_side 0 buy, 1 sell
+        // first; 2 both and 3 "continue" either).
+        public void Set(JObject data)
+        {
+            Data = data;
+            int start = (int?)data["start_from_side"] ?? 2;
+            _firstSide = start == 0 || start == 1 ? start : -1;
+            _met[0] = _met[1] = false;
+            Finished = false;
+        }
+
+        // The side (0 buy, 1 sell) whose condition has just become true on this trade, with the
+        // value compared, or -1. A once alert is finished by its first event.
+        public int Check(Instrument instrument, Trade trade, out double value)
+        {
+            value = 0;
+            int fired = -1;
+            for (int side = 0; side < 2; side++)
+            {
+                double? current = Value((int?)Data[Sides[side] + "_item_type"] ?? 0, instrument, trade);
+                bool met = current.HasValue && Compare(current.Value, (int?)Data[Sides[side] + "_operator"] ?? -1, (double?)Data[Sides[side] + "_value"] ?? 0);
+                if (met && !_met[side] && fired < 0 && (_firstSide < 0 || _firstSide == side))
+                {
+                    fired = side;
+                    value = current.Value;
+                }
+                _met[side] = met;
+            }
+            if (fired >= 0)
+            {
+                _firstSide = -1;
+                Finished = ((int?)Data["once"] ?? 0) == 1;
+            }
+            return fired;
+        }
+
+        public JObject ToJson()
+        {
+            var json = (JObject)Data.DeepClone();
+            json["id"] = Id;
+            json["dt_crt"] = new DateTimeOffset(Created).ToUnixTimeSeconds();
+            json["status"] = 1;
+            json["status2"] = Finished ? 2 : 1;
+            return json;
+        }
+
+        static double? Value(int kind, Instrument instrument, Trade trade)
+        {
+            double change = trade.Price - instrument.Reference;
+            double percent = instrument.Reference == 0 ? 0 : change / instrument.Reference * 100;
+            switch (kind)
+            {
+                case KindPrice: return trade.Price;
+                case KindChange: return change;
+                case KindChangeAbs: return Math.Abs(change);
+                case KindPercent: return percent;
+                case KindPercentAbs: return Math.Abs(percent);
+                case KindVolume: return instrument.Volume;
+                case KindTrades: return instrument.TradeNo;
+                default: return null;
+            }
+        }
+
+        // Operators as the client numbers them: < > <= >= = <>.
+        static bool Compare(double current, int op, double limit)
+        {
+            bool equal = Math.Abs(current - limit) < 1e-9;
+            switch (op)
+            {
+                case 0: return current < limit && !equal;
+                case 1: return current > limit && !equal;
+                case 2: return current < limit || equal;
+                case 3: return current > limit || equal;
+                case 4: return equal;
+                case 5: return !equal;
+                default: return false;
+            }
+        }
+    }
+}

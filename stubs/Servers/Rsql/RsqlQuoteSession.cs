@@ -1,0 +1,280 @@
+// Stand-in servers: one client connection of the RSQL quote server. Logs the client in (AH with
+// login/password or activation number, SH with a token the trading stand-in issued), sends the
+// symbol list, the session dates and the history host, then current state (CS), trades (T2/T3) as
+// MarketState makes them, record synchronisation (HS/HY/HE) and missed trades (SA), and answers
+// heartbeats.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using Servers.Market;
+using Servers.Users;
+
+namespace Servers.Rsql
+{
+    public class RsqlQuoteSession
+    {
+        readonly RsqlServer _server;
+        readonly TcpClient _client;
+        readonly NetworkStream _stream;
+        readonly HashSet<Instrument> _subscribed = new HashSet<Instrument>();
+        string _clientListId;
+
+        public User User { get; private set; }
+
+        public RsqlQuoteSession(RsqlServer server, TcpClient client)
+        {
+            _server = server;
+            _client = client;
+            _stream = client.GetStream();
+        }
+
+        public void Run()
+        {
+            _server.Add(this);
+            try
+            {
+                byte[] request;
+                while ((request = RsqlFraming.ReadRequest(_stream)) != null)
+                {
+                    Handle(request);
+                }
+            }
+            finally
+            {
+                _server.Remove(this);
+            }
+        }
+
+        public void Send(byte[] frame)
+        {
+            try
+            {
+                lock (_stream)
+                {
+                    _stream.Write(frame, 0, frame.Length);
+                }
+            }
+            catch (Exception)
+            {
+                _client.Close();
+            }
+        }
+
+        void Handle(byte[] request)
+        {
+            string text = Encoding.Latin1.GetString(request);
+            if (text.StartsWith("HB"))
+            {
+                Send(RsqlFraming.Plain("HB", ""));
+            }
+            else if (text.StartsWith("LD,"))
+            {
+                _clientListId = text.Substring(3);
+            }
+            else if (text.StartsWith("AH,"))
+            {
+                LoginAh(text.Split(','));
+            }
+            else if (text.StartsWith("SH"))
+            {
+                // "SH,0001,<env>,<token>" or "SH40010,<env>,<token>".
+                int fields = text.StartsWith("SH,") ? 3 : 2;
+                int start = 0;
+                for (int n = 0; n < fields && start >= 0; n++)
+                {
+                    start = text.IndexOf(',', start) + 1;
+                }
+                Login(start > 0 ? _server.Users.FromToken(text.Substring(start)) : null);
+            }
+            else if (User != null)
+            {
+                HandleLoggedIn(text);
+            }
+        }
+
+        void HandleLoggedIn(string text)
+        {
+            string[] f = text.Substring(2).TrimStart(',').Split(',');
+            // "S+<short>,<market>", "S-…", "HY,<short>,0,<market>", "SA<short>,<from>,<market>,<date>".
+            Instrument instrument = f.Length >= 2 ? _server.Market.Find(f[0], f.Length == 2 ? f[1] : f[2]) : null;
+            if (text.StartsWith("S+") && instrument != null)
+            {
+                lock (_subscribed)
+                {
+                    _subscribed.Add(instrument);
+                }
+                Send(RsqlFraming.Single("CS", CurrentState(instrument)));
+            }
+            else if (text.StartsWith("S-") && instrument != null)
+            {
+                lock (_subscribed)
+                {
+                    _subscribed.Remove(instrument);
+                }
+            }
+            else if (text.StartsWith("HY,") && instrument != null)
+            {
+                Synchronize(instrument);
+            }
+            else if (text.StartsWith("SA") && instrument != null)
+            {
+                int from = int.Parse(f[1], CultureInfo.InvariantCulture);
+                foreach (var trade in _server.Market.TodayTrades(instrument).Where(t => t.No >= from))
+                {
+                    Send(TradeMessage(instrument, trade));
+                }
+            }
+        }
+
+        // Login and password come as "$$" and three digits a char (char code - 25); a test user
+        // (the branding's demo login) may also be known by its activation number.
+        void LoginAh(string[] f)
+        {
+            if (f.Length < 4)
+            {
+                Login(null);
+                return;
+            }
+            string login = Decrypt(f[1]), password = Decrypt(f[2]);
+            Login(_server.Users.Check(login, password) ?? _server.Users.FindByActivation(f[3]));
+        }
+
+        static string Decrypt(string value)
+        {
+            var text = new StringBuilder();
+            string digits = value.StartsWith("$$") ? value.Substring(2) : value;
+            for (int i = 0; i + 3 <= digits.Length; i += 3)
+            {
+                text.Append((char)(int.Parse(digits.Substring(i, 3), CultureInfo.InvariantCulture) + 25));
+            }
+            return text.ToString();
+        }
+
+        void Login(User user)
+        {
+            string today = _server.Market.SessionDate.ToString("yyyyMMdd");
+            if (user == null)
+            {
+                Send(RsqlFraming.Plain("AH", ",0,Nieprawidłowy login lub hasło##Spróbuj ponownie," + today));
+                return;
+            }
+            // A second login of the same user ends the older session.
+            foreach (var other in _server.Sessions(user.Login))
+            {
+                other.Send(RsqlFraming.Plain("KO", ",Zostałeś wylogowany##Zalogowano się w innym miejscu"));
+                other.User = null;
+            }
+            User = user;
+            var instruments = _server.Market.Instruments;
+            var frames = new List<byte[]>
+            {
+                RsqlFraming.Plain("AH", ",1,," + today),
+                RsqlFraming.Plain("IP", Fields(_server.HistoryHost, "x", "x", _server.CloudBaseUrl))
+            };
+            foreach (var market in instruments.Select(i => i.MarketName).Distinct())
+            {
+                frames.Add(RsqlFraming.Plain("ST", Fields(market, today)));
+            }
+            foreach (var precision in instruments.Select(i => i.Precision).Distinct())
+            {
+                frames.Add(RsqlFraming.Plain("KN", Fields("K" + precision, "0", "N", RsqlFraming.Number(Math.Pow(10, -precision)))));
+            }
+            string listId = "L" + instruments.Count + "-" + string.Join("", instruments.Select(i => i.Short)).GetHashCode().ToString("x8");
+            if (listId == _clientListId)
+            {
+                frames.Add(RsqlFraming.Plain("LB", ""));
+            }
+            else
+            {
+                var list = new List<byte[]> { RsqlFraming.Plain("LS", Fields(instruments.Count.ToString(CultureInfo.InvariantCulture), listId)) };
+                list.AddRange(instruments.Select(i => RsqlFraming.Plain("0L", SymbolLine(i))));
+                list.Add(RsqlFraming.Plain("LE", ""));
+                frames.Add(RsqlFraming.Many(list.ToArray()));
+            }
+            frames.ForEach(Send);
+        }
+
+        // 0L: 1 short, 2 ISIN, 3 group, 4 name, 5 market, 7/8 rounding, 10 currency, 11 precision,
+        // 13 multiplier, 14 category, 20 trading unit, 21 segment, 22 steps id, 23 operations
+        // version, 24 session decimals.
+        static string SymbolLine(Instrument i)
+        {
+            string category = i.Kind == "index" ? "I" : i.Kind == "future" ? "F" : i.Kind == "etf" ? "T" : i.Kind == "bond" ? "O" : "A";
+            string segment = i.Kind == "index" ? "None" : i.Kind == "future" ? "Contracted" : "Cash";
+            string precision = i.Precision.ToString(CultureInfo.InvariantCulture);
+            return Fields(i.Short, i.Isin, i.Group, i.Name, i.MarketName, "x", "0", "0", "x", i.Currency, precision, "x", "1",
+                category, "x", "x", "x", "x", "x", i.Kind == "index" || i.Kind == "future" ? "4" : "1", segment, "K" + precision, "0", precision);
+        }
+
+        // CS: 1 short, 3 time, 4 date, 5 value, 6 volume, 7 total volume, 8 turnover, 9 LOP,
+        // 10 open, 11 reference, 12 max, 13 min, 14 TKO, 15/16 limits, 17 settlement, 19 close,
+        // 20 market, 21 TKO priority, 22 TWO, 23 status, 24 inherit, 25/26 dynamic limits,
+        // 27 transaction count.
+        string CurrentState(Instrument i)
+        {
+            var today = _server.Market.TodayTrades(i);
+            lock (_server.Market.SyncRoot)
+            {
+                var last = today.LastOrDefault();
+                string Trade(Func<string> value) => last == null ? "x" : value();
+                return Fields(i.Short, "x", Trade(() => last.Time.ToString("HHmmss")), Trade(() => last.Time.ToString("yyyyMMdd")),
+                    Trade(() => RsqlFraming.Number(last.Price)), Trade(() => last.Volume.ToString(CultureInfo.InvariantCulture)),
+                    Trade(() => i.Volume.ToString(CultureInfo.InvariantCulture)), Trade(() => RsqlFraming.Number(i.Turnover)), "x",
+                    Trade(() => RsqlFraming.Number(i.Open)), RsqlFraming.Number(i.Reference), Trade(() => RsqlFraming.Number(i.High)),
+                    Trade(() => RsqlFraming.Number(i.Low)), "x", "x", "x", "x", "x", "x", i.MarketName, "0", "x", "O", "0", "x", "x",
+                    today.Count.ToString(CultureInfo.InvariantCulture));
+            }
+        }
+
+        // HS, then HY a trade of today (2 number, 3 time, 4 date, 5 value, 6 volume, 7 LOP), then HE.
+        void Synchronize(Instrument i)
+        {
+            var trades = _server.Market.TodayTrades(i);
+            var frames = new List<byte[]> { RsqlFraming.Plain("HS", Fields(i.Short, trades.Count.ToString(CultureInfo.InvariantCulture), i.MarketName)) };
+            frames.AddRange(trades.Select(t => RsqlFraming.Plain("HY", Fields(i.Short, t.No.ToString(CultureInfo.InvariantCulture),
+                t.Time.ToString("HHmmss"), t.Time.ToString("yyyyMMdd"), RsqlFraming.Number(t.Price), t.Volume.ToString(CultureInfo.InvariantCulture), "0", "x"))));
+            frames.Add(RsqlFraming.Plain("HE", Fields(i.Short, i.MarketName)));
+            Send(RsqlFraming.Many(frames.ToArray()));
+        }
+
+        internal void OnTraded(Instrument instrument, Trade trade)
+        {
+            bool subscribed;
+            lock (_subscribed)
+            {
+                subscribed = _subscribed.Contains(instrument);
+            }
+            if (User != null && subscribed)
+            {
+                Send(TradeMessage(instrument, trade));
+            }
+        }
+
+        // T3 (futures, with LOP): 1 short, 2 time, 3 date, 4 number, 5 value, 6 volume, 7 LOP,
+        // 8 total volume, 9 turnover, 10 max, 11 min, 12 open, 13 market, 14 last time.
+        // T2: the same without LOP, max and min before the totals, 12 last time, 13 market.
+        byte[] TradeMessage(Instrument i, Trade t)
+        {
+            lock (_server.Market.SyncRoot)
+            {
+                string time = t.Time.ToString("HHmmss"), date = t.Time.ToString("yyyyMMdd"), no = t.No.ToString(CultureInfo.InvariantCulture);
+                string price = RsqlFraming.Number(t.Price), volume = t.Volume.ToString(CultureInfo.InvariantCulture);
+                string total = i.Volume.ToString(CultureInfo.InvariantCulture), turnover = RsqlFraming.Number(i.Turnover);
+                string max = RsqlFraming.Number(i.High), min = RsqlFraming.Number(i.Low), open = RsqlFraming.Number(i.Open);
+                string last = i.LastTime.ToString("HHmmss");
+                return i.Kind == "future"
+                    ? RsqlFraming.Plain("T3", Fields(i.Short, time, date, no, price, volume, "0", total, turnover, max, min, open, i.MarketName, last, "x"))
+                    : RsqlFraming.Plain("T2", Fields(i.Short, time, date, no, price, volume, max, min, total, turnover, open, last, i.MarketName));
+            }
+        }
+
+        // Bodies start with a comma: field 0 is empty.
+        internal static string Fields(params string[] fields)
+        {
+            return "," + string.Join(",", fields);
+        }
+    }
+}

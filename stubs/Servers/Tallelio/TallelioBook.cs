@@ -1,0 +1,287 @@
+// Stand-in of the trading (Tallelio) server: the state behind every answer. Accounts, cash and
+// positions are those of the shared UserStore; orders trade through the shared MarketState, so
+// a fill changes the position and the cash and shows in the quotes.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Servers.Market;
+using Servers.Users;
+
+namespace Servers.Tallelio
+{
+    public class TallelioBook
+    {
+        readonly object _lock = new object();
+        int _lastOrderId = 1000000000;
+        int _lastExecId;
+        bool _executing;
+
+        public MarketState Market { get; }
+        public UserStore Users { get; }
+        public TallelioData Data { get; }
+
+        public List<TallelioOrder> Orders { get; } = new List<TallelioOrder>();
+        public List<FixMessage> Executions { get; } = new List<FixMessage>();
+        // Cash operations by account: date, type (OperationType), value, description.
+        public List<(string Account, DateTime Date, int Type, double Value, string Description)> Operations { get; } = new List<(string, DateTime, int, double, string)>();
+
+        // Every execution report and position change, by account; sessions pass on their user's.
+        public event Action<string, FixMessage> Report;
+        public event Action<string> AccountChanged;
+
+        public TallelioBook(MarketState market, UserStore users, TallelioData data)
+        {
+            Market = market;
+            Users = users;
+            Data = data;
+            market.Traded += OnTraded;
+        }
+
+        public object SyncRoot => _lock;
+
+        // The client sends lower-case hex SHA-1 of the ISO-8859-2 bytes of password + login.
+        public static string PasswordHash(string password, string login)
+        {
+            return Convert.ToHexString(SHA1.HashData(FixCodec.Latin2.GetBytes(password + login))).ToLowerInvariant();
+        }
+
+        public User CheckLogon(string login, string hash)
+        {
+            var user = Users.Find(login);
+            return user != null && hash == PasswordHash(user.Password, login) ? user : null;
+        }
+
+        public UserAccount FindAccount(User user, string number)
+        {
+            return user?.Accounts.FirstOrDefault(a => a.Number == number);
+        }
+
+        public static double CommissionOf(double value)
+        {
+            return value == 0 ? 0 : Math.Round(Math.Max(3, value * 0.0039), 2);
+        }
+
+        // Cash not bound by active buy orders.
+        public double FreeCash(UserAccount account)
+        {
+            lock (_lock)
+            {
+                double bound = Orders.Where(o => o.Account == account.Number && o.IsActive && o.IsBuy).Sum(o => o.LeavesQty * PriceOf(o));
+                return Math.Round(account.Cash - bound, 2);
+            }
+        }
+
+        public double Held(UserAccount account, string isin)
+        {
+            return account.Positions.TryGetValue(isin, out long quantity) ? quantity : 0;
+        }
+
+        public double Blocked(UserAccount account, string isin)
+        {
+            lock (_lock)
+            {
+                return Orders.Where(o => o.Account == account.Number && o.Isin == isin && o.IsActive && !o.IsBuy).Sum(o => o.LeavesQty);
+            }
+        }
+
+        double PriceOf(TallelioOrder order)
+        {
+            return order.Price ?? Market.Find(order.Isin)?.Last ?? 0;
+        }
+
+        // A new order: null, or the reason it is refused.
+        public string Place(User user, TallelioOrder order)
+        {
+            var account = FindAccount(user, order.Account);
+            var instrument = Market.Find(order.Isin);
+            if (account == null)
+            {
+                return "Unknown account";
+            }
+            if (instrument == null || instrument.Kind == "index")
+            {
+                return "Unknown instrument";
+            }
+            if (order.Quantity <= 0 || (order.Type == "2" || order.Type == "4") && !(order.Price > 0))
+            {
+                return "Wrong quantity or price";
+            }
+            lock (_lock)
+            {
+                double price = order.Price ?? instrument.Last;
+                if (order.DdmType == null && order.IsBuy && order.Quantity * price + CommissionOf(order.Quantity * price) > FreeCash(account))
+                {
+                    return "Insufficient funds";
+                }
+                if (order.DdmType == null && !order.IsBuy && instrument.Kind != "future" && order.Quantity > Held(account, order.Isin) - Blocked(account, order.Isin))
+                {
+                    return "Insufficient securities";
+                }
+                order.Id = (++_lastOrderId).ToString();
+                order.TradeDate = order.TradeDate == default ? DateTime.Today : order.TradeDate;
+                Orders.Add(order);
+            }
+            Emit(order, "0", order.ClOrdId);
+            TradeIfMarketable(order, instrument);
+            return null;
+        }
+
+        public string Cancel(User user, string orderId, string clOrdId)
+        {
+            TallelioOrder order = Find(user, orderId);
+            if (order == null || !order.IsActive)
+            {
+                return "Unknown or closed order";
+            }
+            lock (_lock)
+            {
+                order.Status = "4";
+            }
+            Emit(order, "4", clOrdId);
+            return null;
+        }
+
+        public string Change(User user, string orderId, string clOrdId, double quantity, double? price, double? stopPrice)
+        {
+            TallelioOrder order = Find(user, orderId);
+            if (order == null || !order.IsActive)
+            {
+                return "Unknown or closed order";
+            }
+            if (quantity < order.CumQty || quantity <= 0)
+            {
+                return "Wrong quantity";
+            }
+            lock (_lock)
+            {
+                order.Quantity = quantity;
+                order.Price = price ?? order.Price;
+                order.StopPrice = stopPrice ?? order.StopPrice;
+            }
+            Emit(order, "5", clOrdId);
+            TradeIfMarketable(order, Market.Find(order.Isin));
+            return null;
+        }
+
+        public TallelioOrder Find(User user, string orderId)
+        {
+            lock (_lock)
+            {
+                return Orders.FirstOrDefault(o => o.Id == orderId && FindAccount(user, o.Account) != null);
+            }
+        }
+
+        // An order that the current price reaches trades at once, at that price, in the market.
+        void TradeIfMarketable(TallelioOrder order, Instrument instrument)
+        {
+            lock (_lock)
+            {
+                if (!order.Marketable(instrument.Last))
+                {
+                    return;
+                }
+                _executing = true;
+            }
+            try
+            {
+                Fill(order, Market.Execute(instrument, instrument.Last, (long)order.LeavesQty).Price);
+            }
+            finally
+            {
+                lock (_lock)
+                {
+                    _executing = false;
+                }
+            }
+        }
+
+        // Fills what is left of the order at the price: moves securities and cash, books the
+        // commission, and reports the trade and the new order state.
+        void Fill(TallelioOrder order, double price)
+        {
+            FixMessage trade;
+            lock (_lock)
+            {
+                var owner = Users.Users.SelectMany(u => u.Accounts).First(a => a.Number == order.Account);
+                double quantity = order.LeavesQty;
+                double value = Math.Round(quantity * price, 2);
+                double commission = CommissionOf(value);
+                owner.Positions[order.Isin] = (long)(Held(owner, order.Isin) + (order.IsBuy ? quantity : -quantity));
+                if (owner.Positions[order.Isin] == 0)
+                {
+                    owner.Positions.Remove(order.Isin);
+                }
+                owner.Cash = Math.Round(owner.Cash + (order.IsBuy ? -value - commission : value - commission), 2);
+                order.CumQty += quantity;
+                order.Value += value;
+                order.Commission += commission;
+                order.Status = "2";
+                var instrument = Market.Find(order.Isin);
+                Operations.Add((order.Account, DateTime.Today, 6, order.IsBuy ? -value : value, $"{(order.IsBuy ? "K" : "S")} {instrument.Short} {quantity}@{price}"));
+                Operations.Add((order.Account, DateTime.Today, 3, -commission, $"Prowizja {instrument.Short}"));
+                trade = ReportOf(order, "F").Add(17, ++_lastExecId).Add(31, price).Add(32, quantity).Add(12, commission).Add(381, value);
+                Executions.Add(trade);
+            }
+            Report?.Invoke(order.Account, trade);
+            Emit(order, "2", null);
+            AccountChanged?.Invoke(order.Account);
+        }
+
+        void Emit(TallelioOrder order, string execType, string clOrdId)
+        {
+            FixMessage report;
+            lock (_lock)
+            {
+                report = ReportOf(order, execType).Add(11, clOrdId);
+            }
+            Report?.Invoke(order.Account, report);
+            AccountChanged?.Invoke(order.Account);
+        }
+
+        // Execution report (8) of the order's current state.
+        public FixMessage ReportOf(TallelioOrder order, string execType)
+        {
+            var instrument = Market.Find(order.Isin);
+            return new FixMessage("8")
+                .Add(37, order.Id).Add(150, execType).Add(39, order.Status).Add(1, order.Account)
+                .Add(48, order.Isin).Add(55, instrument?.Name).Add(455, instrument?.Short).Add(10717, instrument?.MarketName)
+                .Add(54, order.Side).Add(40, order.Type).Add(38, order.Quantity).Add(44, order.Price).Add(99, order.StopPrice)
+                .Add(59, order.TimeInForce).Add(60, order.Time).Add(75, order.TradeDate).Add(432, order.ExpireDate)
+                .Add(14, order.CumQty).Add(151, order.LeavesQty).Add(15, instrument?.Currency).Add(120, instrument?.Currency)
+                .Add(118, order.CumQty > 0 ? order.Value + (order.IsBuy ? order.Commission : -order.Commission) : (double?)null)
+                .Add(10602, order.DdmType).Add(10603, order.DdmGroup);
+        }
+
+        // A trade of the market triggers stops and fills resting orders that it reaches.
+        void OnTraded(Instrument instrument, Trade trade)
+        {
+            List<TallelioOrder> reached;
+            lock (_lock)
+            {
+                if (_executing)
+                {
+                    return;
+                }
+                Orders.Where(o => o.Isin == instrument.Isin).ToList().ForEach(o => o.Trigger(trade.Price));
+                reached = Orders.Where(o => o.Isin == instrument.Isin && o.Marketable(trade.Price)).ToList();
+                _executing = reached.Count > 0;
+            }
+            try
+            {
+                foreach (var order in reached)
+                {
+                    Fill(order, trade.Price);
+                }
+            }
+            finally
+            {
+                lock (_lock)
+                {
+                    _executing = false;
+                }
+            }
+        }
+    }
+}

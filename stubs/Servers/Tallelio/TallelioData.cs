@@ -1,0 +1,47 @@
+// Stand-in of the trading (Tallelio) server: the per-user extras that the shared users file does
+// not hold (Data/tallelio.json): news, research (PAP), comments, calendars, credit lines, bank
+// accounts for transfers, notification settings and applications. Dates are days from today.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using Servers.Market;
+
+namespace Servers.Tallelio
+{
+    public class TallelioData
+    {
+        public class Item
+        {
+            [JsonProperty("id")] public int Id { get; set; }
+            [JsonProperty("kind")] public string Kind { get; set; }
+            [JsonProperty("title")] public string Title { get; set; }
+            [JsonProperty("text")] public string Text { get; set; }
+            [JsonProperty("author")] public string Author { get; set; }
+            [JsonProperty("company")] public string Company { get; set; }
+            [JsonProperty("day")] public int Day { get; set; }
+            [JsonProperty("attachment")] public string Attachment { get; set; }
+
+            public DateTime Date => DateTime.Today.AddDays(Day).AddHours(9);
+        }
+
+        [JsonProperty("welcome")] public List<Item> Welcome { get; set; } = new List<Item>();
+        [JsonProperty("outlook")] public List<Item> Outlook { get; set; } = new List<Item>();
+        [JsonProperty("pap")] public List<Item> Pap { get; set; } = new List<Item>();
+        // Kind U23 market comment, U24 session comment, U25 macro calendar, U26 stock calendar.
+        [JsonProperty("information")] public List<Item> Information { get; set; } = new List<Item>();
+        // Credit line by account number.
+        [JsonProperty("credits")] public Dictionary<string, double> Credits { get; set; } = new Dictionary<string, double>();
+        // Bank account for transfers by broker account number.
+        [JsonProperty("bankAccounts")] public Dictionary<string, string> BankAccounts { get; set; } = new Dictionary<string, string>();
+        // Notification category code and its name.
+        [JsonProperty("notifications")] public Dictionary<string, string> Notifications { get; set; } = new Dictionary<string, string>();
+        // Application type code (NorsavanAppRequestType) and its form text.
+        [JsonProperty("applications")] public Dictionary<string, string> Applications { get; set; } = new Dictionary<string, string>();
+
+        public static TallelioData Load(string dataDir = null)
+        {
+            return JsonConvert.DeserializeObject<TallelioData>(File.ReadAllText(Path.Combine(dataDir ?? MarketState.DataDir, "tallelio.json")));
+        }
+    }
+}

@@ -1,0 +1,57 @@
+// Stand-in of the trading (Tallelio) server: one order of the stand-in book and its fills.
+using System;
+
+namespace Servers.Tallelio
+{
+    public class TallelioOrder
+    {
+        public string Id { get; set; }
+        public string ClOrdId { get; set; }
+        public string Account { get; set; }
+        public string Isin { get; set; }
+        public string Side { get; set; }        // 54: 1 buy, 2 sell
+        public string Type { get; set; }        // 40: 1 PKC, 2 limit, 3 stop, 4 stop limit, K PCR, P PEG
+        public string TimeInForce { get; set; } // 59
+        public double Quantity { get; set; }
+        public double? Price { get; set; }
+        public double? StopPrice { get; set; }
+        public bool Triggered { get; set; }
+        public DateTime TradeDate { get; set; }
+        public DateTime? ExpireDate { get; set; }
+        public string Status { get; set; } = "0"; // 39
+        public double CumQty { get; set; }
+        public double Value { get; set; }
+        public double Commission { get; set; }
+        public string DdmType { get; set; }     // 10602
+        public string DdmGroup { get; set; }    // 10603
+        public DateTime Time { get; set; } = DateTime.UtcNow;
+
+        public double LeavesQty => IsActive ? Quantity - CumQty : 0;
+
+        public bool IsBuy => Side == "1";
+
+        public bool IsActive => Status == "0" || Status == "1" || Status == "6" || Status == "A" || Status == "E";
+
+        public bool IsMarket => Type == "1" || Type == "K" || (Triggered && Type == "3");
+
+        // Whether the order trades at the given price now (limit reached, or market).
+        public bool Marketable(double price)
+        {
+            if (!IsActive || (Type == "3" || Type == "4") && !Triggered || DdmType != null)
+            {
+                return false;
+            }
+            return IsMarket || Price.HasValue && (IsBuy ? price <= Price.Value : price >= Price.Value);
+        }
+
+        // A stop (or stop limit) is triggered by a trade at or beyond its stop price.
+        public bool Trigger(double price)
+        {
+            if (IsActive && !Triggered && StopPrice.HasValue && (Type == "3" || Type == "4") && (IsBuy ? price >= StopPrice.Value : price <= StopPrice.Value))
+            {
+                Triggered = true;
+            }
+            return Triggered;
+        }
+    }
+}

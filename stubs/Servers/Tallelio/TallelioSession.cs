@@ -1,0 +1,595 @@
+// Stand-in of the trading (Tallelio) server: one client connection. It checks the logon, then
+// answers each request from the book's state and passes on the book's reports for the user's
+// accounts; a heartbeat goes out every 10 s.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+using Servers.Market;
+using Servers.Users;
+
+namespace Servers.Tallelio
+{
+    public class TallelioSession
+    {
+        readonly TcpClient _client;
+        readonly X509Certificate2 _certificate;
+        readonly TallelioBook _book;
+        readonly object _writeLock = new object();
+        // Position subscriptions (263=1): account number -> request id (710).
+        readonly Dictionary<string, string> _positionSubscriptions = new Dictionary<string, string>();
+        // Instruments reported by account, so that a position sold out is reported at 0.
+        readonly HashSet<(string, string)> _reported = new HashSet<(string, string)>();
+        SslStream _stream;
+        Timer _heartbeat;
+        int _sequence;
+
+        public User User { get; private set; }
+
+        public event Action Closed;
+
+        public TallelioSession(TcpClient client, X509Certificate2 certificate, TallelioBook book)
+        {
+            _client = client;
+            _certificate = certificate;
+            _book = book;
+        }
+
+        public void Run()
+        {
+            try
+            {
+                _stream = new SslStream(_client.GetStream(), false);
+                _stream.AuthenticateAsServer(_certificate);
+                var input = new BufferedStream(_stream);
+                _book.Report += OnReport;
+                _book.AccountChanged += OnAccountChanged;
+                _heartbeat = new Timer(_ => Send(new FixMessage("0")), null, 10000, 10000);
+                FixMessage message;
+                while ((message = FixCodec.Read(input)) != null && Handle(message))
+                {
+                }
+            }
+            catch (Exception)
+            {
+            }
+            Close();
+        }
+
+        public void Close()
+        {
+            _book.Report -= OnReport;
+            _book.AccountChanged -= OnAccountChanged;
+            _heartbeat?.Dispose();
+            _client.Close();
+            Closed?.Invoke();
+        }
+
+        public void Send(FixMessage message)
+        {
+            SendRaw(null, message);
+        }
+
+        // Bytes as they are (a test's malformed message), or the message encoded with the next
+        // sequence number.
+        public void SendRaw(byte[] bytes, FixMessage message = null)
+        {
+            lock (_writeLock)
+            {
+                try
+                {
+                    _stream.Write(bytes ?? FixCodec.Encode(message, ++_sequence));
+                    _stream.Flush();
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        bool Handle(FixMessage m)
+        {
+            if (User == null && m.Type != "A" && m.Type != "0" && m.Type != "5")
+            {
+                Send(new FixMessage("3").Add(45, m.Get(34)).Add(372, m.Type).Add(58, "Not logged on"));
+                return true;
+            }
+            string id = m.Get(923);
+            switch (m.Type)
+            {
+                case "A": Logon(m); break;
+                case "1": Send(new FixMessage("0").Add(112, m.Get(112))); break;
+                case "5": Send(new FixMessage("5").Add(1409, 0)); return false;
+                case "D": Reject(m, m.Get(11), _book.Place(User, OrderOf(m, null))); break;
+                case "F": CancelReject(m, 1, _book.Cancel(User, m.Get(37), m.Get(11))); break;
+                case "G": CancelReject(m, 2, _book.Change(User, m.Get(37), m.Get(11), m.GetDouble(38), Price(m, 44), Price(m, 99))); break;
+                case "AB": Multileg(m); break;
+                case "AN": Positions(m); break;
+                case "U1": Send(Answer("U2", m).Add(1, m.Get(1)).Add(15, "PLN").Add(10520, Free(m)).Add(10522, 1).Add(10523, _book.Data.BankAccounts.GetValueOrDefault(m.Get(1))).Add(10589, User.Name)); break;
+                case "U3": Transfer(m); break;
+                case "U4": Credit(m); break;
+                case "U6": case "U8": CreditDraw(m); break;
+                case "U9": History(m); break;
+                case "U11": Financial(m); break;
+                case "U14": Calculate(m); break;
+                case "U16": SecInfo(m); break;
+                case "U19": Notifications(id); break;
+                case "U20": break;
+                case "U21": PapSearch(m); break;
+                case "U22": Pap(m, id); break;
+                case "U27": Attachment(m); break;
+                case "U29": Information(id, m.Get(10687), m.GetDate(10685) ?? DateTime.Today); break;
+                case "U30": Send(Answer("U18", m).Add(10600, "L")); break;
+                case "U31": Send(Answer("U30", m).Add(10706, m.Get(10706)).Add(10708, m.Get(10706)).Add(10710, _book.Data.Applications.GetValueOrDefault(m.Get(10706) ?? "", "-"))); break;
+                case "U33": Transactions(m); break;
+                case "B": News(m, id); break;
+            }
+            return true;
+        }
+
+        static FixMessage Answer(string type, FixMessage request)
+        {
+            return new FixMessage(type).Add(923, request.Get(923));
+        }
+
+        static double? Price(FixMessage m, int tag)
+        {
+            return m.Get(tag) == null ? (double?)null : m.GetDouble(tag);
+        }
+
+        double Free(FixMessage m)
+        {
+            var account = _book.FindAccount(User, m.Get(1));
+            return account == null ? 0 : _book.FreeCash(account);
+        }
+
+        void Logon(FixMessage m)
+        {
+            string token = m.Get(1402);
+            var user = token != null ? _book.Users.FromToken(token) : _book.CheckLogon(m.Get(553), m.Get(554));
+            if (user == null || m.Get(464) == "Y")
+            {
+                Send(new FixMessage("A").Add(1409, 1).Add(355, "Niepoprawny login lub haslo"));
+                return;
+            }
+            User = user;
+            var reply = new FixMessage("A").Add(1409, 0)
+                .Add(1402, Base64(_book.Users.IssueToken(user, "rsql")))
+                .Add(1404, _book.Users.IssueToken(user, "tallelio"))
+                .Add(10034, Base64(_book.Users.IssueToken(user, "was")))
+                .Add(10000, user.Accounts.Count);
+            foreach (var account in user.Accounts)
+            {
+                reply.Add(10001, account.Number).Add(10002, "M").Add(10003, "O").Add(10004, "N").Add(10005, "N").Add(10006, "N")
+                    .Add(10007, _book.Data.Credits.ContainsKey(account.Number)).Add(10008, 4)
+                    .Add(10009, "STM").Add(10009, "ORD").Add(10009, "TRI").Add(10009, "INF").Add(10017, false).Add(10036, "PLN");
+            }
+            Send(reply);
+            foreach (var order in ActiveOrders())
+            {
+                Send(_book.ReportOf(order, "I"));
+            }
+            Send(new FixMessage("B").Add(10501, "D").Add(10503, "E"));
+            foreach (var item in _book.Data.Welcome)
+            {
+                Send(NewsOf(item, "W", "N"));
+            }
+        }
+
+        static string Base64(string token)
+        {
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(token));
+        }
+
+        List<TallelioOrder> ActiveOrders()
+        {
+            lock (_book.SyncRoot)
+            {
+                return _book.Orders.Where(o => o.IsActive && _book.FindAccount(User, o.Account) != null).ToList();
+            }
+        }
+
+        static TallelioOrder OrderOf(FixMessage m, string ddmType)
+        {
+            return new TallelioOrder
+            {
+                ClOrdId = m.Get(11), Account = m.Get(1), Isin = m.Get(48), Side = m.Get(54), Type = m.Get(40), TimeInForce = m.Get(59),
+                Quantity = m.GetDouble(38), Price = Price(m, 44), StopPrice = Price(m, 99), TradeDate = m.GetDate(75) ?? DateTime.Today,
+                ExpireDate = m.GetDate(432), DdmType = ddmType,
+            };
+        }
+
+        void Reject(FixMessage m, string refId, string error)
+        {
+            if (error != null)
+            {
+                Send(new FixMessage("j").Add(372, m.Type).Add(379, refId).Add(380, 0).Add(355, error));
+            }
+        }
+
+        void CancelReject(FixMessage m, int kind, string error)
+        {
+            if (error != null)
+            {
+                Send(new FixMessage("9").Add(11, m.Get(11)).Add(37, m.Get(37)).Add(39, "8").Add(102, 0).Add(434, kind).Add(355, error));
+            }
+        }
+
+        // A conditional (DDM) order: the main order and its legs rest as one group, one report
+        // each (10602 is the part of the group).
+        void Multileg(FixMessage m)
+        {
+            var parts = m.Get(10608) switch { "S" => new[] { "A" }, "T" => new[] { "B" }, "U" => new[] { "T", "U" }, "Z" => new[] { "R", "S" }, "W" => new[] { "C", "D", "E" }, _ => null };
+            if (parts == null)
+            {
+                Reject(m, m.Get(11), "Unknown conditional order");
+                return;
+            }
+            var legs = Legs(m);
+            string group = null;
+            for (int i = 0; i < parts.Length; i++)
+            {
+                var order = OrderOf(m, parts[i]);
+                var leg = i > 0 && i - 1 < legs.Count ? legs[i - 1] : null;
+                if (leg != null)
+                {
+                    order.Side = leg.Get(624) ?? order.Side;
+                    order.Type = leg.Get(10573) ?? order.Type;
+                    order.Price = Price(leg, 10524) ?? order.Price;
+                    order.StopPrice = Price(leg, 10577) ?? order.StopPrice;
+                }
+                order.DdmGroup = group;
+                string error = _book.Place(User, order);
+                if (error != null)
+                {
+                    Reject(m, m.Get(11), error);
+                    return;
+                }
+                group = group ?? order.Id;
+                order.DdmGroup = group;
+            }
+        }
+
+        // The repeating leg group after 555: each leg starts at 600.
+        static List<FixMessage> Legs(FixMessage m)
+        {
+            var legs = new List<FixMessage>();
+            foreach (var field in m.Fields.SkipWhile(f => f.Key != 555).Skip(1))
+            {
+                if (field.Key == 600)
+                {
+                    legs.Add(new FixMessage("leg"));
+                }
+                legs.LastOrDefault()?.Fields.Add(field);
+            }
+            return legs;
+        }
+
+        void Positions(FixMessage m)
+        {
+            string account = m.Get(1);
+            lock (_positionSubscriptions)
+            {
+                if (m.Get(263) == "1")
+                {
+                    _positionSubscriptions[account] = m.Get(710);
+                }
+                else
+                {
+                    _positionSubscriptions.Remove(account);
+                }
+            }
+            if (m.Get(263) != "2")
+            {
+                SendPositions(account, m.Get(710));
+            }
+        }
+
+        // One AP for cash, one a held instrument (B110 quantity, B120 blocked by sell orders),
+        // then the statement image end.
+        void SendPositions(string number, string requestId)
+        {
+            var account = _book.FindAccount(User, number);
+            if (account == null)
+            {
+                Send(new FixMessage("B").Add(1, number).Add(10501, "S").Add(10503, "E"));
+                return;
+            }
+            List<(Instrument Instrument, double Held, double Blocked)> held;
+            lock (_book.SyncRoot)
+            {
+                held = account.Positions.Keys.Union(_reported.Where(r => r.Item1 == number).Select(r => r.Item2)).ToList()
+                    .Select(isin => _book.Market.Find(isin)).Where(i => i != null)
+                    .Select(i => (i, _book.Held(account, i.Isin), _book.Blocked(account, i.Isin))).ToList();
+                held.ForEach(h => _reported.Add((number, h.Instrument.Isin)));
+            }
+            // Cash first: the client takes the first report of the account and currency as its
+            // money report.
+            double value = held.Sum(h => h.Held * h.Instrument.Last);
+            Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(15, "PLN").Add(120, "PLN")
+                .Add(707, "BCSH").Add(708, account.Cash).Add(707, "BCAV").Add(708, _book.FreeCash(account)).Add(707, "BWVL").Add(708, Math.Round(value, 2))
+                .Add(707, "BVAL").Add(708, Math.Round(value + account.Cash, 2)));
+            foreach (var (instrument, quantity, blocked) in held)
+            {
+                Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(48, instrument.Isin).Add(55, instrument.Name).Add(455, instrument.Short)
+                    .Add(15, instrument.Currency).Add(120, instrument.Currency).Add(10717, instrument.MarketName).Add(167, instrument.Kind == "future" ? "Derivatives" : null)
+                    .Add(727, held.Count).Add(730, instrument.Last).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked));
+            }
+            Send(new FixMessage("B").Add(1, number).Add(10501, "S").Add(10503, "E"));
+        }
+
+        void OnReport(string account, FixMessage report)
+        {
+            if (User != null && _book.FindAccount(User, account) != null)
+            {
+                Send(report);
+            }
+        }
+
+        void OnAccountChanged(string account)
+        {
+            string requestId;
+            lock (_positionSubscriptions)
+            {
+                _positionSubscriptions.TryGetValue(account, out requestId);
+            }
+            if (requestId != null)
+            {
+                SendPositions(account, requestId);
+            }
+        }
+
+        void Transfer(FixMessage m)
+        {
+            var account = _book.FindAccount(User, m.Get(1));
+            double amount = m.GetDouble(10534);
+            if (account == null || amount <= 0 || amount > _book.FreeCash(account))
+            {
+                Reject(m, m.Get(923), "Transfer refused");
+                return;
+            }
+            lock (_book.SyncRoot)
+            {
+                account.Cash = Math.Round(account.Cash - amount, 2);
+                _book.Operations.Add((account.Number, DateTime.Today, 2, -amount, "Przelew " + m.Get(10523)));
+            }
+            Send(Answer("U18", m).Add(10600, "T"));
+            OnAccountChanged(account.Number);
+        }
+
+        void Credit(FixMessage m)
+        {
+            if (!_book.Data.Credits.TryGetValue(m.Get(1) ?? "", out double limit))
+            {
+                Reject(m, m.Get(923), "No credit line");
+                return;
+            }
+            double used = -_book.Operations.Where(o => o.Account == m.Get(1) && o.Type == 4).Sum(o => o.Value);
+            Send(Answer("U5", m).Add(1, m.Get(1)).Add(10535, 1).Add(10587, "K/" + m.Get(1)).Add(10505, DateTime.Today.AddMonths(-1)).Add(10506, DateTime.Today.AddYears(1))
+                .Add(10507, limit).Add(10510, used).Add(10512, limit).Add(10513, used).Add(10514, limit - used).Add(10515, used).Add(10518, limit - used)
+                .Add(10536, 1).Add(10538, DateTime.Today));
+        }
+
+        // Draw (U8) or pay back (U6) a credit: the cash moves by the amount (10537).
+        void CreditDraw(FixMessage m)
+        {
+            var account = _book.FindAccount(User, m.Get(1));
+            double amount = m.GetDouble(10537) * (m.Type == "U8" ? 1 : -1);
+            if (account == null || !_book.Data.Credits.ContainsKey(account.Number) || amount == 0 || account.Cash + amount < 0)
+            {
+                Reject(m, m.Get(923), "Credit operation refused");
+                return;
+            }
+            lock (_book.SyncRoot)
+            {
+                account.Cash = Math.Round(account.Cash + amount, 2);
+                _book.Operations.Add((account.Number, DateTime.Today, 4, -amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu"));
+            }
+            Send(Answer("U18", m).Add(10600, m.Type == "U8" ? "A" : "P"));
+            OnAccountChanged(account.Number);
+        }
+
+        // A page (10541 from 1, 10533 rows) of the items, each with 584/923 of the request,
+        // 911, 912 (Y on the last of the page) and 10572 (Y when no page follows).
+        void SendPage(FixMessage m, List<FixMessage> items, int idTag, FixMessage none)
+        {
+            int rows = m.GetInt(10533, 20);
+            int page = Math.Max(1, m.GetInt(10541, 1));
+            var shown = items.Skip((page - 1) * rows).Take(rows).ToList();
+            if (shown.Count == 0)
+            {
+                Send(none);
+                return;
+            }
+            for (int i = 0; i < shown.Count; i++)
+            {
+                Send(shown[i].Add(idTag, m.Get(idTag == 584 ? 923 : idTag)).Add(911, items.Count).Add(912, i == shown.Count - 1)
+                    .Add(10572, page * rows >= items.Count));
+            }
+        }
+
+        static bool InRange(FixMessage m, DateTime date)
+        {
+            return date.Date >= (m.GetDate(10604) ?? DateTime.MinValue) && date.Date <= (m.GetDate(10605) ?? DateTime.MaxValue);
+        }
+
+        void History(FixMessage m)
+        {
+            List<FixMessage> reports;
+            lock (_book.SyncRoot)
+            {
+                reports = _book.Orders.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, o.TradeDate)
+                        && (m.Get(10715) != "A" || !o.IsActive) && (m.Get(54) == null || m.Get(54) == o.Side) && (m.Get(48) == null || m.Get(48) == o.Isin)
+                        && (m.Get(39) == null || m.Get(39) == o.Status))
+                    .OrderByDescending(o => o.Time).Select(o => _book.ReportOf(o, "I")).ToList();
+            }
+            SendPage(m, reports, 584, new FixMessage("j").Add(372, "U9").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak zlecen"));
+        }
+
+        void Transactions(FixMessage m)
+        {
+            List<FixMessage> trades;
+            lock (_book.SyncRoot)
+            {
+                trades = _book.Executions.Where(t => t.Get(1) == m.Get(1) && _book.FindAccount(User, t.Get(1)) != null && (m.Get(37) == null || m.Get(37) == t.Get(37))
+                        && (m.Get(48) == null || m.Get(48) == t.Get(48)) && InRange(m, DateTime.Today))
+                    .Select(t => { var copy = new FixMessage("8"); copy.Fields.AddRange(t.Fields.Where(f => f.Key != 584 && f.Key != 911 && f.Key != 912 && f.Key != 10572)); return copy; })
+                    .Reverse().ToList();
+            }
+            SendPage(m, trades, 584, new FixMessage("j").Add(372, "U33").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak transakcji"));
+        }
+
+        void Financial(FixMessage m)
+        {
+            int type = m.GetInt(10542, 7);
+            List<FixMessage> items;
+            lock (_book.SyncRoot)
+            {
+                items = _book.Operations.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, o.Date) && (type == 7 || type == o.Type))
+                    .Reverse().Select((o, n) => new FixMessage("U13").Add(1, o.Account).Add(10542, o.Type).Add(10543, o.Date).Add(10545, o.Description)
+                        .Add(10546, o.Value).Add(10547, n + 1).Add(15, "PLN")).ToList();
+            }
+            SendPage(m, items, 923, new FixMessage("j").Add(372, "U11").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak operacji"));
+        }
+
+        // Order value at the limit (or the current) price with the commission.
+        void Calculate(FixMessage m)
+        {
+            var instrument = _book.Market.Find(m.Get(48) ?? "");
+            double price = Price(m, 44) is double p && p > 0 ? p : instrument?.Last ?? 0;
+            double quantity = m.Get(38) != null ? m.GetDouble(38) : (m.GetDouble(10550) > 0 && price > 0 ? Math.Floor(m.GetDouble(10550) / price) : 0);
+            double gross = Math.Round(price * quantity, 2);
+            double commission = TallelioBook.CommissionOf(gross);
+            Send(Answer("U15", m).Add(38, quantity).Add(44, price).Add(12, commission).Add(10550, gross).Add(10552, m.Get(54) == "2" ? gross - commission : gross + commission));
+        }
+
+        void SecInfo(FixMessage m)
+        {
+            var instrument = _book.Market.Find(m.Get(48) ?? "");
+            if (instrument == null)
+            {
+                Reject(m, m.Get(923), "Unknown instrument");
+                return;
+            }
+            var account = _book.FindAccount(User, m.Get(1));
+            Send(Answer("U17", m).Add(10570, 4).Add(40, "1").Add(40, "2").Add(40, "3").Add(40, "4")
+                .Add(10581, 3).Add(59, "0").Add(10504, "Y").Add(10585, "D").Add(59, "1").Add(59, "6").Add(10585, "D")
+                .Add(75, DateTime.Today).Add(10500, "N")
+                .Add(10566, 1).Add(10567, 0).Add(10568, 1e9).Add(10569, Math.Pow(10, -instrument.Precision))
+                .Add(10583, "M").Add(10584, "09.00").Add(10583, "Z").Add(10584, "17.05")
+                .Add(703, "B110").Add(704, account == null ? 0 : _book.Held(account, instrument.Isin))
+                .Add(703, "BSCZ").Add(704, account == null ? 0 : _book.FreeCash(account))
+                .Add(269, "5").Add(271, instrument.Reference));
+        }
+
+        void Notifications(string requestId)
+        {
+            var reply = new FixMessage("U19").Add(923, requestId).Add(10613, _book.Data.Notifications.Count);
+            foreach (var category in _book.Data.Notifications)
+            {
+                reply.Add(10612, category.Key).Add(10615, category.Value).Add(10616, "A").Add(10617, "A").Add(10618, "A");
+            }
+            Send(reply);
+        }
+
+        static FixMessage NewsOf(TallelioData.Item item, string type, string state)
+        {
+            return new FixMessage("B").Add(10501, type).Add(10503, state).Add(10502, item.Id).Add(42, item.Date).Add(61, "0").Add(359, item.Title).Add(355, item.Text);
+        }
+
+        // B requests: outlook image, welcome/help-desk history, PAP image, information services.
+        void News(FixMessage m, string requestId)
+        {
+            string type = m.Get(10501);
+            if (m.Get(10503) != "R")
+            {
+                return;
+            }
+            switch (type)
+            {
+                case "O":
+                    foreach (var item in _book.Data.Outlook)
+                    {
+                        Send(NewsOf(item, "O", "N").Add(1, m.Get(1) ?? User.Accounts.FirstOrDefault()?.Number));
+                    }
+                    Send(new FixMessage("B").Add(10501, "O").Add(10503, "E"));
+                    break;
+                case "P":
+                    foreach (var item in _book.Data.Pap)
+                    {
+                        Send(PapOf(item, false).Add(923, requestId));
+                    }
+                    Send(new FixMessage("B").Add(923, requestId).Add(10501, "P").Add(10503, "E"));
+                    break;
+                case "I":
+                    foreach (var kind in new[] { "U23", "U24", "U25", "U26" })
+                    {
+                        Information(requestId, kind, DateTime.Today);
+                    }
+                    break;
+                default:
+                    SendPage(m, _book.Data.Welcome.Select(item => NewsOf(item, type, "N")).ToList(), 923,
+                        new FixMessage("B").Add(923, requestId).Add(10501, type).Add(10503, "E").Add(912, true).Add(10572, true));
+                    break;
+            }
+        }
+
+        static FixMessage PapOf(TallelioData.Item item, bool body)
+        {
+            var pap = new FixMessage("U22").Add(10667, item.Id).Add(10630, item.Title).Add(10632, item.Kind).Add(10670, item.Date.ToString("yyyy-MM-dd HH:mm"))
+                .Add(10691, item.Company).Add(10692, true);
+            return body ? pap.Add(10626, item.Text).Add(10668, item.Attachment == null ? 0 : 1).Add(10667, item.Attachment == null ? (int?)null : item.Id * 10) : pap;
+        }
+
+        void PapSearch(FixMessage m)
+        {
+            string text = m.Get(10626) ?? "";
+            var found = _book.Data.Pap.Where(p => InRange(m, p.Date) && (p.Title + " " + p.Text + " " + p.Company).Contains(text, StringComparison.OrdinalIgnoreCase)).ToList();
+            var reply = Answer("U21", m).Add(911, found.Count).Add(912, true).Add(10572, true);
+            foreach (var item in found)
+            {
+                reply.Fields.AddRange(PapOf(item, false).Fields);
+            }
+            Send(reply);
+        }
+
+        void Pap(FixMessage m, string requestId)
+        {
+            var item = _book.Data.Pap.FirstOrDefault(p => p.Id == m.GetInt(10667));
+            Send(item == null ? new FixMessage("U22").Add(923, requestId).Add(10667, m.GetInt(10667)).Add(10692, false) : PapOf(item, true).Add(923, requestId));
+        }
+
+        void Attachment(FixMessage m)
+        {
+            var item = _book.Data.Pap.FirstOrDefault(p => p.Id * 10 == m.GetInt(10667));
+            Send(Answer("U27", m).Add(10667, m.Get(10667)).Add(10633, m.Get(10633)).Add(10671, "D").Add(10628, item?.Attachment ?? "-"));
+        }
+
+        // Information services of one kind for a day: the list of days that have items (U28),
+        // then the day's items, 912=Y on the last.
+        void Information(string requestId, string kind, DateTime day)
+        {
+            var items = _book.Data.Information.Where(i => i.Kind == kind).ToList();
+            var dates = new FixMessage("U28").Add(923, requestId).Add(10687, kind).Add(10678, items.Select(i => i.Date.Date).Distinct().Count());
+            foreach (var date in items.Select(i => i.Date.Date).Distinct())
+            {
+                dates.Add(10680, date.ToString("yyyyMMdd"));
+            }
+            Send(dates);
+            var shown = items.Where(i => i.Date.Date == day.Date).ToList();
+            for (int n = 0; n < shown.Count; n++)
+            {
+                var i = shown[n];
+                var info = new FixMessage(kind).Add(923, requestId).Add(10667, i.Id).Add(10634, "N").Add(10635, i.Date).Add(912, n == shown.Count - 1);
+                Send(kind == "U26"
+                    ? info.Add(10661, i.Company).Add(10663, i.Title).Add(10665, i.Text).Add(10666, i.Date)
+                    : info.Add(10637, i.Author).Add(10639, i.Title).Add(10643, i.Text));
+            }
+        }
+    }
+}

@@ -1,0 +1,276 @@
+// Stand-in for the Sitana framework's application core (AppMain, UiUnit, StylesManager),
+// headless. AppMain is the phone for a host: a fixed screen size (a placeholder GraphicsDevice
+// that only knows its viewport), the main view loaded from a definition, a loop method the host
+// calls every frame, taps/typing/back by view id, and the screen as text.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Xml.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Sitana.Framework.Content;
+using Sitana.Framework.Cs;
+using Sitana.Framework.Graphics;
+using Sitana.Framework.Input.Interfaces;
+using Sitana.Framework.Input.TouchPad;
+using Sitana.Framework.Misc;
+using Sitana.Framework.Ui.Controllers;
+using Sitana.Framework.Ui.DefinitionFiles;
+using Sitana.Framework.Ui.Views;
+
+namespace Sitana.Framework.Ui.Core
+{
+    public static class UiUnit
+    {
+        public enum ScalingMode { Actual, Proportional }
+
+        public static double Unit = 1;
+        public static double FontUnit = 1;
+        public static ScalingMode FontScaling = ScalingMode.Actual;
+    }
+
+    /// <summary>Styles: XML files of &lt;Style Name="..." Attribute="value" .../&gt; elements; a
+    /// definition element with Style="Name" takes the attributes it does not set from the style.</summary>
+    public class StylesManager
+    {
+        readonly Dictionary<string, Dictionary<string, string>> _styles = new Dictionary<string, Dictionary<string, string>>();
+
+        public void LoadStyles(string path, bool replace)
+        {
+            XDocument doc;
+            using (Stream stream = ContentLoader.Current.Open(path.EndsWith(".xml") ? path : path + ".xml"))
+                doc = XDocument.Load(stream);
+            lock (_styles)
+                foreach (XElement style in doc.Root.Elements())
+                {
+                    string name = (string)style.Attribute("Name");
+                    if (name == null || (!replace && _styles.ContainsKey(name))) continue;
+                    _styles[name] = style.Attributes().Where(a => a.Name != "Name").ToDictionary(a => a.Name.LocalName, a => a.Value);
+                }
+        }
+
+        public Dictionary<string, string> Get(string name)
+        {
+            lock (_styles) return _styles.TryGetValue(name, out var style) ? style : null;
+        }
+    }
+
+    public class AppMain
+    {
+        readonly List<UiController> _controllers = new List<UiController>();
+        IFocusable _focused;
+        bool _layoutDirty = true;
+
+        public static AppMain Current { get; private set; }
+
+        public AppMain(int width = 1080, int height = 1920)
+        {
+            Current = this;
+            GraphicsDevice = HeadlessGraphics.CreateDevice(width, height);
+            ScreenSize = new Point(width, height);
+        }
+
+        public Point ScreenSize { get; private set; }
+        public GraphicsDevice GraphicsDevice { get; private set; }
+        public GameServiceContainer Services { get; } = new GameServiceContainer();
+        public AdvancedDrawBatch DrawBatch { get; } = new AdvancedDrawBatch();
+        public TimeSpan InactiveSleepTime { get; set; }
+        public int RedrawFrequency { get; set; }
+        public bool IsActive { get; private set; }
+        public bool IsClosed { get; private set; }
+        public UiView MainView { get; private set; }
+
+        public event EmptyArgsVoidDelegate AppActivated;
+        public event EmptyArgsVoidDelegate AppDeactivated;
+
+        public static void Redraw(UiView view) { }
+        public static void Redraw(bool all) { }
+        public static void RedrawNextFrame() { }
+
+        public void SetScreenSize(int width, int height)
+        {
+            ScreenSize = new Point(width, height);
+            HeadlessGraphics.SetViewport(GraphicsDevice, width, height);
+            SetLayoutDirty();
+        }
+
+        public void Activate()
+        {
+            if (IsActive) return;
+            IsActive = true;
+            AppActivated?.Invoke();
+        }
+
+        public void Deactivate()
+        {
+            if (!IsActive) return;
+            IsActive = false;
+            AppDeactivated?.Invoke();
+        }
+
+        public void CloseApp() => IsClosed = true;
+
+        public void SetFocus(IFocusable focusable) => _focused = focusable;
+
+        public void ReleaseFocus(IFocusable focusable) { if (_focused == focusable) _focused = null; }
+
+        /// <summary>Loads the definition as the main view. Before the views are made it calls the
+        /// static method named by the root element's OnLoadContent="Type.Method" attribute, else the
+        /// root controller's public static OnLoadContent(AppMain), if either exists.</summary>
+        public void LoadView(string path)
+        {
+            DefinitionFile definition = ContentLoader.Current.Load<DefinitionFile>(path);
+            MethodInfo hook = FindLoadContentHook(definition);
+            if (hook != null)
+            {
+                try { hook.Invoke(null, hook.GetParameters().Length == 1 ? new object[] { this } : new object[0]); }
+                catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+            }
+
+            if (MainView != null) MainView.DoDetach();
+            MainView = (UiView)definition.CreateInstance(null, null);
+            MainView.Bounds = new Rectangle(0, 0, ScreenSize.X, ScreenSize.Y);
+            MainView.DoAttach();
+            SetLayoutDirty();
+        }
+
+        static MethodInfo FindLoadContentHook(DefinitionFile definition)
+        {
+            string named = definition.Node?.Attribute("OnLoadContent");
+            if (!string.IsNullOrEmpty(named))
+            {
+                int dot = named.LastIndexOf('.');
+                Type type = dot > 0 ? TypeFinder.Find(named.Substring(0, dot)) : null;
+                return type?.GetMethod(named.Substring(dot + 1), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy)
+                    ?? throw new DefinitionException("OnLoadContent: no static method " + named);
+            }
+            return (definition["Controller"] as Type)?.GetMethod("OnLoadContent", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(AppMain) }, null);
+        }
+
+        /// <summary>One frame: runs the queued UI tasks, then Update of the views and of the attached controllers, then layout.</summary>
+        public void Update(float time)
+        {
+            UiTask.Process();
+            MainView?.ViewUpdate(time);
+            UiController[] controllers;
+            lock (_controllers) controllers = _controllers.ToArray();
+            foreach (UiController controller in controllers)
+                if (controller.IsAttached) controller.DoUpdate(time);
+            if (_layoutDirty && MainView != null)
+            {
+                _layoutDirty = false;
+                MainView.Bounds = new Rectangle(0, 0, ScreenSize.X, ScreenSize.Y);
+                (MainView as UiContainer)?.RecalcLayout();
+            }
+        }
+
+        internal void AddController(UiController controller) { lock (_controllers) _controllers.Add(controller); }
+        internal void RemoveController(UiController controller) { lock (_controllers) _controllers.Remove(controller); }
+        internal void SetLayoutDirty() => _layoutDirty = true;
+
+        static readonly HashSet<Type> _layoutErrors = new HashSet<Type>();
+
+        /// <summary>Layout is approximate headless; a view whose own sizing fails keeps its old bounds.</summary>
+        internal static void LayoutError(UiView view, Exception e)
+        {
+            lock (_layoutErrors)
+                if (_layoutErrors.Add(view.GetType())) Console.Error.WriteLine("layout of {0} failed: {1}", view.GetType().Name, e.Message);
+        }
+
+        // ---- Host input ----
+
+        /// <summary>Taps the displayed view with this id: a button runs its Click (false when
+        /// disabled), an edit box takes the focus, any other view gets a Tap gesture.</summary>
+        public bool Tap(string id)
+        {
+            UiView view = FindDisplayed(id);
+            if (view == null) return false;
+            if (view is UiButton button) return button.Tap();
+            Rectangle r = view.ScreenBounds;
+            view.DoGesture(new Gesture(GestureType.Tap, new Vector2(r.Center.X, r.Center.Y)));
+            return true;
+        }
+
+        /// <summary>Types text into the displayed edit box with this id (it replaces the text).</summary>
+        public bool Type(string id, string text)
+        {
+            if (!(FindDisplayed(id) is UiEditBox edit) || !edit.Enabled) return false;
+            edit.Type(text);
+            return true;
+        }
+
+        /// <summary>The back key: the registered IBackables (open navigation pages, popups, the main controller), newest first.</summary>
+        public bool Back() => ExtendedKeyboardManager.Instance.OnBackPressed();
+
+        public UiView FindDisplayed(string id) => DisplayedViews().LastOrDefault(v => v.Id == id);
+
+        IEnumerable<UiView> DisplayedViews()
+        {
+            var result = new List<UiView>();
+            Collect(MainView, result);
+            return result;
+        }
+
+        static void Collect(UiView view, List<UiView> into)
+        {
+            if (view == null || !view.Visible || (view is UiPage page && page.Closing)) return;
+            into.Add(view);
+            foreach (UiView child in ShownChildren(view)) Collect(child, into);
+        }
+
+        static IEnumerable<UiView> ShownChildren(UiView view)
+        {
+            if (view is UiContentSlider slider) return slider.SelectedChild != null ? new[] { slider.SelectedChild } : new UiView[0];
+            return view.ChildViews.ToArray();
+        }
+
+        // ---- Screen ----
+
+        /// <summary>The displayed views, one a line, indented by depth: type, #id and text or value.
+        /// Framework containers without an id are left out (their children move up).</summary>
+        public string ScreenText()
+        {
+            var sb = new StringBuilder();
+            Write(sb, MainView, 0);
+            return sb.ToString();
+        }
+
+        static void Write(StringBuilder sb, UiView view, int depth)
+        {
+            if (view == null || !view.Visible || (view is UiPage page && page.Closing)) return;
+            string value = view.ScreenValue ?? ValueOf(view);
+            bool plain = view.Id == null && value == null && view is UiContainer && view.GetType().Assembly == typeof(UiView).Assembly;
+            if (!plain)
+            {
+                sb.Append(' ', depth * 2).Append(view.GetType().Name);
+                if (view.Id != null) sb.Append(" #").Append(view.Id);
+                if (!string.IsNullOrEmpty(value)) sb.Append(": ").Append(value.Replace("\r", "").Replace("\n", "\\n"));
+                sb.AppendLine();
+                depth++;
+            }
+            foreach (UiView child in ShownChildren(view)) Write(sb, child, depth);
+        }
+
+        static readonly string[] _valueMembers = { "Text", "_text", "Title", "_title", "Value", "_value" };
+
+        /// <summary>The text of an app's own view: its first text-like member.</summary>
+        static string ValueOf(UiView view)
+        {
+            if (view.GetType().Assembly == typeof(UiView).Assembly) return null;
+            foreach (string name in _valueMembers)
+            {
+                for (Type t = view.GetType(); t != null && t != typeof(UiView); t = t.BaseType)
+                {
+                    MemberInfo member = t.GetMember(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault();
+                    object raw = member is FieldInfo f ? f.GetValue(view) : member is PropertyInfo p && p.GetIndexParameters().Length == 0 ? p.GetValue(view) : null;
+                    object value = DefinitionResolver.Unwrap(raw);
+                    if (value is IConvertible) return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+                }
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,100 @@
+// Stand-in for the Sitana framework's button drawables, headless: they read their definition
+// values; drawing does nothing.
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Sitana.Framework.Cs;
+using Sitana.Framework.Graphics;
+using Sitana.Framework.Ui.Controllers;
+using Sitana.Framework.Ui.DefinitionFiles;
+using Sitana.Framework.Xml;
+
+namespace Sitana.Framework.Ui.Views.ButtonDrawables
+{
+    [Flags]
+    public enum ButtonState
+    {
+        Normal = 0,
+        Pressed = 1,
+        Selected = 2,
+        SELECTED = Selected,
+        Disabled = 4,
+        NotVisible = 8,
+        ONE_LINE = 16,
+    }
+
+    public struct DrawButtonInfo
+    {
+        public ButtonState ButtonState;
+        public float EllapsedTime;
+        public Texture2D Icon;
+        public float Opacity;
+        public Rectangle Target;
+        public SharedString Text;
+    }
+
+    public abstract class ButtonDrawable
+    {
+        protected Margin _margin;
+        ColorWrapper _color;
+        ButtonState _state;
+
+        protected float Opacity { get; private set; } = 1;
+        protected Color ColorFromState => _color?.Value ?? Color.White;
+
+        public static void Parse(XNode node, DefinitionFile file)
+        {
+            var p = new DefinitionParser(node);
+            file["Margin"] = p.ParseMargin("Margin");
+            file["Color"] = p.ParseColor("Color");
+            file["Opacity"] = p.ParseDouble("Opacity");
+        }
+
+        protected virtual void Init(UiController controller, object binding, DefinitionFile definition)
+        {
+            _margin = DefinitionResolver.Get(controller, binding, definition["Margin"], new Margin());
+            _color = DefinitionResolver.GetColorWrapper(controller, binding, definition["Color"]);
+            Opacity = (float)DefinitionResolver.Get(controller, binding, definition["Opacity"], 1.0);
+        }
+
+        internal void DoInit(UiController controller, object binding, DefinitionFile definition) => Init(controller, binding, definition);
+
+        protected void Update(float time, ButtonState state) => _state = state;
+
+        public void DontForceRedraw() { }
+
+        public abstract void Draw(AdvancedDrawBatch drawBatch, DrawButtonInfo info);
+    }
+
+    public class Text : ButtonDrawable
+    {
+        protected UiFont _font;
+        protected int _lineHeight;
+        protected SharedString _text;
+        protected TextAlign _textAlign;
+        protected TextRotation _textRotation;
+
+        public static new void Parse(XNode node, DefinitionFile file)
+        {
+            ButtonDrawable.Parse(node, file);
+            UiLabel.ParseText(node, file);
+        }
+
+        protected override void Init(UiController controller, object binding, DefinitionFile definition)
+        {
+            base.Init(controller, binding, definition);
+            _font = UiFont.FromDefinition(controller, binding, definition);
+            _lineHeight = DefinitionResolver.Get(controller, binding, definition["LineHeight"], 100);
+            _text = DefinitionResolver.GetSharedString(controller, binding, definition["Text"]);
+            _textAlign = DefinitionResolver.Get(controller, binding, definition["TextAlign"], TextAlign.Center);
+            _textRotation = DefinitionResolver.Get(controller, binding, definition["TextRotation"], TextRotation.None);
+        }
+
+        public override void Draw(AdvancedDrawBatch drawBatch, DrawButtonInfo info) { }
+    }
+
+    public class EditText : Text
+    {
+        public static new void Parse(XNode node, DefinitionFile file) => Text.Parse(node, file);
+    }
+}
