@@ -81,7 +81,7 @@ namespace Welralin.FenveTec
 			return Label(FromValidity(value, isTime));
 		}
 
-		public static string LongLabelFromValidity(ValidityOrderType.ValidityOrderValue value, bool isTime)
+		public static string LongLabelFromValidity(ValidityOrderType.ValidityOrderValue value, bool isTime = false)
 		{
 			return LongLabel(FromValidity(value, isTime));
 		}

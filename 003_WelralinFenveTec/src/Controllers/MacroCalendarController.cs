@@ -250,9 +250,9 @@ namespace Welralin.FenveTec.Controllers
             int compare = left.PublishDate.CompareTo(right.PublishDate);
             if (compare == 0)
             {
-                if (left.BosId < right.BosId)
+                if (left.NorsavanId < right.NorsavanId)
                     compare = 1;
-                else if (left.BosId > right.BosId)
+                else if (left.NorsavanId > right.NorsavanId)
                     compare = -1;
             }
 
@@ -267,14 +267,14 @@ namespace Welralin.FenveTec.Controllers
             switch (macroCalendar.InfoStatus.Value)
             {
                 case InfoStatus.InfoStatusValue.Delete:
-                    return MacroCalendarItems.RemoveFirstIf(ci => ci.Id == macroCalendar.BosId,
+                    return MacroCalendarItems.RemoveFirstIf(ci => ci.Id == macroCalendar.NorsavanId,
                         ci => ci.ExpandedHandler -= calendarItem_ExpandedHandler);
 
                 case InfoStatus.InfoStatusValue.Add:
                 case InfoStatus.InfoStatusValue.Rectify:
                     // Add and Rectify update an existing item; a new item is created only when it
                     // belongs to the shown day.
-                    var item = MacroCalendarItems.Find(ci => ci.Id == macroCalendar.BosId);
+                    var item = MacroCalendarItems.Find(ci => ci.Id == macroCalendar.NorsavanId);
                     if (item != null)
                     {
                         item.Update(macroCalendar);
@@ -290,7 +290,7 @@ namespace Welralin.FenveTec.Controllers
                     return false;
 
                 case InfoStatus.InfoStatusValue.Update:
-                    return MacroCalendarItems.DoOnFirst(ci => ci.Id == macroCalendar.BosId, ci => ci.Update(macroCalendar));
+                    return MacroCalendarItems.DoOnFirst(ci => ci.Id == macroCalendar.NorsavanId, ci => ci.Update(macroCalendar));
 
                 default:
                     // Unhandled status values throw; ProcessCalendars catches it, and the rest of

@@ -1620,8 +1620,8 @@ namespace Welralin.FenveTec.Controllers
 
 		private void UpdateButtonsLabels(FieldValue val)
 		{
-			BuyLabels.Update(_data.DataReceiver.BuyValue, _data.DataReceiver.BuyVolume);
-			SellLabels.Update(_data.DataReceiver.SellValue, _data.DataReceiver.SellVolume);
+			BuyLabels.Update(_data.DataReceiver.BuyValue, _data.DataReceiver.BuyVolume, null);
+			SellLabels.Update(_data.DataReceiver.SellValue, _data.DataReceiver.SellVolume, null);
 
 		}
 

@@ -67,7 +67,7 @@ namespace Welralin.FenveTec.Controllers
             List<SelectItemListController.Item> items = item.Attachments.Select(attachment =>
             new SelectItemListController.Item()
             {
-                Id = new Tuple<PapItem, int>(item, attachment.BosId),
+                Id = new Tuple<PapItem, int>(item, attachment.NorsavanId),
                 Text = attachment.AttachmentsName
             }).ToList();
 

@@ -107,8 +107,8 @@ namespace Welralin.FenveTec.Controllers
             
             BrokerAccount brokerAccount = _account.BrokerAccount;
             AccountNumber.StringValue = brokerAccount.Number;
-            AccountDescription.StringValue = brokerAccount.IsMulticurrencyAccount ? $"{brokerAccount.NumberDescription()} ({_account.Currency.GetSafeValueDesc()})" : brokerAccount.NumberDescription();
-            CurrencyDesc.StringValue = _account.Currency.GetSafeValueDesc().ToLowerInvariant();
+            AccountDescription.StringValue = brokerAccount.IsMulticurrencyAccount ? $"{brokerAccount.NumberDescription()} ({Currency.GetSafeValueDesc(_account.Currency)})" : brokerAccount.NumberDescription();
+            CurrencyDesc.StringValue = Currency.GetSafeValueDesc(_account.Currency).ToLowerInvariant();
 
             AskAboutDetails();
 		}

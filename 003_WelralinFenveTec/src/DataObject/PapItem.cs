@@ -101,7 +101,7 @@ namespace Welralin.FenveTec.DataObject
             {
                 if (_papNews != null)
                 {
-                    return _papNews.BosId;
+                    return _papNews.NorsavanId;
                 }
 
                 return int.MinValue;
@@ -343,7 +343,7 @@ namespace Welralin.FenveTec.DataObject
                     _papNewsRequest.PanNewsEventHandler -= papNewsRequest_PanNewsEventHandler;
                 }
 
-                _papNewsRequest = new PapNewsRequest() { BosId = _papNews.BosId, PapType = _papNews.PapType };
+                _papNewsRequest = new PapNewsRequest() { NorsavanId = _papNews.NorsavanId, PapType = _papNews.PapType };
                 _papNewsRequest.PanNewsEventHandler += papNewsRequest_PanNewsEventHandler;
 
                 Services.Get<TallelioClient>().GetPapNewsBody(_papNewsRequest);
@@ -435,14 +435,14 @@ namespace Welralin.FenveTec.DataObject
         /// </summary>
         public void OnChoseAttachment(object id)
         {
-            var element = _papNews.Attachments.Find((Attachment a) => {return a.BosId == (int)id;});
+            var element = _papNews.Attachments.Find((Attachment a) => {return a.NorsavanId == (int)id;});
             if (element == null)
             {
                 return;
             }
 
-            int attachementId = element.BosId;
-            ResolveLink(element.BosId, _papNews.BosId, (string link) =>
+            int attachementId = element.NorsavanId;
+            ResolveLink(element.NorsavanId, _papNews.NorsavanId, (string link) =>
             {
                 Platform.DownloadAndOpenFile(link);
                 RemoveLink(attachementId);

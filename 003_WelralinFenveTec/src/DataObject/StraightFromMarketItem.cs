@@ -85,6 +85,21 @@ namespace Welralin.FenveTec.DataObject
             UpdateTheme();
             Update(norsavanComment);
         }
+
+        /// <summary>
+        /// Newest first: by publish date, then by the time the comment was first sent, then by id.
+        /// The archive entry (1900) sorts last.
+        /// </summary>
+        public int CompareTo(StraightFromMarketItem other)
+        {
+            int compare = other.PublishDate.CompareTo(PublishDate);
+            if (compare == 0)
+                compare = other._firstSendTime.CompareTo(_firstSendTime);
+            if (compare == 0)
+                compare = other.Id.CompareTo(Id);
+            return compare;
+        }
+
         public void ExpandStarted(UiStackPanel view)
         {
             view.ShouldCreateChildren();
@@ -535,6 +550,20 @@ namespace Welralin.FenveTec.DataObject
         /// When no calendar entry is set, Id is Int32.MaxValue.
         /// </summary>
         public int Id { get { return _macroCalendar != null ? _macroCalendar.NorsavanId : Int32.MaxValue; } }
+
+        /// <summary>
+        /// In the order of the day: by publish time, then by the time the entry was first sent,
+        /// then by id.
+        /// </summary>
+        public int CompareTo(MacroCalendarItem other)
+        {
+            int compare = _macroCalendar.PublishDate.CompareTo(other._macroCalendar.PublishDate);
+            if (compare == 0)
+                compare = _firstSendTime.CompareTo(other._firstSendTime);
+            if (compare == 0)
+                compare = Id.CompareTo(other.Id);
+            return compare;
+        }
 
         public void ExpandStarted(UiStackPanel view)
         {

@@ -293,7 +293,7 @@ namespace Welralin.FenveTec.DataObjects
       
       public void ModifyOrder()
          {
-         MakeOrderController.Show(Side.Right, _orderObject);
+         MakeOrderController.Show(Side.Right, _orderObject, true);
          }
 
       public void CancelOrder()

@@ -67,7 +67,7 @@ namespace Welralin.FenveTec.Logic
 		/// <param name="minPrec">The minimum prec.</param>
 		/// <param name="maxPrec">The maximum prec.</param>
 		/// <returns></returns>
-		public static string FormatValue(double? value, int minPrec, int maxPrec)
+		public static string FormatValue(this double? value, int minPrec, int maxPrec)
 		{
 			if (value == null)
 			{
@@ -130,7 +130,7 @@ namespace Welralin.FenveTec.Logic
 		/// </summary>
 		/// <param name="dateTime">The date time.</param>
 		/// <returns></returns>
-		public static string FormatTransactionDateTime(DateTime? dateTime)
+		public static string FormatTransactionDateTime(this DateTime? dateTime)
 		{
 			if (dateTime == null)
 			{
@@ -163,7 +163,7 @@ namespace Welralin.FenveTec.Logic
 		/// </summary>
 		/// <param name="elements">The elements.</param>
 		/// <returns></returns>
-		public static string FormatCaptionFilter(List<string> elements)
+		public static string FormatCaptionFilter(this List<string> elements)
 		{
 			// Null and empty lists both give an empty caption, not EmptyValue.
 			if (elements == null || elements.Count == 0)
@@ -195,7 +195,7 @@ namespace Welralin.FenveTec.Logic
 		/// <param name="market">The market.</param>
 		/// <param name="currency">The currency.</param>
 		/// <returns></returns>
-		public static string FormatMarketCurrency(Market market, Currency currency)
+		public static string FormatMarketCurrency(this Market market, Currency currency = null)
 		{
 			if (market == null)
 			{

@@ -324,7 +324,7 @@ namespace Welralin.FenveTec.Logic
         /// For a buy, returns orderQty unchanged. For a sell, returns the holdings count truncated
         /// to int, or 0 if no position data exists.
         /// </summary>
-        internal static int CalculateShareAccountBalance(OrderSide.SideValue orderSideValue, int orderQty, SecInfoResponse secInfoResponse, WalletPaperCount? paperCount)
+        internal static int CalculateShareAccountBalance(OrderSide.SideValue orderSideValue, int orderQty, SecInfoResponse secInfoResponse, WalletPaperCount? paperCount = null)
         {
             if (orderSideValue != OrderSide.SideValue.Sell)
                 return orderQty;
@@ -339,7 +339,7 @@ namespace Welralin.FenveTec.Logic
         /// A sell quantity is capped at the holdings, e.g. order 500 with 300 held gives 300. With
         /// no position data the cap is 0.
         /// </summary>
-        internal static int CalculateShareOrderValue(OrderSide.SideValue orderSideValue, int orderQty, SecInfoResponse secInfoResponse, WalletPaperCount? paperCount)
+        internal static int CalculateShareOrderValue(OrderSide.SideValue orderSideValue, int orderQty, SecInfoResponse secInfoResponse, WalletPaperCount? paperCount = null)
         {
             if (orderSideValue != OrderSide.SideValue.Sell)
                 return orderQty;
@@ -358,7 +358,7 @@ namespace Welralin.FenveTec.Logic
         /// Buying has no limit (int.MaxValue). A sell is limited to the holdings, which is 0 when
         /// no data is available.
         /// </summary>
-        internal static int CalculateMaxCount(OrderSide.SideValue sideValue, SecInfoResponse secInfoResponse, WalletPaperCount? paperCount)
+        internal static int CalculateMaxCount(OrderSide.SideValue sideValue, SecInfoResponse secInfoResponse, WalletPaperCount? paperCount = null)
         {
             int maxCount = int.MaxValue;
             if (sideValue == OrderSide.SideValue.Sell)

@@ -387,7 +387,7 @@ namespace Welralin.FenveTec.Panels
                 DateFrom = DateTime.Now.Date,
                 DateTo = DateTime.Now.Date,
                 Phrase = string.Empty,
-                SearchType = BosSearchColumn.BosSearchColumnValue
+                SearchType = NorsavanSearchColumn.NorsavanSearchColumnValue.Title
             };
             request.PapFilterNewsEventHandler += PapCurrentDayEventHandler;
             // The request is stored and the list emptied under the lock before sending, so no
@@ -661,7 +661,7 @@ namespace Welralin.FenveTec.Panels
                 DateFrom = _currentFilter.DateFrom,
                 DateTo = _currentFilter.DateTo,
                 Phrase = _currentFilter.Phrase,
-                SearchType = _currentFilter.SearchInBody ? BosSearchColumn.BosSearchColumnFullText : BosSearchColumn.BosSearchColumnValue
+                SearchType = _currentFilter.SearchInBody ? NorsavanSearchColumn.NorsavanSearchColumnValue.TitleAndDescription : NorsavanSearchColumn.NorsavanSearchColumnValue.Title
             };
             request.PapFilterNewsEventHandler += PapFilterNewsEventHandler;
             lock (_papSynchronizatoin)
@@ -725,7 +725,7 @@ namespace Welralin.FenveTec.Panels
                         {
                             // News with an existing id updates that item instead of adding a
                             // duplicate.
-                            var existingPapItem = PapItems.Find(pni => pni is PapItem && pni.ToPapItem().BosId == papNews.BosId) as PapItem;
+                            var existingPapItem = PapItems.Find(pni => pni is PapItem && pni.ToPapItem().BosId == papNews.NorsavanId) as PapItem;
                             if (existingPapItem != null)
                             {
                                 existingPapItem.Update(papNews);

@@ -1,5 +1,6 @@
 using Welralin.FenveTec.Controllers;
 using Welralin.CommonUi;
+using Welralin.CommonUi.DataObjects;
 using Sitana.Framework;
 using Sitana.Framework.Ui.Core;
 using Sitana.Framework.Ui.DefinitionFiles;

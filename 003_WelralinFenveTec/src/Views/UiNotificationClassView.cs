@@ -385,7 +385,7 @@ namespace Welralin.FenveTec.Views
 
             if (effect != null)
             {
-                effect.Get(strength, parameters.TransitionRectangle, ScreenBounds, ref matrix, ref opacity);
+                effect.Get(strength, parameters.TransitionRectangle, ScreenBounds, out matrix, out opacity);
 
                 updated.DrawBatch.PushTransform(matrix);
                 updated.Opacity *= opacity;

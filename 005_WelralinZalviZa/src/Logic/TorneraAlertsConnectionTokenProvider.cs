@@ -2,7 +2,6 @@ using System.Linq;
 using AlertsModule.Helpers;
 using ElteVex;
 using ElteVex.Interfaces;
-using ElteVex.Services;
 using AlertsModule;
 using RSQLClient;
 using Welralin.CommonUi;

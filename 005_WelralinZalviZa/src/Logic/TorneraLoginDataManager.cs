@@ -1,6 +1,5 @@
 using Welralin.CommonUi;
 using Welralin.CommonUi.BiometricAuthentication;
-using ElteVex.DataEntities;
 using Newtonsoft.Json;
 using Sitana.Framework.IO;
 using System;

@@ -55,8 +55,9 @@ namespace Servers.Tallelio
                 {
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                System.IO.File.AppendAllText("/tmp/w/log.txt", $"{DateTime.Now:HH:mm:ss.fff} {GetHashCode()} EXC {e}\n");
             }
             Close();
         }
@@ -83,6 +84,7 @@ namespace Servers.Tallelio
             {
                 try
                 {
+                    System.IO.File.AppendAllText("/tmp/w/log.txt", $"{DateTime.Now:HH:mm:ss.fff} {GetHashCode()} OUT {message}\n");
                     _stream.Write(bytes ?? FixCodec.Encode(message, ++_sequence));
                     _stream.Flush();
                 }
@@ -94,6 +96,7 @@ namespace Servers.Tallelio
 
         bool Handle(FixMessage m)
         {
+            System.IO.File.AppendAllText("/tmp/w/log.txt", $"{DateTime.Now:HH:mm:ss.fff} {GetHashCode()} IN  {m}\n");
             if (User == null && m.Type != "A" && m.Type != "0" && m.Type != "5")
             {
                 Send(new FixMessage("3").Add(45, m.Get(34)).Add(372, m.Type).Add(58, "Not logged on"));

@@ -32,6 +32,10 @@ namespace Welralin.Tests.Tallelio
             bool ready = false;
             client.OutlookNewsHandler += (s, e) => ready |= e.ReceivedNews != null;
             client.HostAddress = "127.0.0.1";
+            client.StatusChangedHandler += (s, e) => System.IO.File.AppendAllText("/tmp/w/log.txt", $"{DateTime.Now:HH:mm:ss.fff} CLIENT {e.NorsavanClientStatus} {e.AdditionalInfo}\n");
+            client.ProtocolError += (s, e) => System.IO.File.AppendAllText("/tmp/w/log.txt", $"{DateTime.Now:HH:mm:ss.fff} CLIENT protocol error\n");
+            var conn = (SocketConnector)typeof(TallelioClient).GetField("_norsavanConnector", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(client);
+            conn.ConnectEventHandler += (s, e) => System.IO.File.AppendAllText("/tmp/w/log.txt", $"{DateTime.Now:HH:mm:ss.fff} CONN {e.IsConnected} {e.ConnectionError}\n");
             client.ConnectToBrokerageAccount(new Logon("jan", password));
             WaitFor(() => ready || client.Status == TallelioClientStatus.LogOnError);
             return client;

@@ -122,7 +122,7 @@ namespace AlertsModule.DataObjects.Extension
                 KindSet = x => BuyItemType = x,
                 CompareSet = x => BuyOperator = (int)x.Value,
                 Kind = BuySellItemType.Value,
-                CompareOperator = CompareOperator.ValueType.Great,
+                CompareOperator = CompareOperator.ValueType.moreThan,
                 Active = false
             };
 
@@ -133,7 +133,7 @@ namespace AlertsModule.DataObjects.Extension
                 KindSet = x => SellItemType = x,
                 CompareSet = x => SellOperator = (int)x.Value,
                 Kind = BuySellItemType.Value,
-                CompareOperator = CompareOperator.ValueType.Less,
+                CompareOperator = CompareOperator.ValueType.lessThan,
                 Active = false
             };
 
