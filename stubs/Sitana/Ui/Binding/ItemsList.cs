@@ -6,23 +6,6 @@ using System.Linq;
 
 namespace Sitana.Framework.Ui.Binding
 {
-    public interface IItemsConsumer
-    {
-        void Added(object item, int index);
-        void Removed(object item);
-        void RemovedAll();
-        void Recalculate();
-    }
-
-    public interface IItemsProvider
-    {
-        int Count { get; }
-        object ElementAt(int index);
-        T Find<T>(Predicate<T> predicate);
-        void Subscribe(IItemsConsumer consumer);
-        void Unsubscribe(IItemsConsumer consumer);
-    }
-
     public class ItemsList<T> : IItemsProvider
     {
         readonly List<T> _items = new List<T>();

@@ -78,42 +78,4 @@ namespace Sitana.Framework.Ui.Controllers
 
         internal void DoUpdate(float time) => Update(time);
     }
-
-    public class UiNavigationController : UiController, IBackable
-    {
-        /// <summary>The navigation view this controller owns, else the nearest one around its view.</summary>
-        public UiNavigationView Navigation
-        {
-            get
-            {
-                for (UiView v = View; v != null; v = v.Parent)
-                    if (v is UiNavigationView nav) return nav;
-                return null;
-            }
-        }
-
-        /// <summary>Opens the definition at path as the new top page; null closes every page.</summary>
-        public void NavigateTo(string path, params InvokeParam[] args)
-        {
-            UiNavigationView nav = Navigation;
-            if (path == null) { nav.CloseAll(); return; }
-
-            UiView root = (UiView)ContentLoader.Current.Load<DefinitionFile>(path).CreateInstance(this, null);
-            UiPage page = root as UiPage ?? UiPage.Wrap(root);
-            if (page.Controller is UiNavigationController pageController && pageController != this)
-                pageController.InitPage(new InvokeParameters(args));
-            nav.Push(page);
-        }
-
-        /// <summary>Goes back one page.</summary>
-        public void NavigateTo() => Navigation.CloseTop();
-
-        public virtual void InitPage(InvokeParameters parameters) { }
-
-        protected void ClearNavigation() => Navigation.ClearBelowTop();
-
-        protected virtual bool OnBack() => false;
-
-        bool IBackable.OnBack() => OnBack();
-    }
 }

@@ -23,41 +23,6 @@ using Sitana.Framework.Ui.Views;
 
 namespace Sitana.Framework.Ui.Core
 {
-    public static class UiUnit
-    {
-        public enum ScalingMode { Actual, Proportional }
-
-        public static double Unit = 1;
-        public static double FontUnit = 1;
-        public static ScalingMode FontScaling = ScalingMode.Actual;
-    }
-
-    /// <summary>Styles: XML files of &lt;Style Name="..." Attribute="value" .../&gt; elements; a
-    /// definition element with Style="Name" takes the attributes it does not set from the style.</summary>
-    public class StylesManager
-    {
-        readonly Dictionary<string, Dictionary<string, string>> _styles = new Dictionary<string, Dictionary<string, string>>();
-
-        public void LoadStyles(string path, bool replace)
-        {
-            XDocument doc;
-            using (Stream stream = ContentLoader.Current.Open(path.EndsWith(".xml") ? path : path + ".xml"))
-                doc = XDocument.Load(stream);
-            lock (_styles)
-                foreach (XElement style in doc.Root.Elements())
-                {
-                    string name = (string)style.Attribute("Name");
-                    if (name == null || (!replace && _styles.ContainsKey(name))) continue;
-                    _styles[name] = style.Attributes().Where(a => a.Name != "Name").ToDictionary(a => a.Name.LocalName, a => a.Value);
-                }
-        }
-
-        public Dictionary<string, string> Get(string name)
-        {
-            lock (_styles) return _styles.TryGetValue(name, out var style) ? style : null;
-        }
-    }
-
     public class AppMain
     {
         readonly List<UiController> _controllers = new List<UiController>();

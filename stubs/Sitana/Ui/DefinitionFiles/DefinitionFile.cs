@@ -13,11 +13,6 @@ using Sitana.Framework.Xml;
 
 namespace Sitana.Framework.Ui.DefinitionFiles
 {
-    public interface IDefinitionClass
-    {
-        bool Init(UiController controller, object binding, DefinitionFile definition);
-    }
-
     public class DefinitionFile
     {
         readonly Dictionary<string, object> _values = new Dictionary<string, object>();
@@ -65,49 +60,5 @@ namespace Sitana.Framework.Ui.DefinitionFiles
         }
 
         internal List<DefinitionFile> Children => this["Children"] as List<DefinitionFile> ?? new List<DefinitionFile>();
-    }
-
-    public class DefinitionFileWithStyle
-    {
-        readonly DefinitionFile _file;
-
-        public DefinitionFileWithStyle(DefinitionFile file, Type type) { _file = file; }
-
-        public object this[string key] => _file[key];
-    }
-
-    /// <summary>Finds a class named in a definition by full name or by short name, in every loaded assembly.</summary>
-    public static class TypeFinder
-    {
-        static readonly Dictionary<string, Type> _cache = new Dictionary<string, Type>();
-
-        public static Type Find(string name)
-        {
-            lock (_cache)
-            {
-                Type type;
-                if (_cache.TryGetValue(name, out type)) return type;
-
-                type = Type.GetType(name);
-                var assemblies = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).ToList();
-                foreach (var a in assemblies)
-                    type = type ?? a.GetType(name);
-
-                if (type == null)
-                {
-                    // Short names: the app's own classes win over the framework's.
-                    var found = assemblies.SelectMany(Types).Where(t => t.Name == name && !t.IsNested).ToList();
-                    type = found.FirstOrDefault(t => !t.Assembly.GetName().Name.StartsWith("Sitana")) ?? found.FirstOrDefault();
-                }
-                if (type != null) _cache[name] = type;
-                return type;
-            }
-        }
-
-        static IEnumerable<Type> Types(Assembly a)
-        {
-            try { return a.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
-        }
     }
 }
