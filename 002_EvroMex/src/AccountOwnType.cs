@@ -11,7 +11,8 @@ namespace EvroMex
 		{
 			Unknow = -1,
 			Owner = 79,
-			Proxy = 80
+			Proxy = 80,
+			Own = Owner
 		}
 
 		public static implicit operator AccountOwnType(OwnTypeValue someValue)

@@ -16,6 +16,14 @@ namespace EvroMex
 			Foreign = 'K',
 			Cash = 'M',
 			Contracted = 'P',
+
+			// Names the account lists use for the same types
+			Undefined = Unknow,
+			zwykle = Cash, ShareAccount = Cash,
+			instrumenty = Contracted,
+			cfd = Forex,
+			marginowe = Foreign, Margin = Foreign, CollateralAccount = Foreign,
+			ike = Unknow,
 		}
 
 		public static implicit operator BrokerAccountType(AccountTypeValue someValue)

@@ -12,7 +12,12 @@ namespace EvroMex
 			Unknow = -1,
 			No = 78,
 			Yes = 84,
-			Credit = 80
+			Credit = 80,
+
+			// Names the order screens use for the same values
+			CV = No,
+			VV = Yes, Possible = Yes,
+			PV = Credit, Cash = Credit
 		}
 
 		public static implicit operator DeferredPayment(DeferredPaymentValue someValue)

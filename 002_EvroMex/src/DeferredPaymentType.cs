@@ -13,8 +13,15 @@ namespace EvroMex
 			Unknow = -1,
 			Insecure = 84,
 			Secure = 80,
-			Without = 78
+			Without = 78,
+
+			// Names the order screens use for the same values
+			CV = Without, NoSplit = Without, Zero = Without, None = Without,
+			VV = Insecure, Split = Insecure, CompensateMoney = Insecure,
+			PV = Secure, Cash = Secure, RebatePaymentAmount = Secure
 		}
+
+		public static DeferredPaymentType OtpNone { get { return DeferredPaymentValue.Without; } }
 
 		public static implicit operator DeferredPaymentType(DeferredPaymentValue someValue)
 		{

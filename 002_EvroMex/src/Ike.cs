@@ -12,7 +12,17 @@ namespace EvroMex
 			Unknow = -1,
 			None = 78,
 			IKE = 89,
-			IKZE = 90
+			IKZE = 90,
+
+			// Names the account lists use for the same values
+			No = None, power = IKE, power2 = IKZE
+		}
+
+		public const IkeValue Zwykly = IkeValue.None;
+
+		public static implicit operator IkeValue(Ike ike)
+		{
+			return ike.Value;
 		}
 
 		public static implicit operator Ike(IkeValue someValue)

@@ -38,6 +38,7 @@ namespace EvroMex
             Unknow = -1,
             Block = 'B',
             Line = 'L',
+            Linear = Line,
         }
     }
 
@@ -172,6 +173,9 @@ namespace EvroMex
             Outlook = 'O',
             Notification = 'N',
             Both = 'B',
+            // Outlook only: not raised as a notification; X: none
+            IncrementalNews = Outlook,
+            X = Unknow,
         }
     }
 }

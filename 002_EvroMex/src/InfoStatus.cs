@@ -15,6 +15,9 @@ namespace EvroMex
 			Delete = 'D',
 			New = 'N',
 			Update = 'U',
+
+			// Names the calendar and comment lists use
+			Add = DbExist, Rectify = New,
 		}
 
 		public static implicit operator InfoStatus(InfoStatusValue someValue)

@@ -14,6 +14,9 @@ namespace EvroMex
 			OrderOto = 3,
 			OrderOco = 4,
 			OrderOro = 5,
+
+			// Names the DDM order screens use for the same kinds
+			Forward = OrderOto, Repo = OrderOco, Deposit = OrderOro,
 		}
 
 		public static implicit operator LegOrdType(LegOrdTypeValue someValue)

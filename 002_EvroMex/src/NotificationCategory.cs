@@ -25,6 +25,13 @@ namespace EvroMex
 			Applications = 'I',
 			AccountStateChange = 'J',
 			PriceAlert = 'K',
+
+			// Names the notification list uses for the same categories
+			Helpdesk = DmNorsavanMessages,
+			ExecutionReport = Transactions,
+			System = Applications,
+			Alert = PriceAlert,
+			CompanyRelation = AccountStateChange,
 		}
 
 		public static implicit operator NotificationCategory(NotificationCategoryValue someValue)

@@ -17,7 +17,17 @@ namespace EvroMex
 			FOK = 4,
 			GTD = 6,
 			VFC = 7,
-			ForceGTDTime = 89
+			ForceGTDTime = 89,
+
+			// Names the order screens use for the same values
+			Unknown = Unknow,
+			Blank = Day,
+			Fixing = VFA,
+			OnClose = VFC, Close = VFC,
+			Wia = IOC, WIA = IOC, Uan = IOC,
+			Wla = FOK, WLA = FOK, Ual = FOK,
+			Time = GTD, Time_Day = GTD, Validity = GTD, GoodTillDateTime = GTD, UNTIL_TIME = GTD,
+			GTT = ForceGTDTime
 		}
 
 		public static implicit operator ValidityOrderType(ValidityOrderValue someValue)

@@ -16,7 +16,15 @@ namespace EvroMex.Enums
         ResignOneClick = 5,
         ActivationForeign = 6,
         ActivateCboeQuotes = 7,
-        ActivationKIDETF = 8
+        ActivationKIDETF = 8,
+        // Working accounts list: its wire code is not known, ToMessage throws for it
+        NORSAVAN_WORKINGACCOUNTS = 9,
+
+        // Names the app screens use for the same requests
+        AutorizeAccess = ActivationBiometric,
+        AutorizeTurnoffAccess = ResignBiometric,
+        CboeAccess = ActivateCboeQuotes,
+        BosOrderForeigns = ActivationForeign
     }
 
     public static class NorsavanAppRequestTypeExtension

@@ -388,7 +388,9 @@ namespace EvroMex.MessagesReceived
             /// <summary>
             /// Both types are valid.
             /// </summary>
-            Both = ToDay | ToTime
+            Both = ToDay | ToTime,
+            // Names the order screens use
+            day = ToDay, AllowToday = ToDay, fixedDate = ToTime, AllowHigherDate = ToTime
         }
 
         string _typeBankAmount;

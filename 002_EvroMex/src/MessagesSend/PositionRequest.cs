@@ -19,6 +19,7 @@ namespace EvroMex.MessagesSend
             State = 0,		// 0
             StateAndUpdate = 1,  // 1
             Stop = 2,		// 2
+            FullPositionUpdate = StateAndUpdate,
         }
 
         /// <summary>

@@ -55,9 +55,8 @@ namespace Servers.Tallelio
                 {
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                System.IO.File.AppendAllText("/tmp/w/log.txt", $"{DateTime.Now:HH:mm:ss.fff} {GetHashCode()} EXC {e}\n");
             }
             Close();
         }
@@ -84,7 +83,6 @@ namespace Servers.Tallelio
             {
                 try
                 {
-                    System.IO.File.AppendAllText("/tmp/w/log.txt", $"{DateTime.Now:HH:mm:ss.fff} {GetHashCode()} OUT {message}\n");
                     _stream.Write(bytes ?? FixCodec.Encode(message, ++_sequence));
                     _stream.Flush();
                 }
@@ -96,7 +94,6 @@ namespace Servers.Tallelio
 
         bool Handle(FixMessage m)
         {
-            System.IO.File.AppendAllText("/tmp/w/log.txt", $"{DateTime.Now:HH:mm:ss.fff} {GetHashCode()} IN  {m}\n");
             if (User == null && m.Type != "A" && m.Type != "0" && m.Type != "5")
             {
                 Send(new FixMessage("3").Add(45, m.Get(34)).Add(372, m.Type).Add(58, "Not logged on"));

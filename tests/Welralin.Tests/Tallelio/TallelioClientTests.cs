@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using ElteVex;
 using ElteVex.Enums;
@@ -32,10 +31,6 @@ namespace Welralin.Tests.Tallelio
             bool ready = false;
             client.OutlookNewsHandler += (s, e) => ready |= e.ReceivedNews != null;
             client.HostAddress = "127.0.0.1";
-            client.StatusChangedHandler += (s, e) => System.IO.File.AppendAllText("/tmp/w/log.txt", $"{DateTime.Now:HH:mm:ss.fff} CLIENT {e.NorsavanClientStatus} {e.AdditionalInfo}\n");
-            client.ProtocolError += (s, e) => System.IO.File.AppendAllText("/tmp/w/log.txt", $"{DateTime.Now:HH:mm:ss.fff} CLIENT protocol error\n");
-            var conn = (SocketConnector)typeof(TallelioClient).GetField("_norsavanConnector", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(client);
-            conn.ConnectEventHandler += (s, e) => System.IO.File.AppendAllText("/tmp/w/log.txt", $"{DateTime.Now:HH:mm:ss.fff} CONN {e.IsConnected} {e.ConnectionError}\n");
             client.ConnectToBrokerageAccount(new Logon("jan", password));
             WaitFor(() => ready || client.Status == TallelioClientStatus.LogOnError);
             return client;
@@ -89,11 +84,12 @@ namespace Welralin.Tests.Tallelio
 
             // A limit below the market rests; the change and the cancel reach it.
             var limit = NewOrder(account, OrderType.ValueType.Limit, 10, Math.Round(last * 0.8, 2));
-            var limitReports = new List<OrderEventArgs>();
-            limit.OrderStatusHandler += (s, e) => limitReports.Add(e);
+            OrderEventArgs placed = null;
+            limit.OrderStatusHandler += (s, e) => placed ??= e;
             client.NewOrder(limit);
-            Assert.True(WaitFor(() => limit.OrderStatus?.Value == OrderStatus.OrderStatusValue.New));
-            Assert.True(limitReports[0].IsValid);
+            Assert.True(WaitFor(() => placed != null));
+            Assert.True(placed.IsValid);
+            Assert.Equal(OrderStatus.OrderStatusValue.New, placed.OrderExecutionReport.OrderStatus.Value);
 
             OrderChangeEventArgs changed = null;
             var change = new OrderChange { NormetorOrderId = limit.NormetorOrderId, Isin = Kghm, AccountNumber = account, OrderQty = 5, Price = Math.Round(last * 0.7, 2),

@@ -57,7 +57,25 @@ namespace ElteVex.Enums
             Pcr = 'K',
            
             // Zlecenie warunkowe po cenie rynkowej
-            Peg = 'P'
+            Peg = 'P',
+
+            // Names the order screens use for the same types
+            Market = Pkc, PKC = Pkc,
+            LIMIT = Limit,
+            STOP_LOSS = StopLimit, StopLossLimit = StopLimit, LimitSL = StopLimit, TrailingLimit = StopLimit, MarketAsLimitIoc = StopLimit,
+            TrailingStopLimit = Stop,
+            PCR = Pcr, AlmostMarket = Pcr, MarketWithLeftOverAsLimit = Pcr,
+            PEG = Peg, Pegged = Peg, BestPegOrder100 = Peg, FOR_ASSET = Peg, MarketWIthProtection = Peg
+        }
+
+        /// <summary>
+        /// The types the DDM order screens name, compared with an OrderType through its value.
+        /// </summary>
+        public const ValueType Stop = ValueType.Pkc, Stk = ValueType.Pcr, Pcro = ValueType.Pcr, Limit = ValueType.Limit;
+
+        public static implicit operator ValueType(OrderType orderType)
+        {
+            return orderType.Value;
         }
 
         /// <summary>
