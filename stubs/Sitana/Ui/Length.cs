@@ -2,9 +2,7 @@
 // GlobalVariables), headless. A length is units (scaled by UiUnit.Unit) + a fraction of the
 // parent size + pixels; "Auto" marks a size taken from the content.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
-using Microsoft.Xna.Framework;
 using Sitana.Framework.Ui.Core;
 
 namespace Sitana.Framework.Ui

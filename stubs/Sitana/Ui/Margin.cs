@@ -1,11 +1,7 @@
 // Stand-in for the Sitana framework's layout value types (Length, Margin, Scale, alignments,
 // GlobalVariables), headless. A length is units (scaled by UiUnit.Unit) + a fraction of the
 // parent size + pixels; "Auto" marks a size taken from the content.
-using System;
-using System.Collections.Generic;
-using System.Globalization;
 using Microsoft.Xna.Framework;
-using Sitana.Framework.Ui.Core;
 
 namespace Sitana.Framework.Ui
 {

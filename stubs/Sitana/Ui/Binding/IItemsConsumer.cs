@@ -1,9 +1,5 @@
 // Stand-in for the Sitana framework's bindable item lists, headless: a thread-safe list that tells
 // its consumers (list views) about every change.
-using System;
-using System.Collections.Generic;
-using System.Linq;
-
 namespace Sitana.Framework.Ui.Binding
 {
     public interface IItemsConsumer

@@ -4,11 +4,8 @@
 // every attached controller. A navigation controller opens definitions as pages in the nearest
 // UiNavigationView and answers the back key while it is attached.
 using System.Collections.Generic;
-using Sitana.Framework.Content;
-using Sitana.Framework.Input.Interfaces;
 using Sitana.Framework.Misc;
 using Sitana.Framework.Ui.Core;
-using Sitana.Framework.Ui.DefinitionFiles;
 using Sitana.Framework.Ui.Views;
 
 namespace Sitana.Framework.Ui.Controllers

@@ -3,11 +3,8 @@
 // RegisterElementsInParent is off, in its parents). The app loop (AppMain.Update) calls Update on
 // every attached controller. A navigation controller opens definitions as pages in the nearest
 // UiNavigationView and answers the back key while it is attached.
-using System.Collections.Generic;
 using Sitana.Framework.Content;
 using Sitana.Framework.Input.Interfaces;
-using Sitana.Framework.Misc;
-using Sitana.Framework.Ui.Core;
 using Sitana.Framework.Ui.DefinitionFiles;
 using Sitana.Framework.Ui.Views;
 

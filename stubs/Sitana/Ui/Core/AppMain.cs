@@ -4,11 +4,9 @@
 // calls every frame, taps/typing/back by view id, and the screen as text.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Xml.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Sitana.Framework.Content;

@@ -4,7 +4,6 @@
 // builds the object and calls its Init.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using Sitana.Framework.Ui.Controllers;
 using Sitana.Framework.Ui.Views;

@@ -3,13 +3,6 @@
 // Parse(XNode, DefinitionFile) stores its attributes as definition values, and CreateInstance
 // builds the object and calls its Init.
 using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Reflection;
-using Sitana.Framework.Ui.Controllers;
-using Sitana.Framework.Ui.Views;
-using Sitana.Framework.Ui.Views.ButtonDrawables;
-using Sitana.Framework.Xml;
 
 namespace Sitana.Framework.Ui.DefinitionFiles
 {

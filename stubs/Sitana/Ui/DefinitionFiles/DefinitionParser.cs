@@ -11,7 +11,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using Microsoft.Xna.Framework;
 using Sitana.Framework.Ui.Core;
 using Sitana.Framework.Xml;

@@ -8,13 +8,7 @@
 //                      numbers, true/false, null, $sender (the view), $binding, or $name (a value
 //                      the view passes, e.g. $text of an edit box). "{Method()}" on a method
 //                      that has parameters fills them by name and type from those values.
-using System;
 using System.Collections.Generic;
-using System.Globalization;
-using System.Linq;
-using Microsoft.Xna.Framework;
-using Sitana.Framework.Ui.Core;
-using Sitana.Framework.Xml;
 
 namespace Sitana.Framework.Ui.DefinitionFiles
 {

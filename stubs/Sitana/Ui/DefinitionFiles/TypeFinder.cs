@@ -6,10 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Sitana.Framework.Ui.Controllers;
-using Sitana.Framework.Ui.Views;
-using Sitana.Framework.Ui.Views.ButtonDrawables;
-using Sitana.Framework.Xml;
 
 namespace Sitana.Framework.Ui.DefinitionFiles
 {

@@ -4,13 +4,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 using Sitana.Framework.Cs;
 using Sitana.Framework.Input.Interfaces;
-using Sitana.Framework.Ui;
-using Sitana.Framework.Ui.Interfaces;
 
 namespace Sitana.Framework.Misc
 {

@@ -1,14 +1,6 @@
 // Stand-in for the Sitana framework's input (touch pad, gestures, scrolling, back key, focus) and
 // misc services (keyboard manager, remote image cache), headless: there is no touch screen; the
 // host taps views through AppMain, and the back key goes to the registered IBackables, newest first.
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Sitana.Framework.Cs;
-using Sitana.Framework.Input.Interfaces;
 using Sitana.Framework.Ui;
 using Sitana.Framework.Ui.Interfaces;
 

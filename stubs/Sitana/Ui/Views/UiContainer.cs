@@ -6,13 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Sitana.Framework.Cs;
-using Sitana.Framework.Graphics;
-using Sitana.Framework.Input.TouchPad;
-using Sitana.Framework.Ui.Controllers;
 using Sitana.Framework.Ui.Core;
 using Sitana.Framework.Ui.DefinitionFiles;
-using Sitana.Framework.Ui.Views.Parameters;
 using Sitana.Framework.Xml;
 
 namespace Sitana.Framework.Ui.Views

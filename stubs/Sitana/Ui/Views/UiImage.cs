@@ -1,16 +1,9 @@
 // Stand-in for the Sitana framework's controls (labels, texts, images, buttons, check and radio
 // buttons, edit boxes), headless: they hold their bound values and run their bound methods when
 // the host taps them or types into them; nothing is drawn.
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Sitana.Framework.Cs;
-using Sitana.Framework.Graphics;
-using Sitana.Framework.Input;
 using Sitana.Framework.Ui.DefinitionFiles;
-using Sitana.Framework.Ui.Views.ButtonDrawables;
 using Sitana.Framework.Xml;
 
 namespace Sitana.Framework.Ui.Views
