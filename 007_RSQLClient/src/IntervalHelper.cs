@@ -192,7 +192,7 @@ namespace RSQLClient
         /// <param name="intervalData">Interwał</param>
         /// <returns>maksymalna ilość dni przypadających na zadany interwał</returns>
         /// <exception cref="System.ArgumentException">Wyjątek rzucany jeżeli nie rozpoznano interwału</exception>
-        public static int GetMaxDayCountForInterval(IntervalData intervalData)
+        public static int GetMaxDayCountForInterval(this IntervalData intervalData)
         {
             if (intervalData.Equals(IntervalTick) || intervalData.Equals(Interval1M) || intervalData.Equals(Interval5M))
             {
@@ -222,7 +222,7 @@ namespace RSQLClient
         /// <param name="intervalData">Interwał</param>
         /// <returns>maksymalna ilość rekordów przypadających na zadany interwał</returns>
         /// <exception cref="System.ArgumentException">Wyjątek rzucany jeżeli nie rozpoznano interwału</exception>
-        public static int GetMaxRecordsCountForInterval(IntervalData intervalData)
+        public static int GetMaxRecordsCountForInterval(this IntervalData intervalData)
         {
             if (intervalData.Equals(IntervalTick))
             {

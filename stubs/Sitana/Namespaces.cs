@@ -9,7 +9,6 @@ namespace Sitana.Framework.Extensions { internal static class NamespaceMarker { 
 namespace Sitana.Framework.Nom.Localizator { internal static class NamespaceMarker { } }
 namespace Sitana.Framework.Entities { internal static class NamespaceMarker { } }
 namespace Sitana.Framework.BackEnd { internal static class NamespaceMarker { } }
-namespace Sitana.Framework.UI.Android { internal static class NamespaceMarker { } }
 namespace Sitana.Framework.Platforms { internal static class NamespaceMarker { } }
 namespace Sitana.Framework.Cs.MathUtils { internal static class NamespaceMarker { } }
 namespace Sitana.Framework.Gestures { internal static class NamespaceMarker { } }
