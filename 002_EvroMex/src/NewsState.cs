@@ -18,7 +18,8 @@ namespace EvroMex
 			Request = 'R',
 			ImageEnd = 'E',
 			All = 'A',
-			toRead = 'T',
+			// A message not read yet is a new one (only New ones are confirmed)
+			toRead = New,
 		}
 	}
 }

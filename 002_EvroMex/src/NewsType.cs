@@ -20,7 +20,8 @@ namespace EvroMex
 			Pap = 'P',
 			HelpDesk = 'H',
 			Info = 'I',
-			Message = 'M',
+			// The messages center lists the welcome messages (they are confirmed as welcome news)
+			Message = Welcome,
 		}
 	}
 }

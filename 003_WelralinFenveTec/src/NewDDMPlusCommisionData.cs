@@ -311,7 +311,7 @@ namespace Welralin.FenveTec
 
         public int WizardStepCount()
         {
-            switch (DdmOrderType)
+            switch (DdmOrderType.Value)
             {
                 case DdmOrderType.Stop:
                 case DdmOrderType.Stk:
@@ -332,7 +332,7 @@ namespace Welralin.FenveTec
             if (CurrentScreen == Screens.typeSelecion)
                 return 1;
 
-            switch (DdmOrderType)
+            switch (DdmOrderType.Value)
             {
                 case DdmOrderType.Stop:
                 case DdmOrderType.Stk:

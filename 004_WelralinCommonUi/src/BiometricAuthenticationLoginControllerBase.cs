@@ -25,7 +25,13 @@ namespace Welralin.CommonUi
         {
             PasswordLogin,
             TouchId,
-            FaceId
+            FaceId,
+            // Names the brand login controllers use
+            PASSWORD_LOGIN = PasswordLogin,
+            SCANFINGERPRINT = TouchId,
+            AuthenticationLogin = TouchId,
+            FACEID_DETECT = FaceId,
+            RegisterAccount = FaceId
         }
 
         /// <summary>

@@ -26,22 +26,24 @@ namespace Sitana.Framework
         }
 
         /// <summary>
-        /// Called by the UI loop on its thread: runs the actions queued so far, in order (actions
-        /// they queue run on the next call), then the delayed actions that are due. Returns how
-        /// many queued actions ran.
+        /// Called by the UI loop on its thread: runs the queued actions, in order, until none is
+        /// left (actions they queue run in the same call, before the views and controllers update),
+        /// then the delayed actions that are due. Returns how many queued actions ran.
         /// </summary>
         public static int Process()
         {
-            int count;
-            lock (_queue)
-                count = _queue.Count;
-
-            for (int i = 0; i < count; i++)
+            int count = 0;
+            while (true)
             {
                 EmptyArgsVoidDelegate action;
                 lock (_queue)
+                {
+                    if (_queue.Count == 0)
+                        break;
                     action = _queue.Dequeue();
+                }
                 action?.Invoke();
+                count++;
             }
 
             DelayedActionInvoker.Instance.RunDue();

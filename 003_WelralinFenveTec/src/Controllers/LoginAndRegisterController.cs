@@ -1236,7 +1236,7 @@ namespace Welralin.FenveTec.Controllers
 			// mode; a biometric login already has stored data and demo accounts have no password.
 			if (!_loginByBiometricAuthentication && BiometricAuthenticationEnabled.Value && !DemoMode.Value)
 			{
-				var loginData									= new ElteVex.DataModel.LoginData();
+				var loginData									= new LoginDataBase();
 				loginData.DemoUser								= false;
 				loginData.Login									= login;
 				loginData.Password								= password;

@@ -5,6 +5,7 @@ using EvroMex.MessagesReceived;
 using EvroMex.MessagesSend;
 using Welralin.FenveTec.DataObject;
 using Welralin.CommonUi;
+using Sitana.Framework;
 using Sitana.Framework.Cs;
 using Sitana.Framework.Ui.Binding;
 using Sitana.Framework.Ui.Controllers;

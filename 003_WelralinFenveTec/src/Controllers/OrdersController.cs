@@ -21,6 +21,11 @@ namespace Welralin.FenveTec.Controllers
     public class OrdersController : AccountContentControllerBase
     {
         /// <summary>
+        ///     The orders controller on screen; null when none is.
+        /// </summary>
+        public static OrdersController Current { get; private set; }
+
+        /// <summary>
         ///     Actualscreen which is shown for user.
         /// </summary>
         private readonly OrdersContent _content;
@@ -81,6 +86,7 @@ namespace Welralin.FenveTec.Controllers
             ShowSeparator = false;
 
             _content = content;
+            Current = this;
             // Both sources feed UpdateSelectedIndex; the inequality check there stops a screen
             // change from looping between them.
             content.SelectedContentScreen.ValueChanged += UpdateSelectedIndex;
@@ -182,6 +188,8 @@ namespace Welralin.FenveTec.Controllers
             // Only the screen-change handler is removed; the CurrentOrdersIndex handlers belong to
             // this controller's own value.
             _content.SelectedContentScreen.ValueChanged -= UpdateSelectedIndex;
+            if (Current == this)
+                Current = null;
         }
 
         #endregion

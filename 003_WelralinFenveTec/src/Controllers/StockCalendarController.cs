@@ -10,6 +10,7 @@ using Welralin.CommonUi.Controllers;
 using Welralin.CommonUi.DataObjects;
 using Welralin.CommonUi.Logic;
 using static Welralin.CommonUi.Views.UiHorizontalSelector;
+using Sitana.Framework;
 using Sitana.Framework.Cs;
 using Sitana.Framework.Ui.Binding;
 using Sitana.Framework.Ui.Core;

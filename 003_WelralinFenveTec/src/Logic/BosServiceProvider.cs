@@ -161,7 +161,7 @@ namespace Welralin.FenveTec.Logic
             _tallelioClient.DenyConnection();
             _tallelioClient.Disconnect();
             ResetReportsFlag();
-            _wasProvider.Disconnect();
+            _wasProvider.Disconnect(false);
         }
 
         /// <summary>
@@ -332,11 +332,11 @@ namespace Welralin.FenveTec.Logic
                     var wasServerStatus = WasClientStatus;
                     int delayInSecond = RsqlDelayInSecond;
 
-                    bool isDelayed = ProviderStatus.IsDelayed(delayInSecond);
+                    bool isDelayed = Welralin.CommonUi.ProviderStatus.IsDelayed(delayInSecond);
                     bool relogRequired = wasServerStatus == MainServerStatus.InvalidLoginOrPassword;
 
                     InformationType rsqlType = Welralin.CommonUi.Logic.UiStatusAnalyzer.StatusToInformationType(rsqlServerStatus, isDelayed);
-                    InformationType wasType = Welralin.CommonUi.Logic.UiStatusAnalyzer.StatusToInformationType(wasServerStatus);
+                    InformationType wasType = Welralin.CommonUi.Logic.UiStatusAnalyzer.StatusToInformationType(wasServerStatus, false);
 
                     if (tallelioType == InformationType.Error 
                         && rsqlType == InformationType.Error
@@ -771,7 +771,7 @@ namespace Welralin.FenveTec.Logic
                     List<BrokerAccount> accounts = GetAllBrokerAccounts();
                     foreach (BrokerAccount currentAccount in accounts)
                     {
-                        if (currentAccount[BrokerAccount.AccountRight.CanCreateReports] == YesOrNo.Yes
+                        if (currentAccount.IsVisibleToChange
                             && !_accountsGotPositions.Contains(currentAccount))
                         {
                             _allPositionReportsGot = false;
@@ -803,6 +803,7 @@ namespace Welralin.FenveTec.Logic
                         }
                         break;
 
+                    case MainServerStatus.DesiredStateOnline:
                     case MainServerStatus.NotLoggedIn:
                     case MainServerStatus.AccountExpired:
                     case MainServerStatus.FailConnection:

@@ -67,7 +67,7 @@ namespace Welralin.FenveTec.Logic
 		/// <param name="minPrec">The minimum prec.</param>
 		/// <param name="maxPrec">The maximum prec.</param>
 		/// <returns></returns>
-		public static string FormatValue(this double? value, int minPrec, int maxPrec)
+		public static string FormatValue(this double? value, int minPrec = 0, int maxPrec = 0)
 		{
 			if (value == null)
 			{

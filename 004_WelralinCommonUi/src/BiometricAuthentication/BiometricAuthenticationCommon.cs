@@ -13,7 +13,10 @@ namespace Welralin.CommonUi.BiometricAuthentication
     {
         Undefined,
         User,
-        System
+        System,
+        // Names the brand login controllers use: the app leaves the screen
+        AppDeactivated = System,
+        LeaveCalled = System
     }
 
     /// <summary>
@@ -38,6 +41,9 @@ namespace Welralin.CommonUi.BiometricAuthentication
         ErrorLockoutPermanent,
         ErrorNotEnrolled,
         ErrorDeviceNotAvailable,
+        // Names the brand login controllers use for a recognised finger
+        Succeed = AcquiredGood,
+        Success = AcquiredGood,
     }
  
     /// <summary>

@@ -11,6 +11,12 @@ namespace Welralin.CommonUi.Logic
     {
         Green,
         Yellow,
-        Red
+        Red,
+        DisconnectedFinal,
+        // Names the brand status analyzers use
+        Ok = Green,
+        Waiting = Yellow,
+        Warning = Yellow,
+        Error = Red
     }
 }

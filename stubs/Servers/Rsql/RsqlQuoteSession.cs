@@ -161,8 +161,9 @@ namespace Servers.Rsql
                 Send(RsqlFraming.Plain("AH", ",0,Nieprawidłowy login lub hasło##Spróbuj ponownie," + today));
                 return;
             }
-            // A second login of the same user ends the older session.
-            foreach (var other in _server.Sessions(user.Login))
+            // A second login of the same user ends the older session (a repeated logon on this
+            // session is not another place).
+            foreach (var other in _server.Sessions(user.Login).Where(s => s != this))
             {
                 other.Send(RsqlFraming.Plain("KO", ",Zostałeś wylogowany##Zalogowano się w innym miejscu"));
                 other.User = null;

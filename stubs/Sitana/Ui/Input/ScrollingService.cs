@@ -16,6 +16,8 @@ namespace Sitana.Framework.Input.TouchPad
 
         public float ScrollPositionX { get; set; }
         public float ScrollPositionY { get; set; }
+        // A speed set by the app (e.g. while an arrow button is held); nothing moves headless.
+        public double ScrollSpeedX { get; set; }
 
         public void Remove() { }
     }

@@ -1,0 +1,141 @@
+// Stand-in for the phone: starts the stand-in servers, points the app's server settings at them,
+// creates the brand's Welralin.MainActivity as Android would, runs the app loop and prints the
+// screen after each command read from standard input:
+//   tap <Id> | type <Id> <text> | back | wait <seconds> | screen | quit
+// The screen goes to standard output, the app's and the host's logs to standard error. The app's
+// storage is a new folder for each run.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Android.App;
+using Sitana.Framework.IO;
+using Sitana.Framework.Ui.Core;
+
+namespace Host
+{
+    public static class Program
+    {
+        const float FrameTime = 1 / 30f;
+        const double SettleSeconds = 0.5;
+
+        static readonly string[] Brands = { "Tornera", "Norsavan" };
+
+        public static int Main(string[] args)
+        {
+            string brand = args.Length == 1 ? Array.Find(Brands, b => string.Equals(b, args[0], StringComparison.OrdinalIgnoreCase)) : null;
+            if (brand == null)
+            {
+                Console.Error.WriteLine("usage: Host Tornera|Norsavan  (commands on standard input)");
+                return 2;
+            }
+
+            TextWriter screen = Console.Out;
+            Console.SetOut(Console.Error);
+            Environment.CurrentDirectory = AppContext.BaseDirectory;
+            IsolatedStorageManager.RootFolder = Path.Combine(Path.GetTempPath(), "welralin-host-" + Guid.NewGuid().ToString("N"));
+
+            using (var servers = ServerSettings.Start(brand))
+            {
+                try
+                {
+                    Activity activity = CreateActivity(brand);
+                    activity.PerformCreate();
+                    ServerSettings.PointApp(brand);
+                    AppMain.Current.Activate();
+                    Run(activity, screen);
+                }
+                finally
+                {
+                    try { Directory.Delete(IsolatedStorageManager.RootFolder, true); } catch (IOException) { }
+                }
+            }
+            return 0;
+        }
+
+        // Both brand modules declare Welralin.MainActivity, so it is looked up in the brand's assembly.
+        static Activity CreateActivity(string brand)
+        {
+            Assembly app = Assembly.Load(brand == "Tornera" ? "Welralin.ZalviZa" : "Welralin.FenveTec");
+            return (Activity)Activator.CreateInstance(app.GetType("Welralin.MainActivity", true));
+        }
+
+        static void Run(Activity activity, TextWriter screen)
+        {
+            var commands = new BlockingCollection<string>();
+            var reader = new Thread(() =>
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
+                    commands.Add(line);
+                commands.CompleteAdding();
+            }) { IsBackground = true };
+            reader.Start();
+
+            Frames(SettleSeconds);
+            while (!AppMain.Current.IsClosed)
+            {
+                // The app keeps running while it waits for the next command.
+                string line;
+                while (!commands.TryTake(out line, 10))
+                {
+                    if (commands.IsCompleted)
+                        return;
+                    Frames(FrameTime);
+                }
+
+                string[] parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length == 0 || parts[0].StartsWith("#"))
+                    continue;
+                if (parts[0] == "quit")
+                    break;
+                if (!Execute(activity, parts))
+                    Console.Error.WriteLine("host: cannot do '{0}'", line.Trim());
+
+                screen.WriteLine("--- " + line.Trim());
+                screen.Write(AppMain.Current.ScreenText());
+                screen.Flush();
+            }
+        }
+
+        static bool Execute(Activity activity, string[] parts)
+        {
+            bool done;
+            switch (parts[0])
+            {
+                case "tap" when parts.Length == 2:
+                    done = AppMain.Current.Tap(parts[1]);
+                    break;
+                case "type" when parts.Length >= 2:
+                    done = AppMain.Current.Type(parts[1], parts.Length == 3 ? parts[2] : string.Empty);
+                    break;
+                case "back" when parts.Length == 1:
+                    activity.OnBackPressed();
+                    done = true;
+                    break;
+                case "wait" when parts.Length == 2 && double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double seconds):
+                    Frames(seconds);
+                    return true;
+                case "screen" when parts.Length == 1:
+                    return true;
+                default:
+                    return false;
+            }
+            Frames(SettleSeconds);
+            return done;
+        }
+
+        // Runs the app loop for the given time, a frame each FrameTime.
+        static void Frames(double seconds)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            do
+            {
+                AppMain.Current.Update(FrameTime);
+                Thread.Sleep((int)(FrameTime * 1000));
+            }
+            while (clock.Elapsed.TotalSeconds < seconds && !AppMain.Current.IsClosed);
+        }
+    }
+}

@@ -1,0 +1,45 @@
+// Stand-in for the phone's network: starts the stand-in servers a brand talks to and points the
+// app's own server settings at them (127.0.0.1), as the hidden server-address menu would.
+using System;
+using ElteVex.Debugging;
+using RSQLClient;
+using Servers;
+using Servers.Rsql;
+using WasClient.ConnectionEngine;
+using Youtube;
+using Welralin.CommonUi;
+
+namespace Host
+{
+    static class ServerSettings
+    {
+        // Before the app is made: the clients read these when they are created or connect.
+        public static StandInServers Start(string brand)
+        {
+            var servers = new StandInServers(brand == "Norsavan" ? new WasConnectionData().OperationsAuthKey : null, tick: TimeSpan.FromSeconds(1));
+            Defines.IPCluster1 = Defines.IPCluster2 = RsqlServer.Host;
+            Defines.ClusterPort = servers.Rsql.AddressPort;
+            Defines.MainServerPort = servers.Rsql.QuotePort;
+            Defines.HistoryServerPort = servers.Rsql.HistoryPort;
+            if (servers.Was != null)
+            {
+                CustomServerIPHandler.Instance.GlobalServerIP = servers.Was.FeedAddress;
+                CustomServerIPHandler.Instance.GlobalCookieServerIP = servers.Was.CookieAddress;
+                CustomServerIPHandler.Instance.GlobalHistoryServerIP = servers.Was.HistoryAddress;
+                WasConnectionData.OperationsServer = servers.Was.OperationsAddress;
+                YoutubeApi.BaseAddress = new Uri(servers.Youtube.BaseUrl);
+            }
+            Console.Error.WriteLine("host: stand-in servers for {0} on {1}", brand, RsqlServer.Host);
+            return servers;
+        }
+
+        // After the activity is created: the brand's saved settings exist from then on.
+        public static void PointApp(string brand)
+        {
+            if (brand == "Norsavan")
+            {
+                Services.Get<AuthorizationSettings>().Server = RsqlServer.Host;
+            }
+        }
+    }
+}

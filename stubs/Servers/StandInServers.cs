@@ -1,0 +1,59 @@
+// Stand-in servers: starts the stand-ins a brand app talks to, on 127.0.0.1, over one shared
+// market and one set of users, and gives their addresses. The quote servers (RSQL and the alerts
+// cloud, which RSQL names in its address message) always run; trading adds WAS, Tallelio and the
+// video list. Pointing the app's settings at them is the caller's job.
+using System;
+using Servers.Alerts;
+using Servers.Market;
+using Servers.Rsql;
+using Servers.Tallelio;
+using Servers.Users;
+using Servers.Was;
+using Servers.Youtube;
+
+namespace Servers
+{
+    public sealed class StandInServers : IDisposable
+    {
+        public MarketState Market { get; } = MarketState.Load();
+        public UserStore Users { get; } = UserStore.Load();
+        public RsqlServer Rsql { get; }
+        public AlertsCloud Alerts { get; }
+        public WasServer Was { get; }
+        public TallelioServer Tallelio { get; }
+        public YoutubeServer Youtube { get; }
+
+        // wasOperationsKey: the key the WAS client sends with its instruments request; null runs
+        // no trading servers. tick: how often the market trades (null: only by orders).
+        public StandInServers(string wasOperationsKey = null, int tallelioPort = TallelioServer.DefaultPort, TimeSpan? tick = null)
+        {
+            Rsql = new RsqlServer(Market, Users);
+            Rsql.Start();
+            Alerts = new AlertsCloud(Market, Users, Rsql);
+            Alerts.Start();
+            if (wasOperationsKey != null)
+            {
+                Was = new WasServer(Market, Users, wasOperationsKey);
+                Was.Start();
+                Tallelio = new TallelioServer(Market, Users);
+                Tallelio.Start(tallelioPort);
+                Youtube = new YoutubeServer();
+                Youtube.Start();
+            }
+            if (tick != null)
+            {
+                Market.Start(tick.Value);
+            }
+        }
+
+        public void Dispose()
+        {
+            Market.Stop();
+            Youtube?.Stop();
+            Tallelio?.Stop();
+            Was?.Stop();
+            Alerts.Stop();
+            Rsql.Stop();
+        }
+    }
+}
