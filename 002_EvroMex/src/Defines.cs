@@ -1,9 +1,9 @@
 namespace EvroMex
 {
-    internal class Defines
+    public class Defines
     {
         public const string NorsavanServerIp = "akcept.api.broker.example";
-        public const int NorsavanServerPort = 1581;
+        public static int NorsavanServerPort = 1581;
         /// <summary>
         /// The Interval values are in milliseconds, e.g. 60000 is one minute.
         /// </summary>

@@ -17,7 +17,7 @@ namespace EvroMex
 			: base(true)
 		{
 			this.ServerIp = "fix.api.example";
-			this.Port = 1581;
+			this.Port = Defines.NorsavanServerPort;
 		}
 
 		/// <summary>
