@@ -16,7 +16,8 @@ namespace Host
         // Before the app is made: the clients read these when they are created or connect.
         public static StandInServers Start(string brand)
         {
-            var servers = new StandInServers(brand == "Norsavan" ? new WasConnectionData().OperationsAuthKey : null, tick: TimeSpan.FromSeconds(1));
+            // Tallelio on a free port (port 0): hosts running side by side must not share one.
+            var servers = new StandInServers(brand == "Norsavan" ? new WasConnectionData().OperationsAuthKey : null, 0, TimeSpan.FromSeconds(1));
             Defines.IPCluster1 = Defines.IPCluster2 = RsqlServer.Host;
             Defines.ClusterPort = servers.Rsql.AddressPort;
             Defines.MainServerPort = servers.Rsql.QuotePort;
@@ -27,6 +28,7 @@ namespace Host
                 CustomServerIPHandler.Instance.GlobalCookieServerIP = servers.Was.CookieAddress;
                 CustomServerIPHandler.Instance.GlobalHistoryServerIP = servers.Was.HistoryAddress;
                 WasConnectionData.OperationsServer = servers.Was.OperationsAddress;
+                EvroMex.Defines.NorsavanServerPort = servers.Tallelio.Port;
                 YoutubeApi.BaseAddress = new Uri(servers.Youtube.BaseUrl);
             }
             Console.Error.WriteLine("host: stand-in servers for {0} on {1}", brand, RsqlServer.Host);

@@ -37,8 +37,9 @@ namespace Servers.Tallelio
         public void Start(int port = DefaultPort)
         {
             Certificate = CreateCertificate();
+            // No ReuseAddress: on Linux it also sets SO_REUSEPORT, so a second server (a host
+            // process, another test run) would bind the port too and take some of the connections.
             _listener = new TcpListener(IPAddress.Loopback, port);
-            _listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             _listener.Start();
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
             Task.Run(AcceptLoop);

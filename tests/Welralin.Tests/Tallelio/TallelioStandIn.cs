@@ -8,9 +8,9 @@ using Xunit;
 
 namespace Welralin.Tests.Tallelio
 {
-    // The trading stand-in on 127.0.0.1:1581 (the client's fixed port), shared by the tests of the
-    // "Tallelio" collection. The client accepts its self-signed certificate through the
-    // connector's own hook, the answer the app's certificate box gives when the user accepts.
+    // The trading stand-in on 127.0.0.1, on a free port that the client's port setting is pointed
+    // at, shared by the tests of the "Tallelio" collection. The client accepts its self-signed
+    // certificate through the connector's own hook, the answer the app's certificate box gives when the user accepts.
     public sealed class TallelioStandIn : IDisposable
     {
         public MarketState Market { get; } = MarketState.Load();
@@ -20,7 +20,8 @@ namespace Welralin.Tests.Tallelio
         public TallelioStandIn()
         {
             Server = new TallelioServer(Market, Users);
-            Server.Start();
+            Server.Start(0);
+            EvroMex.Defines.NorsavanServerPort = Server.Port;
             SocketConnector.OnCertificateNotVerified = (certificate, errors) => certificate.Thumbprint == Server.Certificate.Thumbprint;
         }
 
