@@ -874,7 +874,7 @@ namespace EvroMex
 				ClearPasswordAndActiveSessionToken();
 				LogonData = null;
 
-				ChangeStatusAndNotify(TallelioClientStatus.LogOnError);
+				ChangeStatusAndNotify(TallelioClientStatus.LogOnError, logonData.LogonError);
 			}
 			
 		}

@@ -43,6 +43,11 @@ namespace Welralin.CommonUi
         /// </summary>
         public const string InitSateInvokeParamName = @"InitState";
 
+        // Mail server of SendLog/SendState; a null certificate callback leaves MailKit's own check.
+        public static string SmtpHost = @"smtp.reports.example";
+        public static int SmtpPort = 465;
+        public static System.Net.Security.RemoteCertificateValidationCallback SmtpCertificateValidation;
+
         public readonly string Version;
 
         /// <summary>
@@ -355,7 +360,8 @@ namespace Welralin.CommonUi
                     // server has accepted the message.
                     client.MessageSent += (s, e) => MessageBox.Message((AppDictionary.Instance)[@":ServiceLogSent"], @"");
 
-                    client.Connect("smtp.reports.example", 465, SecureSocketOptions.SslOnConnect);
+                    client.ServerCertificateValidationCallback = SmtpCertificateValidation;
+                    client.Connect(SmtpHost, SmtpPort, SecureSocketOptions.SslOnConnect);
 
                     client.Authenticate("crashlog@reports.example", "<SMTP_PASSWORD>");
 
@@ -587,7 +593,8 @@ namespace Welralin.CommonUi
                     client.Timeout = 12000000;
                     client.MessageSent += (s, e) => MessageBox.Message((AppDictionary.Instance)[@":AppStateSent"], @"");
 
-                    client.Connect("smtp.reports.example", 465, SecureSocketOptions.SslOnConnect);
+                    client.ServerCertificateValidationCallback = SmtpCertificateValidation;
+                    client.Connect(SmtpHost, SmtpPort, SecureSocketOptions.SslOnConnect);
 
                     client.Authenticate("crashlog@reports.example", "<SMTP_PASSWORD>");
 

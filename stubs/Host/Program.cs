@@ -3,7 +3,8 @@
 // screen after each command read from standard input:
 //   tap <Id> | type <Id> <text> | back | wait <seconds> | screen | quit
 // The screen goes to standard output, the app's and the host's logs to standard error. The app's
-// storage is a new folder for each run.
+// storage is a new folder for each run, or the folder WELRALIN_HOST_STORAGE names, which is kept
+// (a second run then starts as the app would after a restart).
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -34,7 +35,8 @@ namespace Host
             TextWriter screen = Console.Out;
             Console.SetOut(Console.Error);
             Environment.CurrentDirectory = AppContext.BaseDirectory;
-            IsolatedStorageManager.RootFolder = Path.Combine(Path.GetTempPath(), "welralin-host-" + Guid.NewGuid().ToString("N"));
+            string keptStorage = Environment.GetEnvironmentVariable("WELRALIN_HOST_STORAGE");
+            IsolatedStorageManager.RootFolder = keptStorage ?? Path.Combine(Path.GetTempPath(), "welralin-host-" + Guid.NewGuid().ToString("N"));
 
             using (var servers = ServerSettings.Start(brand))
             {
@@ -48,7 +50,8 @@ namespace Host
                 }
                 finally
                 {
-                    try { Directory.Delete(IsolatedStorageManager.RootFolder, true); } catch (IOException) { }
+                    if (keptStorage == null)
+                        try { Directory.Delete(IsolatedStorageManager.RootFolder, true); } catch (IOException) { }
                 }
             }
             return 0;

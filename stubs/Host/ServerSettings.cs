@@ -1,6 +1,7 @@
 // Stand-in for the phone's network: starts the stand-in servers a brand talks to and points the
 // app's own server settings at them (127.0.0.1), as the hidden server-address menu would.
 using System;
+using System.Net.Security;
 using ElteVex.Debugging;
 using RSQLClient;
 using Servers;
@@ -22,6 +23,11 @@ namespace Host
             Defines.ClusterPort = servers.Rsql.AddressPort;
             Defines.MainServerPort = servers.Rsql.QuotePort;
             Defines.HistoryServerPort = servers.Rsql.HistoryPort;
+            MainMenuController.SmtpHost = RsqlServer.Host;
+            MainMenuController.SmtpPort = servers.Smtp.Port;
+            // The sink's self-signed certificate is trusted, any other only when it is valid.
+            MainMenuController.SmtpCertificateValidation = (sender, certificate, chain, errors) =>
+                errors == SslPolicyErrors.None || certificate?.GetCertHashString() == servers.Smtp.Certificate.Thumbprint;
             if (servers.Was != null)
             {
                 CustomServerIPHandler.Instance.GlobalServerIP = servers.Was.FeedAddress;

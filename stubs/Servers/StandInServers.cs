@@ -1,11 +1,13 @@
 // Stand-in servers: starts the stand-ins a brand app talks to, on 127.0.0.1, over one shared
 // market and one set of users, and gives their addresses. The quote servers (RSQL and the alerts
 // cloud, which RSQL names in its address message) always run; trading adds WAS, Tallelio and the
-// video list. Pointing the app's settings at them is the caller's job.
+// video list; the crash-log mail sink always runs. Pointing the app's settings at them is the
+// caller's job.
 using System;
 using Servers.Alerts;
 using Servers.Market;
 using Servers.Rsql;
+using Servers.Smtp;
 using Servers.Tallelio;
 using Servers.Users;
 using Servers.Was;
@@ -22,6 +24,7 @@ namespace Servers
         public WasServer Was { get; }
         public TallelioServer Tallelio { get; }
         public YoutubeServer Youtube { get; }
+        public SmtpSink Smtp { get; }
 
         // wasOperationsKey: the key the WAS client sends with its instruments request; null runs
         // no trading servers. tick: how often the market trades (null: only by orders).
@@ -31,6 +34,9 @@ namespace Servers
             Rsql.Start();
             Alerts = new AlertsCloud(Market, Users, Rsql);
             Alerts.Start();
+            // The account the apps send their service log and state with.
+            Smtp = new SmtpSink("crashlog@reports.example", "<SMTP_PASSWORD>");
+            Smtp.Start();
             if (wasOperationsKey != null)
             {
                 Was = new WasServer(Market, Users, wasOperationsKey);
@@ -53,6 +59,7 @@ namespace Servers
             Tallelio?.Stop();
             Was?.Stop();
             Alerts.Stop();
+            Smtp.Stop();
             Rsql.Stop();
         }
     }

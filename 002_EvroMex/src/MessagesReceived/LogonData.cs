@@ -20,6 +20,8 @@ namespace EvroMex.MessagesReceived
 
         public byte[] WasToken { get; private set; }
 
+        public string LogonError { get; private set; }
+
         public List<BrokerAccount> BrokerAccounts { get; private set; }
 
         /// <summary>
@@ -42,6 +44,10 @@ namespace EvroMex.MessagesReceived
         {
             switch (code)
             {
+                case 355:
+                    LogonError = value;
+                    return true;
+
                 case 1402:
                     StaticaToken = Convert.FromBase64String(value);
                     return true;

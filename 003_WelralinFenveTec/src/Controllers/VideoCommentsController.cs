@@ -79,11 +79,17 @@ namespace Welralin.FenveTec.Controllers
 
         public void OnViewAdded()
         {
+            _videoGetTimer.Callback += OnVideoGetTimer;
+            _ = RefreshList();
         }
 
         public void OnViewRemoved()
         {
+            _videoGetTimer.Callback -= OnVideoGetTimer;
+            _videoGetTimer.Stop();
         }
+
+        void OnVideoGetTimer(object sender, EventArgs e) => _ = RefreshList();
 
         async Task RefreshList()
         {

@@ -38,6 +38,7 @@ namespace Welralin.CommonUi.Logic
                 case MainServerStatus.AutorizationRefused:
                     return AppDictionary.Instance[":ServerStatusAutorizationRefused"];
 
+                case MainServerStatus.MarketInformationAvailable:
                 case MainServerStatus.Connected:
                     if (ProviderStatus.IsDelayed(delayInSecond))
                     {
@@ -76,6 +77,7 @@ namespace Welralin.CommonUi.Logic
                 case MainServerStatus.Initialization:
                     return InformationType.Yellow;
 
+                case MainServerStatus.MarketInformationAvailable:
                 case MainServerStatus.Connected:
                     // A connection that lags is shown as yellow rather than green; the caller
                     // decides what counts as delayed.

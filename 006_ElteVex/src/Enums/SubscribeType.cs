@@ -21,7 +21,7 @@ namespace ElteVex.Enums
 		Volume = CurrentState,
 		SymbolProperties = CurrentState,
 		OfferLine = Offers,
-		Transactions = LatestTransactions,
+		Transactions = Records,
 		LastTransaction = LatestTransactions,
 		Bar = Records | History,
 		Ultimate = CurrentState | Offers,

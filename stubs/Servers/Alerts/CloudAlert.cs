@@ -77,7 +77,8 @@ namespace Servers.Alerts
             json["id"] = Id;
             json["dt_crt"] = new DateTimeOffset(Created).ToUnixTimeSeconds();
             json["status"] = 1;
-            json["status2"] = Finished ? 2 : 1;
+            // As the client reads it: 3 active, 2 finished (left out of its cache), 1 removed.
+            json["status2"] = Finished ? 2 : 3;
             return json;
         }
 

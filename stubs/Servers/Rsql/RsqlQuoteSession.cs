@@ -107,6 +107,7 @@ namespace Servers.Rsql
                     _subscribed.Add(instrument);
                 }
                 Send(RsqlFraming.Single("CS", CurrentState(instrument)));
+                SendOffers(instrument);
             }
             else if (text.StartsWith("S-") && instrument != null)
             {
@@ -251,6 +252,25 @@ namespace Servers.Rsql
             if (User != null && subscribed)
             {
                 Send(TradeMessage(instrument, trade));
+                SendOffers(instrument);
+            }
+        }
+
+        // OF, the best offers as one line (0) around the last price: a buyer a tick under it and a
+        // seller a tick over it, each for the last trade's volume (indexes have none). 1 line,
+        // 2 short, 3/4 buy volume and price, 5/6 sell volume and price, 7/8 orders, 9 time, 10 market.
+        void SendOffers(Instrument i)
+        {
+            if (i.Kind == "index")
+            {
+                return;
+            }
+            lock (_server.Market.SyncRoot)
+            {
+                double tick = Math.Pow(10, -i.Precision);
+                string volume = Math.Max(1, i.Trades.LastOrDefault()?.Volume ?? 1).ToString(CultureInfo.InvariantCulture);
+                Send(RsqlFraming.Plain("OF", Fields("0", i.Short, volume, RsqlFraming.Number(i.Round(i.Last - tick)), volume,
+                    RsqlFraming.Number(i.Round(i.Last + tick)), "1", "1", "x", i.MarketName)));
             }
         }
 

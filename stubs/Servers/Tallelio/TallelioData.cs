@@ -38,6 +38,8 @@ namespace Servers.Tallelio
         [JsonProperty("notifications")] public Dictionary<string, string> Notifications { get; set; } = new Dictionary<string, string>();
         // Application type code (NorsavanAppRequestType) and its form text.
         [JsonProperty("applications")] public Dictionary<string, string> Applications { get; set; } = new Dictionary<string, string>();
+        // Ids of the YouTube playlists of video comments (Data/youtube.json holds the playlists).
+        [JsonProperty("youtubePlaylists")] public List<string> YoutubePlaylists { get; set; } = new List<string>();
 
         public static TallelioData Load(string dataDir = null)
         {

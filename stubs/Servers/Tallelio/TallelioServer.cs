@@ -79,7 +79,7 @@ namespace Servers.Tallelio
             }
         }
 
-        static X509Certificate2 CreateCertificate()
+        internal static X509Certificate2 CreateCertificate()
         {
             using var key = RSA.Create(2048);
             var request = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);

@@ -110,7 +110,7 @@ namespace Servers.Tallelio
                 case "G": CancelReject(m, 2, _book.Change(User, m.Get(37), m.Get(11), m.GetDouble(38), Price(m, 44), Price(m, 99))); break;
                 case "AB": Multileg(m); break;
                 case "AN": Positions(m); break;
-                case "U1": Send(Answer("U2", m).Add(1, m.Get(1)).Add(15, "PLN").Add(10520, Free(m)).Add(10522, 1).Add(10523, _book.Data.BankAccounts.GetValueOrDefault(m.Get(1))).Add(10589, User.Name)); break;
+                case "U1": TransferData(m); break;
                 case "U3": Transfer(m); break;
                 case "U4": Credit(m); break;
                 case "U6": case "U8": CreditDraw(m); break;
@@ -167,7 +167,7 @@ namespace Servers.Tallelio
             {
                 reply.Add(10001, account.Number).Add(10002, "M").Add(10003, "O").Add(10004, "N").Add(10005, "N").Add(10006, "N")
                     .Add(10007, _book.Data.Credits.ContainsKey(account.Number)).Add(10008, 4)
-                    .Add(10009, "STM").Add(10009, "ORD").Add(10009, "TRI").Add(10009, "INF").Add(10017, false).Add(10036, "PLN");
+                    .Add(10009, "STM").Add(10009, "ORD").Add(10009, "TRI").Add(10009, "TRE").Add(10009, "INF").Add(10017, false).Add(10036, "PLN");
             }
             Send(reply);
             foreach (var order in ActiveOrders())
@@ -179,6 +179,10 @@ namespace Servers.Tallelio
             {
                 Send(NewsOf(item, "W", "N"));
             }
+            // The video comments' playlist ids: a U28 list of kind YTB.
+            var playlists = new FixMessage("U28").Add(10687, "YTB").Add(10678, _book.Data.YoutubePlaylists.Count);
+            _book.Data.YoutubePlaylists.ForEach(id => playlists.Add(10680, id));
+            Send(playlists);
         }
 
         static string Base64(string token)
@@ -290,8 +294,9 @@ namespace Servers.Tallelio
             }
         }
 
-        // One AP for cash, one a held instrument (B110 quantity, B120 blocked by sell orders),
-        // then the statement image end.
+        // One AP for cash (BCSH cash, BCAV free, BSVL papers' value, BWVL the whole account), one a
+        // held instrument (B110 quantity, B120 blocked by sell orders, BVAL value at the last
+        // price), then the statement image end.
         void SendPositions(string number, string requestId)
         {
             var account = _book.FindAccount(User, number);
@@ -312,13 +317,14 @@ namespace Servers.Tallelio
             // money report.
             double value = held.Sum(h => h.Held * h.Instrument.Last);
             Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(15, "PLN").Add(120, "PLN")
-                .Add(707, "BCSH").Add(708, account.Cash).Add(707, "BCAV").Add(708, _book.FreeCash(account)).Add(707, "BWVL").Add(708, Math.Round(value, 2))
-                .Add(707, "BVAL").Add(708, Math.Round(value + account.Cash, 2)));
+                .Add(707, "BCSH").Add(708, account.Cash).Add(707, "BCAV").Add(708, _book.FreeCash(account)).Add(707, "BSVL").Add(708, Math.Round(value, 2))
+                .Add(707, "BWVL").Add(708, Math.Round(value + account.Cash, 2)));
             foreach (var (instrument, quantity, blocked) in held)
             {
                 Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(48, instrument.Isin).Add(55, instrument.Name).Add(455, instrument.Short)
                     .Add(15, instrument.Currency).Add(120, instrument.Currency).Add(10717, instrument.MarketName).Add(167, instrument.Kind == "future" ? "Derivatives" : null)
-                    .Add(727, held.Count).Add(730, instrument.Last).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked));
+                    .Add(727, held.Count).Add(730, instrument.Last).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked)
+                    .Add(707, "BVAL").Add(708, Math.Round(quantity * instrument.Last, 2)));
             }
             Send(new FixMessage("B").Add(1, number).Add(10501, "S").Add(10503, "E"));
         }
@@ -342,6 +348,19 @@ namespace Servers.Tallelio
             {
                 SendPositions(account, requestId);
             }
+        }
+
+        // Free cash and the account's bank account from the data (none if it names none) as the
+        // destination: an external account (Z), payable today, in the user's name.
+        void TransferData(FixMessage m)
+        {
+            string bank = _book.Data.BankAccounts.GetValueOrDefault(m.Get(1) ?? "");
+            var answer = Answer("U2", m).Add(1, m.Get(1)).Add(15, "PLN").Add(10520, Free(m)).Add(10522, bank == null ? 0 : 1);
+            if (bank != null)
+            {
+                answer.Add(10523, bank).Add(10525, "Z").Add(10529, DateTime.Today).Add(10593, User.Name);
+            }
+            Send(answer.Add(10589, User.Name));
         }
 
         void Transfer(FixMessage m)
@@ -543,7 +562,7 @@ namespace Servers.Tallelio
         {
             var pap = new FixMessage("U22").Add(10667, item.Id).Add(10630, item.Title).Add(10632, item.Kind).Add(10670, item.Date.ToString("yyyy-MM-dd HH:mm"))
                 .Add(10691, item.Company).Add(10692, true);
-            return body ? pap.Add(10626, item.Text).Add(10668, item.Attachment == null ? 0 : 1).Add(10667, item.Attachment == null ? (int?)null : item.Id * 10) : pap;
+            return body ? pap.Add(10626, item.Text).Add(10668, item.Attachment == null ? 0 : 1).Add(10667, item.Attachment == null ? (int?)null : item.Id * 10).Add(10645, item.Attachment) : pap;
         }
 
         void PapSearch(FixMessage m)

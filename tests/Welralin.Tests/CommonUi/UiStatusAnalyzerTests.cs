@@ -13,7 +13,7 @@ namespace Welralin.Tests.CommonUi
             Assert.Equal(InformationType.Yellow, UiStatusAnalyzer.StatusToInformationType(MainServerStatus.Connected, true));
             Assert.Equal(InformationType.Yellow, UiStatusAnalyzer.StatusToInformationType(MainServerStatus.Initialization, false));
             Assert.Equal(InformationType.Red, UiStatusAnalyzer.StatusToInformationType(MainServerStatus.LoggedOut, false));
-            Assert.Equal(InformationType.Red, UiStatusAnalyzer.StatusToInformationType(MainServerStatus.ReceivedSymbols, false)); // not listed
+            Assert.Equal(InformationType.Red, UiStatusAnalyzer.StatusToInformationType(MainServerStatus.ActionNeeded, false)); // not listed
         }
 
         [Fact]
@@ -22,7 +22,7 @@ namespace Welralin.Tests.CommonUi
             // Unknown dictionary keys read as the key itself.
             Assert.Equal(":ServerStatusConnected", UiStatusAnalyzer.StatusToString(MainServerStatus.Connected, 10));
             Assert.Equal(":ServerStatusLateness", UiStatusAnalyzer.StatusToString(MainServerStatus.Connected, 11));
-            Assert.Equal(":ServerStatusUnknownStatus", UiStatusAnalyzer.StatusToString(MainServerStatus.ReceivedSymbols, 0));
+            Assert.Equal(":ServerStatusUnknownStatus", UiStatusAnalyzer.StatusToString(MainServerStatus.ActionNeeded, 0));
         }
     }
 }

@@ -151,6 +151,8 @@ namespace Sitana.Framework.Ui.Core
         {
             UiView view = FindDisplayed(id);
             if (view == null) return false;
+            // A touch outside the focused edit box takes its focus (as the closing keyboard does).
+            if (!(view is UiEditBoxBase)) UiEditBoxBase.CurrentlyFocused?.Unfocus();
             if (view is UiButton button) return button.Tap();
             Rectangle r = view.ScreenBounds;
             view.DoGesture(new Gesture(GestureType.Tap, new Vector2(r.Center.X, r.Center.Y)));

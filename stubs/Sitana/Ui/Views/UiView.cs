@@ -54,7 +54,7 @@ namespace Sitana.Framework.Ui.Views
         public static void Parse(XNode node, DefinitionFile file)
         {
             var p = new DefinitionParser(node);
-            file["Id"] = p.ValueOrNull("Id");
+            file["Id"] = p.ParseString("Id"); // a list template may bind it: Id="{@Name}"
             file["Tag"] = p.ParseString("Tag");
             string controller = p.ValueOrNull("Controller");
             if (controller != null)
@@ -197,8 +197,17 @@ namespace Sitana.Framework.Ui.Views
             object def;
             if (!_delegates.TryGetValue(name, out def)) return null;
             return def is MethodName method
-                ? DefinitionResolver.Invoke(method, method.OnBinding ? Binding : Controller, Controller, Binding, this, args)
+                ? DefinitionResolver.Invoke(method, method.OnBinding ? Binding : HandlerOf(method.Name), Controller, Binding, this, args)
                 : DefinitionResolver.Resolve(Controller, Binding, def, this, args);
+        }
+
+        /// <summary>The view's controller if it has the method, else the nearest parent that has it
+        /// (the view of a nested controller reports to its parent, e.g. ViewAdded="{OnAdded($sender)}").</summary>
+        UiController HandlerOf(string name)
+        {
+            for (UiController c = Controller; c != null; c = c.Parent)
+                if (c.GetType().GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static).Any(m => m.Name == name)) return c;
+            return Controller;
         }
 
         internal bool HasDelegate(string name) => _delegates.ContainsKey(name);

@@ -1,0 +1,109 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Welralin.Tests.Host
+{
+    // Market data jobs as a user runs them after logging in: searching an instrument and adding it
+    // to the quotes table from the table's toolbar, the instrument details from the menu (quote,
+    // the session's transactions, the chart page), the chart from the table's toolbar with its
+    // history from the RSQL stand-in, and the Norsavan details with their Buy and Sell buttons.
+    [Collection("Host")]
+    public class MarketDataTests
+    {
+        const string TorneraLogin = @"
+type Group demo
+type UserName jan
+type Password tajne123
+tap Login
+wait 2
+";
+        const string NorsavanLogin = @"
+type UserName jan
+type Password tajne123
+tap Login
+wait 2
+tap MessageBoxButton2
+wait 3
+";
+
+        [Fact]
+        public void SearchedInstrumentIsAddedToTheQuotesTable()
+        {
+            var screens = HostRun.Run("Tornera", TorneraLogin + @"
+tap More
+tap Ui/Toolbar/Table/AssetAdd
+type AssetName fw
+tap FW20Z2620
+tap ChooseAssetClose
+wait 1
+quit
+");
+            string found = screens.Single(s => s.Command == "type AssetName fw").Screen;
+            Assert.Contains("UiButton #FW20Z2620: FW20Z2620", found);
+            Assert.DoesNotContain("UiButton #KGHM", found);
+            Assert.Contains("UiLabel #AddedSymbolValue: FW20Z2620", screens.Single(s => s.Command == "tap FW20Z2620").Screen);
+            string table = screens.Last().Screen;
+            Assert.DoesNotContain("#AssetName", table);
+            Assert.Matches(new Regex(@"UiLabel: FW20Z2620\n *UiValueLabel: \d"), table);
+        }
+
+        [Fact]
+        public void DetailsShowTheQuoteTransactionsAndChart()
+        {
+            var screens = HostRun.Run("Tornera", TorneraLogin + @"
+tap Menu
+tap MenuAddDetails
+type AssetName kghm
+tap KGHM
+wait 1
+tap Tab2
+wait 1
+tap Tab3
+wait 2
+quit
+");
+            string details = screens.Single(s => s.Command == "tap KGHM").Screen;
+            Assert.Contains("UiLabel #AssetName: KGHM POLSKA", details);
+            Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), details);
+            Assert.Matches(new Regex(@"UiListBox #TransactionsPage\n *UiLabel: \d"), screens.Single(s => s.Command == "tap Tab2").Screen);
+            string chart = screens.Last().Screen;
+            Assert.Contains("UiRadioButton #Tab3: (o) Wykres", chart);
+            Assert.DoesNotContain("#ChartWaiting", chart);
+            Assert.Matches(new Regex(@"UiLabel #ChartInfo\n"), chart);
+        }
+
+        [Fact]
+        public void ChartFromTheTableLoadsItsHistory()
+        {
+            var screens = HostRun.Run("Tornera", TorneraLogin + @"
+tap More
+tap Ui/Toolbar/Table/GotoChart
+wait 3
+quit
+");
+            string chart = screens.Last().Screen;
+            Assert.Contains("UiNomChart #Chart", chart);
+            // The wait label goes once the history came; no data would show "Brak transakcji".
+            Assert.DoesNotContain("#ChartWaiting", chart);
+            Assert.Matches(new Regex(@"UiLabel #ChartInfo\n"), chart);
+        }
+
+        [Fact]
+        public void NorsavanDetailsOfferBuyAndSell()
+        {
+            var screens = HostRun.Run("Norsavan", NorsavanLogin + @"
+tap Menu
+tap MenuAddDetails
+type AssetName kghm
+tap KGHM
+wait 1
+quit
+");
+            string details = screens.Last().Screen;
+            Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), details);
+            Assert.Contains("UiButton #DetailsBuy: Kup", details);
+            Assert.Contains("UiButton #DetailsSell: Sprzedaj", details);
+        }
+    }
+}

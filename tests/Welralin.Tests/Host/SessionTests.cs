@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Welralin.Tests.Host
+{
+    // Access, session and settings as a user runs them: saved credentials, the connection status
+    // page, disconnecting, the display settings in the menu and leaving the app.
+    [Collection("Host")]
+    public class SessionTests
+    {
+        const string TorneraLogin = "type Group demo\ntype UserName jan\ntype Password tajne123\n";
+
+        [Fact]
+        public void TorneraLogsInAtStartWithRememberedCredentials()
+        {
+            string storage = Path.Combine(Path.GetTempPath(), "welralin-session-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
+            try
+            {
+                HostRun.Run("Tornera", TorneraLogin + "tap Remember\ntap Login\nwait 2\nquit\n");
+                string start = HostRun.Run("Tornera", "wait 2\nquit\n").Last().Screen;
+                Assert.DoesNotContain("#Login", start);
+                Assert.Contains("UiLabel: KGHM POLSKA MIEDZ", start);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", null);
+                try { Directory.Delete(storage, true); } catch (IOException) { }
+            }
+        }
+
+        [Fact]
+        public void NorsavanStatusShowsEveryLinkUpAndReconnects()
+        {
+            var screens = HostRun.Run("Norsavan", @"
+type UserName jan
+type Password tajne123
+tap Login
+wait 2
+tap MessageBoxButton2
+wait 3
+tap Menu
+tap MenuConnectionStatus
+tap StatusConnect
+wait 4
+quit
+");
+            string status = screens[7].Screen;
+            Assert.Contains("UiLabel #RsqlStatus: Połączony\nUiLabel #RsqlGreen", status);
+            Assert.Contains("UiLabel #BosStatus: Zalogowany\nUiLabel #BosGreen", status);
+            Assert.Contains("UiLabel #WasStatus: Połączony\nUiLabel #WasGreen", status);
+            Assert.Contains("UiButton #StatusClose", status);
+            Assert.Contains("UiLabel #BosStatus: Rozłączony", screens[8].Screen);
+            Assert.DoesNotContain("#StatusClose", screens[8].Screen);
+            Assert.Contains("UiLabel #BosStatus: Zalogowany", screens[9].Screen);
+            Assert.Contains("UiButton #StatusClose", screens[9].Screen);
+        }
+
+        [Fact]
+        public void TorneraDisconnectShowsTheLoginAgain()
+        {
+            var screens = HostRun.Run("Tornera", TorneraLogin + "tap Login\nwait 2\ntap Menu\ntap MenuConnection\nquit\n");
+            Assert.Contains("UiButton #MenuConnection: Rozłącz", screens[5].Screen);
+            string login = screens.Last().Screen;
+            Assert.Contains("UiButton #Login", login);
+            Assert.DoesNotContain("KGHM", login);
+        }
+
+        [Fact]
+        public void DisplaySettingsChangeAndResetToDefaults()
+        {
+            var screens = HostRun.Run("Tornera", TorneraLogin + @"tap Login
+wait 2
+tap Menu
+tap MenuLongNames
+tap MenuTheme
+tap ThemeWhite
+tap MenuResetDefaults
+tap MessageBoxButton1
+tap Menu
+tap MenuTheme
+quit
+");
+            Assert.Contains("UiLabel: PKOBP", screens[6].Screen);
+            Assert.Contains("UiRadioButton #ThemeWhite: (o) Jasny", screens[8].Screen);
+            string reset = screens.Last().Screen;
+            Assert.Contains("UiLabel: PKO BANK POLSKI", reset);
+            Assert.Contains("UiCheckBox #MenuLongNames: [x] Długie nazwy", reset);
+            Assert.Contains("UiRadioButton #ThemeBlue: (o) Niebieski", reset);
+        }
+
+        [Fact]
+        public void BackOnTheMainScreenClosesTheApp()
+        {
+            var screens = HostRun.Run("Tornera", TorneraLogin + "tap Login\nwait 2\nback\nscreen\nquit\n");
+            Assert.Contains("UiButton #Menu", screens[4].Screen);
+            Assert.Equal("back", screens.Last().Command);
+        }
+    }
+}
