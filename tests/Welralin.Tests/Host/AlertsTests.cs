@@ -78,7 +78,7 @@ quit
 ");
             Assert.DoesNotContain("#AlertMail", After(screens, "tap AlertNext"));
             string manager = After(screens, "tap MenuAlerts");
-            Assert.Matches(new Regex(@"#AlertsDefinedCount: 1\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n *UiButton #AlertModify: Zmień\n"), manager);
+            Assert.Matches(new Regex(@"#AlertsDefinedCount: 1\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n *UiLabel: KGHM POLSKA MIEDZ\n *UiButton #AlertModify: Zmień\n"), manager);
             string deleted = After(screens, "wait 1");
             Assert.Contains("UiLabel #AlertsDefinedEmpty: Brak zdefiniowanych alertów", deleted);
             Assert.DoesNotContain("KGHM POLSKA MIEDZ (1)", deleted);

@@ -72,7 +72,7 @@ quit
         public void CalendarsShowTheirNearestDay()
         {
             var screens = HostRun.Run("Norsavan", Login + "tap MenuStockCalendar\nwait 2\ntap Menu\ntap MenuMacroCalendar\nwait 2\nquit\n");
-            Assert.Contains("UiLabel #StockCalendarSymbol: KGHM", screens.Single(s => s.Command == "tap MenuMacroCalendar").Screen);
+            Assert.Contains("UiLabel #StockCalendarSymbol: KGHM", screens[screens.FindIndex(s => s.Command == "tap MenuStockCalendar") + 1].Screen);
             Assert.Contains("UiCheckBox #MacroCalendarItem: [ ] Decyzja RPP", screens.Last().Screen);
         }
     }
