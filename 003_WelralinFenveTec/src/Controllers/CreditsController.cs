@@ -158,6 +158,11 @@ namespace Welralin.FenveTec.Controllers
             NorsavanSettings.Instance.ActiveAccountChanged += OnActiveAccountChanged;
         }
 
+        protected override void OnViewAttached()
+        {
+            OnActiveAccountChanged();
+        }
+
         public override void OnViewDetached()
         {
             NorsavanSettings.Instance.ActiveAccountChanged -= OnActiveAccountChanged;

@@ -170,7 +170,8 @@ namespace Servers.Rsql
                 other.User = null;
             }
             User = user;
-            var instruments = _server.Market.Instruments;
+            // The GPW instruments: the foreign ones are the WAS stand-in's.
+            var instruments = _server.Market.Instruments.Where(i => i.MarketName == "GPW").ToList();
             var frames = new List<byte[]>
             {
                 RsqlFraming.Plain("AH", ",1,," + today),

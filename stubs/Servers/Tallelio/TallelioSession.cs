@@ -388,7 +388,7 @@ namespace Servers.Tallelio
                 Reject(m, m.Get(923), "No credit line");
                 return;
             }
-            double used = -_book.Operations.Where(o => o.Account == m.Get(1) && o.Type == 4).Sum(o => o.Value);
+            double used = 0 - _book.Operations.Where(o => o.Account == m.Get(1) && o.Type == 4).Sum(o => o.Value);
             Send(Answer("U5", m).Add(1, m.Get(1)).Add(10535, 1).Add(10587, "K/" + m.Get(1)).Add(10505, DateTime.Today.AddMonths(-1)).Add(10506, DateTime.Today.AddYears(1))
                 .Add(10507, limit).Add(10510, used).Add(10512, limit).Add(10513, used).Add(10514, limit - used).Add(10515, used).Add(10518, limit - used)
                 .Add(10536, 1).Add(10538, DateTime.Today));

@@ -5,19 +5,36 @@ using Xunit;
 namespace Welralin.Tests.Host
 {
     // The Norsavan wallet on the stand-in servers, opened from the main menu after logging in as
-    // jan of Data/users.json (50 000 PLN cash, 100 KGHM): the account summary shows the cash and
-    // the papers' value that Tallelio reports, the papers page the KGHM position.
+    // a user of Data/users.json (jan: 50 000 PLN cash, 100 KGHM, a credit line; anna: two
+    // accounts): the account summary and papers as Tallelio reports them, a credit draw, a
+    // transfer, the financial history it leaves, and the choice of the active account.
     [Collection("Host")]
     public class NorsavanWalletTests
     {
-        const string Login = @"
-type UserName jan
-type Password tajne123
+        static string LogIn(string user, string password) => $@"
+type UserName {user}
+type Password {password}
 tap Login
 wait 2
 tap MessageBoxButton2
 wait 3
 tap Menu
+";
+
+        static readonly string Login = LogIn("jan", "tajne123");
+
+        const string Transfer100 = @"
+tap MenuWallet
+wait 1
+tap WalletTabTransfers
+wait 1
+tap TransferDo
+wait 1
+type TransferAmount 100
+tap Accept
+wait 1
+tap MessageBoxOk
+wait 1
 ";
 
         [Fact]
@@ -40,6 +57,80 @@ tap Menu
             string screen = HostRun.Run("Norsavan", Login + "tap MenuPapers\nwait 2\nquit\n").Last().Screen;
             Assert.Contains("UiRadioButton #WalletTabPapers: (o) Papiery wartościowe", screen);
             Assert.Matches(new Regex(@"UiListBox #Papers\n *UiLabel: KGHM POLSKA MIEDZ\n *UiValueLabel: 100\n *UiValueLabel: [1-9][\d ]*\.\d\d\n *UiLabel: PLN"), screen);
+        }
+
+        [Fact]
+        public void CreditDrawAddsToTheCash()
+        {
+            var screens = HostRun.Run("Norsavan", Login + @"
+tap MenuWallet
+wait 1
+tap WalletTabCredits
+wait 2
+tap CreditDraw
+wait 1
+type CreditAmount 20000
+type CreditAmount 1000
+tap CreditAccept
+tap MessageBoxButton1
+wait 1
+tap MessageBoxOk
+tap WalletTabSummary
+wait 1
+quit
+");
+            // Above the line's 10 000 the draw cannot be sent.
+            Assert.Contains("UiButton #CreditAccept: Uruchomienie kredytu (disabled)", screens.First(s => s.Command == "type CreditAmount 20000").Screen);
+            Assert.Contains("Czy uruchomić z rachunku 00-22-123456 kwotę 1 000.00 w ramach kredytu K/00-22-123456?", screens.First(s => s.Command == "tap CreditAccept").Screen);
+            Assert.Contains(screens, s => s.Screen.Contains("UiLabel #MessageBoxText: Dyspozycja uruchomienia kredytu została przyjęta."));
+            Assert.Contains("UiValueLabel #SummaryCash: 51 000.00", screens.Last().Screen);
+        }
+
+        [Fact]
+        public void TransferLeavesLessFreeFunds()
+        {
+            var screens = HostRun.Run("Norsavan", Login + Transfer100 + "quit\n");
+            string form = screens.First(s => s.Command == "type TransferAmount 100").Screen;
+            Assert.Contains("UiValueLabel #TransferFreeFunds: 50 000.00", form);
+            Assert.Contains("UiLabel #TransferDestination: 61...812874", form);
+            Assert.Contains(screens, s => s.Screen.Contains("UiLabel #MessageBoxText: Dyspozycja przelewu została przyjęta."));
+            Assert.Matches(new Regex(@"UiListBox #TransferAccounts\n *UiLabel: Rachunek inwestycyjny\n *UiValueLabel: 49 900.00"), screens.Last().Screen);
+        }
+
+        [Fact]
+        public void FinancialHistoryListsTheTransfer()
+        {
+            string screen = HostRun.Run("Norsavan", Login + Transfer100 + @"
+tap WalletTabHistory
+wait 1
+tap HistoryFilterAccept
+wait 2
+quit
+").Last().Screen;
+            Assert.DoesNotContain("#HistoryEmpty", screen);
+            // The operation (date, description, value, currency), then the summary by currency,
+            // ending with its minus and balance.
+            Assert.Matches(new Regex(@"UiListBox #History\n *UiLabel: .*\n *UiLabel: Przelew 61109010140000071219812874\n *UiLabel: -100.00\n *UiLabel: pln\n(.*\n)*? *UiLabel: -100.00\n *UiLabel: -100.00\n *UiDispositionNavigation"), screen);
+        }
+
+        [Fact]
+        public void ChosenAccountIsShownInTheWallet()
+        {
+            var screens = HostRun.Run("Norsavan", LogIn("anna", "haslo456") + @"
+tap MenuWallet
+wait 2
+tap Menu
+tap MenuAccount
+tap 00-22-654322
+wait 2
+tap WalletTabPapers
+wait 1
+quit
+");
+            Assert.Contains("UiValueLabel #SummaryCash: 20 000.00", screens.First(s => s.Command == "tap MenuWallet").Screen);
+            Assert.Contains("UiCheckBox #MenuAccount: [ ] Rachunek 00-22-654322", screens.First(s => s.Command == "tap 00-22-654322").Screen);
+            Assert.Contains("UiValueLabel #SummaryCash: 5 000.00", screens.Last(s => s.Command == "wait 2").Screen);
+            Assert.Matches(new Regex(@"UiListBox #Papers\n *UiLabel: ORLEN\n *UiValueLabel: 10\n"), screens.Last().Screen);
         }
     }
 }
