@@ -1,16 +1,19 @@
 // Stand-in for the phone: starts the stand-in servers, points the app's server settings at them,
 // creates the brand's Welralin.MainActivity as Android would, runs the app loop and prints the
 // screen after each command read from standard input:
-//   tap <Id> | type <Id> <text> | back | wait <seconds> | screen | quit
+//   tap <Id> | hold <Id> | type <Id> <text> | back | wait <seconds> | screen | quit
+//   finger ok|wrong (the enrolled finger or another one on the sensor)
 // The screen goes to standard output, the app's and the host's logs to standard error. The app's
 // storage is a new folder for each run, or the folder WELRALIN_HOST_STORAGE names, which is kept
-// (a second run then starts as the app would after a restart).
+// (a second run then starts as the app would after a restart). WELRALIN_HOST_FINGERPRINT=1 makes
+// it a phone with a fingerprint sensor and an enrolled finger.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Reflection;
 using System.Threading;
 using Android.App;
+using Android.Support.V4.Hardware.Fingerprint;
 using Sitana.Framework.IO;
 using Sitana.Framework.Ui.Core;
 
@@ -37,6 +40,12 @@ namespace Host
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             string keptStorage = Environment.GetEnvironmentVariable("WELRALIN_HOST_STORAGE");
             IsolatedStorageManager.RootFolder = keptStorage ?? Path.Combine(Path.GetTempPath(), "welralin-host-" + Guid.NewGuid().ToString("N"));
+
+            if (Environment.GetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT") == "1")
+            {
+                var sensor = FingerprintManagerCompat.From(null);
+                sensor.IsHardwareDetected = sensor.HasEnrolledFingerprints = true;
+            }
 
             using (var servers = ServerSettings.Start(brand))
             {
@@ -89,6 +98,13 @@ namespace Host
                 }
 
                 string[] parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+                // An id with spaces is written in quotes: type "RSI (10)0" 20
+                int quote = line.IndexOf('"'), end = quote < 0 ? -1 : line.IndexOf('"', quote + 1);
+                if (parts.Length > 1 && parts[1].StartsWith("\"") && end > 0)
+                {
+                    string id = line.Substring(quote + 1, end - quote - 1), text = line.Substring(end + 1).Trim();
+                    parts = text.Length > 0 ? new[] { parts[0], id, text } : new[] { parts[0], id };
+                }
                 if (parts.Length == 0 || parts[0].StartsWith("#"))
                     continue;
                 if (parts[0] == "quit")
@@ -110,6 +126,9 @@ namespace Host
                 case "tap" when parts.Length == 2:
                     done = AppMain.Current.Tap(parts[1]);
                     break;
+                case "hold" when parts.Length == 2:
+                    done = AppMain.Current.Hold(parts[1]);
+                    break;
                 case "type" when parts.Length >= 2:
                     done = AppMain.Current.Type(parts[1], parts.Length == 3 ? parts[2] : string.Empty);
                     break;
@@ -120,6 +139,9 @@ namespace Host
                 case "wait" when parts.Length == 2 && double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double seconds):
                     Frames(seconds);
                     return true;
+                case "finger" when parts.Length == 2 && (parts[1] == "ok" || parts[1] == "wrong"):
+                    done = parts[1] == "ok" ? FingerprintManagerCompat.From(null).Succeed() : FingerprintManagerCompat.From(null).Reject();
+                    break;
                 case "screen" when parts.Length == 1:
                     return true;
                 default:

@@ -615,7 +615,6 @@ namespace Welralin.FenveTec.Controllers
             // it asks for all active orders, including future-dated ones.
             List<Order> orders = Services.Get<TallelioClient>().GetActiveOrdesForAccount(NorsavanSettings.Instance.ActiveAccountNumber, !_activeAll);
 
-            System.Console.Error.WriteLine("DBG acct=" + NorsavanSettings.Instance.ActiveAccountNumber + " orders=" + (orders?.Count) + " all=" + string.Join(";", (Services.Get<TallelioClient>().GetActiveOrdesForAccount(NorsavanSettings.Instance.ActiveAccountNumber, false) ?? new List<Order>()).Select(o => o.AccountNumber + "/" + o.OrderStatus?.Value + "/" + o.TradeDate)));
             bool change = UpdateOrdersList(orders, _activeOrdersUnfiltered);
 
             // Drops items whose Order is no longer in the server list. When orders is null,

@@ -192,7 +192,7 @@ namespace Servers.Alerts
                     else
                     {
                         profile.NewPhoneNo = value;
-                        profile.PhoneCode = NewCode();
+                        profile.PhoneCode = SendCode(value);
                     }
                     break;
                 case "new_phoneno_token":
@@ -214,7 +214,7 @@ namespace Servers.Alerts
                     {
                         return (400, Error("new_phoneno_token_resend", "nothing to confirm"));
                     }
-                    profile.PhoneCode = NewCode();
+                    profile.PhoneCode = SendCode(profile.NewPhoneNo);
                     break;
                 case "register_mobile":
                     var mobile = data?["register_mobile"] as JObject;
@@ -429,9 +429,12 @@ namespace Servers.Alerts
             return new JObject { ["error"] = new JObject { ["status"] = 0, ["errors"] = new JObject { [field] = message } } };
         }
 
-        static string NewCode()
+        // The code goes "by SMS": the stand-in writes it to standard error, where the phone's user reads it.
+        static string SendCode(string phoneNo)
         {
-            return Random.Shared.Next(100000, 1000000).ToString();
+            string code = Random.Shared.Next(100000, 1000000).ToString();
+            Console.Error.WriteLine("alerts cloud: SMS to {0}: {1}", phoneNo, code);
+            return code;
         }
 
         static async Task Reply(HttpContext ctx, int status, JObject json)

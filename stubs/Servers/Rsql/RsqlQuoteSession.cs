@@ -2,7 +2,7 @@
 // login/password or activation number, SH with a token the trading stand-in issued), sends the
 // symbol list, the session dates and the history host, then current state (CS), trades (T2/T3) as
 // MarketState makes them, record synchronisation (HS/HY/HE) and missed trades (SA), and answers
-// heartbeats.
+// heartbeats, and the session statistics (S2/SS) from MarketState while the client asks for them.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,6 +21,7 @@ namespace Servers.Rsql
         readonly NetworkStream _stream;
         readonly HashSet<Instrument> _subscribed = new HashSet<Instrument>();
         string _clientListId;
+        bool _fullStatistics, _cutStatistics;
 
         public User User { get; private set; }
 
@@ -100,7 +101,16 @@ namespace Servers.Rsql
             string[] f = text.Substring(2).TrimStart(',').Split(',');
             // "S+<short>,<market>", "S-…", "HY,<short>,0,<market>", "SA<short>,<from>,<market>,<date>".
             Instrument instrument = f.Length >= 2 ? _server.Market.Find(f[0], f.Length == 2 ? f[1] : f[2]) : null;
-            if (text.StartsWith("S+") && instrument != null)
+            if (text == "S200" || text == "S300" || text == "SS00" || text == "S400")
+            {
+                // S200/S300: the full statistics (S2) on/off; SS00/S400: the index's (SS) on/off.
+                if (text == "S200" || text == "S300")
+                    _fullStatistics = text == "S200";
+                else
+                    _cutStatistics = text == "SS00";
+                SendStatistics();
+            }
+            else if (text.StartsWith("S+") && instrument != null)
             {
                 lock (_subscribed)
                 {
@@ -255,6 +265,58 @@ namespace Servers.Rsql
                 Send(TradeMessage(instrument, trade));
                 SendOffers(instrument);
             }
+            if (User != null && instrument.MarketName == "GPW")
+            {
+                SendStatistics();
+            }
+        }
+
+        // S2: 1 block count N; the falling, rising and unchanged shares (2-5, 6-9, 10-13: count,
+        // turnover, volume, transactions); then N blocks of four shares, the b-th biggest rise,
+        // fall, turnover and transaction count, each 6 fields: short, change %, turnover, volume,
+        // transactions, value ("x" where there is none). SS: 1 index, 2 date, 3 time, 4 value,
+        // 5 change %.
+        void SendStatistics()
+        {
+            string Int(long value) => value.ToString(CultureInfo.InvariantCulture);
+            double Change(Instrument i) => i.Reference == 0 ? 0 : Math.Round((i.Last - i.Reference) / i.Reference * 100, 2);
+            var frames = new List<byte[]>();
+            lock (_server.Market.SyncRoot)
+            {
+                var gpw = _server.Market.Instruments.Where(i => i.MarketName == "GPW").ToList();
+                if (_fullStatistics)
+                {
+                    var shares = gpw.Where(i => i.Kind == "stock").Select(i => (I: i, Change: Change(i), Trades: _server.Market.TodayTrades(i).Count)).ToList();
+                    var rises = shares.Where(s => s.Change > 0).OrderByDescending(s => s.Change).ToList();
+                    var falls = shares.Where(s => s.Change < 0).OrderBy(s => s.Change).ToList();
+                    var unchanged = shares.Where(s => s.Change == 0).ToList();
+                    var traded = shares.Where(s => s.Trades > 0).ToList();
+                    var rankings = new[] { rises, falls, traded.OrderByDescending(s => s.I.Turnover).ToList(), traded.OrderByDescending(s => s.Trades).ToList() };
+                    int blocks = Math.Min(5, rankings.Max(r => r.Count));
+                    var fields = new List<string> { Int(blocks) };
+                    foreach (var group in new[] { falls, rises, unchanged })
+                    {
+                        fields.AddRange(new[] { Int(group.Count), RsqlFraming.Number(group.Sum(s => s.I.Turnover)), Int(group.Sum(s => s.I.Volume)), Int(group.Sum(s => s.Trades)) });
+                    }
+                    for (int b = 0; b < blocks; b++)
+                    {
+                        foreach (var ranking in rankings)
+                        {
+                            var s = b < ranking.Count ? ranking[b] : default;
+                            fields.AddRange(s.I == null ? Enumerable.Repeat("x", 6) : new[] { s.I.Short, RsqlFraming.Number(s.Change),
+                                RsqlFraming.Number(s.I.Turnover), Int(s.I.Volume), Int(s.Trades), RsqlFraming.Number(s.I.Last) });
+                        }
+                    }
+                    frames.Add(RsqlFraming.Plain("S2", Fields(fields.ToArray())));
+                }
+                var index = gpw.FirstOrDefault(i => i.Kind == "index");
+                if (_cutStatistics && index != null)
+                {
+                    frames.Add(RsqlFraming.Plain("SS", Fields(index.Short, index.LastTime.ToString("yyyyMMdd"), index.LastTime.ToString("HHmmss"),
+                        RsqlFraming.Number(index.Last), RsqlFraming.Number(Change(index)))));
+                }
+            }
+            frames.ForEach(Send);
         }
 
         // OF, the best offers as one line (0) around the last price: a buyer a tick under it and a

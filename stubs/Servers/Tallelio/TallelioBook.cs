@@ -14,6 +14,8 @@ namespace Servers.Tallelio
     public class TallelioBook
     {
         readonly object _lock = new object();
+        // Demo users by the device (10016) that registered them.
+        readonly Dictionary<string, User> _demoDevices = new Dictionary<string, User>();
         int _lastOrderId = 1000000000;
         int _lastExecId;
         bool _executing;
@@ -51,6 +53,26 @@ namespace Servers.Tallelio
         {
             var user = Users.Find(login);
             return user != null && hash == PasswordHash(user.Password, login) ? user : null;
+        }
+
+        public User FindDemo(string device)
+        {
+            lock (_lock)
+            {
+                return _demoDevices.GetValueOrDefault(device ?? "");
+            }
+        }
+
+        // A demo registration opens a demo user (login = e-mail) with one account holding the demo cash.
+        public User RegisterDemo(string device, string firstName, string lastName, string email)
+        {
+            lock (_lock)
+            {
+                var user = new User { Login = email, Name = firstName + " " + lastName };
+                user.Accounts.Add(new UserAccount { Number = "99-00-" + (100001 + _demoDevices.Count), Cash = Data.DemoCash });
+                Users.Users.Add(user);
+                return _demoDevices[device ?? ""] = user;
+            }
         }
 
         public UserAccount FindAccount(User user, string number)
@@ -251,7 +273,7 @@ namespace Servers.Tallelio
                 .Add(59, order.TimeInForce).Add(60, order.Time).Add(75, order.TradeDate).Add(432, order.ExpireDate)
                 .Add(14, order.CumQty).Add(151, order.LeavesQty).Add(15, instrument?.Currency).Add(120, instrument?.Currency)
                 .Add(118, order.CumQty > 0 ? order.Value + (order.IsBuy ? order.Commission : -order.Commission) : (double?)null)
-                .Add(10602, order.DdmType).Add(10603, order.DdmGroup);
+                .Add(10602, order.DdmType).Add(10603, order.DdmGroup).Add(10500, order.Otp);
         }
 
         // A trade of the market triggers stops and fills resting orders that it reaches.

@@ -40,6 +40,8 @@ namespace Servers.Tallelio
         [JsonProperty("applications")] public Dictionary<string, string> Applications { get; set; } = new Dictionary<string, string>();
         // Ids of the YouTube playlists of video comments (Data/youtube.json holds the playlists).
         [JsonProperty("youtubePlaylists")] public List<string> YoutubePlaylists { get; set; } = new List<string>();
+        // Cash of the account a demo registration opens.
+        [JsonProperty("demoCash")] public double DemoCash { get; set; }
 
         public static TallelioData Load(string dataDir = null)
         {

@@ -24,6 +24,7 @@ namespace Servers.Tallelio
         public double Commission { get; set; }
         public string DdmType { get; set; }     // 10602
         public string DdmGroup { get; set; }    // 10603
+        public string Otp { get; set; }         // 10500: deferred payment, as sent
         public DateTime Time { get; set; } = DateTime.UtcNow;
 
         public double LeavesQty => IsActive ? Quantity - CumQty : 0;

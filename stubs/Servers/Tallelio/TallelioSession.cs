@@ -102,6 +102,7 @@ namespace Servers.Tallelio
             string id = m.Get(923);
             switch (m.Type)
             {
+                case "A" when m.Get(464) == "Y": return DemoLogon(m);
                 case "A": Logon(m); break;
                 case "1": Send(new FixMessage("0").Add(112, m.Get(112))); break;
                 case "5": Send(new FixMessage("5").Add(1409, 0)); return false;
@@ -148,11 +149,26 @@ namespace Servers.Tallelio
             return account == null ? 0 : _book.FreeCash(account);
         }
 
-        void Logon(FixMessage m)
+        // A demo logon (464=Y) is known by its device (10016). An unregistered device is cut off,
+        // which the client takes as the cue to send its registration (name, e-mail, phone and
+        // consents; all but the consents required); an incomplete registration is cut off too.
+        bool DemoLogon(FixMessage m)
+        {
+            bool complete = new[] { 10019, 10021, 10023 }.All(tag => !string.IsNullOrWhiteSpace(m.Get(tag))) && (m.Get(10025) ?? m.Get(10027)) != null;
+            var user = m.Get(10019) == null ? _book.FindDemo(m.Get(10016))
+                : complete ? _book.RegisterDemo(m.Get(10016), m.Get(10019), m.Get(10021), m.Get(10023)) : null;
+            if (user != null)
+            {
+                Logon(m, user);
+            }
+            return user != null;
+        }
+
+        void Logon(FixMessage m, User demo = null)
         {
             string token = m.Get(1402);
-            var user = token != null ? _book.Users.FromToken(token) : _book.CheckLogon(m.Get(553), m.Get(554));
-            if (user == null || m.Get(464) == "Y")
+            var user = demo ?? (token != null ? _book.Users.FromToken(token) : _book.CheckLogon(m.Get(553), m.Get(554)));
+            if (user == null)
             {
                 Send(new FixMessage("A").Add(1409, 1).Add(355, "Niepoprawny login lub haslo"));
                 return;
@@ -204,7 +220,7 @@ namespace Servers.Tallelio
             {
                 ClOrdId = m.Get(11), Account = m.Get(1), Isin = m.Get(48), Side = m.Get(54), Type = m.Get(40), TimeInForce = m.Get(59),
                 Quantity = m.GetDouble(38), Price = Price(m, 44), StopPrice = Price(m, 99), TradeDate = m.GetDate(75) ?? DateTime.Today,
-                ExpireDate = m.GetDate(432), DdmType = ddmType,
+                ExpireDate = m.GetDate(432), DdmType = ddmType, Otp = m.Get(10500),
             };
         }
 

@@ -97,7 +97,7 @@ namespace Welralin.Tests.Rsql
         {
             LogIn();
 
-            Assert.Equal(_market.Instruments.Select(i => i.Isin).OrderBy(i => i), _provider.ReceivedSymbols.Select(s => s.Isin).OrderBy(i => i));
+            Assert.Equal(_market.Instruments.Where(i => i.MarketName == "GPW").Select(i => i.Isin).OrderBy(i => i), _provider.ReceivedSymbols.Select(s => s.Isin).OrderBy(i => i));
         }
 
         [Fact]

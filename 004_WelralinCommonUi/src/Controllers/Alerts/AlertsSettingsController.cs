@@ -145,7 +145,7 @@ namespace Welralin.CommonUi.Controllers.Alerts
                         alertPopup = alertPopup && await SendNewPhoneNo(_newPhoneNo, processMessage);
 
                     if (sendPhoneConfirm || sendEmailConfirm)
-                        alertPopup = alertPopup && await SendPhoneEmailConfirm(sendPhoneConfirm, sendEmailConfirm, processMessage);
+                        alertPopup = alertPopup && await SendPhoneEmailConfirm(sendEmailConfirm, sendPhoneConfirm, processMessage);
 
                     if (sendNewAlertNotification)
                     {

@@ -159,6 +159,9 @@ namespace Sitana.Framework.Ui.Core
             return true;
         }
 
+        /// <summary>Holds (long-presses) the displayed button with this id: it runs its Hold.</summary>
+        public bool Hold(string id) => FindDisplayed(id) is UiButton button && button.Hold();
+
         /// <summary>Types text into the displayed edit box with this id (it replaces the text).</summary>
         public bool Type(string id, string text)
         {

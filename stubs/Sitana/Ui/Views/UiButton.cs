@@ -9,7 +9,7 @@ using Sitana.Framework.Xml;
 
 namespace Sitana.Framework.Ui.Views
 {
-    /// <summary>Click="{Method(...)}" runs when tapped while enabled.</summary>
+    /// <summary>Click="{Method(...)}" runs when tapped while enabled, Hold="{Method(...)}" when held.</summary>
     public class UiButton : UiView
     {
         SharedValue<bool> _enabled = new SharedValue<bool>(true);
@@ -32,6 +32,7 @@ namespace Sitana.Framework.Ui.Views
             var p = new DefinitionParser(node);
             file["Enabled"] = p.ParseBoolean("Enabled");
             file["Click"] = p.ParseDelegate("Click");
+            file["Hold"] = p.ParseDelegate("Hold");
             foreach (XNode child in node.Nodes.Where(n => n.Tag.EndsWith(".Drawables")))
                 ParseDrawables(child, file, typeof(ButtonDrawable), "Drawables");
         }
@@ -42,6 +43,7 @@ namespace Sitana.Framework.Ui.Views
             Text = DefinitionResolver.GetSharedString(Controller, Binding, definition["Text"]) ?? new SharedString();
             _enabled = DefinitionResolver.GetShared(Controller, Binding, definition["Enabled"], true);
             RegisterDelegate("Click", definition["Click"]);
+            RegisterDelegate("Hold", definition["Hold"]);
             return true;
         }
 
@@ -52,6 +54,14 @@ namespace Sitana.Framework.Ui.Views
             IsPushed = true;
             try { OnTapped(); CallDelegate("Click"); }
             finally { IsPushed = false; }
+            return true;
+        }
+
+        /// <summary>A long press by the host: false when the button is disabled.</summary>
+        internal bool Hold()
+        {
+            if (!Enabled) return false;
+            CallDelegate("Hold");
             return true;
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for the Sitana framework's controls (labels, texts, images, buttons, check and radio
 // buttons, edit boxes), headless: they hold their bound values and run their bound methods when
 // the host taps them or types into them; nothing is drawn.
+using Sitana.Framework.Cs;
 using Sitana.Framework.Input;
 using Sitana.Framework.Ui.DefinitionFiles;
 using Sitana.Framework.Xml;
@@ -15,7 +16,9 @@ namespace Sitana.Framework.Ui.Views
         bool _password;
 
         public TextInputType InputType { get; private set; }
-        public string Hint { get; private set; }
+        SharedString _hint;
+
+        public string Hint => _hint?.StringValue;
 
         public static new void Parse(XNode node, DefinitionFile file)
         {
@@ -32,7 +35,7 @@ namespace Sitana.Framework.Ui.Views
         protected override bool Init(object controller, object binding, DefinitionFile definition)
         {
             if (!base.Init(controller, binding, definition)) return false;
-            Hint = DefinitionResolver.GetString(Controller, Binding, definition["Hint"]);
+            _hint = DefinitionResolver.GetSharedString(Controller, Binding, definition["Hint"]); // Hint="{Shared}" stays bound
             _password = DefinitionResolver.Get(Controller, Binding, definition["Password"], false);
             InputType = DefinitionResolver.Get(Controller, Binding, definition["InputType"], TextInputType.Normal);
             _gestureMargin = DefinitionResolver.Get(Controller, Binding, definition["GestureMargin"], new Margin());

@@ -1,0 +1,98 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Welralin.Tests.Host
+{
+    // Norsavan trading on the stand-in servers: Tallelio refuses a wrong password and the login
+    // screen shows its refusal; a limit buy of KGHM under the market (so that it rests) is made
+    // from the main menu, confirmed in its summary, accepted by Tallelio and shown in the orders
+    // review; a resting order is cancelled from the review and moves to the archive.
+    [Collection("Host")]
+    public class NorsavanTradingTests
+    {
+        const string Login = @"
+type UserName jan
+type Password tajne123
+tap Login
+wait 2
+tap MessageBoxButton2
+wait 3
+";
+
+        // An order placed after the session counts for the next one: the review then lists it
+        // only after "show all" (the tap is ignored when there is no such button).
+        const string BuyAndOpenOrders = Login + @"
+tap Menu
+tap MenuMakeOrder
+type AssetName KGHM
+tap OrderAssetItem
+wait 2
+tap OrderBuy
+wait 1
+type OrderCount 10
+type OrderLimit 100
+tap OrderProcess
+wait 2
+tap SummarySend
+wait 2
+tap MessageBoxOk
+tap Menu
+tap MenuOrders
+wait 1
+tap OrdersShowAll
+wait 1
+";
+
+        [Fact]
+        public void WrongPasswordShowsTheServersRefusal()
+        {
+            var screens = HostRun.Run("Norsavan", @"
+type UserName jan
+type Password zle-haslo
+tap Login
+wait 2
+tap MessageBoxButton2
+wait 3
+quit
+");
+            string screen = screens.Last().Screen;
+            Assert.Contains("UiLabel #MessageBoxCaption: Wiadomość z serwera", screen);
+            Assert.Contains("UiLabel #MessageBoxText: Niepoprawny login lub haslo", screen);
+            Assert.Contains("UiButton #Login", screen);
+            Assert.DoesNotContain("#Working", screen);
+        }
+
+        [Fact]
+        public void LimitBuyIsConfirmedAcceptedAndListedInTheReview()
+        {
+            var screens = HostRun.Run("Norsavan", BuyAndOpenOrders + "quit\n");
+            string summary = screens[screens.FindIndex(s => s.Command == "tap OrderProcess") + 1].Screen;
+            Assert.Contains("UiLabel #SummaryHeader: Potwierdzenie zlecenia", summary);
+            Assert.Contains("UiLabel #SummaryCount: 10", summary);
+            Assert.Contains("UiLabel #SummaryLimit: 100.00", summary);
+            Assert.Contains("UiLabel #MessageBoxText: Zlecenie zostało przyjęte.", screens.Last(s => s.Command == "wait 2").Screen);
+            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Przyjęte\n *UiButton #OrderCancel"), screens.Last().Screen);
+        }
+
+        [Fact]
+        public void RestingOrderIsCancelledAndArchived()
+        {
+            var screens = HostRun.Run("Norsavan", BuyAndOpenOrders + @"
+tap OrderCancel
+wait 1
+tap SummarySend
+wait 2
+tap MessageBoxOk
+tap OrdersArchiveTab
+wait 1
+quit
+");
+            Assert.Contains("UiLabel #SummaryHeader: Anulowanie zlecenia", screens.First(s => s.Command == "tap OrderCancel").Screen);
+            Assert.Matches(new Regex(@"UiLabel #MessageBoxText: Zlecenie \d+ zostało anulowane\."), screens.Last(s => s.Command == "wait 2").Screen);
+            string archive = screens.Last().Screen;
+            Assert.DoesNotContain("#OrderCancel", archive);
+            Assert.Matches(new Regex(@"UiListBox #ArchiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Anulowane"), archive);
+        }
+    }
+}

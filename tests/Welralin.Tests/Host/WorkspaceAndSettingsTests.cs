@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Welralin.Tests.Host
+{
+    // The workspace and the settings in the menu as a user runs them: tabs added from the empty
+    // tab, cut, pasted, locked and removed through the tab toolbar and kept across a restart; the
+    // alerts cloud account (e-mail, phone confirmed with the code sent by SMS, default channels).
+    [Collection("Host")]
+    public class WorkspaceAndSettingsTests
+    {
+        const string NorsavanLogin = @"
+type UserName jan
+type Password tajne123
+tap Login
+wait 2
+tap MessageBoxButton2
+wait 3
+";
+        const string TorneraLogin = "type Group demo\ntype UserName jan\ntype Password tajne123\ntap Login\nwait 2\n";
+        const string TableTab = "Welralin.CommonUi.TableContent";
+        const string AlertsTab = "Welralin.CommonUi.Panels.AlertsManagerContent";
+
+        static string Tabs(string screen) => Regex.Match(screen, @"UiListBox #Tabs\n((?: {8}UiButton.*\n)*)").Groups[1].Value;
+
+        [Fact]
+        public void TabsAreAddedMovedLockedAndKeptAcrossARestart()
+        {
+            string storage = Path.Combine(Path.GetTempPath(), "welralin-tabs-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
+            try
+            {
+                var first = HostRun.Run("Norsavan", NorsavanLogin + $@"
+tap More
+tap Ui/Toolbar/Tab/Add
+tap AddAlertsManager
+tap More
+tap Ui/Toolbar/Tab/Cut
+tap {TableTab}
+tap More
+tap Ui/Toolbar/Tab/Paste
+tap More
+tap Ui/Toolbar/Tab/Lock
+quit
+");
+                Assert.Contains("UiButton #AddAlertsManager: Dodaj alerty", first.Single(s => s.Command == "tap Ui/Toolbar/Tab/Add").Screen);
+                Assert.Matches($"^ *UiButton #{TableTab}: Notowania\n *UiButton #{AlertsTab}: Alerty\n", Tabs(first.Single(s => s.Command == "tap AddAlertsManager").Screen));
+
+                var second = HostRun.Run("Norsavan", NorsavanLogin + "tap More\ntap Ui/Toolbar/Tab/Unlock\ntap More\ntap Ui/Toolbar/Tab/Delete\nquit\n");
+                string restarted = second[6].Screen;
+                Assert.Matches($"^ *UiButton #{AlertsTab}: Alerty\n *UiButton #{TableTab}: Notowania\n", Tabs(restarted));
+                Assert.Contains("UiButton #Ui/Toolbar/Tab/Delete: Usuń (disabled)", restarted);
+                Assert.Contains("UiButton #Ui/Toolbar/Tab/Unlock: Odblokuj", restarted);
+                string removed = Tabs(second.Last().Screen);
+                Assert.DoesNotContain(AlertsTab, removed);
+                Assert.Contains(TableTab, removed);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", null);
+                try { Directory.Delete(storage, true); } catch (IOException) { }
+            }
+        }
+
+        [Fact]
+        public void AlertSettingsSetTheEmailAndPhoneConfirmedBySmsAndTheChannels()
+        {
+            var screens = RunReadingSms("Tornera", TorneraLogin + @"tap Menu
+tap MenuAlertsOptions
+wait 2
+type AlertsSettingsEmail jan@example.com
+type AlertsSettingsPhone 600100200
+tap AlertsSettingsSave
+wait 2
+", code => $@"tap MessageBoxOk
+type AlertsSettingsToken {code}
+wait 2
+tap MessageBoxOk
+tap AlertsSettingsSms
+tap AlertsSettingsSave
+wait 2
+quit
+");
+            string saved = screens.Last().Screen;
+            Assert.Contains("Zapisano nowy adres e-mail. Potwierdź go linkiem wysłanym na ten adres.\\nZapisano nowy numer telefonu. Wpisz kod z SMS.", screens[11].Screen);
+            Assert.Contains("UiEditBox #AlertsSettingsToken: [] (Kod z SMS)", screens[11].Screen);
+            string confirmed = screens.Single(s => s.Command.StartsWith("type AlertsSettingsToken")).Screen;
+            Assert.Contains("UiLabel #MessageBoxText: Numer telefonu został potwierdzony.", confirmed);
+            Assert.Contains("UiCheckBox #AlertsSettingsSms: [ ] SMS", confirmed);
+            // The pending e-mail is confirmed again (not the phone, which is confirmed already).
+            Assert.Contains("UiLabel #MessageBoxText: Wysłano ponownie link potwierdzający adres e-mail.\\nZapisano domyślne sposoby powiadomienia.", saved);
+            Assert.Contains("UiCheckBox #AlertsSettingsSms: [x] SMS", saved);
+            Assert.Contains("UiEditBox #AlertsSettingsEmail: [] (jan@example.com)", saved);
+        }
+
+        // Runs the host as HostRun does, but the script's rest is written only once the alerts
+        // cloud has sent its SMS code (to standard error), as the phone's user would read it.
+        static List<(string Command, string Screen)> RunReadingSms(string brand, string script, Func<string, string> rest)
+        {
+            var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            string host = Path.GetFullPath(Path.Combine(bin.FullName, "../../../../../stubs/Host/bin", bin.Parent.Name, bin.Name, "Host.dll"));
+            var start = new ProcessStartInfo("dotnet", new[] { host, brand }) { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (var process = Process.Start(start))
+            {
+                var code = new TaskCompletionSource<string>();
+                process.ErrorDataReceived += (sender, e) =>
+                {
+                    Match sms = Regex.Match(e.Data ?? "", @"^alerts cloud: SMS to .*: (\d+)$");
+                    if (sms.Success) code.TrySetResult(sms.Groups[1].Value);
+                };
+                process.BeginErrorReadLine();
+                var output = process.StandardOutput.ReadToEndAsync();
+                process.StandardInput.Write(script);
+                process.StandardInput.Flush();
+                code.Task.Wait(60_000);
+                process.StandardInput.Write(rest(code.Task.IsCompleted ? code.Task.Result : "none"));
+                process.StandardInput.Close();
+                Assert.True(process.WaitForExit(120_000), "host did not end");
+                return ("\n" + output.Result).Split("\n--- ", StringSplitOptions.RemoveEmptyEntries)
+                    .Select(part => (part.Split('\n')[0], part.Substring(part.IndexOf('\n') + 1))).ToList();
+            }
+        }
+    }
+}
