@@ -1,6 +1,7 @@
 // Stand-in for the phone: starts the stand-in servers, points the app's server settings at them,
 // creates the brand's Welralin.MainActivity as Android would, runs the app loop and prints the
-// screen after each command read from standard input:
+// screen (and the phone requests the app made, "Platform: ...") after each command read from
+// standard input:
 //   tap <Id> | hold <Id> | type <Id> <text> | back | wait <seconds> | screen | quit
 //   finger ok|wrong (the enrolled finger or another one on the sensor)
 // The screen goes to standard output, the app's and the host's logs to standard error. The app's
@@ -86,6 +87,7 @@ namespace Host
             reader.Start();
 
             Frames(SettleSeconds);
+            int shownRequests = Sitana.Framework.Platform.Requests.Count;
             while (!AppMain.Current.IsClosed)
             {
                 // The app keeps running while it waits for the next command.
@@ -114,6 +116,10 @@ namespace Host
 
                 screen.WriteLine("--- " + line.Trim());
                 screen.Write(AppMain.Current.ScreenText());
+                // What the app asked the phone to do (open a page, play a video, ...) since the last command.
+                var requests = Sitana.Framework.Platform.Requests;
+                for (; shownRequests < requests.Count; shownRequests++)
+                    screen.WriteLine("Platform: " + requests[shownRequests]);
                 screen.Flush();
             }
         }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -6,7 +8,8 @@ namespace Welralin.Tests.Host
 {
     // The login modes other than user and password, from the app's start on the stand-in servers:
     // the demo (Tornera: the RSQL server's demo login; Norsavan: the registration form, the four
-    // consents, then Tallelio's demo logon, which registers the device and opens a demo account).
+    // consents, then Tallelio's demo logon, which registers the device and opens a demo account),
+    // and the fingerprint login.
     [Collection("Host")]
     public class LoginModesTests
     {
@@ -55,6 +58,54 @@ quit
             string menu = screens.Last().Screen;
             Assert.DoesNotContain("#DisclaimerView", menu);
             Assert.Matches(new Regex(@"UiCheckBox #MenuAccount: \[.\] Rachunek 99-00-\d{6}"), menu);
+        }
+
+        // On a phone with an enrolled finger: the menu's security option turns fingerprint login on
+        // after the password is confirmed; after logging out the login page waits for the finger
+        // (a wrong one is refused, the enrolled one logs in); the option then turns it off.
+        [Fact]
+        public void TorneraUserTurnsOnFingerprintLogsInWithItAndTurnsItOff()
+        {
+            List<(string Command, string Screen)> screens;
+            try
+            {
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", "1");
+                screens = HostRun.Run("Tornera", @"
+type Group demo
+type UserName jan
+type Password tajne123
+tap Login
+wait 2
+tap Menu
+tap MenuSecurity
+tap SecurityBiometric
+type AuthorizationPassword tajne123
+tap AuthorizationLogin
+wait 1
+tap MenuConnection
+wait 1
+finger wrong
+finger ok
+wait 2
+tap Menu
+tap MenuSecurity
+tap SecurityBiometric
+wait 1
+quit
+");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", null);
+            }
+            Assert.Contains("UiContainer #AuthorizarionBox", screens[7].Screen);
+            Assert.Contains("UiContainer #BiometricPage", screens[11].Screen);
+            Assert.Contains("UiLabel #MessageBoxText: Nie rozpoznano", screens[13].Screen);
+            Assert.Matches(new Regex(@"UiLabel: KGHM POLSKA MIEDZ\n *UiValueLabel: \d"), screens[15].Screen);
+            Assert.DoesNotContain("#BiometricPage", screens[15].Screen);
+            string last = screens.Last().Screen;
+            Assert.Contains("UiCheckBox #SecurityBiometric: [ ] odcisk palca", last);
+            Assert.Contains("Logowanie odciskiem palca zostało wyłączone.", last);
         }
     }
 }

@@ -11,7 +11,9 @@ namespace Welralin.Tests.Host
 {
     // The workspace and the settings in the menu as a user runs them: tabs added from the empty
     // tab, cut, pasted, locked and removed through the tab toolbar and kept across a restart; the
-    // alerts cloud account (e-mail, phone confirmed with the code sent by SMS, default channels).
+    // alerts cloud account (e-mail, phone confirmed with the code sent by SMS, default channels);
+    // own instruments from the positions in the quotes table; the order defaults; the help page
+    // and video tutorial.
     [Collection("Host")]
     public class WorkspaceAndSettingsTests
     {
@@ -97,6 +99,50 @@ quit
             Assert.Contains("UiLabel #MessageBoxText: Wysłano ponownie link potwierdzający adres e-mail.\\nZapisano domyślne sposoby powiadomienia.", saved);
             Assert.Contains("UiCheckBox #AlertsSettingsSms: [x] SMS", saved);
             Assert.Contains("UiEditBox #AlertsSettingsEmail: [] (jan@example.com)", saved);
+        }
+
+        [Fact]
+        public void MyInstrumentsFromPositionsFollowTheMenuSwitch()
+        {
+            // jan holds KGHM (Data/users.json): it is his own instrument in the table and cannot be removed.
+            var screens = HostRun.Run("Norsavan", NorsavanLogin + "tap More\ntap Menu\ntap MenuSyncMyInstruments\ntap MenuSyncMyInstruments\nquit\n");
+            Assert.Contains("UiButton #Ui/Toolbar/Table/AssetDelete: Usuń (disabled)", screens[6].Screen);
+            Assert.Contains("UiCheckBox #MenuSyncMyInstruments: [x]", screens[7].Screen);
+            Assert.DoesNotContain("KGHM", screens[8].Screen);
+            Assert.Contains("UiLabel: ORLEN", screens[8].Screen);
+            Assert.Contains("UiLabel: KGHM POLSKA MIEDZ", screens[9].Screen);
+        }
+
+        [Fact]
+        public void OrderDefaultsAreKeptAcrossARestart()
+        {
+            string storage = Path.Combine(Path.GetTempPath(), "welralin-orders-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
+            try
+            {
+                var first = HostRun.Run("Norsavan", NorsavanLogin + "tap Menu\ntap MenuOrderOptions\ntap ShareOrderValue1\ntype OrderShareAmount 12500\ntype OrderShareAmount 10000000\nquit\n");
+                Assert.Contains("UiEditBox #OrderShareAmount: [] (disabled)", first[7].Screen);
+                // Over 9 999 999 the text is refused and the last amount stays.
+                Assert.Contains("UiEditBox #OrderShareAmount: [12500]", first.Last().Screen);
+                string restarted = HostRun.Run("Norsavan", NorsavanLogin + "tap Menu\ntap MenuOrderOptions\nquit\n").Last().Screen;
+                Assert.Contains("UiRadioButton #ShareOrderValue1: (o) Kwota", restarted);
+                Assert.Contains("UiEditBox #OrderShareAmount: [12500]", restarted);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", null);
+                try { Directory.Delete(storage, true); } catch (IOException) { }
+            }
+        }
+
+        [Fact]
+        public void HelpOpensTheHelpPageAndTheVideoTutorial()
+        {
+            var screens = HostRun.Run("Tornera", "tap LoginHelp\ntap LoginVideoTutorial\n" + TorneraLogin + "tap Menu\ntap MenuHelp\nquit\n");
+            const string page = "Platform: OpenWebsite http://help.example/pomoc/welralin.2/help/index.html";
+            Assert.EndsWith(page, screens[0].Screen.TrimEnd());
+            Assert.EndsWith("Platform: PlayVideo http://media.example/help/tutorial/nom3max.mp4", screens[1].Screen.TrimEnd());
+            Assert.EndsWith(page, screens.Last().Screen.TrimEnd());
         }
 
         // Runs the host as HostRun does, but the script's rest is written only once the alerts

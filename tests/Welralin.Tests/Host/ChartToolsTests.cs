@@ -1,0 +1,97 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Welralin.Tests.Host
+{
+    // The chart's tools as a user runs them after logging in: the chart settings (interval, range,
+    // type) and the indicators from the chart's toolbar, and the session statistics from the menu
+    // with the figures the RSQL stand-in computes from its market.
+    [Collection("Host")]
+    public class ChartToolsTests
+    {
+        const string OpenChart = "tap More\ntap Ui/Toolbar/Table/GotoChart\nwait 3\ntap More\n";
+
+        [Fact]
+        public void ChartSettingsChangeTheIntervalRangeAndType()
+        {
+            var screens = HostRun.Run("Tornera", "type Group demo\ntype UserName jan\ntype Password tajne123\ntap Login\nwait 2\n" + OpenChart + @"
+tap Ui/Toolbar/Chart/ChartSettings
+tap ChartIntervalDay
+wait 2.5
+tap ChartRange2R
+wait 1.5
+tap ChartTypeCandle
+tap ChartPropertiesClose
+wait 1
+tap Ui/Toolbar/Chart/ChartSettings
+quit
+");
+            Assert.Contains("UiRadioButton #ChartRange1R: ( ) 1R (disabled)", screens.First(s => s.Command == "tap Ui/Toolbar/Chart/ChartSettings").Screen);
+            // The wait label shows until the chart has applied the interval; the chart then gives
+            // its range for daily bars, and the long ranges are offered.
+            string day = screens.Single(s => s.Command == "tap ChartIntervalDay").Screen;
+            Assert.Contains("UiLabel #ChartPropertiesWait", day);
+            Assert.Contains("UiRadioButton #ChartRange5R: ( ) 5R\n", day);
+            string applied = screens.Single(s => s.Command == "wait 2.5").Screen;
+            Assert.DoesNotContain("#ChartPropertiesWait", applied);
+            Assert.Contains("UiRadioButton #ChartRange1R: (o) 1R", applied);
+            // Opened again, the settings are read back from the chart, which has its data.
+            string again = screens.Last().Screen;
+            Assert.Contains("UiRadioButton #ChartIntervalDay: (o) 1 dzień", again);
+            Assert.Contains("UiRadioButton #ChartRange2R: (o) 2R", again);
+            Assert.Contains("UiRadioButton #ChartTypeCandle: (o) Świecowy", again);
+            Assert.DoesNotContain("#ChartWaiting", again);
+        }
+
+        [Fact]
+        public void IndicatorIsAddedConfiguredAndRemoved()
+        {
+            var screens = HostRun.Run("Norsavan", "type UserName jan\ntype Password tajne123\ntap Login\nwait 2\ntap MessageBoxButton2\nwait 3\n" + OpenChart + @"
+tap Ui/Toolbar/Chart/ChartSeriesAndPointers
+tap RSI
+type ""RSI (10)0"" 20
+tap ChoosePointerClose
+tap Ui/Toolbar/Chart/ChartSeriesAndPointers
+wait 1
+tap RSI
+tap ChoosePointerClose
+tap Ui/Toolbar/Chart/ChartSeriesAndPointers
+quit
+");
+            Assert.Contains("UiCheckBox #RSI: [ ] RSI (14)", screens.First(s => s.Command == "tap Ui/Toolbar/Chart/ChartSeriesAndPointers").Screen);
+            // The picker lists the chart's own indicators: RSI is on it with the period typed in.
+            string added = screens.Single(s => s.Command == "wait 1").Screen;
+            Assert.Contains("UiCheckBox #RSI: [x] RSI (20)", added);
+            Assert.Contains("UiEditBox #RSI (10)0: [20]", added);
+            Assert.Contains("UiCheckBox #RSI: [ ] RSI (14)", screens.Last().Screen);
+        }
+
+        [Fact]
+        public void SessionStatisticsShowTheMarket()
+        {
+            var screens = HostRun.Run("Tornera", @"
+type Group demo
+type UserName jan
+type Password tajne123
+tap Login
+wait 2
+tap Menu
+tap MenuSessionStatistics
+wait 2
+tap StatisticsNextChart
+tap StatisticsNextSymbols
+tap StatisticsNextSymbols
+quit
+");
+            string statistics = screens.Single(s => s.Command == "wait 2" && s.Screen.Contains("#StatisticsCharts")).Screen;
+            // The stand-in's three GPW shares, and the market's mood from the index change.
+            Assert.Contains("UiValueLabel #StatisticsSymbolsCount: 3", statistics);
+            Assert.DoesNotContain("#StatisticsNoSession", statistics);
+            Assert.Matches(new Regex(@"UiLabel #StatisticsSubtitle: \w"), statistics);
+            string turnover = screens.Last().Screen;
+            Assert.Matches(new Regex(@"UiValueLabel #StatisticsTurnOver: \d"), turnover);
+            Assert.Matches(new Regex(@"UiListBox #StatisticsTurnOvers\n *UiLabel: [A-Z].*\n *UiValueLabel: \d"), turnover);
+        }
+    }
+}
