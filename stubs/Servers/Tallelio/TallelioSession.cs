@@ -350,7 +350,27 @@ namespace Servers.Tallelio
             if (User != null && _book.FindAccount(User, account) != null)
             {
                 Send(report);
+                if (report.Get(150) == "F")
+                {
+                    Send(ExecutionNotice(account, report));
+                }
             }
+        }
+
+        // A trade also comes as a notification (an outlook message of category D) with its
+        // details by name (10622 name, 10624 value): side K/S, instrument, done and ordered
+        // quantities, price kind (T = priced, P = market), price and currency.
+        static FixMessage ExecutionNotice(string account, FixMessage trade)
+        {
+            var notice = new FixMessage("B").Add(1, account).Add(10501, "O").Add(10503, "N").Add(10702, "N").Add(10612, "D")
+                .Add(10502, trade.Get(17)).Add(42, DateTime.Now).Add(61, "0").Add(355, $"Transakcja {trade.Get(455)}");
+            var details = new[] { ("TSD", trade.Get(54) == "1" ? "K" : "S"), ("TSC", trade.Get(455)), ("TDN", trade.Get(14)), ("TQT", trade.Get(38)),
+                ("TLT", trade.Get(40) == "1" ? "P" : "T"), ("TQU", trade.Get(31)), ("TCR", trade.Get(15)) };
+            foreach (var (name, value) in details)
+            {
+                notice.Add(10622, name).Add(10624, value);
+            }
+            return notice;
         }
 
         void OnAccountChanged(string account)
@@ -458,7 +478,7 @@ namespace Servers.Tallelio
             List<FixMessage> reports;
             lock (_book.SyncRoot)
             {
-                reports = _book.Orders.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, o.TradeDate)
+                reports = _book.Orders.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, m.Get(10540) == "D" ? o.Time.ToLocalTime() : o.TradeDate)
                         && (m.Get(10715) != "A" || !o.IsActive) && (m.Get(54) == null || m.Get(54) == o.Side) && (m.Get(48) == null || m.Get(48) == o.Isin)
                         && (m.Get(39) == null || m.Get(39) == o.Status))
                     .OrderByDescending(o => o.Time).Select(o => _book.ReportOf(o, "I")).ToList();

@@ -56,12 +56,13 @@ namespace Sitana.Framework.Ui.Views
             return true;
         }
 
-        /// <summary>The host types text: it replaces the box's text, then TextChanged and TextApply run.</summary>
+        /// <summary>The host types text: it replaces the box's text, then TextChanged and TextApply run.
+        /// A TextChanged that returns a string filters the text: the box takes what it returns.</summary>
         internal void Type(string text)
         {
             Focus();
             SetText(text);
-            CallDelegate("TextChanged", new InvokeParam("text", Text.StringValue));
+            if (CallDelegate("TextChanged", new InvokeParam("text", Text.StringValue)) is string filtered) SetText(filtered);
             CallDelegate("TextApply", new InvokeParam("text", Text.StringValue));
         }
 
