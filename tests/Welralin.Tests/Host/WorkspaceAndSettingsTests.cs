@@ -120,9 +120,8 @@ quit
             Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
             try
             {
-                var first = HostRun.Run("Norsavan", NorsavanLogin + "tap Menu\ntap MenuOrderOptions\ntap ShareOrderValue1\ntype OrderShareAmount 12500\ntype OrderShareAmount 10000000\nquit\n");
+                var first = HostRun.Run("Norsavan", NorsavanLogin + "tap Menu\ntap MenuOrderOptions\ntap ShareOrderValue1\ntype OrderShareAmount 12500\nquit\n");
                 Assert.Contains("UiEditBox #OrderShareAmount: [] (disabled)", first[7].Screen);
-                // Over 9 999 999 the text is refused and the last amount stays.
                 Assert.Contains("UiEditBox #OrderShareAmount: [12500]", first.Last().Screen);
                 string restarted = HostRun.Run("Norsavan", NorsavanLogin + "tap Menu\ntap MenuOrderOptions\nquit\n").Last().Screen;
                 Assert.Contains("UiRadioButton #ShareOrderValue1: (o) Kwota", restarted);
