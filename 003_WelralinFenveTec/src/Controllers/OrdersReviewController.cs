@@ -948,43 +948,48 @@ namespace Welralin.FenveTec.Controllers
         /// </summary>
         private void OrderHistoryHandler(object sender, OrderHistoryEventArgs e)
         {
-            lock (_ordersLock)
+            // The client calls this under its own lock, while FillOrders takes _ordersLock and then
+            // the client's: the list work runs off the client's thread, as in OrdersHistoryController.
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
-                if (e.IsValid && e.HistoryOrders.Count > 0)
+                lock (_ordersLock)
                 {
-                    List<Order> orders = Services.Get<TallelioClient>().GetArchiveOrdesForAccount(NorsavanSettings.Instance.ActiveAccountNumber);
-                    if (orders == null || orders.Count == 0)
+                    if (e.IsValid && e.HistoryOrders.Count > 0)
                     {
-                        _orderHistoryList.AddRange(e.HistoryOrders);
+                        List<Order> orders = Services.Get<TallelioClient>().GetArchiveOrdesForAccount(NorsavanSettings.Instance.ActiveAccountNumber);
+                        if (orders == null || orders.Count == 0)
+                        {
+                            _orderHistoryList.AddRange(e.HistoryOrders);
+                        }
+                        else
+                        {
+                            foreach (Order order in e.HistoryOrders)
+                            {
+                                if (orders.Find(d => d.NormetorOrderId.Value == order.NormetorOrderId.Value) == null)
+                                {
+                                    _orderHistoryList.Add(order);
+                                }
+                            }
+                        }
+
+                        // Example: after two 30-row pages, page 2 is asked for next.
+                        _archiveOrdersPage++;
+                        if (e.ReceiveAllOrders)
+                        {
+                            _archiveAllGet = true;
+                        }
                     }
                     else
                     {
-                        foreach (Order order in e.HistoryOrders)
-                        {
-                            if (orders.Find(d => d.NormetorOrderId.Value == order.NormetorOrderId.Value) == null)
-                            {
-                                _orderHistoryList.Add(order);
-                            }
-                        }
-                    }
-
-                    // Example: after two 30-row pages, page 2 is asked for next.
-                    _archiveOrdersPage++;
-                    if (e.ReceiveAllOrders)
-                    {
                         _archiveAllGet = true;
                     }
-                }
-                else
-                {
-                    _archiveAllGet = true;
-                }
 
-                // The request finishes here so ShowMore can start the next page.
-                // _orderHistoryRequest returns to null, which TallelioStatusChangedHandler treats as
-                // having no request in flight.
-                StopProcessArchive();
-            }
+                    // The request finishes here so ShowMore can start the next page.
+                    // _orderHistoryRequest returns to null, which TallelioStatusChangedHandler treats as
+                    // having no request in flight.
+                    StopProcessArchive();
+                }
+            });
         }
 
         private void OnValuationCurrencyChanged(DataObjects.ValuationCurrencyType newValue)

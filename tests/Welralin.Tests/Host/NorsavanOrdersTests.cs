@@ -1,0 +1,113 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Welralin.Tests.Host
+{
+    // Norsavan orders panel on the stand-in servers: a resting limit buy of KGHM is modified from
+    // the review (OrderChange) and, once cancelled, sent again from the archive (NewOrder); an
+    // executed buy shows on the transactions page and in the orders history (after a direction
+    // filter is accepted); the outlook page lists the broker's outlook news.
+    [Collection("Host")]
+    public class NorsavanOrdersTests
+    {
+        const string Buy = @"
+type UserName jan
+type Password tajne123
+tap Login
+wait 2
+tap MessageBoxButton2
+wait 3
+tap Menu
+tap MenuMakeOrder
+type AssetName KGHM
+tap OrderAssetItem
+wait 2
+tap OrderBuy
+wait 1
+type OrderCount 10
+type OrderLimit {0}
+tap OrderProcess
+wait 2
+tap SummarySend
+wait 2
+tap MessageBoxOk
+tap Menu
+tap MenuOrders
+wait 1
+tap OrdersShowAll
+wait 1
+";
+
+        static string Run(int limit, string script)
+        {
+            return HostRun.Run("Norsavan", string.Format(Buy, limit) + script + "quit\n").Last().Screen;
+        }
+
+        [Fact]
+        public void RestingOrderIsModifiedWithANewLimit()
+        {
+            var screens = HostRun.Run("Norsavan", string.Format(Buy, 100) + @"
+tap OrderModify
+wait 2
+type OrderLimit 95
+tap OrderModifyProcess
+wait 2
+tap SummarySend
+wait 2
+quit
+");
+            string summary = screens[screens.FindIndex(s => s.Command == "tap OrderModifyProcess") + 1].Screen;
+            Assert.Contains("UiLabel #SummaryHeader: Modyfikacja zlecenia", summary);
+            Assert.Contains("UiLabel #SummaryLimit: 95.00", summary);
+            string screen = screens.Last().Screen;
+            Assert.Matches(new Regex(@"UiLabel #MessageBoxText: Zlecenie \d+ zostało zmodyfikowane\."), screen);
+            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 95.00\n *UiLabel: Przyjęte"), screen);
+        }
+
+        [Fact]
+        public void CancelledOrderIsSentAgainFromTheArchive()
+        {
+            string screen = Run(100, @"
+tap OrderCancel
+wait 1
+tap SummarySend
+wait 2
+tap MessageBoxOk
+tap OrdersArchiveTab
+wait 1
+tap OrderResend
+wait 2
+tap OrderProcess
+wait 2
+tap SummarySend
+wait 2
+tap MessageBoxOk
+tap OrdersActiveTab
+wait 1
+");
+            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: 1000000002\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Przyjęte"), screen);
+        }
+
+        [Fact]
+        public void ExecutedOrderIsListedInTheTransactions()
+        {
+            string screen = Run(200, "tap OrdersTabTransactions\nwait 2\n");
+            Assert.Matches(new Regex(@"UiListBox #Transactions\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: \d+\n *UiValueLabel: 10\n *UiValueLabel: \d+\.\d\d"), screen);
+        }
+
+        [Fact]
+        public void OutlookPageListsTheBrokersNews()
+        {
+            string screen = Run(200, "tap OrdersTabOutlook\nwait 2\n");
+            Assert.Matches(new Regex(@"UiListBox #Outlook\n *UiLabel: [\d:]+\n *UiLabel: Sesja otwarta bez wiekszych zmian\."), screen);
+        }
+
+        [Fact]
+        public void HistoryListsTheExecutedBuyOnceAFilterIsAccepted()
+        {
+            string screen = Run(200, "tap OrdersTabHistory\nwait 1\ntap HistoryDirection\ntap Buy\ntap HistoryAccept\nwait 2\n");
+            Assert.Matches(new Regex(@"UiListBox #HistoryOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 200.00\n *UiLabel: Wykonane"), screen);
+        }
+    }
+}
