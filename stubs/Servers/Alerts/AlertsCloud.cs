@@ -12,13 +12,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Servers.Market;
@@ -54,10 +51,7 @@ namespace Servers.Alerts
 
         public void Start()
         {
-            var builder = WebApplication.CreateSlimBuilder();
-            builder.Logging.ClearProviders();
-            builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, 0));
-            _app = builder.Build();
+            _app = LoopbackWeb.Create();
             _app.Run(Handle);
             _app.StartAsync().GetAwaiter().GetResult();
             BaseUrl = _app.Urls.First().TrimEnd('/') + "/rest/";

@@ -5,16 +5,13 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Text;
 using System.Threading;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using Servers.Market;
 using Servers.Users;
 
@@ -50,10 +47,7 @@ namespace Servers.Was
 
         public void Start()
         {
-            var builder = WebApplication.CreateSlimBuilder();
-            builder.Logging.ClearProviders();
-            builder.WebHost.UseKestrel(o => o.Listen(IPAddress.Loopback, 0));
-            _app = builder.Build();
+            _app = LoopbackWeb.Create();
             _app.UseWebSockets();
             var rest = new WasRest(this);
             _app.MapGet("/rest/user", rest.Cookie);

@@ -11,12 +11,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Servers.Market;
@@ -48,10 +45,7 @@ namespace Servers.Youtube
 
         public string Start()
         {
-            var builder = WebApplication.CreateSlimBuilder();
-            builder.Logging.ClearProviders();
-            builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, 0));
-            _app = builder.Build();
+            _app = LoopbackWeb.Create();
             _app.Run(Handle);
             _app.StartAsync().GetAwaiter().GetResult();
             BaseUrl = _app.Urls.First().TrimEnd('/') + "/youtube/v3/";
