@@ -25,6 +25,12 @@ namespace Welralin.CommonUi
 
 			ScreenOnOfReceiver.RegisterReciever(this);
 			FingerprintPasswordManager.Register(this);
+
+			// The date and time pickers' themes, found by the styles' names in the app's resources.
+			var styles = new Dictionary<AndroidStylesEnum, int>();
+			foreach (AndroidStylesEnum style in System.Enum.GetValues(typeof(AndroidStylesEnum)))
+				styles[style] = Resources.GetIdentifier(style.ToString(), "style", PackageName);
+			Singleton<AndroidResourceManager>.Instance.RegisterResources(styles);
 		}
 
 		/// <summary>

@@ -4,6 +4,8 @@
 // standard input:
 //   tap <Id> | hold <Id> | type <Id> <text> | back | wait <seconds> | screen | quit
 //   finger ok|wrong (the enrolled finger or another one on the sensor)
+//   type DatePicker <dd.MM.yyyy> | type TimePicker <HH:mm> (the phone's own picker the app opened:
+//   the user's choice and OK; back closes it without one)
 // The screen goes to standard output, the app's and the host's logs to standard error. The app's
 // storage is a new folder for each run, or the folder WELRALIN_HOST_STORAGE names, which is kept
 // (a second run then starts as the app would after a restart). WELRALIN_HOST_FINGERPRINT=1 makes
@@ -53,6 +55,7 @@ namespace Host
                 try
                 {
                     Activity activity = CreateActivity(brand);
+                    Sitana.Framework.Platform.CurrentActivity = activity;
                     activity.PerformCreate();
                     ServerSettings.PointApp(brand);
                     AppMain.Current.Activate();
@@ -116,6 +119,11 @@ namespace Host
 
                 screen.WriteLine("--- " + line.Trim());
                 screen.Write(AppMain.Current.ScreenText());
+                Dialog picker = ShownPicker(activity);
+                if (picker is DatePickerDialog date)
+                    screen.WriteLine("DatePickerDialog #DatePicker: {0:00}.{1:00}.{2}", date.DatePicker.DayOfMonth, date.DatePicker.Month + 1, date.DatePicker.Year);
+                else if (picker is TimePickerDialog time)
+                    screen.WriteLine("TimePickerDialog #TimePicker: {0:00}:{1:00}", time.Picker.Hour, time.Picker.Minute);
                 // What the app asked the phone to do (open a page, play a video, ...) since the last command.
                 var requests = Sitana.Framework.Platform.Requests;
                 for (; shownRequests < requests.Count; shownRequests++)
@@ -135,8 +143,22 @@ namespace Host
                 case "hold" when parts.Length == 2:
                     done = AppMain.Current.Hold(parts[1]);
                     break;
+                case "type" when parts.Length == 3 && parts[1] == "DatePicker" && ShownPicker(activity) is DatePickerDialog date
+                        && DateTime.TryParseExact(parts[2], "dd.MM.yyyy", null, System.Globalization.DateTimeStyles.None, out DateTime day):
+                    date.Pick(day.Year, day.Month - 1, day.Day);
+                    done = true;
+                    break;
+                case "type" when parts.Length == 3 && parts[1] == "TimePicker" && ShownPicker(activity) is TimePickerDialog time
+                        && TimeSpan.TryParseExact(parts[2], "hh\\:mm", null, out TimeSpan hour):
+                    time.Pick(hour.Hours, hour.Minutes);
+                    done = true;
+                    break;
                 case "type" when parts.Length >= 2:
                     done = AppMain.Current.Type(parts[1], parts.Length == 3 ? parts[2] : string.Empty);
+                    break;
+                case "back" when parts.Length == 1 && ShownPicker(activity) is Dialog picker:
+                    picker.Cancel();
+                    done = true;
                     break;
                 case "back" when parts.Length == 1:
                     activity.OnBackPressed();
@@ -156,6 +178,10 @@ namespace Host
             Frames(SettleSeconds);
             return done;
         }
+
+        // The date or time picker the app opened over its screen, if one is showing.
+        static Dialog ShownPicker(Activity activity) =>
+            System.Linq.Enumerable.LastOrDefault(activity.FragmentManager.Fragments, f => f.Dialog is DatePickerDialog || f.Dialog is TimePickerDialog)?.Dialog;
 
         // Runs the app loop for the given time, a frame each FrameTime.
         static void Frames(double seconds)

@@ -48,6 +48,8 @@ tap PapItem
 wait 1
 tap PapFilter
 type PapPhrase ORLEN
+tap PapDateFrom
+type DatePicker " + System.DateTime.Today.ToString("dd.MM.yyyy") + @"
 tap PapApply
 wait 2
 quit
@@ -57,6 +59,8 @@ quit
             string filtered = screens.Last().Screen;
             Assert.Contains("UiButton #PapItem: ORLEN: raport biezacy", filtered);
             Assert.DoesNotContain("KGHM: wyniki kwartalne", filtered);
+            // The end date, not set, follows the start date chosen in the date picker.
+            Assert.Contains(System.DateTime.Today.ToString("'#PapFilterDates: 'dd.MM.yyyy' - 'dd.MM.yyyy"), filtered);
         }
 
         [Fact]

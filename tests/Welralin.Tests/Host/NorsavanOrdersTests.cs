@@ -7,7 +7,7 @@ namespace Welralin.Tests.Host
     // Norsavan orders panel on the stand-in servers: a resting limit buy of KGHM is modified from
     // the review (OrderChange) and, once cancelled, sent again from the archive (NewOrder); an
     // executed buy shows on the transactions page and in the orders history (after a direction
-    // filter is accepted); the outlook page lists the broker's outlook news.
+    // and a start date filter are accepted); the outlook page lists the broker's outlook news.
     [Collection("Host")]
     public class NorsavanOrdersTests
     {
@@ -106,7 +106,9 @@ wait 1
         [Fact]
         public void HistoryListsTheExecutedBuyOnceAFilterIsAccepted()
         {
-            string screen = Run(200, "tap OrdersTabHistory\nwait 1\ntap HistoryDirection\ntap Buy\ntap HistoryAccept\nwait 2\n");
+            string screen = Run(200, "tap OrdersTabHistory\nwait 1\ntap HistoryDirection\ntap Buy\ntap HistoryDateFrom\ntype DatePicker "
+                + System.DateTime.Today.ToString("dd.MM.yyyy") + "\ntap HistoryAccept\nwait 2\n");
+            Assert.Matches(new Regex(@"#HistoryFilter: .*?(\d+ \w+ \d{4}) - \1\n"), screen);
             Assert.Matches(new Regex(@"UiListBox #HistoryOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 200.00\n *UiLabel: Wykonane"), screen);
         }
     }

@@ -11,6 +11,9 @@ namespace Android.App
 
         internal Activity Activity { get; }
 
+        /// <summary>The fragments shown.</summary>
+        public IEnumerable<DialogFragment> Fragments => _fragments.Values;
+
         /// <summary>The fragment shown under the tag, or null once it is dismissed.</summary>
         public DialogFragment FindFragmentByTag(string tag) => _fragments.TryGetValue(tag, out DialogFragment fragment) ? fragment : null;
 

@@ -18,6 +18,9 @@ namespace Android.App
             ContentView = _picker = new Android.Widget.TimePicker(hourOfDay, minute);
         }
 
+        /// <summary>The time the dialog shows (read by the host).</summary>
+        public Android.Widget.TimePicker Picker => _picker;
+
         /// <summary>Sets the time, closes the dialog and reports the time.</summary>
         public void Pick(int hourOfDay, int minute)
         {
