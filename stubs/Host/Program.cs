@@ -4,6 +4,10 @@
 // standard input:
 //   tap <Id> | hold <Id> | type <Id> <text> | back | wait <seconds> | screen | quit
 //   finger ok|wrong (the enrolled finger or another one on the sensor)
+//   background | foreground (the user leaves the app and comes back: the activity pauses and
+//   stops, then restarts and resumes; the app loop stands still in between)
+// quit, the app closing itself or the end of the commands leave the app as Android does: the
+// activity pauses, stops and is destroyed.
 // The screen goes to standard output, the app's and the host's logs to standard error. The app's
 // storage is a new folder for each run, or the folder WELRALIN_HOST_STORAGE names, which is kept
 // (a second run then starts as the app would after a restart). WELRALIN_HOST_FINGERPRINT=1 makes
@@ -26,6 +30,9 @@ namespace Host
         const double SettleSeconds = 0.5;
 
         static readonly string[] Brands = { "Tornera", "Norsavan" };
+
+        // The activity is resumed (in the foreground): the app loop runs only then.
+        static bool _resumed;
 
         public static int Main(string[] args)
         {
@@ -55,8 +62,10 @@ namespace Host
                     Activity activity = CreateActivity(brand);
                     activity.PerformCreate();
                     ServerSettings.PointApp(brand);
-                    AppMain.Current.Activate();
+                    Foreground(activity, false);
                     Run(activity, screen);
+                    Background(activity);
+                    activity.PerformDestroy();
                 }
                 finally
                 {
@@ -150,6 +159,13 @@ namespace Host
                     break;
                 case "screen" when parts.Length == 1:
                     return true;
+                case "background" when parts.Length == 1 && _resumed:
+                    Background(activity);
+                    return true;
+                case "foreground" when parts.Length == 1 && !_resumed:
+                    Foreground(activity, true);
+                    done = true;
+                    break;
                 default:
                     return false;
             }
@@ -157,13 +173,32 @@ namespace Host
             return done;
         }
 
-        // Runs the app loop for the given time, a frame each FrameTime.
+        static void Foreground(Activity activity, bool restart)
+        {
+            if (restart)
+                activity.PerformRestart();
+            activity.PerformStart();
+            activity.PerformResume();
+            _resumed = true;
+        }
+
+        static void Background(Activity activity)
+        {
+            if (!_resumed)
+                return;
+            _resumed = false;
+            activity.PerformPause();
+            activity.PerformStop();
+        }
+
+        // Runs the app loop for the given time, a frame each FrameTime (while the activity is resumed).
         static void Frames(double seconds)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
             do
             {
-                AppMain.Current.Update(FrameTime);
+                if (_resumed)
+                    AppMain.Current.Update(FrameTime);
                 Thread.Sleep((int)(FrameTime * 1000));
             }
             while (clock.Elapsed.TotalSeconds < seconds && !AppMain.Current.IsClosed);

@@ -49,8 +49,13 @@ namespace Sitana.Framework.Xml
         public static XFile LoadBinary(Stream stream, string name)
         {
             BinaryReader reader = new BinaryReader(stream, Encoding.UTF8);
+            long start = stream.Position;
             if (!reader.ReadBytes(Magic.Length).SequenceEqual(Magic))
-                throw new InvalidDataException("Not a binary XML file: " + name);
+            {
+                // The content's default panels ship as XML text (Panels.zip.src).
+                stream.Position = start;
+                return Create(stream, name);
+            }
 
             XFile file = new XFile(name, null);
             ReadNode(reader, file);

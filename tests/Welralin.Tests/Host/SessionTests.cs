@@ -6,7 +6,8 @@ using Xunit;
 namespace Welralin.Tests.Host
 {
     // Access, session and settings as a user runs them: saved credentials, the connection status
-    // page, disconnecting, the display settings in the menu and leaving the app.
+    // page, disconnecting, leaving the app and coming back, the display settings in the menu and
+    // closing the app.
     [Collection("Host")]
     public class SessionTests
     {
@@ -19,10 +20,12 @@ namespace Welralin.Tests.Host
             Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
             try
             {
-                HostRun.Run("Tornera", TorneraLogin + "tap Remember\ntap Login\nwait 2\nquit\n");
+                // The instrument added to the table is kept after the app is left and started again.
+                HostRun.Run("Tornera", TorneraLogin + "tap Remember\ntap Login\nwait 2\ntap More\ntap Ui/Toolbar/Table/AssetAdd\ntype AssetName fw\ntap FW20Z2620\ntap ChooseAssetClose\nquit\n");
                 string start = HostRun.Run("Tornera", "wait 2\nquit\n").Last().Screen;
                 Assert.DoesNotContain("#Login", start);
                 Assert.Contains("UiLabel: KGHM POLSKA MIEDZ", start);
+                Assert.Contains("UiLabel: FW20Z2620", start);
             }
             finally
             {
@@ -45,6 +48,9 @@ tap Menu
 tap MenuConnectionStatus
 tap StatusConnect
 wait 4
+background
+foreground
+wait 3
 quit
 ");
             string status = screens[7].Screen;
@@ -56,6 +62,10 @@ quit
             Assert.DoesNotContain("#StatusClose", screens[8].Screen);
             Assert.Contains("UiLabel #BosStatus: Zalogowany", screens[9].Screen);
             Assert.Contains("UiButton #StatusClose", screens[9].Screen);
+            // Leaving the app logs out silently; coming back connects again.
+            Assert.DoesNotContain("#StatusClose", screens[11].Screen);
+            Assert.Contains("UiLabel #BosStatus: Zalogowany", screens[12].Screen);
+            Assert.Contains("UiButton #StatusClose", screens[12].Screen);
         }
 
         [Fact]

@@ -19,11 +19,31 @@ namespace Android.App
 
         public void PerformCreate(Bundle savedInstanceState = null) => OnCreate(savedInstanceState);
 
+        public void PerformStart() => OnStart();
+
+        public void PerformResume() => OnResume();
+
+        public void PerformPause() => OnPause();
+
+        public void PerformStop() => OnStop();
+
+        public void PerformRestart() => OnRestart();
+
         public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
 
         public void PerformDestroy() => OnDestroy();
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
+
+        protected virtual void OnStart() { }
+
+        protected virtual void OnResume() { }
+
+        protected virtual void OnPause() { }
+
+        protected virtual void OnStop() { }
+
+        protected virtual void OnRestart() { }
 
         protected virtual void OnNewIntent(Intent intent) { }
 

@@ -15,6 +15,7 @@ using Sitana.Framework.Graphics;
 using Sitana.Framework.Input.Interfaces;
 using Sitana.Framework.Input.TouchPad;
 using Sitana.Framework.Misc;
+using Sitana.Framework.UI.Android;
 using Sitana.Framework.Ui.Controllers;
 using Sitana.Framework.Ui.DefinitionFiles;
 using Sitana.Framework.Ui.Views;
@@ -28,6 +29,13 @@ namespace Sitana.Framework.Ui.Core
         bool _layoutDirty = true;
 
         public static AppMain Current { get; private set; }
+
+        // The game is activated when its activity resumes and deactivated when it pauses.
+        static AppMain()
+        {
+            AndroidGameActivity.Resumed += (sender, e) => Current?.Activate();
+            AndroidGameActivity.Paused += (sender, e) => Current?.Deactivate();
+        }
 
         public AppMain(int width = 1080, int height = 1920)
         {
