@@ -181,9 +181,10 @@ namespace Servers.Tallelio
                 .Add(10000, user.Accounts.Count);
             foreach (var account in user.Accounts)
             {
-                reply.Add(10001, account.Number).Add(10002, "M").Add(10003, "O").Add(10004, "N").Add(10005, "N").Add(10006, "N")
+                reply.Add(10001, account.Number).Add(10002, account.Type).Add(10003, "O").Add(10004, "N").Add(10005, "N").Add(10006, "N")
                     .Add(10007, _book.Data.Credits.ContainsKey(account.Number)).Add(10008, 4)
                     .Add(10009, "STM").Add(10009, "ORD").Add(10009, "TRI").Add(10009, "TRE").Add(10009, "INF").Add(10017, false).Add(10036, "PLN");
+                account.Currencies.Keys.ToList().ForEach(currency => reply.Add(10036, currency));
             }
             Send(reply);
             foreach (var order in ActiveOrders())
@@ -310,9 +311,10 @@ namespace Servers.Tallelio
             }
         }
 
-        // One AP for cash (BCSH cash, BCAV free, BSVL papers' value, BWVL the whole account), one a
-        // held instrument (B110 quantity, B120 blocked by sell orders, BVAL value at the last
-        // price), then the statement image end.
+        // One AP for cash (BCSH cash, BCAV free, BSVL papers' value, BWVL the whole account, BFLO
+        // and BCLO bound by buy orders, BMXB and BMXO the most to buy), one a held instrument
+        // (B110 quantity, B120 blocked by sell orders, 730 and BVAL the reference price and the
+        // value at it), then the statement image end.
         void SendPositions(string number, string requestId)
         {
             var account = _book.FindAccount(User, number);
@@ -329,18 +331,26 @@ namespace Servers.Tallelio
                     .Select(i => (i, _book.Held(account, i.Isin), _book.Blocked(account, i.Isin))).ToList();
                 held.ForEach(h => _reported.Add((number, h.Instrument.Isin)));
             }
-            // Cash first: the client takes the first report of the account and currency as its
-            // money report.
-            double value = held.Sum(h => h.Held * h.Instrument.Last);
-            Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(15, "PLN").Add(120, "PLN")
-                .Add(707, "BCSH").Add(708, account.Cash).Add(707, "BCAV").Add(708, _book.FreeCash(account)).Add(707, "BSVL").Add(708, Math.Round(value, 2))
-                .Add(707, "BWVL").Add(708, Math.Round(value + account.Cash, 2)));
+            // Cash first, one report a currency of the account (PLN takes the papers quoted in a
+            // currency the account has not): the client takes the first report of the account and
+            // currency as its money report.
+            foreach (string currency in account.Currencies.Keys.Prepend("PLN"))
+            {
+                double cash = currency == "PLN" ? account.Cash : account.Currencies[currency];
+                double free = currency == "PLN" ? _book.FreeCash(account) : cash;
+                double value = held.Where(h => h.Instrument.Currency == currency || currency == "PLN" && !account.Currencies.ContainsKey(h.Instrument.Currency))
+                    .Sum(h => h.Held * h.Instrument.Last);
+                Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(15, currency).Add(120, currency)
+                    .Add(707, "BCSH").Add(708, cash).Add(707, "BCAV").Add(708, free).Add(707, "BSVL").Add(708, Math.Round(value, 2))
+                    .Add(707, "BWVL").Add(708, Math.Round(value + cash, 2)).Add(707, "BFLO").Add(708, Math.Round(cash - free, 2))
+                    .Add(707, "BCLO").Add(708, Math.Round(cash - free, 2)).Add(707, "BMXB").Add(708, free).Add(707, "BMXO").Add(708, free));
+            }
             foreach (var (instrument, quantity, blocked) in held)
             {
                 Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(48, instrument.Isin).Add(55, instrument.Name).Add(455, instrument.Short)
                     .Add(15, instrument.Currency).Add(120, instrument.Currency).Add(10717, instrument.MarketName).Add(167, instrument.Kind == "future" ? "Derivatives" : null)
-                    .Add(727, held.Count).Add(730, instrument.Last).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked)
-                    .Add(707, "BVAL").Add(708, Math.Round(quantity * instrument.Last, 2)));
+                    .Add(727, held.Count).Add(730, instrument.Reference).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked)
+                    .Add(707, "BVAL").Add(708, Math.Round(quantity * instrument.Reference, 2)));
             }
             Send(new FixMessage("B").Add(1, number).Add(10501, "S").Add(10503, "E"));
         }
