@@ -429,23 +429,34 @@ namespace Servers.Tallelio
 
         void Credit(FixMessage m)
         {
-            if (!_book.Data.Credits.TryGetValue(m.Get(1) ?? "", out double limit))
+            if (!_book.Data.Credits.ContainsKey(m.Get(1) ?? ""))
             {
                 Reject(m, m.Get(923), "No credit line");
                 return;
             }
-            double used = 0 - _book.Operations.Where(o => o.Account == m.Get(1) && o.Type == 4).Sum(o => o.Value);
-            Send(Answer("U5", m).Add(1, m.Get(1)).Add(10535, 1).Add(10587, "K/" + m.Get(1)).Add(10505, DateTime.Today.AddMonths(-1)).Add(10506, DateTime.Today.AddYears(1))
-                .Add(10507, limit).Add(10510, used).Add(10512, limit).Add(10513, used).Add(10514, limit - used).Add(10515, used).Add(10518, limit - used)
-                .Add(10536, 1).Add(10538, DateTime.Today));
+            Send(CreditInfo(m.Get(1)).Add(923, m.Get(923)));
         }
 
-        // Draw (U8) or pay back (U6) a credit: the cash moves by the amount (10537).
+        // The credit info (U5) of the account's line: what is used is the sum of its draws (plus)
+        // and paybacks (minus).
+        FixMessage CreditInfo(string account)
+        {
+            double limit = _book.Data.Credits[account];
+            double used = _book.Operations.Where(o => o.Account == account && o.Type == 4).Sum(o => o.Value);
+            return new FixMessage("U5").Add(1, account).Add(10535, 1).Add(10587, "K/" + account).Add(10505, DateTime.Today.AddMonths(-1)).Add(10506, DateTime.Today.AddYears(1))
+                .Add(10507, limit).Add(10510, used).Add(10512, limit).Add(10513, used).Add(10514, limit - used).Add(10515, used).Add(10518, limit - used)
+                .Add(10536, 1).Add(10538, DateTime.Today);
+        }
+
+        // Draw (U8) up to what is left of the line, or pay back (U6) up to what is used: the cash
+        // moves by the amount (10537), and the new credit info is pushed.
         void CreditDraw(FixMessage m)
         {
             var account = _book.FindAccount(User, m.Get(1));
             double amount = m.GetDouble(10537) * (m.Type == "U8" ? 1 : -1);
-            if (account == null || !_book.Data.Credits.ContainsKey(account.Number) || amount == 0 || account.Cash + amount < 0)
+            double used = _book.Operations.Where(o => o.Account == m.Get(1) && o.Type == 4).Sum(o => o.Value);
+            if (account == null || !_book.Data.Credits.TryGetValue(account.Number, out double limit) || amount == 0 || account.Cash + amount < 0
+                || used + amount > limit || used + amount < 0)
             {
                 Reject(m, m.Get(923), "Credit operation refused");
                 return;
@@ -453,9 +464,10 @@ namespace Servers.Tallelio
             lock (_book.SyncRoot)
             {
                 account.Cash = Math.Round(account.Cash + amount, 2);
-                _book.Operations.Add((account.Number, DateTime.Today, 4, -amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu"));
+                _book.Operations.Add((account.Number, DateTime.Today, 4, amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu"));
             }
             Send(Answer("U18", m).Add(10600, m.Type == "U8" ? "A" : "P"));
+            Send(CreditInfo(account.Number));
             OnAccountChanged(account.Number);
         }
 
