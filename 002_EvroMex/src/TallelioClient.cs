@@ -1378,6 +1378,9 @@ namespace EvroMex
 
 			lock (_tallelioClientSynchronization)
 			{
+				// A request sent again (the next page) leaves its earlier registration, so each
+				// reply is handled once.
+				_sentRequests.Remove(request);
 				_requestsToSend.Add(request);
 			}
 

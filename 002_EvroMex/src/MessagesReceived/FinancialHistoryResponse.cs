@@ -44,7 +44,7 @@ namespace EvroMex.MessagesReceived
         /// </summary>
         public bool IsSameData(FinancialHistoryResponse obj)
         {
-            return obj.OperationDate == OperationDate && obj.OperationType == OperationType &&
+            return obj.OperationDate == OperationDate && Equals(obj.OperationType, OperationType) &&
                    obj.OperationValue == OperationValue && obj.NorsavanOperationDescription == NorsavanOperationDescription
                     && obj.NorsavanOperationDetails == NorsavanOperationDetails;
         }

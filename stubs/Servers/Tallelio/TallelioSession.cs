@@ -521,15 +521,18 @@ namespace Servers.Tallelio
             SendPage(m, trades, 584, new FixMessage("j").Add(372, "U33").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak transakcji"));
         }
 
+        // The book keeps the cash in PLN, so its operations are in PLN: another currency asked
+        // (15) has none.
         void Financial(FixMessage m)
         {
             int type = m.GetInt(10542, 7);
+            string currency = m.Get(15) ?? "PLN";
             List<FixMessage> items;
             lock (_book.SyncRoot)
             {
-                items = _book.Operations.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, o.Date) && (type == 7 || type == o.Type))
+                items = _book.Operations.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, o.Date) && (type == 7 || type == o.Type) && currency == "PLN")
                     .Reverse().Select((o, n) => new FixMessage("U13").Add(1, o.Account).Add(10542, o.Type).Add(10543, o.Date).Add(10545, o.Description)
-                        .Add(10546, o.Value).Add(10547, n + 1).Add(15, "PLN")).ToList();
+                        .Add(10546, o.Value).Add(10547, n + 1).Add(15, currency)).ToList();
             }
             SendPage(m, items, 923, new FixMessage("j").Add(372, "U11").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak operacji"));
         }
