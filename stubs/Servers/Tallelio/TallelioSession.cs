@@ -181,9 +181,10 @@ namespace Servers.Tallelio
                 .Add(10000, user.Accounts.Count);
             foreach (var account in user.Accounts)
             {
-                reply.Add(10001, account.Number).Add(10002, "M").Add(10003, "O").Add(10004, "N").Add(10005, "N").Add(10006, "N")
+                reply.Add(10001, account.Number).Add(10002, account.Type).Add(10003, "O").Add(10004, "N").Add(10005, "N").Add(10006, "N")
                     .Add(10007, _book.Data.Credits.ContainsKey(account.Number)).Add(10008, 4)
                     .Add(10009, "STM").Add(10009, "ORD").Add(10009, "TRI").Add(10009, "TRE").Add(10009, "INF").Add(10017, false).Add(10036, "PLN");
+                account.Currencies.Keys.ToList().ForEach(currency => reply.Add(10036, currency));
             }
             Send(reply);
             foreach (var order in ActiveOrders())
@@ -310,9 +311,10 @@ namespace Servers.Tallelio
             }
         }
 
-        // One AP for cash (BCSH cash, BCAV free, BSVL papers' value, BWVL the whole account), one a
-        // held instrument (B110 quantity, B120 blocked by sell orders, BVAL value at the last
-        // price), then the statement image end.
+        // One AP for cash (BCSH cash, BCAV free, BSVL papers' value, BWVL the whole account, BFLO
+        // and BCLO bound by buy orders, BMXB and BMXO the most to buy), one a held instrument
+        // (B110 quantity, B120 blocked by sell orders, 730 and BVAL the reference price and the
+        // value at it), then the statement image end.
         void SendPositions(string number, string requestId)
         {
             var account = _book.FindAccount(User, number);
@@ -329,18 +331,26 @@ namespace Servers.Tallelio
                     .Select(i => (i, _book.Held(account, i.Isin), _book.Blocked(account, i.Isin))).ToList();
                 held.ForEach(h => _reported.Add((number, h.Instrument.Isin)));
             }
-            // Cash first: the client takes the first report of the account and currency as its
-            // money report.
-            double value = held.Sum(h => h.Held * h.Instrument.Last);
-            Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(15, "PLN").Add(120, "PLN")
-                .Add(707, "BCSH").Add(708, account.Cash).Add(707, "BCAV").Add(708, _book.FreeCash(account)).Add(707, "BSVL").Add(708, Math.Round(value, 2))
-                .Add(707, "BWVL").Add(708, Math.Round(value + account.Cash, 2)));
+            // Cash first, one report a currency of the account (PLN takes the papers quoted in a
+            // currency the account has not): the client takes the first report of the account and
+            // currency as its money report.
+            foreach (string currency in account.Currencies.Keys.Prepend("PLN"))
+            {
+                double cash = currency == "PLN" ? account.Cash : account.Currencies[currency];
+                double free = currency == "PLN" ? _book.FreeCash(account) : cash;
+                double value = held.Where(h => h.Instrument.Currency == currency || currency == "PLN" && !account.Currencies.ContainsKey(h.Instrument.Currency))
+                    .Sum(h => h.Held * h.Instrument.Last);
+                Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(15, currency).Add(120, currency)
+                    .Add(707, "BCSH").Add(708, cash).Add(707, "BCAV").Add(708, free).Add(707, "BSVL").Add(708, Math.Round(value, 2))
+                    .Add(707, "BWVL").Add(708, Math.Round(value + cash, 2)).Add(707, "BFLO").Add(708, Math.Round(cash - free, 2))
+                    .Add(707, "BCLO").Add(708, Math.Round(cash - free, 2)).Add(707, "BMXB").Add(708, free).Add(707, "BMXO").Add(708, free));
+            }
             foreach (var (instrument, quantity, blocked) in held)
             {
                 Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(48, instrument.Isin).Add(55, instrument.Name).Add(455, instrument.Short)
                     .Add(15, instrument.Currency).Add(120, instrument.Currency).Add(10717, instrument.MarketName).Add(167, instrument.Kind == "future" ? "Derivatives" : null)
-                    .Add(727, held.Count).Add(730, instrument.Last).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked)
-                    .Add(707, "BVAL").Add(708, Math.Round(quantity * instrument.Last, 2)));
+                    .Add(727, held.Count).Add(730, instrument.Reference).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked)
+                    .Add(707, "BVAL").Add(708, Math.Round(quantity * instrument.Reference, 2)));
             }
             Send(new FixMessage("B").Add(1, number).Add(10501, "S").Add(10503, "E"));
         }
@@ -419,23 +429,34 @@ namespace Servers.Tallelio
 
         void Credit(FixMessage m)
         {
-            if (!_book.Data.Credits.TryGetValue(m.Get(1) ?? "", out double limit))
+            if (!_book.Data.Credits.ContainsKey(m.Get(1) ?? ""))
             {
                 Reject(m, m.Get(923), "No credit line");
                 return;
             }
-            double used = 0 - _book.Operations.Where(o => o.Account == m.Get(1) && o.Type == 4).Sum(o => o.Value);
-            Send(Answer("U5", m).Add(1, m.Get(1)).Add(10535, 1).Add(10587, "K/" + m.Get(1)).Add(10505, DateTime.Today.AddMonths(-1)).Add(10506, DateTime.Today.AddYears(1))
-                .Add(10507, limit).Add(10510, used).Add(10512, limit).Add(10513, used).Add(10514, limit - used).Add(10515, used).Add(10518, limit - used)
-                .Add(10536, 1).Add(10538, DateTime.Today));
+            Send(CreditInfo(m.Get(1)).Add(923, m.Get(923)));
         }
 
-        // Draw (U8) or pay back (U6) a credit: the cash moves by the amount (10537).
+        // The credit info (U5) of the account's line: what is used is the sum of its draws (plus)
+        // and paybacks (minus).
+        FixMessage CreditInfo(string account)
+        {
+            double limit = _book.Data.Credits[account];
+            double used = _book.Operations.Where(o => o.Account == account && o.Type == 4).Sum(o => o.Value);
+            return new FixMessage("U5").Add(1, account).Add(10535, 1).Add(10587, "K/" + account).Add(10505, DateTime.Today.AddMonths(-1)).Add(10506, DateTime.Today.AddYears(1))
+                .Add(10507, limit).Add(10510, used).Add(10512, limit).Add(10513, used).Add(10514, limit - used).Add(10515, used).Add(10518, limit - used)
+                .Add(10536, 1).Add(10538, DateTime.Today);
+        }
+
+        // Draw (U8) up to what is left of the line, or pay back (U6) up to what is used: the cash
+        // moves by the amount (10537), and the new credit info is pushed.
         void CreditDraw(FixMessage m)
         {
             var account = _book.FindAccount(User, m.Get(1));
             double amount = m.GetDouble(10537) * (m.Type == "U8" ? 1 : -1);
-            if (account == null || !_book.Data.Credits.ContainsKey(account.Number) || amount == 0 || account.Cash + amount < 0)
+            double used = _book.Operations.Where(o => o.Account == m.Get(1) && o.Type == 4).Sum(o => o.Value);
+            if (account == null || !_book.Data.Credits.TryGetValue(account.Number, out double limit) || amount == 0 || account.Cash + amount < 0
+                || used + amount > limit || used + amount < 0)
             {
                 Reject(m, m.Get(923), "Credit operation refused");
                 return;
@@ -443,9 +464,10 @@ namespace Servers.Tallelio
             lock (_book.SyncRoot)
             {
                 account.Cash = Math.Round(account.Cash + amount, 2);
-                _book.Operations.Add((account.Number, DateTime.Today, 4, -amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu"));
+                _book.Operations.Add((account.Number, DateTime.Today, 4, amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu"));
             }
             Send(Answer("U18", m).Add(10600, m.Type == "U8" ? "A" : "P"));
+            Send(CreditInfo(account.Number));
             OnAccountChanged(account.Number);
         }
 
@@ -499,15 +521,18 @@ namespace Servers.Tallelio
             SendPage(m, trades, 584, new FixMessage("j").Add(372, "U33").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak transakcji"));
         }
 
+        // The book keeps the cash in PLN, so its operations are in PLN: another currency asked
+        // (15) has none.
         void Financial(FixMessage m)
         {
             int type = m.GetInt(10542, 7);
+            string currency = m.Get(15) ?? "PLN";
             List<FixMessage> items;
             lock (_book.SyncRoot)
             {
-                items = _book.Operations.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, o.Date) && (type == 7 || type == o.Type))
+                items = _book.Operations.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, o.Date) && (type == 7 || type == o.Type) && currency == "PLN")
                     .Reverse().Select((o, n) => new FixMessage("U13").Add(1, o.Account).Add(10542, o.Type).Add(10543, o.Date).Add(10545, o.Description)
-                        .Add(10546, o.Value).Add(10547, n + 1).Add(15, "PLN")).ToList();
+                        .Add(10546, o.Value).Add(10547, n + 1).Add(15, currency)).ToList();
             }
             SendPage(m, items, 923, new FixMessage("j").Add(372, "U11").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak operacji"));
         }
