@@ -37,15 +37,31 @@ type AssetName fw
 tap FW20Z2620
 tap ChooseAssetClose
 wait 1
+hold ORLEN
+tap Ui/Toolbar/Table/AssetPin
+hold FW20Z2620
+tap Ui/Toolbar/Table/AssetPin
+hold FW20Z2620
+tap Ui/Toolbar/Table/AssetMove
+tap SortChange
 quit
 ");
             string found = screens.Single(s => s.Command == "type AssetName fw").Screen;
             Assert.Contains("UiButton #FW20Z2620: FW20Z2620", found);
-            Assert.DoesNotContain("UiButton #KGHM", found);
+            Assert.DoesNotContain("UiButton #KGHM:", found);
             Assert.Contains("UiLabel #AddedSymbolValue: FW20Z2620", screens.Single(s => s.Command == "tap FW20Z2620").Screen);
-            string table = screens.Last().Screen;
+            string table = screens.Single(s => s.Command == "wait 1").Screen;
             Assert.DoesNotContain("#AssetName", table);
-            Assert.Matches(new Regex(@"UiLabel: FW20Z2620\n *UiValueLabel: \d"), table);
+            Assert.Matches(new Regex(@"UiButton #FW20Z2620\n *UiLabel: FW20Z2620\n *UiValueLabel: \d"), table);
+            // The row held is the toolbar's: pinned last it is on top, and it can move below ORLEN.
+            Assert.Contains("UiButton #Ui/Toolbar/Table/AssetMove: Przesuń\n", screens.Last(s => s.Command == "hold FW20Z2620").Screen);
+            Assert.Matches(new Regex(@"#List\n *UiButton #FW20Z2620\n(.*\n)* *UiButton #ORLEN\n"), screens.Last(s => s.Command == "tap Ui/Toolbar/Table/AssetPin").Screen);
+            string sorted = screens.Last().Screen;
+            Assert.Matches(new Regex(@"#List\n *UiButton #ORLEN\n(.*\n)* *UiButton #FW20Z2620\n"), sorted);
+            // Below the pinned rows, the highest change first.
+            var changes = Regex.Matches(sorted.Substring(sorted.IndexOf("#FW20Z2620")), @"UiValueLabel: (-?[\d.]+)%").Skip(1)
+                .Select(m => double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture)).ToList();
+            Assert.True(changes.Count == 3 && changes.SequenceEqual(changes.OrderByDescending(c => c)), string.Join(" ", changes));
         }
 
         [Fact]
