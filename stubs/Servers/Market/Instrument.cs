@@ -30,6 +30,9 @@ namespace Servers.Market
         // Every trade, the past sessions and today, oldest first.
         [JsonIgnore] public List<Trade> Trades { get; } = new List<Trade>();
 
+        // The market segment that the clients read: shares and the like trade on the cash market.
+        [JsonIgnore] public string Segment => Kind == "index" ? "None" : Kind == "future" ? "Contracted" : "Cash";
+
         public double Round(double price)
         {
             return Math.Round(price, Precision);

@@ -216,10 +216,9 @@ namespace Servers.Rsql
         static string SymbolLine(Instrument i)
         {
             string category = i.Kind == "index" ? "I" : i.Kind == "future" ? "F" : i.Kind == "etf" ? "T" : i.Kind == "bond" ? "O" : "A";
-            string segment = i.Kind == "index" ? "None" : i.Kind == "future" ? "Contracted" : "Cash";
             string precision = i.Precision.ToString(CultureInfo.InvariantCulture);
             return Fields(i.Short, i.Isin, i.Group, i.Name, i.MarketName, "x", "0", "0", "x", i.Currency, precision, "x", "1",
-                category, "x", "x", "x", "x", "x", i.Kind == "index" || i.Kind == "future" ? "4" : "1", segment, "K" + precision, "0", precision);
+                category, "x", "x", "x", "x", "x", i.Kind == "index" || i.Kind == "future" ? "4" : "1", i.Segment, "K" + precision, "0", precision);
         }
 
         // CS: 1 short, 3 time, 4 date, 5 value, 6 volume, 7 total volume, 8 turnover, 9 LOP,

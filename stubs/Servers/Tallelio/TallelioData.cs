@@ -21,6 +21,8 @@ namespace Servers.Tallelio
             [JsonProperty("company")] public string Company { get; set; }
             [JsonProperty("day")] public int Day { get; set; }
             [JsonProperty("attachment")] public string Attachment { get; set; }
+            // The account an outlook notice is for.
+            [JsonProperty("account")] public string Account { get; set; }
 
             public DateTime Date => DateTime.Today.AddDays(Day).AddHours(9);
         }

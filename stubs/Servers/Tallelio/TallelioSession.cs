@@ -449,13 +449,13 @@ namespace Servers.Tallelio
             OnAccountChanged(account.Number);
         }
 
-        // A page (10541 from 1, 10533 rows) of the items, each with 584/923 of the request,
+        // A page (10541 from 0, as the client counts, 10533 rows) of the items, each with 584/923 of the request,
         // 911, 912 (Y on the last of the page) and 10572 (Y when no page follows).
         void SendPage(FixMessage m, List<FixMessage> items, int idTag, FixMessage none)
         {
             int rows = m.GetInt(10533, 20);
-            int page = Math.Max(1, m.GetInt(10541, 1));
-            var shown = items.Skip((page - 1) * rows).Take(rows).ToList();
+            int page = Math.Max(0, m.GetInt(10541, 0));
+            var shown = items.Skip(page * rows).Take(rows).ToList();
             if (shown.Count == 0)
             {
                 Send(none);
@@ -464,7 +464,7 @@ namespace Servers.Tallelio
             for (int i = 0; i < shown.Count; i++)
             {
                 Send(shown[i].Add(idTag, m.Get(idTag == 584 ? 923 : idTag)).Add(911, items.Count).Add(912, i == shown.Count - 1)
-                    .Add(10572, page * rows >= items.Count));
+                    .Add(10572, (page + 1) * rows >= items.Count));
             }
         }
 
@@ -557,20 +557,21 @@ namespace Servers.Tallelio
             return new FixMessage("B").Add(10501, type).Add(10503, state).Add(10502, item.Id).Add(42, item.Date).Add(61, "0").Add(359, item.Title).Add(355, item.Text);
         }
 
-        // B requests: outlook image, welcome/help-desk history, PAP image, information services.
+        // B requests: outlook image (R: today's notices of every account) or one account's all
+        // (A, "more"), welcome/help-desk history, PAP image, information services.
         void News(FixMessage m, string requestId)
         {
             string type = m.Get(10501);
-            if (m.Get(10503) != "R")
+            if (m.Get(10503) != "R" && (type != "O" || m.Get(10503) != "A"))
             {
                 return;
             }
             switch (type)
             {
                 case "O":
-                    foreach (var item in _book.Data.Outlook)
+                    foreach (var item in _book.Data.Outlook.Where(i => _book.FindAccount(User, i.Account) != null && (m.Get(10503) == "A" ? i.Account == m.Get(1) : i.Day == 0)))
                     {
-                        Send(NewsOf(item, "O", "N").Add(1, m.Get(1) ?? User.Accounts.FirstOrDefault()?.Number));
+                        Send(NewsOf(item, "O", "N").Add(1, item.Account));
                     }
                     Send(new FixMessage("B").Add(10501, "O").Add(10503, "E"));
                     break;

@@ -65,7 +65,7 @@ namespace Servers.Was
                 ["cat"] = Category(instrument),
                 ["mult"] = 1,
                 ["mic"] = instrument.MarketName,
-                ["seg"] = instrument.Group,
+                ["seg"] = instrument.Segment,
                 ["unit"] = 1,
                 ["pt"] = new JArray(new JObject { ["min"] = 0, ["max"] = 1e12, ["tick"] = Math.Pow(10, -instrument.Precision), ["precision"] = instrument.Precision })
             };

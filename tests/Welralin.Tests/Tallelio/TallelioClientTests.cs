@@ -119,7 +119,7 @@ namespace Welralin.Tests.Tallelio
 
             // Both orders are in today's history.
             OrderHistoryEventArgs history = null;
-            var request = new OrderHistory { AccountNumber = account, StartDate = DateTime.Today, EndDate = DateTime.Today, NorsavanPageNumber = 1 };
+            var request = new OrderHistory { AccountNumber = account, StartDate = DateTime.Today, EndDate = DateTime.Today, NorsavanPageNumber = 0 };
             request.OrderHistoryHandler += (s, e) => history = e;
             client.SendOrderHistory(request);
             Assert.True(WaitFor(() => history != null));
