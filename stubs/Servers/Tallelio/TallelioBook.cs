@@ -28,6 +28,8 @@ namespace Servers.Tallelio
         public List<FixMessage> Executions { get; } = new List<FixMessage>();
         // Cash operations by account: date, type (OperationType), value, description.
         public List<(string Account, DateTime Date, int Type, double Value, string Description)> Operations { get; } = new List<(string, DateTime, int, double, string)>();
+        // Logins whose fingerprint logon is on (an accepted BMTBIA application; BMTBIR turns it off).
+        public HashSet<string> BiometricLogins { get; } = new HashSet<string>();
 
         // Every execution report and position change, by account; sessions pass on their user's.
         public event Action<string, FixMessage> Report;

@@ -125,7 +125,7 @@ namespace Servers.Tallelio
                 case "U22": Pap(m, id); break;
                 case "U27": Attachment(m); break;
                 case "U29": Information(id, m.Get(10687), m.GetDate(10685) ?? DateTime.Today); break;
-                case "U30": Send(Answer("U18", m).Add(10600, "L")); break;
+                case "U30": Application(m); break;
                 case "U31": Send(Answer("U30", m).Add(10706, m.Get(10706)).Add(10708, m.Get(10706)).Add(10710, _book.Data.Applications.GetValueOrDefault(m.Get(10706) ?? "", "-"))); break;
                 case "U33": Transactions(m); break;
                 case "B": News(m, id); break;
@@ -173,6 +173,11 @@ namespace Servers.Tallelio
                 Send(new FixMessage("A").Add(1409, 1).Add(355, "Niepoprawny login lub haslo"));
                 return;
             }
+            if (m.Get(10032) != null && !_book.BiometricLogins.Contains(user.Login))
+            {
+                Send(new FixMessage("A").Add(1409, 1).Add(355, "Logowanie biometryczne jest wylaczone"));
+                return;
+            }
             User = user;
             var reply = new FixMessage("A").Add(1409, 0)
                 .Add(1402, Base64(_book.Users.IssueToken(user, "rsql")))
@@ -199,6 +204,43 @@ namespace Servers.Tallelio
             var playlists = new FixMessage("U28").Add(10687, "YTB").Add(10678, _book.Data.YoutubePlaylists.Count);
             _book.Data.YoutubePlaylists.ForEach(id => playlists.Add(10680, id));
             Send(playlists);
+            Permissions();
+        }
+
+        // The user's permissions from the data (none for a user the data does not list).
+        void Permissions()
+        {
+            var config = new FixMessage("U32");
+            lock (_book.SyncRoot)
+            {
+                if (!_book.Data.Permissions.TryGetValue(User.Login, out var permissions))
+                {
+                    return;
+                }
+                foreach (var permission in permissions)
+                {
+                    config.Add(10712, permission.Key).Add(10714, permission.Value ? "true" : "false");
+                }
+            }
+            Send(config);
+        }
+
+        // An application (U30) is confirmed: BMTBIA/BMTBIR switch the user's fingerprint logon on
+        // or off, NCBOE switches CBOE quotes on and sends the permissions again.
+        void Application(FixMessage m)
+        {
+            string type = m.Get(10706);
+            lock (_book.SyncRoot)
+            {
+                if (type == "BMTBIA") _book.BiometricLogins.Add(User.Login);
+                if (type == "BMTBIR") _book.BiometricLogins.Remove(User.Login);
+                if (type == "NCBOE" && _book.Data.Permissions.TryGetValue(User.Login, out var permissions)) permissions["BMTQuotationsForeign"] = true;
+            }
+            Send(Answer("U18", m).Add(10600, "L"));
+            if (type == "NCBOE")
+            {
+                Permissions();
+            }
         }
 
         static string Base64(string token)
