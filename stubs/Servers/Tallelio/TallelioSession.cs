@@ -560,6 +560,15 @@ namespace Servers.Tallelio
             var instrument = _book.Market.Find(m.Get(48) ?? "");
             double price = Price(m, 44) is double p && p > 0 ? p : instrument?.Last ?? 0;
             double quantity = m.Get(38) != null ? m.GetDouble(38) : (m.GetDouble(10550) > 0 && price > 0 ? Math.Floor(m.GetDouble(10550) / price) : 0);
+            // Neither a count nor an amount (the account balance): as many as the free cash pays
+            // for with the commission.
+            if (m.Get(38) == null && m.Get(10550) == null && price > 0)
+            {
+                double free = Free(m);
+                for (quantity = Math.Floor(free / price); quantity > 0 && price * quantity + TallelioBook.CommissionOf(price * quantity) > free; quantity--)
+                {
+                }
+            }
             double gross = Math.Round(price * quantity, 2);
             double commission = TallelioBook.CommissionOf(gross);
             Send(Answer("U15", m).Add(38, quantity).Add(44, price).Add(12, commission).Add(10550, gross).Add(10552, m.Get(54) == "2" ? gross - commission : gross + commission));

@@ -14,6 +14,7 @@ namespace Sitana.Framework.Ui.Views
     {
         protected Margin _gestureMargin;
         bool _password;
+        bool _filtersText;
 
         public TextInputType InputType { get; private set; }
         SharedString _hint;
@@ -41,6 +42,7 @@ namespace Sitana.Framework.Ui.Views
             _gestureMargin = DefinitionResolver.Get(Controller, Binding, definition["GestureMargin"], new Margin());
             foreach (string name in new[] { "TextChanged", "TextApply", "LostFocus" })
                 RegisterDelegate(name, definition[name]);
+            _filtersText = definition["TextChanged"] is MethodName changed && changed.Args.Contains("$text");
             return true;
         }
 
@@ -57,12 +59,15 @@ namespace Sitana.Framework.Ui.Views
         }
 
         /// <summary>The host types text: it replaces the box's text, then TextChanged and TextApply run.
-        /// A TextChanged that returns a string filters the text: the box takes what it returns.</summary>
+        /// A TextChanged given $text filters the text before the box takes it (the box still holds the
+        /// old text, and takes what it returns); one without reads the box after.</summary>
         internal void Type(string text)
         {
             Focus();
-            SetText(text);
-            if (CallDelegate("TextChanged", new InvokeParam("text", Text.StringValue)) is string filtered) SetText(filtered);
+            text ??= string.Empty;
+            if (!_filtersText) SetText(text);
+            if (CallDelegate("TextChanged", new InvokeParam("text", text)) is string filtered) SetText(filtered);
+            else if (_filtersText) SetText(text);
             CallDelegate("TextApply", new InvokeParam("text", Text.StringValue));
         }
 
