@@ -37,6 +37,7 @@ namespace Servers
             // The account the apps send their service log and state with.
             Smtp = new SmtpSink("crashlog@reports.example", "<SMTP_PASSWORD>");
             Smtp.Start();
+            Alerts.Mail = Smtp;
             if (wasOperationsKey != null)
             {
                 Was = new WasServer(Market, Users, wasOperationsKey);

@@ -5,9 +5,11 @@
 // user/* keeps the user's profile, alertdefinition stores the user's alert definitions and
 // alertevent lists the events. Each definition is checked on every MarketState trade; an event is
 // stored and sent as a CA message to the user's RSQL sessions, and every definition change sends
-// a "definitions changed" CA. Replies wrap the payload in one property; a refused request gives
-// 4xx with {"error":{"status":0,"errors":{field:message}}}, an unknown or expired token 401 with
-// no body.
+// a "definitions changed" CA. An event also goes by the alert's channels: e-mail to the mail
+// stand-in (Mail) and SMS to standard error (kept in Sms). A new e-mail address is confirmed by
+// opening the link mailed to it (GET confirm/<code>, no token). Replies wrap the payload in one
+// property; a refused request gives 4xx with {"error":{"status":0,"errors":{field:message}}}, an
+// unknown or expired token 401 with no body.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +22,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Servers.Market;
 using Servers.Rsql;
+using Servers.Smtp;
 using Servers.Users;
 
 namespace Servers.Alerts
@@ -39,6 +42,10 @@ namespace Servers.Alerts
         public UserStore Users { get; }
         public TimeSpan TokenLifetime { get; set; } = TimeSpan.FromHours(1);
         public string BaseUrl { get; private set; }
+        // Where the cloud's mails go: the SMTP stand-in's store.
+        public SmtpSink Mail { get; set; }
+        // The SMS texts the cloud would have sent, with their numbers.
+        public List<(string PhoneNo, string Text)> Sms { get; } = new List<(string, string)>();
 
         // rsql: the quote server whose sessions get the CA messages; its IP message then names
         // this cloud.
@@ -90,6 +97,11 @@ namespace Servers.Alerts
                     await Reply(ctx, 400, Error("body", "not JSON"));
                     return;
                 }
+            }
+            if (path[1] == "confirm" && method == "GET")
+            {
+                await Reply(ctx, ConfirmEmail(path.Length > 2 ? path[2] : null) ? 200 : 404, null);
+                return;
             }
             string credential = Credential(ctx);
             if (path[1] == "token" && method == "POST")
@@ -171,6 +183,7 @@ namespace Servers.Alerts
                     else
                     {
                         profile.NewEmail = string.Equals(value, profile.EmailAddress, StringComparison.OrdinalIgnoreCase) ? null : value;
+                        SendEmailLink(profile);
                     }
                     break;
                 case "new_phoneno":
@@ -202,6 +215,7 @@ namespace Servers.Alerts
                     {
                         return (400, Error("new_email", "nothing to confirm"));
                     }
+                    SendEmailLink(profile);
                     break;
                 case "new_phoneno_token_resend":
                     if (profile.NewPhoneNo == null)
@@ -328,6 +342,11 @@ namespace Servers.Alerts
                         ["transaction_no"] = trade.No
                     });
                     pushes.Add((alert.Login, AlertPush.Generated(eventId, alert.Id, side == 0 ? 'B' : 'S', value, trade.No, now, trade.Time)));
+                    if (alert.Finished)
+                    {
+                        pushes.Add((alert.Login, AlertPush.DefinitionsChanged()));
+                    }
+                    Notify(alert, instrument, side, value, trade);
                 }
             }
             pushes.ForEach(p => _rsql?.SendAlert(p.Login, p.Body));
@@ -423,12 +442,68 @@ namespace Servers.Alerts
             return new JObject { ["error"] = new JObject { ["status"] = 0, ["errors"] = new JObject { [field] = message } } };
         }
 
-        // The code goes "by SMS": the stand-in writes it to standard error, where the phone's user reads it.
-        static string SendCode(string phoneNo)
+        string SendCode(string phoneNo)
         {
             string code = Random.Shared.Next(100000, 1000000).ToString();
-            Console.Error.WriteLine("alerts cloud: SMS to {0}: {1}", phoneNo, code);
+            SendSms(phoneNo, code);
             return code;
+        }
+
+        // An SMS goes to standard error, where the phone's user reads it.
+        void SendSms(string phoneNo, string text)
+        {
+            Sms.Add((phoneNo, text));
+            Console.Error.WriteLine("alerts cloud: SMS to {0}: {1}", phoneNo, text);
+        }
+
+        void SendMail(string to, string subject, string body)
+        {
+            const string from = "alerts@cloud.example";
+            Mail?.Store(new SmtpMail { From = from, To = { to }, Data = Encoding.UTF8.GetBytes(
+                $"From: {from}\r\nTo: {to}\r\nSubject: {subject}\r\nContent-Type: text/plain; charset=utf-8\r\n\r\n{body}\r\n") });
+        }
+
+        // A pending address gets a new link; opening it confirms the address.
+        void SendEmailLink(CloudUser profile)
+        {
+            if (profile.NewEmail != null)
+            {
+                profile.EmailCode = Guid.NewGuid().ToString("N");
+                SendMail(profile.NewEmail, "Potwierdzenie adresu e-mail", "Potwierdź adres e-mail, otwierając link: " + BaseUrl + "confirm/" + profile.EmailCode);
+            }
+        }
+
+        bool ConfirmEmail(string code)
+        {
+            lock (_lock)
+            {
+                var profile = _profiles.Values.FirstOrDefault(p => p.NewEmail != null && p.EmailCode == code);
+                if (profile != null)
+                {
+                    profile.EmailAddress = profile.NewEmail;
+                    profile.NewEmail = profile.EmailCode = null;
+                }
+                return profile != null;
+            }
+        }
+
+        // The event by the alert's e-mail and SMS channels, to the user's confirmed address and number.
+        void Notify(CloudAlert alert, Instrument instrument, int side, double value, Trade trade)
+        {
+            int channels = (int?)alert.Data["notifications"] ?? 0;
+            if (!_profiles.TryGetValue(alert.Login, out var profile))
+            {
+                return;
+            }
+            string text = $"{alert.Data["name"]}: {instrument.Short} {(side == 0 ? "kupno" : "sprzedaż")} {value.ToString(System.Globalization.CultureInfo.InvariantCulture)} ({trade.Time:HH:mm:ss})";
+            if ((channels & CloudUser.Email) != 0 && profile.EmailAddress != null)
+            {
+                SendMail(profile.EmailAddress, "Alert " + alert.Data["name"], text);
+            }
+            if ((channels & CloudUser.Sms) != 0 && profile.PhoneNo != null)
+            {
+                SendSms(profile.PhoneNo, text);
+            }
         }
 
         static async Task Reply(HttpContext ctx, int status, JObject json)

@@ -10,9 +10,9 @@ namespace Servers.Alerts
     {
         // Kinds as the client numbers them (AlertsModule BuySellItemType): 0 none (inactive side),
         // 2 price, 5/6 change from the reference (signed/absolute), 7/8 the same in percent,
-        // 9 session volume, 10 trades today. The stand-in market has no order book, so the offer
-        // and spread kinds are never met.
-        const int KindPrice = 2, KindChange = 5, KindChangeAbs = 6, KindPercent = 7, KindPercentAbs = 8, KindVolume = 9, KindTrades = 10;
+        // 9 the last trade's volume, 10 the session turnover (the values the editor's hints show).
+        // The stand-in market has no order book, so the offer and spread kinds are never met.
+        const int KindPrice = 2, KindChange = 5, KindChangeAbs = 6, KindPercent = 7, KindPercentAbs = 8, KindVolume = 9, KindTurnover = 10;
         static readonly string[] Sides = { "buy", "sell" };
 
         readonly bool[] _met = new bool[2];
@@ -77,8 +77,9 @@ namespace Servers.Alerts
             json["id"] = Id;
             json["dt_crt"] = new DateTimeOffset(Created).ToUnixTimeSeconds();
             json["status"] = 1;
-            // As the client reads it: 3 active, 2 finished (left out of its cache), 1 removed.
-            json["status2"] = Finished ? 2 : 3;
+            // As the client reads it: 3 active, 1 ended (listed, not editable), 2 deleted (left out
+            // of its cache; this cloud forgets a deleted alert instead).
+            json["status2"] = Finished ? 1 : 3;
             return json;
         }
 
@@ -93,8 +94,8 @@ namespace Servers.Alerts
                 case KindChangeAbs: return Math.Abs(change);
                 case KindPercent: return percent;
                 case KindPercentAbs: return Math.Abs(percent);
-                case KindVolume: return instrument.Volume;
-                case KindTrades: return instrument.TradeNo;
+                case KindVolume: return trade.Volume;
+                case KindTurnover: return instrument.Turnover;
                 default: return null;
             }
         }

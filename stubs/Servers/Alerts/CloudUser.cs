@@ -18,6 +18,8 @@ namespace Servers.Alerts
         public int DefaultNotifications { get; set; } = Push | Sound | Window | SpecificMessage;
         public string EmailAddress { get; set; }
         public string NewEmail { get; set; }
+        // The code in the link mailed to NewEmail.
+        public string EmailCode { get; set; }
         public string PhoneNo { get; set; }
         public string NewPhoneNo { get; set; }
         // The code "sent by SMS" for NewPhoneNo; user/new_phoneno_token must give it back.

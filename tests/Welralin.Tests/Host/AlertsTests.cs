@@ -42,6 +42,7 @@ wait 2" + NewAlert + @"
 wait 25
 tap AlertEventClose
 tap AlertsHistory
+tap AlertsDefined
 quit
 ");
             Assert.Contains("UiCheckBox #AlertMail: [ ] E-mail", After(screens, "tap AlertNext"));
@@ -58,6 +59,8 @@ quit
             string history = After(screens, "tap AlertsHistory");
             Assert.DoesNotContain("#AlertEventBox", history);
             Assert.Matches(new Regex(@"#AlertsHistoryList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n *UiLabel: [\d:]+\n *UiLabel: " + Regex.Escape(value.ToString("0.00", CultureInfo.InvariantCulture))), history);
+            // The one-time alert has ended: the reload lists it, not editable, and keeps its event above.
+            Assert.Contains("UiButton #AlertModify: Zmień (disabled)", After(screens, "tap AlertsDefined"));
         }
 
         [Fact]
