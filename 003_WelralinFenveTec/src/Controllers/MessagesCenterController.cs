@@ -73,7 +73,8 @@ namespace Welralin.FenveTec.Controllers
 
 				_receivedAllPages = args.ReceiveAllPages;
 				_tallelioClient.AddHistoryWelcomeMessage(args.NewsHistory);
-				Regenerate();
+				args.NewsHistory.ForEach(AddNews);
+				UpdateMoreItem();
 			});
 		}
 

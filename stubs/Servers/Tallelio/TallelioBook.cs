@@ -28,6 +28,10 @@ namespace Servers.Tallelio
         public List<FixMessage> Executions { get; } = new List<FixMessage>();
         // Cash operations by account: date, type (OperationType), value, description.
         public List<(string Account, DateTime Date, int Type, double Value, string Description)> Operations { get; } = new List<(string, DateTime, int, double, string)>();
+        // The messages centre by user login: the ids of the messages read, and the user's messages to
+        // the help desk (e-mail, text) with the desk's answer to each.
+        public HashSet<(string Login, int Id)> ReadMessages { get; } = new HashSet<(string, int)>();
+        public List<(string Login, string Email, string Text, TallelioData.Item Answer)> Helpdesk { get; } = new List<(string, string, string, TallelioData.Item)>();
 
         // Every execution report and position change, by account; sessions pass on their user's.
         public event Action<string, FixMessage> Report;

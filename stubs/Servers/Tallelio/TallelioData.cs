@@ -26,6 +26,8 @@ namespace Servers.Tallelio
         }
 
         [JsonProperty("welcome")] public List<Item> Welcome { get; set; } = new List<Item>();
+        // Older messages of the messages centre, sent page by page on request.
+        [JsonProperty("history")] public List<Item> History { get; set; } = new List<Item>();
         [JsonProperty("outlook")] public List<Item> Outlook { get; set; } = new List<Item>();
         [JsonProperty("pap")] public List<Item> Pap { get; set; } = new List<Item>();
         // Kind U23 market comment, U24 session comment, U25 macro calendar, U26 stock calendar.

@@ -191,9 +191,9 @@ namespace Servers.Tallelio
                 Send(_book.ReportOf(order, "I"));
             }
             Send(new FixMessage("B").Add(10501, "D").Add(10503, "E"));
-            foreach (var item in _book.Data.Welcome)
+            foreach (var item in Messages())
             {
-                Send(NewsOf(item, "W", "N"));
+                Send(NewsOf(item, "W", IsRead(item) ? "C" : "N"));
             }
             // The video comments' playlist ids: a U28 list of kind YTB.
             var playlists = new FixMessage("U28").Add(10687, "YTB").Add(10678, _book.Data.YoutubePlaylists.Count);
@@ -557,10 +557,57 @@ namespace Servers.Tallelio
             return new FixMessage("B").Add(10501, type).Add(10503, state).Add(10502, item.Id).Add(42, item.Date).Add(61, "0").Add(359, item.Title).Add(355, item.Text);
         }
 
-        // B requests: outlook image, welcome/help-desk history, PAP image, information services.
+        // The messages centre's messages at logon: the welcome ones, then the help desk's answers.
+        List<TallelioData.Item> Messages()
+        {
+            lock (_book.SyncRoot)
+            {
+                return _book.Data.Welcome.Concat(_book.Helpdesk.Where(h => h.Login == User.Login).Select(h => h.Answer)).ToList();
+            }
+        }
+
+        bool IsRead(TallelioData.Item item)
+        {
+            lock (_book.SyncRoot)
+            {
+                return _book.ReadMessages.Contains((User.Login, item.Id));
+            }
+        }
+
+        // A message to the help desk (e-mail and text in the two 355 lines) is kept and confirmed
+        // (state C); the desk answers it at once with a message of the messages centre that is
+        // also a help-desk notification (category C).
+        void Helpdesk(FixMessage m)
+        {
+            var lines = m.GetAll(355);
+            var answer = new TallelioData.Item { Title = "Odpowiedz biura", Text = $"Dziekujemy za wiadomosc \"{lines.Last()}\". Odpowiemy na adres {lines.First()}." };
+            lock (_book.SyncRoot)
+            {
+                answer.Id = 500 + _book.Helpdesk.Count + 1;
+                _book.Helpdesk.Add((User.Login, lines.First(), lines.Last(), answer));
+            }
+            Send(new FixMessage("B").Add(10501, "H").Add(10503, "C").Add(10502, answer.Id));
+            Send(NewsOf(answer, "W", "N").Add(10702, "N").Add(10612, "C"));
+        }
+
+        // B requests: outlook image, welcome/help-desk history, PAP image, information services;
+        // the confirmation of a message read (state C) and a new message to the help desk.
         void News(FixMessage m, string requestId)
         {
             string type = m.Get(10501);
+            if (m.Get(10503) == "C")
+            {
+                lock (_book.SyncRoot)
+                {
+                    _book.ReadMessages.Add((User.Login, m.GetInt(10502)));
+                }
+                return;
+            }
+            if (type == "H" && m.Get(10503) == "N")
+            {
+                Helpdesk(m);
+                return;
+            }
             if (m.Get(10503) != "R")
             {
                 return;
@@ -588,7 +635,7 @@ namespace Servers.Tallelio
                     }
                     break;
                 default:
-                    SendPage(m, _book.Data.Welcome.Select(item => NewsOf(item, type, "N")).ToList(), 923,
+                    SendPage(m, _book.Data.History.Select(item => NewsOf(item, type, IsRead(item) ? "C" : "N")).ToList(), 923,
                         new FixMessage("B").Add(923, requestId).Add(10501, type).Add(10503, "E").Add(912, true).Add(10572, true));
                     break;
             }

@@ -24,5 +24,8 @@ namespace Sitana.Framework.Ui.Views
             Image = DefinitionResolver.GetShared<Texture2D>(Controller, Binding, definition["Image"], null);
             return true;
         }
+
+        // The image's asset path (every texture is a blank placeholder).
+        internal override string ScreenValue => Image?.Value?.Name;
     }
 }
