@@ -21,6 +21,19 @@ namespace Servers.Tallelio
             [JsonProperty("company")] public string Company { get; set; }
             [JsonProperty("day")] public int Day { get; set; }
             [JsonProperty("attachment")] public string Attachment { get; set; }
+            // The attachment's address, which the attachment request (U27) gives the phone.
+            [JsonProperty("url")] public string Url { get; set; }
+            // A market comment's introduction; a stock event's market; a macro event's country,
+            // period, importance (1-3), values (actual, forecast, previous, revised), the chart's
+            // unit and its points, one a month up to the event.
+            [JsonProperty("introduction")] public string Introduction { get; set; }
+            [JsonProperty("market")] public string Market { get; set; }
+            [JsonProperty("country")] public string Country { get; set; }
+            [JsonProperty("period")] public string Period { get; set; }
+            [JsonProperty("importance")] public int? Importance { get; set; }
+            [JsonProperty("values")] public List<string> Values { get; set; } = new List<string>();
+            [JsonProperty("unit")] public string Unit { get; set; }
+            [JsonProperty("points")] public List<double> Points { get; set; } = new List<double>();
 
             public DateTime Date => DateTime.Today.AddDays(Day).AddHours(9);
         }

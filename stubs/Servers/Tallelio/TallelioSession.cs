@@ -668,8 +668,8 @@ namespace Servers.Tallelio
 
         void Attachment(FixMessage m)
         {
-            var item = _book.Data.Pap.FirstOrDefault(p => p.Id * 10 == m.GetInt(10667));
-            Send(Answer("U27", m).Add(10667, m.Get(10667)).Add(10633, m.Get(10633)).Add(10671, "D").Add(10628, item?.Attachment ?? "-"));
+            var item = _book.Data.Pap.Concat(_book.Data.Information).FirstOrDefault(p => p.Id * 10 == m.GetInt(10667));
+            Send(Answer("U27", m).Add(10667, m.Get(10667)).Add(10633, m.Get(10633)).Add(10671, "D").Add(10628, item?.Url ?? "-"));
         }
 
         // Information services of one kind for a day: the list of days that have items (U28),
@@ -689,9 +689,35 @@ namespace Servers.Tallelio
                 var i = shown[n];
                 var info = new FixMessage(kind).Add(923, requestId).Add(10667, i.Id).Add(10634, "N").Add(10635, i.Date).Add(912, n == shown.Count - 1);
                 Send(kind == "U26"
-                    ? info.Add(10661, i.Company).Add(10663, i.Title).Add(10665, i.Text).Add(10666, i.Date)
-                    : info.Add(10637, i.Author).Add(10639, i.Title).Add(10643, i.Text));
+                    ? info.Add(10661, i.Company).Add(10663, i.Title).Add(10665, i.Market).Add(10666, i.Date).Add(10643, i.Text)
+                    : Details(info.Add(10637, i.Author).Add(10639, i.Title).Add(10643, i.Text), i));
             }
+        }
+
+        // A comment's introduction and attachment list (10672, then id and name each); a macro
+        // event's country, period, importance, values (10688, then a publication with its actual,
+        // forecast, previous and revised values) and chart (10697, then date and value each).
+        static FixMessage Details(FixMessage info, TallelioData.Item i)
+        {
+            info.Add(10641, i.Introduction).Add(10649, i.Country).Add(10651, i.Period).Add(10681, i.Importance).Add(10695, i.Unit);
+            if (i.Attachment != null)
+            {
+                info.Add(10672, 1).Add(10667, i.Id * 10).Add(10645, i.Attachment);
+            }
+            if (i.Values.Count > 0)
+            {
+                info.Add(10688, 1).Add(10689, i.Date).Add(10653, i.Values[0]).Add(10655, i.Values.ElementAtOrDefault(1))
+                    .Add(10657, i.Values.ElementAtOrDefault(2)).Add(10659, i.Values.ElementAtOrDefault(3));
+            }
+            if (i.Points.Count > 0)
+            {
+                info.Add(10696, "L").Add(10697, i.Points.Count);
+                for (int k = 0; k < i.Points.Count; k++)
+                {
+                    info.Add(10698, i.Date.Date.AddMonths(k + 1 - i.Points.Count)).Add(10699, i.Points[k]);
+                }
+            }
+            return info;
         }
     }
 }
