@@ -30,6 +30,10 @@ namespace Servers.Tallelio
         public List<(string Account, DateTime Date, int Type, double Value, string Description)> Operations { get; } = new List<(string, DateTime, int, double, string)>();
         // Logins whose fingerprint logon is on (an accepted BMTBIA application; BMTBIR turns it off).
         public HashSet<string> BiometricLogins { get; } = new HashSet<string>();
+        // The messages centre by user login: the ids of the messages read, and the user's messages to
+        // the help desk (e-mail, text) with the desk's answer to each.
+        public HashSet<(string Login, int Id)> ReadMessages { get; } = new HashSet<(string, int)>();
+        public List<(string Login, string Email, string Text, TallelioData.Item Answer)> Helpdesk { get; } = new List<(string, string, string, TallelioData.Item)>();
 
         // Every execution report and position change, by account; sessions pass on their user's.
         public event Action<string, FixMessage> Report;

@@ -197,9 +197,9 @@ namespace Servers.Tallelio
                 Send(_book.ReportOf(order, "I"));
             }
             Send(new FixMessage("B").Add(10501, "D").Add(10503, "E"));
-            foreach (var item in _book.Data.Welcome)
+            foreach (var item in Messages())
             {
-                Send(NewsOf(item, "W", "N"));
+                Send(NewsOf(item, "W", IsRead(item) ? "C" : "N"));
             }
             // The video comments' playlist ids: a U28 list of kind YTB.
             var playlists = new FixMessage("U28").Add(10687, "YTB").Add(10678, _book.Data.YoutubePlaylists.Count);
@@ -633,11 +633,58 @@ namespace Servers.Tallelio
             return new FixMessage("B").Add(10501, type).Add(10503, state).Add(10502, item.Id).Add(42, item.Date).Add(61, "0").Add(359, item.Title).Add(355, item.Text);
         }
 
+        // The messages centre's messages at logon: the welcome ones, then the help desk's answers.
+        List<TallelioData.Item> Messages()
+        {
+            lock (_book.SyncRoot)
+            {
+                return _book.Data.Welcome.Concat(_book.Helpdesk.Where(h => h.Login == User.Login).Select(h => h.Answer)).ToList();
+            }
+        }
+
+        bool IsRead(TallelioData.Item item)
+        {
+            lock (_book.SyncRoot)
+            {
+                return _book.ReadMessages.Contains((User.Login, item.Id));
+            }
+        }
+
+        // A message to the help desk (e-mail and text in the two 355 lines) is kept and confirmed
+        // (state C); the desk answers it at once with a message of the messages centre that is
+        // also a help-desk notification (category C).
+        void Helpdesk(FixMessage m)
+        {
+            var lines = m.GetAll(355);
+            var answer = new TallelioData.Item { Title = "Odpowiedz biura", Text = $"Dziekujemy za wiadomosc \"{lines.Last()}\". Odpowiemy na adres {lines.First()}." };
+            lock (_book.SyncRoot)
+            {
+                answer.Id = 500 + _book.Helpdesk.Count + 1;
+                _book.Helpdesk.Add((User.Login, lines.First(), lines.Last(), answer));
+            }
+            Send(new FixMessage("B").Add(10501, "H").Add(10503, "C").Add(10502, answer.Id));
+            Send(NewsOf(answer, "W", "N").Add(10702, "N").Add(10612, "C"));
+        }
+
         // B requests: outlook image (R: today's notices of every account) or one account's all
-        // (A, "more"), welcome/help-desk history, PAP image, information services.
+        // (A, "more"), welcome/help-desk history, PAP image, information services;
+        // the confirmation of a message read (state C) and a new message to the help desk.
         void News(FixMessage m, string requestId)
         {
             string type = m.Get(10501);
+            if (m.Get(10503) == "C")
+            {
+                lock (_book.SyncRoot)
+                {
+                    _book.ReadMessages.Add((User.Login, m.GetInt(10502)));
+                }
+                return;
+            }
+            if (type == "H" && m.Get(10503) == "N")
+            {
+                Helpdesk(m);
+                return;
+            }
             if (m.Get(10503) != "R" && (type != "O" || m.Get(10503) != "A"))
             {
                 return;
@@ -665,7 +712,7 @@ namespace Servers.Tallelio
                     }
                     break;
                 default:
-                    SendPage(m, _book.Data.Welcome.Select(item => NewsOf(item, type, "N")).ToList(), 923,
+                    SendPage(m, _book.Data.History.Select(item => NewsOf(item, type, IsRead(item) ? "C" : "N")).ToList(), 923,
                         new FixMessage("B").Add(923, requestId).Add(10501, type).Add(10503, "E").Add(912, true).Add(10572, true));
                     break;
             }
@@ -698,8 +745,8 @@ namespace Servers.Tallelio
 
         void Attachment(FixMessage m)
         {
-            var item = _book.Data.Pap.FirstOrDefault(p => p.Id * 10 == m.GetInt(10667));
-            Send(Answer("U27", m).Add(10667, m.Get(10667)).Add(10633, m.Get(10633)).Add(10671, "D").Add(10628, item?.Attachment ?? "-"));
+            var item = _book.Data.Pap.Concat(_book.Data.Information).FirstOrDefault(p => p.Id * 10 == m.GetInt(10667));
+            Send(Answer("U27", m).Add(10667, m.Get(10667)).Add(10633, m.Get(10633)).Add(10671, "D").Add(10628, item?.Url ?? "-"));
         }
 
         // Information services of one kind for a day: the list of days that have items (U28),
@@ -719,9 +766,35 @@ namespace Servers.Tallelio
                 var i = shown[n];
                 var info = new FixMessage(kind).Add(923, requestId).Add(10667, i.Id).Add(10634, "N").Add(10635, i.Date).Add(912, n == shown.Count - 1);
                 Send(kind == "U26"
-                    ? info.Add(10661, i.Company).Add(10663, i.Title).Add(10665, i.Text).Add(10666, i.Date)
-                    : info.Add(10637, i.Author).Add(10639, i.Title).Add(10643, i.Text));
+                    ? info.Add(10661, i.Company).Add(10663, i.Title).Add(10665, i.Market).Add(10666, i.Date).Add(10643, i.Text)
+                    : Details(info.Add(10637, i.Author).Add(10639, i.Title).Add(10643, i.Text), i));
             }
+        }
+
+        // A comment's introduction and attachment list (10672, then id and name each); a macro
+        // event's country, period, importance, values (10688, then a publication with its actual,
+        // forecast, previous and revised values) and chart (10697, then date and value each).
+        static FixMessage Details(FixMessage info, TallelioData.Item i)
+        {
+            info.Add(10641, i.Introduction).Add(10649, i.Country).Add(10651, i.Period).Add(10681, i.Importance).Add(10695, i.Unit);
+            if (i.Attachment != null)
+            {
+                info.Add(10672, 1).Add(10667, i.Id * 10).Add(10645, i.Attachment);
+            }
+            if (i.Values.Count > 0)
+            {
+                info.Add(10688, 1).Add(10689, i.Date).Add(10653, i.Values[0]).Add(10655, i.Values.ElementAtOrDefault(1))
+                    .Add(10657, i.Values.ElementAtOrDefault(2)).Add(10659, i.Values.ElementAtOrDefault(3));
+            }
+            if (i.Points.Count > 0)
+            {
+                info.Add(10696, "L").Add(10697, i.Points.Count);
+                for (int k = 0; k < i.Points.Count; k++)
+                {
+                    info.Add(10698, i.Date.Date.AddMonths(k + 1 - i.Points.Count)).Add(10699, i.Points[k]);
+                }
+            }
+            return info;
         }
     }
 }
