@@ -313,10 +313,10 @@ namespace Welralin.CommonUi.Charts
 					{
 						_model.ChangeInterval(newIntervalData);
 						_zoomManipulator.Reset(_model.RecordCount);
-						// Chart types other than candle and stick are switched to linear unless
-						// the model has aggregation series for the new interval.
-						if (_mainView.ChartType != SeriesView.ViewType.Candle
-							&& _mainView.ChartType != SeriesView.ViewType.Stick && !_model.HasAggregationSeries)
+						// Candle and stick are switched to linear unless the model has
+						// aggregation series for the new interval.
+						if ((_mainView.ChartType == SeriesView.ViewType.Candle
+							|| _mainView.ChartType == SeriesView.ViewType.Stick) && !_model.HasAggregationSeries)
 						{
 							_mainView.ChangeChartType(SeriesView.ViewType.Linear);
 						}

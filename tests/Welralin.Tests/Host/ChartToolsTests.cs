@@ -25,6 +25,8 @@ tap ChartTypeCandle
 tap ChartPropertiesClose
 wait 1
 tap Ui/Toolbar/Chart/ChartSettings
+tap ChartIntervalTick
+wait 3
 quit
 ");
             Assert.Contains("UiRadioButton #ChartRange1R: ( ) 1R (disabled)", screens.First(s => s.Command == "tap Ui/Toolbar/Chart/ChartSettings").Screen);
@@ -37,11 +39,13 @@ quit
             Assert.DoesNotContain("#ChartPropertiesWait", applied);
             Assert.Contains("UiRadioButton #ChartRange1R: (o) 1R", applied);
             // Opened again, the settings are read back from the chart, which has its data.
-            string again = screens.Last().Screen;
+            string again = screens.Last(s => s.Command == "tap Ui/Toolbar/Chart/ChartSettings").Screen;
             Assert.Contains("UiRadioButton #ChartIntervalDay: (o) 1 dzień", again);
             Assert.Contains("UiRadioButton #ChartRange2R: (o) 2R", again);
             Assert.Contains("UiRadioButton #ChartTypeCandle: (o) Świecowy", again);
             Assert.DoesNotContain("#ChartWaiting", again);
+            // Ticks have no candles: the chart falls back to the line.
+            Assert.Contains("UiRadioButton #ChartTypeLine: (o) Liniowy", screens.Last().Screen);
         }
 
         [Fact]
