@@ -6,9 +6,9 @@ using Xunit;
 namespace Welralin.Tests.Host
 {
     // Price alerts on the alerts cloud stand-in, as a user sets them: the wizard from the main menu
-    // saves a sell alert "KGHM below 128.50" (the market's walk is seeded: KGHM stays above it for
-    // some 20 seconds after the login, then falls through it), the alerts manager lists it, and the
-    // pop-up shows when the price crosses.
+    // saves a sell alert "KGHM below 128.50", its kind (the rate) picked from the list of kinds (the
+    // market's walk is seeded: KGHM stays above it for some 20 seconds after the login, then falls
+    // through it), the alerts manager lists it, and the pop-up shows when the price crosses.
     [Collection("Host")]
     public class AlertsTests
     {
@@ -18,6 +18,8 @@ tap MenuNewAlert
 type AssetName KGHM
 wait 2
 tap AlertNext
+tap AlertKind
+tap Value
 tap AlertActive
 type AlertValue 128.5
 tap AlertNext
@@ -45,6 +47,10 @@ tap AlertsHistory
 quit
 ");
             Assert.Contains("UiCheckBox #AlertMail: [ ] E-mail", After(screens, "tap AlertNext"));
+            // Each kind the editor handles once, with its label.
+            Assert.Matches(new Regex(@"#ChooseList\n *UiButton #Value: Kurs\n *UiButton #BuyOffer: Oferta kupna\n *UiButton #SellOffer: .+\n"
+                + @" *UiButton #ChangePt: .+\n *UiButton #ChangePtABS: .+\n *UiButton #ChangePrc: .+\n *UiButton #ChangePercent: .+\n"
+                + @" *UiButton #VolumeInUnit: Wolumen\n *UiButton #TradesCount: Liczba transakcji\n"), After(screens, "tap AlertKind"));
             string saved = After(screens, "tap AlertSave");
             Assert.DoesNotContain("#AlertEventBox", saved);
             Assert.Matches(new Regex(@"#AlertsDefinedCount: 1\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)"), saved);

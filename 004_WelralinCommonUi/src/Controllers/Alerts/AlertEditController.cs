@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading.Tasks;
 using AlertsModule;
 using AlertsModule.DataObjects;
@@ -432,10 +433,11 @@ namespace Welralin.CommonUi.Controllers.Alerts
         {
             List<ChoosePopupController.Item> list = new List<ChoosePopupController.Item>();
             Array values = Enum.GetValues(typeof(BuySellItemType));
-            foreach (BuySellItemType item in values.CastTo<BuySellItemType>())
+            // The enum's alias names give the same kinds again, so each value is taken once; NG is
+            // never offered as a choice, nor a kind without a label (one the editor does not handle).
+            foreach (BuySellItemType item in values.CastTo<BuySellItemType>().Distinct())
             {
-                // NG is never offered as a choice.
-                if (item != BuySellItemType.NG)
+                if (item != BuySellItemType.NG && item.GetLabel().Length > 0)
                 {
                     list.Add(new ChoosePopupController.DefaultItem(item, item.GetLabel()));
                 }
