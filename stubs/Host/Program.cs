@@ -6,6 +6,9 @@
 //   finger ok|wrong (the enrolled finger or another one on the sensor)
 //   background | foreground (the user leaves the app and comes back: the activity pauses and
 //   stops, then restarts and resumes; the app loop stands still in between)
+//   rotate [portrait|landscape] (the phone turned: the screen's width and height swap)
+//   pinch <Id> <factor> (two fingers move apart, factor > 1, or together) | drag <Id> <fraction>
+//   (one finger moves across the view by this fraction of its width, negative to the left)
 // quit, the app closing itself or the end of the commands leave the app as Android does: the
 // activity pauses, stops and is destroyed.
 // The screen goes to standard output, the app's and the host's logs to standard error. The app's
@@ -19,6 +22,7 @@ using System.Reflection;
 using System.Threading;
 using Android.App;
 using Android.Support.V4.Hardware.Fingerprint;
+using Microsoft.Xna.Framework;
 using Sitana.Framework.IO;
 using Sitana.Framework.Ui.Core;
 
@@ -159,6 +163,18 @@ namespace Host
                     break;
                 case "screen" when parts.Length == 1:
                     return true;
+                case "rotate" when parts.Length == 1 || parts[1] == "portrait" || parts[1] == "landscape":
+                    Point size = AppMain.Current.ScreenSize;
+                    if (parts.Length == 1 || (parts[1] == "landscape") != (size.X > size.Y))
+                        AppMain.Current.SetScreenSize(size.Y, size.X);
+                    done = true;
+                    break;
+                case "pinch" when parts.Length == 3 && float.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float factor):
+                    done = AppMain.Current.Fingers(parts[1], (0.4f, 0.5f - 0.1f * factor), (0.6f, 0.5f + 0.1f * factor));
+                    break;
+                case "drag" when parts.Length == 3 && float.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float across):
+                    done = AppMain.Current.Fingers(parts[1], (0.5f, 0.5f + across));
+                    break;
                 case "background" when parts.Length == 1 && _resumed:
                     Background(activity);
                     return true;

@@ -170,6 +170,32 @@ namespace Sitana.Framework.Ui.Core
         /// <summary>Holds (long-presses) the displayed button with this id: it runs its Hold.</summary>
         public bool Hold(string id) => FindDisplayed(id) is UiButton button && button.Hold();
 
+        /// <summary>Fingers on the displayed view with this id, each moving across it from one x to
+        /// another (fractions of its width, at half its height), as the touch pad reports them: all
+        /// touch down, a frame, each moves (a horizontal drag), a frame, all lift. One finger pans,
+        /// two pinch.</summary>
+        public bool Fingers(string id, params (float From, float To)[] fingers)
+        {
+            UiView view = FindDisplayed(id);
+            if (view == null) return false;
+            Rectangle r = view.ScreenBounds;
+            Vector2 At(float x) => new Vector2(r.X + x * r.Width, r.Center.Y);
+            for (int i = 0; i < fingers.Length; i++)
+                view.DoGesture(new Gesture(GestureType.TouchDown, At(fingers[i].From)) { TouchId = i + 1 });
+            Update(0);
+            for (int i = 0; i < fingers.Length; i++)
+            {
+                var move = new Gesture(GestureType.Move, At(fingers[i].To)) { TouchId = i + 1, Origin = At(fingers[i].From) };
+                move.Offset = move.Position - move.Origin;
+                view.DoGesture(move);
+                view.DoGesture(new Gesture(GestureType.HorizontalDrag, move.Position) { TouchId = i + 1, Origin = move.Origin, Offset = move.Offset });
+            }
+            Update(0);
+            for (int i = 0; i < fingers.Length; i++)
+                view.DoGesture(new Gesture(GestureType.TouchUp, At(fingers[i].To)) { TouchId = i + 1 });
+            return true;
+        }
+
         /// <summary>Types text into the displayed edit box with this id (it replaces the text).</summary>
         public bool Type(string id, string text)
         {
