@@ -9,6 +9,7 @@
 //   rotate [portrait|landscape] (the phone turned: the screen's width and height swap)
 //   pinch <Id> <factor> (two fingers move apart, factor > 1, or together) | drag <Id> <fraction>
 //   (one finger moves across the view by this fraction of its width, negative to the left)
+// An <Id> shared by several views (list rows) is printed and named Id#1, Id#2, ... in screen order.
 // quit, the app closing itself or the end of the commands leave the app as Android does: the
 // activity pauses, stops and is destroyed.
 // The screen goes to standard output, the app's and the host's logs to standard error. The app's

@@ -61,7 +61,7 @@ quit
         }
 
         [Fact]
-        public void AlertsManagerFromTheMenuDeletesAnAlert()
+        public void AlertsManagerFromTheMenuDeletesTheChosenAlert()
         {
             var screens = HostRun.Run("Norsavan", @"
 type UserName jan
@@ -69,18 +69,20 @@ type Password tajne123
 tap Login
 wait 2
 tap MessageBoxButton2
-wait 3" + NewAlert + @"
+wait 3" + NewAlert + NewAlert + @"
 tap Menu
 tap MenuAlerts
-tap AlertDelete
+tap AlertDelete#1
 wait 1
 quit
 ");
             Assert.DoesNotContain("#AlertMail", After(screens, "tap AlertNext"));
             string manager = After(screens, "tap MenuAlerts");
-            Assert.Matches(new Regex(@"#AlertsDefinedCount: 1\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n *UiLabel: KGHM POLSKA MIEDZ\n *UiButton #AlertModify: Zmień\n"), manager);
+            // Rows share their buttons' ids: the screen numbers them and the tap names the first.
+            Assert.Matches(new Regex(@"#AlertsDefinedCount: 2\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n *UiLabel: KGHM POLSKA MIEDZ\n *UiButton #AlertModify#1: Zmień\n(.*\n)* *UiLabel: KGHM POLSKA MIEDZ \(2\)\n *UiLabel: KGHM POLSKA MIEDZ\n *UiButton #AlertModify#2: Zmień\n"), manager);
             string deleted = After(screens, "wait 1");
-            Assert.Contains("UiLabel #AlertsDefinedEmpty: Brak zdefiniowanych alertów", deleted);
+            Assert.Contains("UiLabel #AlertsDefinedCount: 1", deleted);
+            Assert.Contains("KGHM POLSKA MIEDZ (2)", deleted);
             Assert.DoesNotContain("KGHM POLSKA MIEDZ (1)", deleted);
         }
     }

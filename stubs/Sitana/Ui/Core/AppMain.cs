@@ -207,7 +207,15 @@ namespace Sitana.Framework.Ui.Core
         /// <summary>The back key: the registered IBackables (open navigation pages, popups, the main controller), newest first.</summary>
         public bool Back() => ExtendedKeyboardManager.Instance.OnBackPressed();
 
-        public UiView FindDisplayed(string id) => DisplayedViews().LastOrDefault(v => v.Id == id);
+        /// <summary>The displayed view with this id, the last one when several share it; "Id#2" names
+        /// the second of them in screen order (as the screen prints them).</summary>
+        public UiView FindDisplayed(string id)
+        {
+            int hash = id.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(id.Substring(hash + 1), out int n))
+                return DisplayedViews().Where(v => v.Id == id.Substring(0, hash)).ElementAtOrDefault(n - 1);
+            return DisplayedViews().LastOrDefault(v => v.Id == id);
+        }
 
         IEnumerable<UiView> DisplayedViews()
         {
@@ -232,15 +240,17 @@ namespace Sitana.Framework.Ui.Core
         // ---- Screen ----
 
         /// <summary>The displayed views, one a line, indented by depth: type, #id and text or value.
-        /// Framework containers without an id are left out (their children move up).</summary>
+        /// Framework containers without an id are left out (their children move up). Views that
+        /// share an id are numbered in screen order: #Id#1, #Id#2, ...</summary>
         public string ScreenText()
         {
             var sb = new StringBuilder();
-            Write(sb, MainView, 0);
+            var shared = DisplayedViews().Where(v => v.Id != null).GroupBy(v => v.Id).Where(g => g.Count() > 1).ToDictionary(g => g.Key, g => 0);
+            Write(sb, MainView, 0, shared);
             return sb.ToString();
         }
 
-        static void Write(StringBuilder sb, UiView view, int depth)
+        static void Write(StringBuilder sb, UiView view, int depth, Dictionary<string, int> shared)
         {
             if (view == null || !view.Visible || (view is UiPage page && page.Closing)) return;
             string value = view.ScreenValue ?? ValueOf(view);
@@ -249,11 +259,12 @@ namespace Sitana.Framework.Ui.Core
             {
                 sb.Append(' ', depth * 2).Append(view.GetType().Name);
                 if (view.Id != null) sb.Append(" #").Append(view.Id);
+                if (view.Id != null && shared.ContainsKey(view.Id)) sb.Append('#').Append(++shared[view.Id]);
                 if (!string.IsNullOrEmpty(value)) sb.Append(": ").Append(value.Replace("\r", "").Replace("\n", "\\n"));
                 sb.AppendLine();
                 depth++;
             }
-            foreach (UiView child in ShownChildren(view)) Write(sb, child, depth);
+            foreach (UiView child in ShownChildren(view)) Write(sb, child, depth, shared);
         }
 
         static readonly string[] _valueMembers = { "Text", "_text", "Title", "_title", "Value", "_value" };
