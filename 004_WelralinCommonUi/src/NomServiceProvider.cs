@@ -406,6 +406,12 @@ namespace Welralin.CommonUi
             OnAuthorizationFaild(eventArgs);
             break;
 
+          // A connection that fails (a wrong address, no server) ends a waiting login as a
+          // failed connection.
+          case MainServerStatus.ConnectionError:
+            FinishedLogging(MainServerStatus.CONNECTING_TO_SERVICE_FAIL, null);
+            break;
+
           case MainServerStatus.RunLastConfig:
             lock (_nomServiceLock)
             {

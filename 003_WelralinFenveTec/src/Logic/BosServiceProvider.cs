@@ -699,6 +699,11 @@ namespace Welralin.FenveTec.Logic
                             Services.Get<AppBehavior>().NavigateToConnectionStatus(isActive);
                         }
                         break;
+                    // A refused connection (a certificate not accepted, no server) ends a login
+                    // that was waiting for the result.
+                    case TallelioClientStatus.ConnectionError:
+                        FinishedLogging(_tallelioStatus);
+                        break;
                     case TallelioClientStatus.LoggedIn:
                         AlreadyTallelioLoggedIn = true;
                         // FinishedLogging must run before OnLogon. OnLogon can call Logout and set
