@@ -136,7 +136,7 @@ namespace Welralin.CommonUi
 
             if (!result)
             {
-                MessageBox.Message(AppDictionary.Instance[":FulifyLoginForm"] + AppDictionary.Instance[":Password"], "");
+                MessageBox.Message(AppDictionary.Instance[":FulifyLoginForm"] + AppDictionary.Instance[":Password"].TrimStart('|'), "");
             }
 
             return result;

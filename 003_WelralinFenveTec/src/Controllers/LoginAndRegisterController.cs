@@ -1480,7 +1480,7 @@ namespace Welralin.FenveTec.Controllers
 			// groups, with a blank line between them.
 			if(error.Length > 0)
 			{
-				error = AppDictionary.Instance[":FulifyRegisterForm"] + error;
+				error = AppDictionary.Instance[":FulifyRegisterForm"] + error.TrimStart('|').Replace('|', '\n');
 			}
 			
 			if(errorExtra.Length > 0)
@@ -1489,7 +1489,7 @@ namespace Welralin.FenveTec.Controllers
 				{
 					error += "\n\n";
 				}
-				error = error + AppDictionary.Instance[":FieldsWithIncorrectFormat"] + errorExtra;
+				error = error + AppDictionary.Instance[":FieldsWithIncorrectFormat"] + errorExtra.TrimStart('|').Replace('|', '\n');
 			}
 			
 			return error;
