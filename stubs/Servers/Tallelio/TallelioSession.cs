@@ -186,9 +186,10 @@ namespace Servers.Tallelio
                 .Add(10000, user.Accounts.Count);
             foreach (var account in user.Accounts)
             {
-                reply.Add(10001, account.Number).Add(10002, "M").Add(10003, "O").Add(10004, "N").Add(10005, "N").Add(10006, "N")
+                reply.Add(10001, account.Number).Add(10002, account.Type).Add(10003, "O").Add(10004, "N").Add(10005, "N").Add(10006, "N")
                     .Add(10007, _book.Data.Credits.ContainsKey(account.Number)).Add(10008, 4)
                     .Add(10009, "STM").Add(10009, "ORD").Add(10009, "TRI").Add(10009, "TRE").Add(10009, "INF").Add(10017, false).Add(10036, "PLN");
+                account.Currencies.Keys.ToList().ForEach(currency => reply.Add(10036, currency));
             }
             Send(reply);
             foreach (var order in ActiveOrders())
@@ -196,9 +197,9 @@ namespace Servers.Tallelio
                 Send(_book.ReportOf(order, "I"));
             }
             Send(new FixMessage("B").Add(10501, "D").Add(10503, "E"));
-            foreach (var item in _book.Data.Welcome)
+            foreach (var item in Messages())
             {
-                Send(NewsOf(item, "W", "N"));
+                Send(NewsOf(item, "W", IsRead(item) ? "C" : "N"));
             }
             // The video comments' playlist ids: a U28 list of kind YTB.
             var playlists = new FixMessage("U28").Add(10687, "YTB").Add(10678, _book.Data.YoutubePlaylists.Count);
@@ -352,9 +353,10 @@ namespace Servers.Tallelio
             }
         }
 
-        // One AP for cash (BCSH cash, BCAV free, BSVL papers' value, BWVL the whole account), one a
-        // held instrument (B110 quantity, B120 blocked by sell orders, BVAL value at the last
-        // price), then the statement image end.
+        // One AP for cash (BCSH cash, BCAV free, BSVL papers' value, BWVL the whole account, BFLO
+        // and BCLO bound by buy orders, BMXB and BMXO the most to buy), one a held instrument
+        // (B110 quantity, B120 blocked by sell orders, 730 and BVAL the reference price and the
+        // value at it), then the statement image end.
         void SendPositions(string number, string requestId)
         {
             var account = _book.FindAccount(User, number);
@@ -371,18 +373,26 @@ namespace Servers.Tallelio
                     .Select(i => (i, _book.Held(account, i.Isin), _book.Blocked(account, i.Isin))).ToList();
                 held.ForEach(h => _reported.Add((number, h.Instrument.Isin)));
             }
-            // Cash first: the client takes the first report of the account and currency as its
-            // money report.
-            double value = held.Sum(h => h.Held * h.Instrument.Last);
-            Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(15, "PLN").Add(120, "PLN")
-                .Add(707, "BCSH").Add(708, account.Cash).Add(707, "BCAV").Add(708, _book.FreeCash(account)).Add(707, "BSVL").Add(708, Math.Round(value, 2))
-                .Add(707, "BWVL").Add(708, Math.Round(value + account.Cash, 2)));
+            // Cash first, one report a currency of the account (PLN takes the papers quoted in a
+            // currency the account has not): the client takes the first report of the account and
+            // currency as its money report.
+            foreach (string currency in account.Currencies.Keys.Prepend("PLN"))
+            {
+                double cash = currency == "PLN" ? account.Cash : account.Currencies[currency];
+                double free = currency == "PLN" ? _book.FreeCash(account) : cash;
+                double value = held.Where(h => h.Instrument.Currency == currency || currency == "PLN" && !account.Currencies.ContainsKey(h.Instrument.Currency))
+                    .Sum(h => h.Held * h.Instrument.Last);
+                Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(15, currency).Add(120, currency)
+                    .Add(707, "BCSH").Add(708, cash).Add(707, "BCAV").Add(708, free).Add(707, "BSVL").Add(708, Math.Round(value, 2))
+                    .Add(707, "BWVL").Add(708, Math.Round(value + cash, 2)).Add(707, "BFLO").Add(708, Math.Round(cash - free, 2))
+                    .Add(707, "BCLO").Add(708, Math.Round(cash - free, 2)).Add(707, "BMXB").Add(708, free).Add(707, "BMXO").Add(708, free));
+            }
             foreach (var (instrument, quantity, blocked) in held)
             {
                 Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(48, instrument.Isin).Add(55, instrument.Name).Add(455, instrument.Short)
                     .Add(15, instrument.Currency).Add(120, instrument.Currency).Add(10717, instrument.MarketName).Add(167, instrument.Kind == "future" ? "Derivatives" : null)
-                    .Add(727, held.Count).Add(730, instrument.Last).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked)
-                    .Add(707, "BVAL").Add(708, Math.Round(quantity * instrument.Last, 2)));
+                    .Add(727, held.Count).Add(730, instrument.Reference).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked)
+                    .Add(707, "BVAL").Add(708, Math.Round(quantity * instrument.Reference, 2)));
             }
             Send(new FixMessage("B").Add(1, number).Add(10501, "S").Add(10503, "E"));
         }
@@ -461,23 +471,34 @@ namespace Servers.Tallelio
 
         void Credit(FixMessage m)
         {
-            if (!_book.Data.Credits.TryGetValue(m.Get(1) ?? "", out double limit))
+            if (!_book.Data.Credits.ContainsKey(m.Get(1) ?? ""))
             {
                 Reject(m, m.Get(923), "No credit line");
                 return;
             }
-            double used = 0 - _book.Operations.Where(o => o.Account == m.Get(1) && o.Type == 4).Sum(o => o.Value);
-            Send(Answer("U5", m).Add(1, m.Get(1)).Add(10535, 1).Add(10587, "K/" + m.Get(1)).Add(10505, DateTime.Today.AddMonths(-1)).Add(10506, DateTime.Today.AddYears(1))
-                .Add(10507, limit).Add(10510, used).Add(10512, limit).Add(10513, used).Add(10514, limit - used).Add(10515, used).Add(10518, limit - used)
-                .Add(10536, 1).Add(10538, DateTime.Today));
+            Send(CreditInfo(m.Get(1)).Add(923, m.Get(923)));
         }
 
-        // Draw (U8) or pay back (U6) a credit: the cash moves by the amount (10537).
+        // The credit info (U5) of the account's line: what is used is the sum of its draws (plus)
+        // and paybacks (minus).
+        FixMessage CreditInfo(string account)
+        {
+            double limit = _book.Data.Credits[account];
+            double used = _book.Operations.Where(o => o.Account == account && o.Type == 4).Sum(o => o.Value);
+            return new FixMessage("U5").Add(1, account).Add(10535, 1).Add(10587, "K/" + account).Add(10505, DateTime.Today.AddMonths(-1)).Add(10506, DateTime.Today.AddYears(1))
+                .Add(10507, limit).Add(10510, used).Add(10512, limit).Add(10513, used).Add(10514, limit - used).Add(10515, used).Add(10518, limit - used)
+                .Add(10536, 1).Add(10538, DateTime.Today);
+        }
+
+        // Draw (U8) up to what is left of the line, or pay back (U6) up to what is used: the cash
+        // moves by the amount (10537), and the new credit info is pushed.
         void CreditDraw(FixMessage m)
         {
             var account = _book.FindAccount(User, m.Get(1));
             double amount = m.GetDouble(10537) * (m.Type == "U8" ? 1 : -1);
-            if (account == null || !_book.Data.Credits.ContainsKey(account.Number) || amount == 0 || account.Cash + amount < 0)
+            double used = _book.Operations.Where(o => o.Account == m.Get(1) && o.Type == 4).Sum(o => o.Value);
+            if (account == null || !_book.Data.Credits.TryGetValue(account.Number, out double limit) || amount == 0 || account.Cash + amount < 0
+                || used + amount > limit || used + amount < 0)
             {
                 Reject(m, m.Get(923), "Credit operation refused");
                 return;
@@ -485,19 +506,20 @@ namespace Servers.Tallelio
             lock (_book.SyncRoot)
             {
                 account.Cash = Math.Round(account.Cash + amount, 2);
-                _book.Operations.Add((account.Number, DateTime.Today, 4, -amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu"));
+                _book.Operations.Add((account.Number, DateTime.Today, 4, amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu"));
             }
             Send(Answer("U18", m).Add(10600, m.Type == "U8" ? "A" : "P"));
+            Send(CreditInfo(account.Number));
             OnAccountChanged(account.Number);
         }
 
-        // A page (10541 from 1, 10533 rows) of the items, each with 584/923 of the request,
+        // A page (10541 from 0, as the client counts, 10533 rows) of the items, each with 584/923 of the request,
         // 911, 912 (Y on the last of the page) and 10572 (Y when no page follows).
         void SendPage(FixMessage m, List<FixMessage> items, int idTag, FixMessage none)
         {
             int rows = m.GetInt(10533, 20);
-            int page = Math.Max(1, m.GetInt(10541, 1));
-            var shown = items.Skip((page - 1) * rows).Take(rows).ToList();
+            int page = Math.Max(0, m.GetInt(10541, 0));
+            var shown = items.Skip(page * rows).Take(rows).ToList();
             if (shown.Count == 0)
             {
                 Send(none);
@@ -506,7 +528,7 @@ namespace Servers.Tallelio
             for (int i = 0; i < shown.Count; i++)
             {
                 Send(shown[i].Add(idTag, m.Get(idTag == 584 ? 923 : idTag)).Add(911, items.Count).Add(912, i == shown.Count - 1)
-                    .Add(10572, page * rows >= items.Count));
+                    .Add(10572, (page + 1) * rows >= items.Count));
             }
         }
 
@@ -541,15 +563,18 @@ namespace Servers.Tallelio
             SendPage(m, trades, 584, new FixMessage("j").Add(372, "U33").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak transakcji"));
         }
 
+        // The book keeps the cash in PLN, so its operations are in PLN: another currency asked
+        // (15) has none.
         void Financial(FixMessage m)
         {
             int type = m.GetInt(10542, 7);
+            string currency = m.Get(15) ?? "PLN";
             List<FixMessage> items;
             lock (_book.SyncRoot)
             {
-                items = _book.Operations.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, o.Date) && (type == 7 || type == o.Type))
+                items = _book.Operations.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, o.Date) && (type == 7 || type == o.Type) && currency == "PLN")
                     .Reverse().Select((o, n) => new FixMessage("U13").Add(1, o.Account).Add(10542, o.Type).Add(10543, o.Date).Add(10545, o.Description)
-                        .Add(10546, o.Value).Add(10547, n + 1).Add(15, "PLN")).ToList();
+                        .Add(10546, o.Value).Add(10547, n + 1).Add(15, currency)).ToList();
             }
             SendPage(m, items, 923, new FixMessage("j").Add(372, "U11").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak operacji"));
         }
@@ -608,20 +633,68 @@ namespace Servers.Tallelio
             return new FixMessage("B").Add(10501, type).Add(10503, state).Add(10502, item.Id).Add(42, item.Date).Add(61, "0").Add(359, item.Title).Add(355, item.Text);
         }
 
-        // B requests: outlook image, welcome/help-desk history, PAP image, information services.
+        // The messages centre's messages at logon: the welcome ones, then the help desk's answers.
+        List<TallelioData.Item> Messages()
+        {
+            lock (_book.SyncRoot)
+            {
+                return _book.Data.Welcome.Concat(_book.Helpdesk.Where(h => h.Login == User.Login).Select(h => h.Answer)).ToList();
+            }
+        }
+
+        bool IsRead(TallelioData.Item item)
+        {
+            lock (_book.SyncRoot)
+            {
+                return _book.ReadMessages.Contains((User.Login, item.Id));
+            }
+        }
+
+        // A message to the help desk (e-mail and text in the two 355 lines) is kept and confirmed
+        // (state C); the desk answers it at once with a message of the messages centre that is
+        // also a help-desk notification (category C).
+        void Helpdesk(FixMessage m)
+        {
+            var lines = m.GetAll(355);
+            var answer = new TallelioData.Item { Title = "Odpowiedz biura", Text = $"Dziekujemy za wiadomosc \"{lines.Last()}\". Odpowiemy na adres {lines.First()}." };
+            lock (_book.SyncRoot)
+            {
+                answer.Id = 500 + _book.Helpdesk.Count + 1;
+                _book.Helpdesk.Add((User.Login, lines.First(), lines.Last(), answer));
+            }
+            Send(new FixMessage("B").Add(10501, "H").Add(10503, "C").Add(10502, answer.Id));
+            Send(NewsOf(answer, "W", "N").Add(10702, "N").Add(10612, "C"));
+        }
+
+        // B requests: outlook image (R: today's notices of every account) or one account's all
+        // (A, "more"), welcome/help-desk history, PAP image, information services;
+        // the confirmation of a message read (state C) and a new message to the help desk.
         void News(FixMessage m, string requestId)
         {
             string type = m.Get(10501);
-            if (m.Get(10503) != "R")
+            if (m.Get(10503) == "C")
+            {
+                lock (_book.SyncRoot)
+                {
+                    _book.ReadMessages.Add((User.Login, m.GetInt(10502)));
+                }
+                return;
+            }
+            if (type == "H" && m.Get(10503) == "N")
+            {
+                Helpdesk(m);
+                return;
+            }
+            if (m.Get(10503) != "R" && (type != "O" || m.Get(10503) != "A"))
             {
                 return;
             }
             switch (type)
             {
                 case "O":
-                    foreach (var item in _book.Data.Outlook)
+                    foreach (var item in _book.Data.Outlook.Where(i => _book.FindAccount(User, i.Account) != null && (m.Get(10503) == "A" ? i.Account == m.Get(1) : i.Day == 0)))
                     {
-                        Send(NewsOf(item, "O", "N").Add(1, m.Get(1) ?? User.Accounts.FirstOrDefault()?.Number));
+                        Send(NewsOf(item, "O", "N").Add(1, item.Account));
                     }
                     Send(new FixMessage("B").Add(10501, "O").Add(10503, "E"));
                     break;
@@ -639,7 +712,7 @@ namespace Servers.Tallelio
                     }
                     break;
                 default:
-                    SendPage(m, _book.Data.Welcome.Select(item => NewsOf(item, type, "N")).ToList(), 923,
+                    SendPage(m, _book.Data.History.Select(item => NewsOf(item, type, IsRead(item) ? "C" : "N")).ToList(), 923,
                         new FixMessage("B").Add(923, requestId).Add(10501, type).Add(10503, "E").Add(912, true).Add(10572, true));
                     break;
             }
@@ -672,8 +745,8 @@ namespace Servers.Tallelio
 
         void Attachment(FixMessage m)
         {
-            var item = _book.Data.Pap.FirstOrDefault(p => p.Id * 10 == m.GetInt(10667));
-            Send(Answer("U27", m).Add(10667, m.Get(10667)).Add(10633, m.Get(10633)).Add(10671, "D").Add(10628, item?.Attachment ?? "-"));
+            var item = _book.Data.Pap.Concat(_book.Data.Information).FirstOrDefault(p => p.Id * 10 == m.GetInt(10667));
+            Send(Answer("U27", m).Add(10667, m.Get(10667)).Add(10633, m.Get(10633)).Add(10671, "D").Add(10628, item?.Url ?? "-"));
         }
 
         // Information services of one kind for a day: the list of days that have items (U28),
@@ -693,9 +766,35 @@ namespace Servers.Tallelio
                 var i = shown[n];
                 var info = new FixMessage(kind).Add(923, requestId).Add(10667, i.Id).Add(10634, "N").Add(10635, i.Date).Add(912, n == shown.Count - 1);
                 Send(kind == "U26"
-                    ? info.Add(10661, i.Company).Add(10663, i.Title).Add(10665, i.Text).Add(10666, i.Date)
-                    : info.Add(10637, i.Author).Add(10639, i.Title).Add(10643, i.Text));
+                    ? info.Add(10661, i.Company).Add(10663, i.Title).Add(10665, i.Market).Add(10666, i.Date).Add(10643, i.Text)
+                    : Details(info.Add(10637, i.Author).Add(10639, i.Title).Add(10643, i.Text), i));
             }
+        }
+
+        // A comment's introduction and attachment list (10672, then id and name each); a macro
+        // event's country, period, importance, values (10688, then a publication with its actual,
+        // forecast, previous and revised values) and chart (10697, then date and value each).
+        static FixMessage Details(FixMessage info, TallelioData.Item i)
+        {
+            info.Add(10641, i.Introduction).Add(10649, i.Country).Add(10651, i.Period).Add(10681, i.Importance).Add(10695, i.Unit);
+            if (i.Attachment != null)
+            {
+                info.Add(10672, 1).Add(10667, i.Id * 10).Add(10645, i.Attachment);
+            }
+            if (i.Values.Count > 0)
+            {
+                info.Add(10688, 1).Add(10689, i.Date).Add(10653, i.Values[0]).Add(10655, i.Values.ElementAtOrDefault(1))
+                    .Add(10657, i.Values.ElementAtOrDefault(2)).Add(10659, i.Values.ElementAtOrDefault(3));
+            }
+            if (i.Points.Count > 0)
+            {
+                info.Add(10696, "L").Add(10697, i.Points.Count);
+                for (int k = 0; k < i.Points.Count; k++)
+                {
+                    info.Add(10698, i.Date.Date.AddMonths(k + 1 - i.Points.Count)).Add(10699, i.Points[k]);
+                }
+            }
+            return info;
         }
     }
 }
