@@ -60,6 +60,7 @@ namespace Welralin.CommonUi.Logic
             : this((PointerDescription)null, isChecked, enabled, checkChanged, parameterChanged, expandChanged)
         {
             this.Name.StringValue = name;
+            this.ShortName = name;
         }
 
         /// <summary>
@@ -70,6 +71,9 @@ namespace Welralin.CommonUi.Logic
             : this(description, isChecked, enabled, checkChanged, parameterChanged, expandChanged)
         {
             this._availablePointers = availablePointers;
+            // Both variants share a short name with the other pairs, so the row is named by its
+            // slot: MA1, MA2, MA3 (the number of the slot's first type, MA1SMA..MA3SMA).
+            this.ShortName = "MA" + (int)availablePointers.First.Type.Value;
 
             // _init suppresses the swap in CurrentParamIndex_ValueChanged, so setting the starting
             // variant does not fire CheckedChanged or replace Pointer.

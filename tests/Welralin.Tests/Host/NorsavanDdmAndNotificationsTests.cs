@@ -30,7 +30,7 @@ type AssetName kghm
 tap KGHM
 wait 1
 tap More
-tap [BRAND]/Ui/Toolbar/MakeOrderDdm
+tap Norsavan/Ui/Toolbar/MakeOrderDdm
 wait 2
 tap DdmNext
 wait 1

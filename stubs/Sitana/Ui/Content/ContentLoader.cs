@@ -61,7 +61,7 @@ namespace Sitana.Framework.Content
             else if (typeof(T) == typeof(NinePatchImage)) loaded = new NinePatchImage();
             else if (typeof(T) == typeof(string)) loaded = File.ReadAllText(FullPath(path));
             else throw new NotSupportedException("Content of type " + typeof(T).Name + " is not supported: " + path);
-            if (loaded is Texture2D texture) texture.Name = path; // named by its asset path, as MonoGame's content manager does
+            if (loaded is Texture2D texture) texture.Name = ResolvePath(path); // named by its resolved asset path, as MonoGame's content manager does
 
             lock (_cache) _cache[key] = loaded;
             return (T)loaded;
