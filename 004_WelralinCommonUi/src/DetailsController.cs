@@ -354,7 +354,12 @@ namespace Welralin.CommonUi
 				Find<UiContentSlider>("ContentSlider").SelectedIndex = index;
 			}
 
-            // Transactions and chart data are requested only when their tab is shown.
+            // Offers, transactions and chart data are requested only when their tab is shown.
+            if (index == 1)
+            {
+                _content.RequestOffers();
+            }
+
             if (index == 2)
             {
                 _content.RequestTransactions();

@@ -80,6 +80,7 @@ namespace Welralin.CommonUi
 
 		private bool _chartRequested;
 		private bool _transactionsRequested;
+		private bool _offersRequested;
 		protected Chart _chart;
 
 		public virtual bool HasAdvancedChartSettings { get { return true; } }
@@ -108,6 +109,18 @@ namespace Welralin.CommonUi
 			{
 				ProvidersManager.Instance.Get(Symbol.ProviderCode).SubscribeSymbol(new SubscribeParams() { DataReceiver = Data, Symbol = Symbol, SubscribeDataTypeAndInterval = SubscribeType.Transactions });
 				_transactionsRequested = true;
+			}
+		}
+
+		/// <summary>
+		/// Subscribes the order book once; Dettach stops it and clears the flag.
+		/// </summary>
+		public void RequestOffers()
+		{
+			if (!_offersRequested)
+			{
+				ProvidersManager.Instance.Get(Symbol.ProviderCode).SubscribeSymbol(new SubscribeParams() { DataReceiver = Data, Symbol = Symbol, SubscribeDataTypeAndInterval = SubscribeType.Offers });
+				_offersRequested = true;
 			}
 		}
 
@@ -176,8 +189,9 @@ namespace Welralin.CommonUi
 				_chart.StopWorkingThread();
 				_chart.Unsubscribe();
 			}
-			// Cleared so that RequestChart subscribes again after a later attach.
+			// Cleared so that RequestChart and RequestOffers subscribe again after a later attach.
 			_chartRequested = false;
+			_offersRequested = false;
 		}
 
 		/// <summary>

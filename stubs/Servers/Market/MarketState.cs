@@ -1,7 +1,8 @@
 // Stand-in servers: the market that every stand-in server shares. Instruments come from
 // Data/instruments.json; past sessions are generated once from a seeded walk that ends at the
 // file's price; while running, each tick makes one trade a instrument, and orders of the
-// trading stand-in trade through Execute. Quotes and history are computed from these trades.
+// trading stand-in trade through Execute. Quotes and history are computed from these trades, the
+// order book from the last trade and the users' resting orders.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -103,6 +104,37 @@ namespace Servers.Market
             }
             Traded?.Invoke(instrument, trade);
             return trade;
+        }
+
+        // The resting limit orders of the trading stand-in's users (side, price, quantity left),
+        // which the order book shows beside the market's own; null without a trading stand-in.
+        public Func<Instrument, IEnumerable<(bool Buy, double Price, double Quantity)>> UserOrders { get; set; }
+
+        // One side of the order book, best level first: the market's own resting orders, the
+        // n-th n steps (0.1 % of the price, at least a tick) from the last price for n times the
+        // last trade's volume, and the users' resting orders at their prices; a level is its
+        // price, volume and number of orders.
+        public List<(double Price, double Volume, int Orders)> Offers(Instrument instrument, bool buy, int levels)
+        {
+            var orders = new List<(double Price, double Volume)>();
+            lock (_lock)
+            {
+                double step = Math.Max(Math.Pow(10, -instrument.Precision), instrument.Round(instrument.Last * 0.001));
+                long volume = Math.Max(1, instrument.Trades.LastOrDefault()?.Volume ?? 1);
+                for (int n = 1; n <= levels; n++)
+                {
+                    orders.Add((instrument.Round(instrument.Last + (buy ? -n : n) * step), n * volume));
+                }
+            }
+            foreach (var order in UserOrders?.Invoke(instrument) ?? new (bool, double, double)[0])
+            {
+                if (order.Buy == buy)
+                {
+                    orders.Add((instrument.Round(order.Price), order.Quantity));
+                }
+            }
+            return orders.GroupBy(o => o.Price).Select(g => (g.Key, g.Sum(o => o.Volume), g.Count()))
+                .OrderBy(l => buy ? -l.Key : l.Key).Take(levels).ToList();
         }
 
         public List<Trade> TodayTrades(Instrument instrument)

@@ -1,7 +1,7 @@
 // Stand-in servers: one client connection of the RSQL quote server. Logs the client in (AH with
 // login/password or activation number, SH with a token the trading stand-in issued), sends the
-// symbol list, the session dates and the history host, then current state (CS), trades (T2/T3) as
-// MarketState makes them, record synchronisation (HS/HY/HE) and missed trades (SA), and answers
+// symbol list, the session dates and the history host, then current state (CS), the order book
+// (OF) and trades (T2/T3) as MarketState makes them, record synchronisation (HS/HY/HE) and missed trades (SA), and answers
 // heartbeats, and the session statistics (S2/SS) from MarketState while the client asks for them.
 using System;
 using System.Collections.Generic;
@@ -19,6 +19,8 @@ namespace Servers.Rsql
         readonly RsqlServer _server;
         readonly TcpClient _client;
         readonly NetworkStream _stream;
+        const int OfferLines = 5;
+
         readonly HashSet<Instrument> _subscribed = new HashSet<Instrument>();
         string _clientListId;
         bool _fullStatistics, _cutStatistics;
@@ -319,22 +321,25 @@ namespace Servers.Rsql
             frames.ForEach(Send);
         }
 
-        // OF, the best offers as one line (0) around the last price: a buyer a tick under it and a
-        // seller a tick over it, each for the last trade's volume (indexes have none). 1 line,
-        // 2 short, 3/4 buy volume and price, 5/6 sell volume and price, 7/8 orders, 9 time, 10 market.
+        // OF, the order book's first lines (0..OfferLines-1) from the market's book; indexes have
+        // none. 1 line, 2 short, 3/4 buy volume and price, 5/6 sell volume and price, 7/8 orders,
+        // 9 time, 10 market.
         void SendOffers(Instrument i)
         {
             if (i.Kind == "index")
             {
                 return;
             }
-            lock (_server.Market.SyncRoot)
+            var buy = _server.Market.Offers(i, true, OfferLines);
+            var sell = _server.Market.Offers(i, false, OfferLines);
+            var lines = new List<byte[]>();
+            for (int n = 0; n < OfferLines; n++)
             {
-                double tick = Math.Pow(10, -i.Precision);
-                string volume = Math.Max(1, i.Trades.LastOrDefault()?.Volume ?? 1).ToString(CultureInfo.InvariantCulture);
-                Send(RsqlFraming.Plain("OF", Fields("0", i.Short, volume, RsqlFraming.Number(i.Round(i.Last - tick)), volume,
-                    RsqlFraming.Number(i.Round(i.Last + tick)), "1", "1", "x", i.MarketName)));
+                lines.Add(RsqlFraming.Plain("OF", Fields(n.ToString(CultureInfo.InvariantCulture), i.Short, RsqlFraming.Number(buy[n].Volume),
+                    RsqlFraming.Number(buy[n].Price), RsqlFraming.Number(sell[n].Volume), RsqlFraming.Number(sell[n].Price),
+                    buy[n].Orders.ToString(CultureInfo.InvariantCulture), sell[n].Orders.ToString(CultureInfo.InvariantCulture), "x", i.MarketName)));
             }
+            Send(RsqlFraming.Many(lines.ToArray()));
         }
 
         // T3 (futures, with LOP): 1 short, 2 time, 3 date, 4 number, 5 value, 6 volume, 7 LOP,

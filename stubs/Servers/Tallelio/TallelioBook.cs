@@ -39,6 +39,17 @@ namespace Servers.Tallelio
             Users = users;
             Data = data;
             market.Traded += OnTraded;
+            market.UserOrders = RestingOrders;
+        }
+
+        // The active limit orders (stop limits once triggered) that wait in the market's book.
+        IEnumerable<(bool Buy, double Price, double Quantity)> RestingOrders(Instrument instrument)
+        {
+            lock (_lock)
+            {
+                return Orders.Where(o => o.Isin == instrument.Isin && o.IsActive && o.DdmType == null && (o.Type == "2" || o.Type == "4" && o.Triggered))
+                    .Select(o => (o.IsBuy, o.Price.Value, o.LeavesQty)).ToList();
+            }
         }
 
         public object SyncRoot => _lock;

@@ -5,9 +5,10 @@ using Xunit;
 namespace Welralin.Tests.Host
 {
     // Market data jobs as a user runs them after logging in: searching an instrument and adding it
-    // to the quotes table from the table's toolbar, the instrument details from the menu (quote,
-    // the session's transactions, the chart page), the chart from the table's toolbar with its
-    // history from the RSQL stand-in, and the Norsavan details with their Buy and Sell buttons.
+    // to the quotes table from the table's toolbar, pinning, moving and sorting its rows, the
+    // instrument details from the menu (quote, the session's offers and transactions, the chart
+    // page), the chart from the table's toolbar with its history from the RSQL stand-in, and the
+    // Norsavan details of a held row with its offers and the Buy and Sell buttons.
     [Collection("Host")]
     public class MarketDataTests
     {
@@ -73,6 +74,7 @@ tap MenuAddDetails
 type AssetName kghm
 tap KGHM
 wait 1
+tap Tab1
 tap Tab2
 wait 1
 tap Tab3
@@ -82,6 +84,7 @@ quit
             string details = screens.Single(s => s.Command == "tap KGHM").Screen;
             Assert.Contains("UiLabel #AssetName: KGHM POLSKA", details);
             Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), details);
+            Assert.Matches(new Regex(@"UiValueLabel #OfferBuy1: \d+\.\d\d\n(.*\n)* *UiValueLabel #OfferSell1: \d"), screens.Single(s => s.Command == "tap Tab1").Screen);
             Assert.Matches(new Regex(@"UiListBox #TransactionsPage\n *UiLabel: \d"), screens.Single(s => s.Command == "tap Tab2").Screen);
             string chart = screens.Last().Screen;
             Assert.Contains("UiRadioButton #Tab3: (o) Wykres", chart);
@@ -106,20 +109,23 @@ quit
         }
 
         [Fact]
-        public void NorsavanDetailsOfferBuyAndSell()
+        public void NorsavanDetailsOfTheHeldRowShowItsOffersBuyAndSell()
         {
             var screens = HostRun.Run("Norsavan", NorsavanLogin + @"
-tap Menu
-tap MenuAddDetails
-type AssetName kghm
-tap KGHM
+hold ORLEN
+tap Ui/Toolbar/Table/GotoDetails
 wait 1
+tap Tab1
 quit
 ");
-            string details = screens.Last().Screen;
-            Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), details);
-            Assert.Contains("UiButton #DetailsBuy: Kup", details);
-            Assert.Contains("UiButton #DetailsSell: Sprzedaj", details);
+            Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), screens.Single(s => s.Command == "wait 1").Screen);
+            string offers = screens.Last().Screen;
+            Assert.Contains("UiLabel #AssetName: ORLEN", offers);
+            // The book's first two levels a side, from the RSQL stand-in's market.
+            Assert.Matches(new Regex(@"#OfferBuyVolume1: +\d+\n *UiValueLabel #OfferBuy1: \d+\.\d\d\n *UiValueLabel #OfferBuyVolume2: +\d+\n *UiValueLabel #OfferBuy2: \d"), offers);
+            Assert.Matches(new Regex(@"#OfferSell2: \d+\.\d\d\n *UiValueLabel #OfferSellVolume2: +\d"), offers);
+            Assert.Contains("UiButton #DetailsBuy: Kup", offers);
+            Assert.Contains("UiButton #DetailsSell: Sprzedaj", offers);
         }
     }
 }
