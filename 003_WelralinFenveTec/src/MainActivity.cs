@@ -24,8 +24,12 @@ namespace Welralin
             Services.Register(new BosLoginDataManager(), true);
             MainController.ApplicationName = "Norsavan";
 
+            // Started from a tapped notification, the activity's intent carries the push's data.
+            PrepareAction(Intent);
+
             new AppMain();
             behavior.InitApplication("Content");
+            PushServiceListener.Init(this);
         }
     }
 }

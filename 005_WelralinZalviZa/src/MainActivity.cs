@@ -23,8 +23,12 @@ namespace Welralin
             Services.Register(new TorneraLoginDataManager(), true);
             MainController.ApplicationName = "Tornera";
 
+            // Started from a tapped notification, the activity's intent carries the push's data.
+            PrepareAction(Intent);
+
             new AppMain();
             behavior.InitApplication("Content");
+            PushServiceListener.Init(this);
         }
     }
 }

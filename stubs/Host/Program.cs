@@ -4,6 +4,7 @@
 // standard input:
 //   tap <Id> | hold <Id> | type <Id> <text> | back | wait <seconds> | screen | quit
 //   finger ok|wrong (the enrolled finger or another one on the sensor)
+//   notifications (list the phone's notifications) | notification <n> (tap the n-th, from 1)
 // The screen goes to standard output, the app's and the host's logs to standard error. The app's
 // storage is a new folder for each run, or the folder WELRALIN_HOST_STORAGE names, which is kept
 // (a second run then starts as the app would after a restart). WELRALIN_HOST_FINGERPRINT=1 makes
@@ -53,6 +54,12 @@ namespace Host
                 try
                 {
                     Activity activity = CreateActivity(brand);
+                    // A push for this phone's token goes to the app's own messaging service.
+                    servers.Fcm.Delivered += (token, data) =>
+                    {
+                        if (token == Firebase.Iid.FirebaseInstanceId.Instance.Token)
+                            new RemoteNotifications.NomGcmListenerService().OnMessageReceived(new Firebase.Messaging.RemoteMessage(data));
+                    };
                     activity.PerformCreate();
                     ServerSettings.PointApp(brand);
                     AppMain.Current.Activate();
@@ -71,6 +78,8 @@ namespace Host
         static Activity CreateActivity(string brand)
         {
             Assembly app = Assembly.Load(brand == "Tornera" ? "Welralin.ZalviZa" : "Welralin.FenveTec");
+            // The app names its activity "Welralin.MainActivity,Welralin" (its intents): the brand's.
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) => new AssemblyName(e.Name).Name == "Welralin" ? app : null;
             return (Activity)Activator.CreateInstance(app.GetType("Welralin.MainActivity", true));
         }
 
@@ -116,6 +125,9 @@ namespace Host
 
                 screen.WriteLine("--- " + line.Trim());
                 screen.Write(AppMain.Current.ScreenText());
+                if (parts[0] == "notifications")
+                    foreach (var shown in Notifications(activity))
+                        screen.WriteLine("Notification: {0}: {1}", shown.Title, shown.Text);
                 // What the app asked the phone to do (open a page, play a video, ...) since the last command.
                 var requests = Sitana.Framework.Platform.Requests;
                 for (; shownRequests < requests.Count; shownRequests++)
@@ -149,13 +161,21 @@ namespace Host
                     done = parts[1] == "ok" ? FingerprintManagerCompat.From(null).Succeed() : FingerprintManagerCompat.From(null).Reject();
                     break;
                 case "screen" when parts.Length == 1:
+                case "notifications" when parts.Length == 1:
                     return true;
+                case "notification" when parts.Length == 2 && int.TryParse(parts[1], out int n) && n >= 1 && n <= Notifications(activity).Length:
+                    // Android hands the tapped notification's intent to the running activity.
+                    activity.PerformNewIntent(Notifications(activity)[n - 1].ContentIntent.Intent);
+                    done = true;
+                    break;
                 default:
                     return false;
             }
             Frames(SettleSeconds);
             return done;
         }
+
+        static Notification[] Notifications(Activity activity) => ((NotificationManager)activity.GetSystemService(Android.Content.Context.NotificationService)).GetActiveNotifications();
 
         // Runs the app loop for the given time, a frame each FrameTime.
         static void Frames(double seconds)

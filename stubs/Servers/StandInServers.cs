@@ -5,6 +5,7 @@
 // caller's job.
 using System;
 using Servers.Alerts;
+using Servers.Fcm;
 using Servers.Market;
 using Servers.Rsql;
 using Servers.Smtp;
@@ -25,6 +26,7 @@ namespace Servers
         public TallelioServer Tallelio { get; }
         public YoutubeServer Youtube { get; }
         public SmtpSink Smtp { get; }
+        public FcmServer Fcm { get; } = new FcmServer();
 
         // wasOperationsKey: the key the WAS client sends with its instruments request; null runs
         // no trading servers. tick: how often the market trades (null: only by orders).
@@ -38,6 +40,7 @@ namespace Servers
             Smtp = new SmtpSink("crashlog@reports.example", "<SMTP_PASSWORD>");
             Smtp.Start();
             Alerts.Mail = Smtp;
+            Alerts.Fcm = Fcm;
             if (wasOperationsKey != null)
             {
                 Was = new WasServer(Market, Users, wasOperationsKey);

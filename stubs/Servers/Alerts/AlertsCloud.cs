@@ -6,7 +6,8 @@
 // alertevent lists the events. Each definition is checked on every MarketState trade; an event is
 // stored and sent as a CA message to the user's RSQL sessions, and every definition change sends
 // a "definitions changed" CA. An event also goes by the alert's channels: e-mail to the mail
-// stand-in (Mail) and SMS to standard error (kept in Sms). A new e-mail address is confirmed by
+// stand-in (Mail), SMS to standard error (kept in Sms) and a push through the FCM stand-in (Fcm)
+// to each device the user registered (user/register_mobile). A new e-mail address is confirmed by
 // opening the link mailed to it (GET confirm/<code>, no token). Replies wrap the payload in one
 // property; a refused request gives 4xx with {"error":{"status":0,"errors":{field:message}}}, an
 // unknown or expired token 401 with no body.
@@ -20,6 +21,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Servers.Fcm;
 using Servers.Market;
 using Servers.Rsql;
 using Servers.Smtp;
@@ -44,6 +46,8 @@ namespace Servers.Alerts
         public string BaseUrl { get; private set; }
         // Where the cloud's mails go: the SMTP stand-in's store.
         public SmtpSink Mail { get; set; }
+        // Where the cloud's pushes go.
+        public FcmServer Fcm { get; set; }
         // The SMS texts the cloud would have sent, with their numbers.
         public List<(string PhoneNo, string Text)> Sms { get; } = new List<(string, string)>();
 
@@ -487,7 +491,7 @@ namespace Servers.Alerts
             }
         }
 
-        // The event by the alert's e-mail and SMS channels, to the user's confirmed address and number.
+        // The event by the alert's e-mail, SMS and push channels, to the user's confirmed address and number.
         void Notify(CloudAlert alert, Instrument instrument, int side, double value, Trade trade)
         {
             int channels = (int?)alert.Data["notifications"] ?? 0;
@@ -495,14 +499,22 @@ namespace Servers.Alerts
             {
                 return;
             }
-            string text = $"{alert.Data["name"]}: {instrument.Short} {(side == 0 ? "kupno" : "sprzedaż")} {value.ToString(System.Globalization.CultureInfo.InvariantCulture)} ({trade.Time:HH:mm:ss})";
+            string name = (string)alert.Data["name"], text = $"{instrument.Short} {(side == 0 ? "kupno" : "sprzedaż")} {value.ToString(System.Globalization.CultureInfo.InvariantCulture)} ({trade.Time:HH:mm:ss})";
             if ((channels & CloudUser.Email) != 0 && profile.EmailAddress != null)
             {
-                SendMail(profile.EmailAddress, "Alert " + alert.Data["name"], text);
+                SendMail(profile.EmailAddress, "Alert " + name, name + ": " + text);
             }
             if ((channels & CloudUser.Sms) != 0 && profile.PhoneNo != null)
             {
-                SendSms(profile.PhoneNo, text);
+                SendSms(profile.PhoneNo, name + ": " + text);
+            }
+            // With the data keys the app's messaging service reads; type 2: an alert fired.
+            foreach (var mobile in profile.Mobiles.Values.Where(m => (channels & CloudUser.Push) != 0))
+            {
+                Fcm?.Send((string)mobile["token"], new Dictionary<string, string>
+                {
+                    ["icon"] = "icon", ["title"] = name, ["body"] = text, ["tag"] = "alert" + alert.Id, ["type"] = "2"
+                });
             }
         }
 

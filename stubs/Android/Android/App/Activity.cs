@@ -14,6 +14,9 @@ namespace Android.App
 
         public bool IsFinishing { get; private set; }
 
+        /// <summary>The intent the activity was started with (the launcher's, or a tapped notification's).</summary>
+        public Intent Intent { get; set; } = new Intent(Intent.ActionMain);
+
         /// <summary>Permissions asked for with RequestPermissions, oldest first; the host grants them in GrantedPermissions.</summary>
         public IList<string> RequestedPermissions { get; } = new List<string>();
 

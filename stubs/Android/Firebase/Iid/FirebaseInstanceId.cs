@@ -1,5 +1,7 @@
-// Stand-in for Firebase: com.google.firebase.iid.FirebaseInstanceId. The instance id task stays
-// pending until the host or a test completes it with an InstanceIdResult.
+// Stand-in for Firebase: com.google.firebase.iid.FirebaseInstanceId. The instance id task is
+// complete from the start, with this install's id and registration token, as Firebase hands them
+// out once the phone is online.
+using System;
 using Android.Gms.Tasks;
 
 namespace Firebase.Iid
@@ -8,7 +10,12 @@ namespace Firebase.Iid
     {
         private readonly Task _instanceId = new Task();
 
+        public FirebaseInstanceId() { _instanceId.SetResult(new InstanceIdResult(Guid.NewGuid().ToString("N"), Token)); }
+
         public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
+
+        /// <summary>The registration token the messaging service delivers to.</summary>
+        public string Token { get; } = "fcm-" + Guid.NewGuid().ToString("N");
 
         public Task GetInstanceId() => _instanceId;
     }
