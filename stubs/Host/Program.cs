@@ -4,6 +4,12 @@
 // standard input:
 //   tap <Id> | hold <Id> | type <Id> <text> | back | wait <seconds> | screen | quit
 //   finger ok|wrong (the enrolled finger or another one on the sensor)
+//   type DatePicker <dd.MM.yyyy> | type TimePicker <HH:mm> (the phone's own picker the app opened:
+//   the user's choice and OK; back closes it without one)
+//   background | foreground (the user leaves the app and comes back: the activity pauses and
+//   stops, then restarts and resumes; the app loop stands still in between)
+// quit, the app closing itself or the end of the commands leave the app as Android does: the
+// activity pauses, stops and is destroyed.
 // The screen goes to standard output, the app's and the host's logs to standard error. The app's
 // storage is a new folder for each run, or the folder WELRALIN_HOST_STORAGE names, which is kept
 // (a second run then starts as the app would after a restart). WELRALIN_HOST_FINGERPRINT=1 makes
@@ -26,6 +32,9 @@ namespace Host
         const double SettleSeconds = 0.5;
 
         static readonly string[] Brands = { "Tornera", "Norsavan" };
+
+        // The activity is resumed (in the foreground): the app loop runs only then.
+        static bool _resumed;
 
         public static int Main(string[] args)
         {
@@ -53,10 +62,13 @@ namespace Host
                 try
                 {
                     Activity activity = CreateActivity(brand);
+                    Sitana.Framework.Platform.CurrentActivity = activity;
                     activity.PerformCreate();
                     ServerSettings.PointApp(brand);
-                    AppMain.Current.Activate();
+                    Foreground(activity, false);
                     Run(activity, screen);
+                    Background(activity);
+                    activity.PerformDestroy();
                 }
                 finally
                 {
@@ -116,6 +128,11 @@ namespace Host
 
                 screen.WriteLine("--- " + line.Trim());
                 screen.Write(AppMain.Current.ScreenText());
+                Dialog picker = ShownPicker(activity);
+                if (picker is DatePickerDialog date)
+                    screen.WriteLine("DatePickerDialog #DatePicker: {0:00}.{1:00}.{2}", date.DatePicker.DayOfMonth, date.DatePicker.Month + 1, date.DatePicker.Year);
+                else if (picker is TimePickerDialog time)
+                    screen.WriteLine("TimePickerDialog #TimePicker: {0:00}:{1:00}", time.Picker.Hour, time.Picker.Minute);
                 // What the app asked the phone to do (open a page, play a video, ...) since the last command.
                 var requests = Sitana.Framework.Platform.Requests;
                 for (; shownRequests < requests.Count; shownRequests++)
@@ -135,8 +152,22 @@ namespace Host
                 case "hold" when parts.Length == 2:
                     done = AppMain.Current.Hold(parts[1]);
                     break;
+                case "type" when parts.Length == 3 && parts[1] == "DatePicker" && ShownPicker(activity) is DatePickerDialog date
+                        && DateTime.TryParseExact(parts[2], "dd.MM.yyyy", null, System.Globalization.DateTimeStyles.None, out DateTime day):
+                    date.Pick(day.Year, day.Month - 1, day.Day);
+                    done = true;
+                    break;
+                case "type" when parts.Length == 3 && parts[1] == "TimePicker" && ShownPicker(activity) is TimePickerDialog time
+                        && TimeSpan.TryParseExact(parts[2], "hh\\:mm", null, out TimeSpan hour):
+                    time.Pick(hour.Hours, hour.Minutes);
+                    done = true;
+                    break;
                 case "type" when parts.Length >= 2:
                     done = AppMain.Current.Type(parts[1], parts.Length == 3 ? parts[2] : string.Empty);
+                    break;
+                case "back" when parts.Length == 1 && ShownPicker(activity) is Dialog picker:
+                    picker.Cancel();
+                    done = true;
                     break;
                 case "back" when parts.Length == 1:
                     activity.OnBackPressed();
@@ -150,6 +181,13 @@ namespace Host
                     break;
                 case "screen" when parts.Length == 1:
                     return true;
+                case "background" when parts.Length == 1 && _resumed:
+                    Background(activity);
+                    return true;
+                case "foreground" when parts.Length == 1 && !_resumed:
+                    Foreground(activity, true);
+                    done = true;
+                    break;
                 default:
                     return false;
             }
@@ -157,13 +195,36 @@ namespace Host
             return done;
         }
 
-        // Runs the app loop for the given time, a frame each FrameTime.
+        // The date or time picker the app opened over its screen, if one is showing.
+        static Dialog ShownPicker(Activity activity) =>
+            System.Linq.Enumerable.LastOrDefault(activity.FragmentManager.Fragments, f => f.Dialog is DatePickerDialog || f.Dialog is TimePickerDialog)?.Dialog;
+
+        static void Foreground(Activity activity, bool restart)
+        {
+            if (restart)
+                activity.PerformRestart();
+            activity.PerformStart();
+            activity.PerformResume();
+            _resumed = true;
+        }
+
+        static void Background(Activity activity)
+        {
+            if (!_resumed)
+                return;
+            _resumed = false;
+            activity.PerformPause();
+            activity.PerformStop();
+        }
+
+        // Runs the app loop for the given time, a frame each FrameTime (while the activity is resumed).
         static void Frames(double seconds)
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
             do
             {
-                AppMain.Current.Update(FrameTime);
+                if (_resumed)
+                    AppMain.Current.Update(FrameTime);
                 Thread.Sleep((int)(FrameTime * 1000));
             }
             while (clock.Elapsed.TotalSeconds < seconds && !AppMain.Current.IsClosed);
