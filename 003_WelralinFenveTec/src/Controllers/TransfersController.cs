@@ -265,6 +265,12 @@ namespace Welralin.FenveTec.Controllers
 			int result = NorsavanDataHelper.BrokerAccountCompareTo(first.BrokerAccount, second.BrokerAccount);
 			if (0 == result)
 			{
+				// Accounts of one kind follow their numbers, so the order does not depend on
+				// which reply came first.
+				result = string.CompareOrdinal(first.Number, second.Number);
+			}
+			if (0 == result)
+			{
 				result = NorsavanDataHelper.CurrencyCompareTo(first.Currency, second.Currency);
 			}
 			return result;	

@@ -438,35 +438,77 @@ namespace Servers.Tallelio
             }
         }
 
-        // Free cash and the account's bank account from the data (none if it names none) as the
-        // destination: an external account (Z), payable today, in the user's name.
+        // Free cash in the asked currency (15) and the destinations: the account's bank account
+        // from the data (an external account, Z) and the user's other accounts that hold the
+        // currency (internal, by kind: K shares, T derivatives, R foreign), each payable today or
+        // the next day, in the user's name.
         void TransferData(FixMessage m)
         {
+            var account = _book.FindAccount(User, m.Get(1));
+            string currency = m.Get(15) ?? "PLN";
             string bank = _book.Data.BankAccounts.GetValueOrDefault(m.Get(1) ?? "");
-            var answer = Answer("U2", m).Add(1, m.Get(1)).Add(15, "PLN").Add(10520, Free(m)).Add(10522, bank == null ? 0 : 1);
-            if (bank != null)
+            var destinations = User.Accounts.Where(a => a != account && (currency == "PLN" || a.Currencies.ContainsKey(currency)))
+                .Select(a => (a.Number, a.Type switch { "P" => "T", "K" => "R", _ => "K" })).Prepend((bank, "Z")).Where(d => d.Item1 != null).ToList();
+            var answer = Answer("U2", m).Add(1, m.Get(1)).Add(15, currency).Add(10520, account == null ? 0 : FreeIn(account, currency)).Add(10522, destinations.Count);
+            foreach (var (number, kind) in destinations)
             {
-                answer.Add(10523, bank).Add(10525, "Z").Add(10529, DateTime.Today).Add(10593, User.Name);
+                answer.Add(10523, number).Add(10525, kind).Add(10527, currency).Add(10529, DateTime.Today).Add(10529, DateTime.Today.AddDays(1)).Add(10593, User.Name);
             }
             Send(answer.Add(10589, User.Name));
         }
 
+        double FreeIn(UserAccount account, string currency)
+        {
+            return currency == "PLN" ? _book.FreeCash(account) : account.Currencies.GetValueOrDefault(currency);
+        }
+
+        static void AddCash(UserAccount account, string currency, double amount)
+        {
+            if (currency == "PLN")
+            {
+                account.Cash = Math.Round(account.Cash + amount, 2);
+            }
+            else
+            {
+                account.Currencies[currency] = Math.Round(account.Currencies[currency] + amount, 2);
+            }
+        }
+
+        // A transfer out of the account's cash in the currency (15), into another account of the
+        // user's when it names one (10523); the financial history books the PLN ones.
         void Transfer(FixMessage m)
         {
             var account = _book.FindAccount(User, m.Get(1));
+            var destination = User.Accounts.FirstOrDefault(a => a.Number == m.Get(10523) && a != account);
+            string currency = m.Get(15) ?? "PLN";
             double amount = m.GetDouble(10534);
-            if (account == null || amount <= 0 || amount > _book.FreeCash(account))
+            if (account == null || amount <= 0 || amount > FreeIn(account, currency) || currency != "PLN" && destination?.Currencies.ContainsKey(currency) == false)
             {
                 Reject(m, m.Get(923), "Transfer refused");
                 return;
             }
             lock (_book.SyncRoot)
             {
-                account.Cash = Math.Round(account.Cash - amount, 2);
-                _book.Operations.Add((account.Number, DateTime.Today, 2, -amount, "Przelew " + m.Get(10523)));
+                AddCash(account, currency, -amount);
+                if (destination != null)
+                {
+                    AddCash(destination, currency, amount);
+                }
+                if (currency == "PLN")
+                {
+                    _book.Operations.Add((account.Number, DateTime.Today, 2, -amount, "Przelew " + m.Get(10523)));
+                    if (destination != null)
+                    {
+                        _book.Operations.Add((destination.Number, DateTime.Today, 1, amount, "Przelew z " + account.Number));
+                    }
+                }
             }
             Send(Answer("U18", m).Add(10600, "T"));
             OnAccountChanged(account.Number);
+            if (destination != null)
+            {
+                OnAccountChanged(destination.Number);
+            }
         }
 
         void Credit(FixMessage m)
@@ -563,8 +605,7 @@ namespace Servers.Tallelio
             SendPage(m, trades, 584, new FixMessage("j").Add(372, "U33").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak transakcji"));
         }
 
-        // The book keeps the cash in PLN, so its operations are in PLN: another currency asked
-        // (15) has none.
+        // The book's operations are those of the PLN cash: another currency asked (15) has none.
         void Financial(FixMessage m)
         {
             int type = m.GetInt(10542, 7);
