@@ -5,9 +5,11 @@ using Xunit;
 namespace Welralin.Tests.Host
 {
     // The Norsavan wallet on the stand-in servers, opened from the main menu after logging in as
-    // a user of Data/users.json (jan: 50 000 PLN cash, 100 KGHM, a credit line; anna: two
-    // accounts): the account summary and papers as Tallelio reports them, a credit draw, a
-    // transfer, the financial history it leaves, and the choice of the active account.
+    // a user of Data/users.json (jan: 50 000 PLN cash, 100 KGHM, a credit line; anna: two share
+    // accounts, a derivatives and a foreign one): the account summary and papers as Tallelio
+    // reports them, an order from a position, a credit draw and payback, a transfer between
+    // accounts, the financial history it leaves and its filter, and the choice of the active
+    // account, from the menu and from the wallet's header.
     [Collection("Host")]
     public class NorsavanWalletTests
     {
@@ -54,13 +56,16 @@ wait 1
         [Fact]
         public void PapersPageShowsTheHeldPosition()
         {
-            string screen = HostRun.Run("Norsavan", Login + "tap MenuPapers\nwait 2\nquit\n").Last().Screen;
+            var screens = HostRun.Run("Norsavan", Login + "tap MenuPapers\nwait 2\ntap PaperBuy\nwait 1\nquit\n");
+            string screen = screens.Last(s => s.Command == "wait 2").Screen;
             Assert.Contains("UiRadioButton #WalletTabPapers: (o) Papiery wartościowe", screen);
-            Assert.Matches(new Regex(@"UiListBox #Papers\n *UiLabel: KGHM POLSKA MIEDZ\n *UiValueLabel: 100\n *UiValueLabel: [1-9][\d ]*\.\d\d\n *UiLabel: PLN"), screen);
+            Assert.Matches(new Regex(@"UiListBox #Papers\n *UiLabel: KGHM POLSKA MIEDZ\n *UiValueLabel: 100\n *UiValueLabel: [1-9][\d ]*\.\d\d\n *UiButton #PaperBuy: Kupno\n *UiButton #PaperSell: Sprzedaż\n *UiLabel: PLN"), screen);
+            // The row's Buy opens the order form on the instrument, buying.
+            Assert.Matches(new Regex(@"#OrderAsset: KGHM POLSKA MIEDZ\n(.*\n)*? *UiRadioButton #OrderBuy: \(o\) Kupno"), screens.Last().Screen);
         }
 
         [Fact]
-        public void CreditDrawAddsToTheCash()
+        public void CreditDrawAndPaybackMoveTheCash()
         {
             var screens = HostRun.Run("Norsavan", Login + @"
 tap MenuWallet
@@ -75,6 +80,13 @@ tap CreditAccept
 tap MessageBoxButton1
 wait 1
 tap MessageBoxOk
+tap CreditPayback
+wait 1
+type CreditAmount 400
+tap CreditAccept
+tap MessageBoxButton1
+wait 1
+tap MessageBoxOk
 tap WalletTabSummary
 wait 1
 quit
@@ -83,34 +95,70 @@ quit
             Assert.Contains("UiButton #CreditAccept: Uruchomienie kredytu (disabled)", screens.First(s => s.Command == "type CreditAmount 20000").Screen);
             Assert.Contains("Czy uruchomić z rachunku 00-22-123456 kwotę 1 000.00 w ramach kredytu K/00-22-123456?", screens.First(s => s.Command == "tap CreditAccept").Screen);
             Assert.Contains(screens, s => s.Screen.Contains("UiLabel #MessageBoxText: Dyspozycja uruchomienia kredytu została przyjęta."));
-            Assert.Contains("UiValueLabel #SummaryCash: 51 000.00", screens.Last().Screen);
+            // The stand-in's new credit info lets the draw be paid back in the same session.
+            Assert.Contains("UiLabel #CreditMaxAmount: 1 000.00", screens.First(s => s.Command == "tap CreditPayback").Screen);
+            Assert.Matches(new Regex(@"#CreditsMaxDraw: 9 400.00\n.*\n *UiLabel #CreditsMaxPayBack: 600.00"), screens.Last(s => s.Command == "tap MessageBoxOk").Screen);
+            Assert.Contains("UiValueLabel #SummaryCash: 50 600.00", screens.Last().Screen);
         }
 
         [Fact]
-        public void TransferLeavesLessFreeFunds()
+        public void TransferBetweenAccountsMovesTheFunds()
         {
-            var screens = HostRun.Run("Norsavan", Login + Transfer100 + "quit\n");
-            string form = screens.First(s => s.Command == "type TransferAmount 100").Screen;
-            Assert.Contains("UiValueLabel #TransferFreeFunds: 50 000.00", form);
-            Assert.Contains("UiLabel #TransferDestination: 61...812874", form);
+            var screens = HostRun.Run("Norsavan", LogIn("anna", "haslo456") + @"
+tap MenuWallet
+wait 1
+tap WalletTabTransfers
+wait 2
+tap TransferDo
+wait 1
+tap TransferDestination
+tap 00-22-654321
+type TransferAmount 250
+tap Accept
+wait 1
+tap MessageBoxOk
+wait 1
+quit
+");
+            // The last row's account, its bank account offered first, then the user's other accounts.
+            string form = screens.First(s => s.Command == "tap TransferDestination").Screen;
+            Assert.Contains("UiLabel #TransferAccountNumber: 00-22-654322", form);
+            Assert.Contains("UiValueLabel #TransferFreeFunds: 5 000.00", form);
+            Assert.Contains("UiButton #TransferDestination: 27...355395", form);
+            Assert.Contains("UiButton #00-22-654321: 00...654321", form);
+            Assert.Contains("UiButton #TransferDestination: 00...654321", screens.First(s => s.Command == "type TransferAmount 250").Screen);
             Assert.Contains(screens, s => s.Screen.Contains("UiLabel #MessageBoxText: Dyspozycja przelewu została przyjęta."));
-            Assert.Matches(new Regex(@"UiListBox #TransferAccounts\n *UiLabel: Rachunek inwestycyjny\n *UiValueLabel: 49 900.00"), screens.Last().Screen);
+            Assert.Matches(new Regex(@"UiLabel: 00-22-654321\n *UiLabel: Rachunek inwestycyjny\n *UiValueLabel: 20 250.00\n(.*\n)*? *UiLabel: 00-22-654322\n *UiLabel: Rachunek inwestycyjny\n *UiValueLabel: 4 750.00"), screens.Last().Screen);
         }
 
         [Fact]
         public void FinancialHistoryListsTheTransfer()
         {
-            string screen = HostRun.Run("Norsavan", Login + Transfer100 + @"
+            var screens = HostRun.Run("Norsavan", Login + Transfer100 + @"
 tap WalletTabHistory
 wait 1
 tap HistoryFilterAccept
 wait 2
+tap HistoryFilterCaption
+tap Operacje
+tap Payments
+tap HistoryFilterAccept
+wait 2
+tap HistoryFilterCaption
+tap Operacje
+tap Withdrawals
+tap HistoryFilterAccept
+wait 2
 quit
-").Last().Screen;
+");
+            string screen = screens.First(s => s.Command == "wait 2" && s.Screen.Contains("#History\n")).Screen;
             Assert.DoesNotContain("#HistoryEmpty", screen);
             // The operation (date, description, value, currency), then the summary by currency,
             // ending with its minus and balance.
             Assert.Matches(new Regex(@"UiListBox #History\n *UiLabel: .*\n *UiLabel: Przelew 61109010140000071219812874\n *UiLabel: -100.00\n *UiLabel: pln\n(.*\n)*? *UiLabel: -100.00\n *UiLabel: -100.00\n *UiDispositionNavigation"), screen);
+            // Filtered by operation, then reopened and filtered again.
+            Assert.Contains("UiLabel #HistoryEmpty: Brak operacji w wybranym okresie", screens.Last(s => s.Screen.Contains("#HistoryFilterCaption: Wpłaty, ")).Screen);
+            Assert.Matches(new Regex(@"#HistoryFilterCaption: Wypłaty, .*\n *UiListBox #History\n *UiLabel: .*\n *UiLabel: Przelew "), screens.Last().Screen);
         }
 
         [Fact]
@@ -125,12 +173,21 @@ tap 00-22-654322
 wait 2
 tap WalletTabPapers
 wait 1
+tap WalletTabSummary
+tap WalletAccount
+tap 00-22-654324
+wait 1
+tap CurrencyUSD
 quit
 ");
             Assert.Contains("UiValueLabel #SummaryCash: 20 000.00", screens.First(s => s.Command == "tap MenuWallet").Screen);
             Assert.Contains("UiCheckBox #MenuAccount: [ ] Rachunek 00-22-654322", screens.First(s => s.Command == "tap 00-22-654322").Screen);
             Assert.Contains("UiValueLabel #SummaryCash: 5 000.00", screens.Last(s => s.Command == "wait 2").Screen);
-            Assert.Matches(new Regex(@"UiListBox #Papers\n *UiLabel: ORLEN\n *UiValueLabel: 10\n"), screens.Last().Screen);
+            Assert.Matches(new Regex(@"UiListBox #Papers\n *UiLabel: ORLEN\n *UiValueLabel: 10\n"), screens.First(s => s.Command == "wait 1").Screen);
+            // The wallet's header lists the accounts; the foreign one shows a page a currency.
+            Assert.Contains("UiButton #00-22-654324: 00-22-654324", screens.First(s => s.Command == "tap WalletAccount").Screen);
+            Assert.Contains("UiButton #WalletAccount: 00-22-654324 Rachunek zagraniczny", screens.Last().Screen);
+            Assert.Matches(new Regex(@"#CurrencyUSD: \(o\) USD\n(.*\n)*? *UiLabel: Gotówka\n *UiValueLabel: 3 000.00\n *UiLabel: Wartość rachunku USD"), screens.Last().Screen);
         }
     }
 }
