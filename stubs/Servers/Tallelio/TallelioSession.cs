@@ -622,7 +622,8 @@ namespace Servers.Tallelio
                     Send(new FixMessage("B").Add(10501, "O").Add(10503, "E"));
                     break;
                 case "P":
-                    foreach (var item in _book.Data.Pap)
+                    // The live stream of today's news, as the client keeps only today's.
+                    foreach (var item in _book.Data.Pap.Where(p => p.Date.Date == DateTime.Today))
                     {
                         Send(PapOf(item, false).Add(923, requestId));
                     }
@@ -648,12 +649,17 @@ namespace Servers.Tallelio
             return body ? pap.Add(10626, item.Text).Add(10668, item.Attachment == null ? 0 : 1).Add(10667, item.Attachment == null ? (int?)null : item.Id * 10).Add(10645, item.Attachment) : pap;
         }
 
+        // The phrase (10626) in the column that 10669 names: T the title, D the body, A both; one
+        // page (10541 from 1, 10533 rows) of the news found.
         void PapSearch(FixMessage m)
         {
             string text = m.Get(10626) ?? "";
-            var found = _book.Data.Pap.Where(p => InRange(m, p.Date) && (p.Title + " " + p.Text + " " + p.Company).Contains(text, StringComparison.OrdinalIgnoreCase)).ToList();
-            var reply = Answer("U21", m).Add(911, found.Count).Add(912, true).Add(10572, true);
-            foreach (var item in found)
+            var found = _book.Data.Pap.Where(p => InRange(m, p.Date) && (m.Get(10669) switch { "D" => p.Text, "A" => p.Title + " " + p.Text, _ => p.Title })
+                .Contains(text, StringComparison.OrdinalIgnoreCase)).ToList();
+            int rows = m.GetInt(10533, 20);
+            int page = Math.Max(1, m.GetInt(10541, 1));
+            var reply = Answer("U21", m).Add(911, found.Count).Add(912, true).Add(10572, page * rows >= found.Count);
+            foreach (var item in found.Skip((page - 1) * rows).Take(rows))
             {
                 reply.Fields.AddRange(PapOf(item, false).Fields);
             }
