@@ -61,6 +61,7 @@ namespace Welralin.FenveTec.Controllers
 
         public readonly SharedValue<ITitleElement> SelectedDate = new SharedValue<ITitleElement>();
         public readonly ItemsList<SelectorDateElement> AvaliableDates = new ItemsList<SelectorDateElement>();
+        public readonly SharedString ShownDate = new SharedString();
         public readonly SharedValue<bool> WaitingForItems = new SharedValue<bool>(true);    // initiate view waiting
 
         public MacroCalendarController(bool showHeaders)
@@ -71,6 +72,7 @@ namespace Welralin.FenveTec.Controllers
 
             _rsqlClient = ProvidersManager.Instance.Get(AvailableProviders.ProviderCode.Rsql);
             _tallelioClient = Services.Get<TallelioClient>();
+            SelectedDate.ValueChanged += (v) => ShownDate.StringValue = v?.Title;
             _nomServicesProvider = Services.Get<NomServiceProvider>();
         }
 
@@ -89,6 +91,11 @@ namespace Welralin.FenveTec.Controllers
                     OnDateChange(elem.Date);
             };
         }
+
+        /// <summary>
+        /// A day picked from the available ones becomes the selected day, which shows it.
+        /// </summary>
+        public void OnSelectDate(SelectorDateElement date) => SelectedDate.Value = date;
 
         public void OnViewRemoved()
         {

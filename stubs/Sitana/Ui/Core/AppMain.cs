@@ -238,7 +238,10 @@ namespace Sitana.Framework.Ui.Core
                     if (value is IConvertible) return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
-            return null;
+            // One with no text member (a row of values): its bound texts, in order.
+            var texts = view.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Where(f => f.FieldType == typeof(SharedString))
+                .Select(f => (f.GetValue(view) as SharedString)?.StringValue).Where(t => !string.IsNullOrEmpty(t)).ToList();
+            return texts.Count > 0 ? string.Join(" | ", texts) : null;
         }
     }
 }

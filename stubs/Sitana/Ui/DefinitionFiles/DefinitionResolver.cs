@@ -95,7 +95,10 @@ namespace Sitana.Framework.Ui.DefinitionFiles
             {
                 if (value == null) return false;
                 if (i > 0) value = Unwrap(value);
-                if (value == null || !TryReadMember(value, parts[i], out value)) return false;
+                // "Name[2]": an element of an array or list member.
+                int bracket = parts[i].IndexOf('[');
+                if (value == null || !TryReadMember(value, bracket < 0 ? parts[i] : parts[i].Substring(0, bracket), out value)) return false;
+                if (bracket > 0) value = (value as System.Collections.IList)?[int.Parse(parts[i].Substring(bracket + 1).TrimEnd(']'))];
             }
             return true;
         }
