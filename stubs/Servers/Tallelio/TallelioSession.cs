@@ -28,6 +28,7 @@ namespace Servers.Tallelio
         SslStream _stream;
         Timer _heartbeat;
         int _sequence;
+        static int _lastNoticeId = 900000;
 
         public User User { get; private set; }
 
@@ -125,7 +126,7 @@ namespace Servers.Tallelio
                 case "U22": Pap(m, id); break;
                 case "U27": Attachment(m); break;
                 case "U29": Information(id, m.Get(10687), m.GetDate(10685) ?? DateTime.Today); break;
-                case "U30": Send(Answer("U18", m).Add(10600, "L")); break;
+                case "U30": Send(Answer("U18", m).Add(10600, "L")); Send(Decision(m)); break;
                 case "U31": Send(Answer("U30", m).Add(10706, m.Get(10706)).Add(10708, m.Get(10706)).Add(10710, _book.Data.Applications.GetValueOrDefault(m.Get(10706) ?? "", "-"))); break;
                 case "U33": Transactions(m); break;
                 case "B": News(m, id); break;
@@ -354,23 +355,47 @@ namespace Servers.Tallelio
                 {
                     Send(ExecutionNotice(account, report));
                 }
+                // A cancelled order is news of the outlook (category H), shown and notified.
+                if (report.Get(150) == "4")
+                {
+                    Send(Notice(account, "H", "B", NextNoticeId(), $"[Zlecenia] Zlecenie {report.Get(455)} na {report.Get(38)} szt. zostalo anulowane."));
+                }
             }
         }
 
         // A trade also comes as a notification (an outlook message of category D) with its
-        // details by name (10622 name, 10624 value): side K/S, instrument, done and ordered
-        // quantities, price kind (T = priced, P = market), price and currency.
+        // details: side K/S, instrument, done and ordered quantities, price kind (T = priced,
+        // P = market), price and currency.
         static FixMessage ExecutionNotice(string account, FixMessage trade)
         {
-            var notice = new FixMessage("B").Add(1, account).Add(10501, "O").Add(10503, "N").Add(10702, "N").Add(10612, "D")
-                .Add(10502, trade.Get(17)).Add(42, DateTime.Now).Add(61, "0").Add(355, $"Transakcja {trade.Get(455)}");
-            var details = new[] { ("TSD", trade.Get(54) == "1" ? "K" : "S"), ("TSC", trade.Get(455)), ("TDN", trade.Get(14)), ("TQT", trade.Get(38)),
-                ("TLT", trade.Get(40) == "1" ? "P" : "T"), ("TQU", trade.Get(31)), ("TCR", trade.Get(15)) };
+            return Notice(account, "D", "N", trade.Get(17), $"Transakcja {trade.Get(455)}", ("TSD", trade.Get(54) == "1" ? "K" : "S"), ("TSC", trade.Get(455)),
+                ("TDN", trade.Get(14)), ("TQT", trade.Get(38)), ("TLT", trade.Get(40) == "1" ? "P" : "T"), ("TQU", trade.Get(31)), ("TCR", trade.Get(15)));
+        }
+
+        // A notification: an outlook message of a category (10612) with its details by name
+        // (10622 name, 10624 value); of outlook type (10702) N it only notifies, of B it is also
+        // listed in the outlook.
+        static FixMessage Notice(string account, string category, string outlookType, object id, string text, params (string Name, string Value)[] details)
+        {
+            var notice = new FixMessage("B").Add(1, account).Add(10501, "O").Add(10503, "N").Add(10702, outlookType).Add(10612, category)
+                .Add(10502, id).Add(42, DateTime.Now).Add(61, "0").Add(355, text);
             foreach (var (name, value) in details)
             {
                 notice.Add(10622, name).Add(10624, value);
             }
             return notice;
+        }
+
+        static int NextNoticeId()
+        {
+            return Interlocked.Increment(ref _lastNoticeId);
+        }
+
+        // A change of cash (transfer, credit) as a notification of category J: account, value
+        // and currency.
+        FixMessage IncomeNotice(string account, double value)
+        {
+            return Notice(account, "J", "N", NextNoticeId(), "Zmiana stanu rachunku", ("AAN", account), ("AVL", value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)), ("ACR", "PLN"));
         }
 
         void OnAccountChanged(string account)
@@ -414,6 +439,7 @@ namespace Servers.Tallelio
                 _book.Operations.Add((account.Number, DateTime.Today, 2, -amount, "Przelew " + m.Get(10523)));
             }
             Send(Answer("U18", m).Add(10600, "T"));
+            Send(IncomeNotice(account.Number, -amount));
             OnAccountChanged(account.Number);
         }
 
@@ -446,6 +472,7 @@ namespace Servers.Tallelio
                 _book.Operations.Add((account.Number, DateTime.Today, 4, -amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu"));
             }
             Send(Answer("U18", m).Add(10600, m.Type == "U8" ? "A" : "P"));
+            Send(IncomeNotice(account.Number, amount));
             OnAccountChanged(account.Number);
         }
 
@@ -540,6 +567,14 @@ namespace Servers.Tallelio
                 .Add(703, "B110").Add(704, account == null ? 0 : _book.Held(account, instrument.Isin))
                 .Add(703, "BSCZ").Add(704, account == null ? 0 : _book.FreeCash(account))
                 .Add(269, "5").Add(271, instrument.Reference));
+        }
+
+        // An application (U30) is decided at once, in its favour: a notification of category I
+        // with its name, date and state (A accepted).
+        FixMessage Decision(FixMessage m)
+        {
+            return Notice(m.Get(1) ?? User.Accounts.FirstOrDefault()?.Number, "I", "N", NextNoticeId(), "Wniosek rozpatrzony",
+                ("PTP", "Wniosek " + m.Get(10708)), ("PNO", DateTime.Today.ToString("yyyy-MM-dd")), ("PST", "A"));
         }
 
         void Notifications(string requestId)
