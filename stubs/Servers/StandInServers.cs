@@ -43,6 +43,7 @@ namespace Servers
                 Was.Start();
                 Tallelio = new TallelioServer(Market, Users);
                 Tallelio.Start(tallelioPort);
+                Alerts.Fired += Tallelio.OnAlert;
                 Youtube = new YoutubeServer();
                 Youtube.Start();
             }

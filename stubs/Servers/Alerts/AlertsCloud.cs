@@ -31,6 +31,9 @@ namespace Servers.Alerts
         readonly Dictionary<string, CloudUser> _profiles = new Dictionary<string, CloudUser>(StringComparer.OrdinalIgnoreCase);
         readonly List<CloudAlert> _alerts = new List<CloudAlert>();
         readonly List<JObject> _events = new List<JObject>();
+
+        // An alert fired: the user's login and the instrument (the trading stand-in notifies it).
+        public event Action<string, string> Fired;
         readonly RsqlServer _rsql;
         int _lastAlertId, _lastEventId;
         WebApplication _app;
@@ -331,6 +334,7 @@ namespace Servers.Alerts
                 }
             }
             pushes.ForEach(p => _rsql?.SendAlert(p.Login, p.Body));
+            pushes.ForEach(p => Fired?.Invoke(p.Login, instrument.Short));
         }
 
         CloudUser Profile(User user)

@@ -2,6 +2,7 @@
 // made at start; each connection is a TallelioSession over the shared TallelioBook.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -32,6 +33,13 @@ namespace Servers.Tallelio
         public List<TallelioSession> Sessions
         {
             get { lock (_sessions) { return new List<TallelioSession>(_sessions); } }
+        }
+
+        // A price alert of the user fired (on the alerts cloud): a notification to each of the
+        // user's sessions.
+        public void OnAlert(string login, string instrument)
+        {
+            Sessions.Where(s => s.User?.Login == login).ToList().ForEach(s => s.OnAlert(instrument));
         }
 
         public void Start(int port = DefaultPort)

@@ -386,6 +386,12 @@ namespace Servers.Tallelio
             return notice;
         }
 
+        // A price alert fired, as a notification of category K.
+        public void OnAlert(string instrument)
+        {
+            Send(Notice(User.Accounts.FirstOrDefault()?.Number, "K", "N", NextNoticeId(), $"Alert cenowy {instrument}"));
+        }
+
         static int NextNoticeId()
         {
             return Interlocked.Increment(ref _lastNoticeId);
