@@ -28,6 +28,7 @@ namespace Servers.Tallelio
         SslStream _stream;
         Timer _heartbeat;
         int _sequence;
+        static int _lastNoticeId = 900000;
 
         public User User { get; private set; }
 
@@ -238,6 +239,7 @@ namespace Servers.Tallelio
                 if (type == "NCBOE" && _book.Data.Permissions.TryGetValue(User.Login, out var permissions)) permissions["BMTQuotationsForeign"] = true;
             }
             Send(Answer("U18", m).Add(10600, "L"));
+            Send(Decision(m));
             if (type == "NCBOE")
             {
                 Permissions();
@@ -406,23 +408,53 @@ namespace Servers.Tallelio
                 {
                     Send(ExecutionNotice(account, report));
                 }
+                // A cancelled order is news of the outlook (category H), shown and notified.
+                if (report.Get(150) == "4")
+                {
+                    Send(Notice(account, "H", "B", NextNoticeId(), $"[Zlecenia] Zlecenie {report.Get(455)} na {report.Get(38)} szt. zostalo anulowane."));
+                }
             }
         }
 
         // A trade also comes as a notification (an outlook message of category D) with its
-        // details by name (10622 name, 10624 value): side K/S, instrument, done and ordered
-        // quantities, price kind (T = priced, P = market), price and currency.
+        // details: side K/S, instrument, done and ordered quantities, price kind (T = priced,
+        // P = market), price and currency.
         static FixMessage ExecutionNotice(string account, FixMessage trade)
         {
-            var notice = new FixMessage("B").Add(1, account).Add(10501, "O").Add(10503, "N").Add(10702, "N").Add(10612, "D")
-                .Add(10502, trade.Get(17)).Add(42, DateTime.Now).Add(61, "0").Add(355, $"Transakcja {trade.Get(455)}");
-            var details = new[] { ("TSD", trade.Get(54) == "1" ? "K" : "S"), ("TSC", trade.Get(455)), ("TDN", trade.Get(14)), ("TQT", trade.Get(38)),
-                ("TLT", trade.Get(40) == "1" ? "P" : "T"), ("TQU", trade.Get(31)), ("TCR", trade.Get(15)) };
+            return Notice(account, "D", "N", trade.Get(17), $"Transakcja {trade.Get(455)}", ("TSD", trade.Get(54) == "1" ? "K" : "S"), ("TSC", trade.Get(455)),
+                ("TDN", trade.Get(14)), ("TQT", trade.Get(38)), ("TLT", trade.Get(40) == "1" ? "P" : "T"), ("TQU", trade.Get(31)), ("TCR", trade.Get(15)));
+        }
+
+        // A notification: an outlook message of a category (10612) with its details by name
+        // (10622 name, 10624 value); of outlook type (10702) N it only notifies, of B it is also
+        // listed in the outlook.
+        static FixMessage Notice(string account, string category, string outlookType, object id, string text, params (string Name, string Value)[] details)
+        {
+            var notice = new FixMessage("B").Add(1, account).Add(10501, "O").Add(10503, "N").Add(10702, outlookType).Add(10612, category)
+                .Add(10502, id).Add(42, DateTime.Now).Add(61, "0").Add(355, text);
             foreach (var (name, value) in details)
             {
                 notice.Add(10622, name).Add(10624, value);
             }
             return notice;
+        }
+
+        // A price alert fired, as a notification of category K.
+        public void OnAlert(string instrument)
+        {
+            Send(Notice(User.Accounts.FirstOrDefault()?.Number, "K", "N", NextNoticeId(), $"Alert cenowy {instrument}"));
+        }
+
+        static int NextNoticeId()
+        {
+            return Interlocked.Increment(ref _lastNoticeId);
+        }
+
+        // A change of cash (transfer, credit) as a notification of category J: account, value
+        // and currency.
+        FixMessage IncomeNotice(string account, double value)
+        {
+            return Notice(account, "J", "N", NextNoticeId(), "Zmiana stanu rachunku", ("AAN", account), ("AVL", value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)), ("ACR", "PLN"));
         }
 
         void OnAccountChanged(string account)
@@ -504,6 +536,7 @@ namespace Servers.Tallelio
                 }
             }
             Send(Answer("U18", m).Add(10600, "T"));
+            Send(IncomeNotice(account.Number, -amount));
             OnAccountChanged(account.Number);
             if (destination != null)
             {
@@ -552,6 +585,7 @@ namespace Servers.Tallelio
             }
             Send(Answer("U18", m).Add(10600, m.Type == "U8" ? "A" : "P"));
             Send(CreditInfo(account.Number));
+            Send(IncomeNotice(account.Number, amount));
             OnAccountChanged(account.Number);
         }
 
@@ -659,6 +693,14 @@ namespace Servers.Tallelio
                 .Add(269, "5").Add(271, instrument.Reference));
         }
 
+        // An application (U30) is decided at once, in its favour: a notification of category I
+        // with its name, date and state (A accepted).
+        FixMessage Decision(FixMessage m)
+        {
+            return Notice(m.Get(1) ?? User.Accounts.FirstOrDefault()?.Number, "I", "N", NextNoticeId(), "Wniosek rozpatrzony",
+                ("PTP", "Wniosek " + m.Get(10708)), ("PNO", DateTime.Today.ToString("yyyy-MM-dd")), ("PST", "A"));
+        }
+
         void Notifications(string requestId)
         {
             var reply = new FixMessage("U19").Add(923, requestId).Add(10613, _book.Data.Notifications.Count);
@@ -740,7 +782,8 @@ namespace Servers.Tallelio
                     Send(new FixMessage("B").Add(10501, "O").Add(10503, "E"));
                     break;
                 case "P":
-                    foreach (var item in _book.Data.Pap)
+                    // The live stream of today's news, as the client keeps only today's.
+                    foreach (var item in _book.Data.Pap.Where(p => p.Date.Date == DateTime.Today))
                     {
                         Send(PapOf(item, false).Add(923, requestId));
                     }
@@ -766,12 +809,17 @@ namespace Servers.Tallelio
             return body ? pap.Add(10626, item.Text).Add(10668, item.Attachment == null ? 0 : 1).Add(10667, item.Attachment == null ? (int?)null : item.Id * 10).Add(10645, item.Attachment) : pap;
         }
 
+        // The phrase (10626) in the column that 10669 names: T the title, D the body, A both; one
+        // page (10541 from 1, 10533 rows) of the news found.
         void PapSearch(FixMessage m)
         {
             string text = m.Get(10626) ?? "";
-            var found = _book.Data.Pap.Where(p => InRange(m, p.Date) && (p.Title + " " + p.Text + " " + p.Company).Contains(text, StringComparison.OrdinalIgnoreCase)).ToList();
-            var reply = Answer("U21", m).Add(911, found.Count).Add(912, true).Add(10572, true);
-            foreach (var item in found)
+            var found = _book.Data.Pap.Where(p => InRange(m, p.Date) && (m.Get(10669) switch { "D" => p.Text, "A" => p.Title + " " + p.Text, _ => p.Title })
+                .Contains(text, StringComparison.OrdinalIgnoreCase)).ToList();
+            int rows = m.GetInt(10533, 20);
+            int page = Math.Max(1, m.GetInt(10541, 1));
+            var reply = Answer("U21", m).Add(911, found.Count).Add(912, true).Add(10572, page * rows >= found.Count);
+            foreach (var item in found.Skip((page - 1) * rows).Take(rows))
             {
                 reply.Fields.AddRange(PapOf(item, false).Fields);
             }
