@@ -16,6 +16,8 @@ namespace Servers.Market
         [JsonProperty("currency")] public string Currency { get; set; }
         [JsonProperty("precision")] public int Precision { get; set; }
         [JsonProperty("price")] public double Reference { get; set; }
+        // The order types (FIX 40) that may be legs of a conditional (DDM+) order; none if absent.
+        [JsonProperty("legOrderTypes")] public string[] LegOrderTypes { get; set; }
 
         // Today's session, computed from the trades.
         [JsonIgnore] public double Last { get; internal set; }

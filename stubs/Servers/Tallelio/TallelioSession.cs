@@ -532,7 +532,7 @@ namespace Servers.Tallelio
                 return;
             }
             var account = _book.FindAccount(User, m.Get(1));
-            Send(Answer("U17", m).Add(10570, 4).Add(40, "1").Add(40, "2").Add(40, "3").Add(40, "4")
+            Send(OrderTypes(Answer("U17", m).Add(10570, 4), instrument)
                 .Add(10581, 3).Add(59, "0").Add(10504, "Y").Add(10585, "D").Add(59, "1").Add(59, "6").Add(10585, "D")
                 .Add(75, DateTime.Today).Add(10500, "N")
                 .Add(10566, 1).Add(10567, 0).Add(10568, 1e9).Add(10569, Math.Pow(10, -instrument.Precision))
@@ -540,6 +540,19 @@ namespace Servers.Tallelio
                 .Add(703, "B110").Add(704, account == null ? 0 : _book.Held(account, instrument.Isin))
                 .Add(703, "BSCZ").Add(704, account == null ? 0 : _book.FreeCash(account))
                 .Add(269, "5").Add(271, instrument.Reference));
+        }
+
+        // The order types (40), each followed by whether it may be a leg of a conditional order
+        // (10611) where the instrument allows such legs (its legOrderTypes).
+        static FixMessage OrderTypes(FixMessage reply, Instrument instrument)
+        {
+            foreach (string type in new[] { "1", "2", "3", "4" })
+            {
+                reply.Add(40, type);
+                if (instrument.LegOrderTypes != null)
+                    reply.Add(10611, instrument.LegOrderTypes.Contains(type) ? "Y" : "N");
+            }
+            return reply;
         }
 
         void Notifications(string requestId)

@@ -5,9 +5,10 @@ namespace Welralin.Tests.Host
 {
     // Norsavan jobs on the stand-in servers: a DDM+ Stop order (buy KGHM with an activation
     // limit) made from the details toolbar through the wizard's pages, confirmed in its summary
-    // and accepted by Tallelio; a buy that trades at once comes back as an execution notice, a
-    // toast over the main screen that expands on a tap and opens the orders outlook; the page to
-    // send a message to the broker opens from the main menu.
+    // and accepted by Tallelio; an ORO order's second order (the order types Tallelio allows in
+    // conditional legs) and its summary; a buy that trades at once comes back as an execution
+    // notice, a toast over the main screen that expands on a tap and opens the orders outlook; the
+    // page to send a message to the broker opens from the main menu.
     [Collection("Host")]
     public class NorsavanDdmAndNotificationsTests
     {
@@ -20,10 +21,8 @@ tap MessageBoxButton2
 wait 3
 ";
 
-        [Fact]
-        public void StopOrderIsMadeInTheWizardAndAccepted()
-        {
-            var screens = HostRun.Run("Norsavan", Login + @"
+        // The DDM+ wizard opened from KGHM's details toolbar.
+        const string OpenDdm = Login + @"
 tap Menu
 tap MenuAddDetails
 type AssetName kghm
@@ -32,6 +31,12 @@ wait 1
 tap More
 tap [BRAND]/Ui/Toolbar/MakeOrderDdm
 wait 2
+";
+
+        [Fact]
+        public void StopOrderIsMadeInTheWizardAndAccepted()
+        {
+            var screens = HostRun.Run("Norsavan", OpenDdm + @"
 tap DdmNext
 wait 1
 tap DdmBuy
@@ -52,6 +57,35 @@ quit
             Assert.Contains("UiLabel #DdmSummaryKind: ZLECENIE Z LIMITEM AKTYWACJI", summary);
             Assert.Contains("**Kupno** KGHM POLSKA MIEDZ, liczba **10**, limit **135.00**, cena aktywacji &nbsp;**134.00**", summary);
             Assert.Contains("UiLabel #MessageBoxText: Zlecenie zostało przyjęte.", screens.Last().Screen);
+        }
+
+        [Fact]
+        public void OroOrderGoesFromItsFirstOrderToTheSecondAndItsSummary()
+        {
+            // The last kind row is ORO; the first order's start date is chosen in the date picker.
+            var screens = HostRun.Run("Norsavan", OpenDdm + @"
+tap DdmType
+tap DdmNext
+wait 1
+tap DdmBuy
+wait 1
+type DdmCount 10
+type DdmLimit 120
+tap DdmNext
+tap DdmFrom
+type DatePicker " + System.DateTime.Today.ToString("dd.MM.yyyy") + @"
+type DdmDetailsLimitAct 121
+tap DdmNext
+wait 1
+type DdmSubLimitAct 119
+tap DdmProcess
+wait 2
+quit
+");
+            Assert.Contains("UiLabel #DdmTitle: ORO  - zlecenie drugie", screens.Single(s => s.Command == "wait 1" && s.Screen.Contains("#DdmSubLimitAct")).Screen);
+            string summary = screens.Last().Screen;
+            Assert.Contains("UiLabel #DdmSummaryKind: JEDNO ZASTĘPUJE DRUGIE", summary);
+            Assert.Contains("**Sprzedaż**\\n**KGHM POLSKA MIEDZ** &nbsp;liczba **10**, limit", summary);
         }
 
         [Fact]
