@@ -33,6 +33,8 @@ quit
         {
             var screens = HostRun.Run("Norsavan", @"
 tap Demo
+tap Register
+tap MessageBoxOk
 type FirstName Jan
 type LastName Nowak
 type Email jan@example.pl
@@ -51,10 +53,11 @@ tap Menu
 quit
 ");
             Assert.Contains("UiButton #Register", screens[0].Screen);
-            Assert.Contains("UiCheckBox #DisclaimerCheckbox1: [ ] Zapoznałem się z regulaminem.", screens[5].Screen);
+            Assert.Contains("UiLabel #MessageBoxText: Uzupełnij formularz rejestracji:\\n- imię\\n- nazwisko", screens[1].Screen);
+            Assert.Contains("UiCheckBox #DisclaimerCheckbox1: [ ] Zapoznałem się z regulaminem.", screens[7].Screen);
             // Agreeing with a consent left out keeps the disclaimer and shows its reminder.
-            Assert.Contains("UiImage #DisclaimerReminder3", screens[9].Screen);
-            Assert.DoesNotContain("UiImage #DisclaimerReminder1", screens[9].Screen);
+            Assert.Contains("UiImage #DisclaimerReminder3", screens[11].Screen);
+            Assert.DoesNotContain("UiImage #DisclaimerReminder1", screens[11].Screen);
             string menu = screens.Last().Screen;
             Assert.DoesNotContain("#DisclaimerView", menu);
             Assert.Matches(new Regex(@"UiCheckBox #MenuAccount: \[.\] Rachunek 99-00-\d{6}"), menu);
@@ -103,6 +106,64 @@ quit
             Assert.Contains("UiLabel #MessageBoxText: Nie rozpoznano", screens[13].Screen);
             Assert.Matches(new Regex(@"UiLabel: KGHM POLSKA MIEDZ\n *UiValueLabel: \d"), screens[15].Screen);
             Assert.DoesNotContain("#BiometricPage", screens[15].Screen);
+            string last = screens.Last().Screen;
+            Assert.Contains("UiCheckBox #SecurityBiometric: [ ] odcisk palca", last);
+            Assert.Contains("Logowanie odciskiem palca zostało wyłączone.", last);
+        }
+
+        // Norsavan: the security option asks for the password (an empty one is refused), then
+        // Tallelio confirms the fingerprint logon, which it accepts from then on; after logging
+        // out a wrong finger is refused and the enrolled one logs in; turned off, Tallelio confirms
+        // that too.
+        [Fact]
+        public void NorsavanUserTurnsOnFingerprintLogsInWithItAndTurnsItOff()
+        {
+            List<(string Command, string Screen)> screens;
+            try
+            {
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", "1");
+                screens = HostRun.Run("Norsavan", @"
+type UserName jan
+type Password tajne123
+tap Login
+wait 2
+tap MessageBoxButton2
+wait 3
+tap MessageBoxButton2
+tap Menu
+tap MenuSecurity
+tap SecurityBiometric
+tap AuthorizationLogin
+tap MessageBoxOk
+type AuthorizationPassword tajne123
+tap AuthorizationLogin
+wait 1
+tap MenuLogout
+wait 1
+finger wrong
+tap MessageBoxOk
+finger ok
+wait 2
+tap MessageBoxButton2
+wait 3
+tap Menu
+tap MenuSecurity
+tap SecurityBiometric
+wait 1
+quit
+");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", null);
+            }
+            Assert.Contains("UiLabel #SecurityInfo: Logowanie biometryczne zapisuje dane", screens[8].Screen);
+            Assert.Contains("UiLabel #MessageBoxText: Uzupełnij formularz logowania:\\n- hasło", screens[10].Screen);
+            Assert.Contains("UiCheckBox #SecurityBiometric: [x] odcisk palca", screens[14].Screen);
+            Assert.Contains("UiContainer #BiometricPage", screens[15].Screen);
+            Assert.Contains("UiLabel #MessageBoxText: Nie rozpoznano", screens[17].Screen);
+            Assert.Contains("UiButton #MessageBoxButton2: Połącz", screens[19].Screen);
+            Assert.Matches(new Regex(@"UiLabel: KGHM POLSKA MIEDZ\n *UiValueLabel: \d"), screens[22].Screen);
             string last = screens.Last().Screen;
             Assert.Contains("UiCheckBox #SecurityBiometric: [ ] odcisk palca", last);
             Assert.Contains("Logowanie odciskiem palca zostało wyłączone.", last);

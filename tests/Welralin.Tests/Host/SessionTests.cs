@@ -71,11 +71,20 @@ quit
         [Fact]
         public void TorneraDisconnectShowsTheLoginAgain()
         {
-            var screens = HostRun.Run("Tornera", TorneraLogin + "tap Login\nwait 2\ntap Menu\ntap MenuConnection\nquit\n");
+            // The status page from the menu; then a wrong quotes address in the hidden server menu
+            // (six quick taps) makes the next login end in the app's message.
+            var screens = HostRun.Run("Tornera", TorneraLogin + "tap Login\nwait 2\ntap Menu\ntap MenuConnectionStatus\ntap StatusClose\ntap Menu\n"
+                + string.Concat(Enumerable.Repeat("tap MenuStocksQuotes\n", 7)) + "type SecretIPMain 127.0.0.2\ntap SecretIPApply\ntap MenuConnection\n"
+                + "type Password tajne123\ntap Login\nwait 3\nquit\n");
             Assert.Contains("UiButton #MenuConnection: Rozłącz", screens[5].Screen);
-            string login = screens.Last().Screen;
+            Assert.Contains("UiLabel #RsqlLabel: Notowania\nUiProviderStatus #RsqlStatus\nUiButton #StatusClose", screens[6].Screen);
+            Assert.DoesNotContain("#RsqlStatus", screens[7].Screen);
+            string login = screens.Single(s => s.Command == "tap MenuConnection").Screen;
             Assert.Contains("UiButton #Login", login);
             Assert.DoesNotContain("KGHM", login);
+            string refused = screens.Last().Screen;
+            Assert.DoesNotContain("#Working", refused);
+            Assert.Contains("Nie udało się połączyć z serwerem notowań.", refused);
         }
 
         [Fact]
@@ -85,6 +94,7 @@ quit
 wait 2
 tap Menu
 tap MenuLongNames
+tap MenuContinuousHighlight
 tap MenuTheme
 tap ThemeWhite
 tap MenuResetDefaults
@@ -94,10 +104,12 @@ tap MenuTheme
 quit
 ");
             Assert.Contains("UiLabel: PKOBP", screens[6].Screen);
-            Assert.Contains("UiRadioButton #ThemeWhite: (o) Jasny", screens[8].Screen);
+            Assert.EndsWith("Platform: DisableLock True", screens[7].Screen.TrimEnd());
+            Assert.Contains("UiRadioButton #ThemeWhite: (o) Jasny", screens[9].Screen);
             string reset = screens.Last().Screen;
             Assert.Contains("UiLabel: PKO BANK POLSKI", reset);
             Assert.Contains("UiCheckBox #MenuLongNames: [x] Długie nazwy", reset);
+            Assert.Contains("UiCheckBox #MenuContinuousHighlight: [ ]", reset);
             Assert.Contains("UiRadioButton #ThemeBlue: (o) Niebieski", reset);
         }
 

@@ -120,12 +120,21 @@ quit
             Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
             try
             {
-                var first = HostRun.Run("Norsavan", NorsavanLogin + "tap Menu\ntap MenuOrderOptions\ntap ShareOrderValue1\ntype OrderShareAmount 12500\nquit\n");
-                Assert.Contains("UiEditBox #OrderShareAmount: [] (disabled)", first[7].Screen);
+                // An amount over 9 999 999 is refused by the app's own check.
+                var first = HostRun.Run("Norsavan", NorsavanLogin + "tap Menu\ntap MenuBrokerOptions\ntap MenuOrderOptions\ntap ShareOrderValue1\n"
+                    + "type OrderShareAmount 12500\ntype OrderShareAmount 12000000\nquit\n");
+                Assert.Contains("UiEditBox #OrderShareAmount: [] (disabled)", first[8].Screen);
                 Assert.Contains("UiEditBox #OrderShareAmount: [12500]", first.Last().Screen);
-                string restarted = HostRun.Run("Norsavan", NorsavanLogin + "tap Menu\ntap MenuOrderOptions\nquit\n").Last().Screen;
+                // anna has a multi-currency account, so the currency template is offered; then the
+                // account balance sets the count of a new buy order.
+                var second = HostRun.Run("Norsavan", NorsavanLogin.Replace("jan", "anna").Replace("tajne123", "haslo456")
+                    + "tap MessageBoxButton2\ntap Menu\ntap MenuBrokerOptions\ntap MenuOrderOptions\ntap ShareOrderValue0\ntap MenuOrderCurrencyOptions\n"
+                    + "tap OrderCurrencyXET\ntap ISOCode978\ntap MenuMakeOrder\ntype AssetName KGHM\ntap OrderAssetItem\nwait 2\ntap OrderBuy\nwait 2\nquit\n");
+                string restarted = second.Single(s => s.Command == "tap MenuOrderOptions").Screen;
                 Assert.Contains("UiRadioButton #ShareOrderValue1: (o) Kwota", restarted);
                 Assert.Contains("UiEditBox #OrderShareAmount: [12500]", restarted);
+                Assert.Contains("UiButton #OrderCurrencyXET: EUR", second.Single(s => s.Command == "tap ISOCode978").Screen);
+                Assert.Matches(new Regex(@"UiEditBox #OrderCount: \[[1-9]\d*\]"), second.Last().Screen);
             }
             finally
             {
@@ -137,11 +146,14 @@ quit
         [Fact]
         public void HelpOpensTheHelpPageAndTheVideoTutorial()
         {
-            var screens = HostRun.Run("Tornera", "tap LoginHelp\ntap LoginVideoTutorial\n" + TorneraLogin + "tap Menu\ntap MenuHelp\nquit\n");
+            var screens = HostRun.Run("Tornera", "tap LoginHelp\ntap LoginVideoTutorial\n" + TorneraLogin
+                + "tap Menu\ntap MenuHelp\ntap Menu\ntap MenuNewAlert\ntype AssetName KGHM\nwait 2\ntap AlertKind\ntap ChooseHelp\nquit\n");
             const string page = "Platform: OpenWebsite http://help.example/pomoc/welralin.2/help/index.html";
             Assert.EndsWith(page, screens[0].Screen.TrimEnd());
             Assert.EndsWith("Platform: PlayVideo http://media.example/help/tutorial/nom3max.mp4", screens[1].Screen.TrimEnd());
-            Assert.EndsWith(page, screens.Last().Screen.TrimEnd());
+            Assert.EndsWith(page, screens.Single(s => s.Command == "tap MenuHelp").Screen.TrimEnd());
+            // The help row of the alert type chooser opens the page on the event types.
+            Assert.EndsWith("Platform: OpenWebsite http://help.example/pomoc/welralin.2/help/typy_zdarzen.html", screens.Last().Screen.TrimEnd());
         }
 
         // Runs the host as HostRun does, but the script's rest is written only once the alerts
