@@ -674,8 +674,10 @@ namespace Welralin.FenveTec.Logic
         {
             UiTask.BeginInvoke(() =>
             {
+                bool connecting;
                 lock (_nomServiceLock)
                 {
+                    connecting = _tallelioStatus.Status == TallelioClientStatus.Connecting;
                     _tallelioStatus.Status = eventArgs.NorsavanClientStatus;
                     _tallelioStatus.AdditionalInfo = eventArgs.AdditionalInfo;
                 }
@@ -699,10 +701,13 @@ namespace Welralin.FenveTec.Logic
                             Services.Get<AppBehavior>().NavigateToConnectionStatus(isActive);
                         }
                         break;
-                    // A refused connection (a certificate not accepted, no server) ends a login
-                    // that was waiting for the result.
+                    // A connection refused while connecting (a certificate not accepted, no
+                    // server) ends a login that was waiting for the result.
                     case TallelioClientStatus.ConnectionError:
-                        FinishedLogging(_tallelioStatus);
+                        if (connecting)
+                        {
+                            FinishedLogging(_tallelioStatus);
+                        }
                         break;
                     case TallelioClientStatus.LoggedIn:
                         AlreadyTallelioLoggedIn = true;

@@ -63,17 +63,26 @@ quit
             Assert.Matches(new Regex(@"UiCheckBox #MenuAccount: \[.\] Rachunek 99-00-\d{6}"), menu);
         }
 
+        static List<(string Command, string Screen)> RunWithFinger(string brand, string script)
+        {
+            try
+            {
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", "1");
+                return HostRun.Run(brand, script);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", null);
+            }
+        }
+
         // On a phone with an enrolled finger: the menu's security option turns fingerprint login on
         // after the password is confirmed; after logging out the login page waits for the finger
         // (a wrong one is refused, the enrolled one logs in); the option then turns it off.
         [Fact]
         public void TorneraUserTurnsOnFingerprintLogsInWithItAndTurnsItOff()
         {
-            List<(string Command, string Screen)> screens;
-            try
-            {
-                Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", "1");
-                screens = HostRun.Run("Tornera", @"
+            var screens = RunWithFinger("Tornera", @"
 type Group demo
 type UserName jan
 type Password tajne123
@@ -96,11 +105,6 @@ tap SecurityBiometric
 wait 1
 quit
 ");
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", null);
-            }
             Assert.Contains("UiContainer #AuthorizarionBox", screens[7].Screen);
             Assert.Contains("UiContainer #BiometricPage", screens[11].Screen);
             Assert.Contains("UiLabel #MessageBoxText: Nie rozpoznano", screens[13].Screen);
@@ -118,11 +122,7 @@ quit
         [Fact]
         public void NorsavanUserTurnsOnFingerprintLogsInWithItAndTurnsItOff()
         {
-            List<(string Command, string Screen)> screens;
-            try
-            {
-                Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", "1");
-                screens = HostRun.Run("Norsavan", @"
+            var screens = RunWithFinger("Norsavan", @"
 type UserName jan
 type Password tajne123
 tap Login
@@ -152,11 +152,6 @@ tap SecurityBiometric
 wait 1
 quit
 ");
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", null);
-            }
             Assert.Contains("UiLabel #SecurityInfo: Logowanie biometryczne zapisuje dane", screens[8].Screen);
             Assert.Contains("UiLabel #MessageBoxText: Uzupełnij formularz logowania:\\n- hasło", screens[10].Screen);
             Assert.Contains("UiCheckBox #SecurityBiometric: [x] odcisk palca", screens[14].Screen);
