@@ -191,6 +191,10 @@ namespace Welralin.CommonUi
                 }
             };
 
+            // The shown tab is saved when the app is left, with what changed in it unsaved (the
+            // table's sort, its expanded rows).
+            main.AppDeactivated += Singleton<PanelsContentManager>.Instance.SerializeSelectedPanel;
+
             // Every certificate that fails validation is routed to the user prompt below.
             SocketConnector.OnCertificateNotVerified = OnCertificateNotVerified;
         }

@@ -10,16 +10,14 @@ using Sitana.Framework.Xml;
 
 namespace Sitana.Framework.Settings
 {
-    /// <summary>Reads and writes the [XSerializable] members of a settings object.</summary>
+    /// <summary>Reads and writes the [XSerializable] members of a settings object (and, for
+    /// XSerializer, of an IXSerializable one).</summary>
     internal static class SettingsFile
     {
         public static void Save(object settings)
         {
             XFile file = XFile.Create("Settings");
-            XSerializer serializer = new XSerializer(file);
-
-            foreach (MemberInfo member in Members(settings.GetType()))
-                XSerializer.WriteValue(serializer.Add(member.Name), Get(member, settings), MemberType(member));
+            WriteMembers(file, settings);
 
             if (settings is IXSerializable serializable)
             {
@@ -51,27 +49,41 @@ namespace Sitana.Framework.Settings
                 }
             }
 
-            XSerializer serializer = new XSerializer(file);
-            foreach (MemberInfo member in Members(settings.GetType()))
+            ReadMembers(file, settings);
+
+            XNode state = file.Nodes.Find(n => n.Tag == "State");
+            if (state != null && settings is IXSerializable serializable)
+                serializable.Deserialize(state);
+        }
+
+        /// <summary>Writes the [XSerializable] members of an object as children of the node.</summary>
+        public static void WriteMembers(XNode node, object o)
+        {
+            XSerializer serializer = new XSerializer(node);
+            foreach (MemberInfo member in Members(o.GetType()))
+                XSerializer.WriteValue(serializer.Add(member.Name), Get(member, o), MemberType(member));
+        }
+
+        /// <summary>Reads back the [XSerializable] members that the node holds.</summary>
+        public static void ReadMembers(XNode node, object o)
+        {
+            XSerializer serializer = new XSerializer(node);
+            foreach (MemberInfo member in Members(o.GetType()))
             {
-                XNode node = serializer.Find(member.Name);
-                if (node == null)
+                XNode child = serializer.Find(member.Name);
+                if (child == null)
                     continue;
 
                 // One bad value (or a setter that fails this early) must not lose the others.
                 try
                 {
-                    Set(member, settings, XSerializer.ReadValue(node, MemberType(member)));
+                    Set(member, o, XSerializer.ReadValue(child, MemberType(member)));
                 }
                 catch (Exception e)
                 {
-                    Diagnostics.ConsoleEx.WriteLine("Settings {0}.{1} not loaded: {2}", settings.GetType().Name, member.Name, (e.InnerException ?? e).Message);
+                    Diagnostics.ConsoleEx.WriteLine("Settings {0}.{1} not loaded: {2}", o.GetType().Name, member.Name, (e.InnerException ?? e).Message);
                 }
             }
-
-            XNode state = file.Nodes.Find(n => n.Tag == "State");
-            if (state != null && settings is IXSerializable serializable)
-                serializable.Deserialize(state);
         }
 
         public static void Write(string path, XFile file)

@@ -7,14 +7,16 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Newtonsoft.Json;
+using Sitana.Framework.Settings;
 using Sitana.Framework.Xml;
 
 namespace Sitana.Framework.Serialization
 {
     /// <summary>
     /// Writes named values as child nodes of a node and reads them back. Scalars become text;
-    /// IXSerializable objects write their own children (with a Type attribute when the runtime
-    /// type differs from the declared one); other objects are stored as JSON. Reading through a
+    /// IXSerializable objects write their own children after their [XSerializable] members, which
+    /// are read back before them (with a Type attribute when the runtime type differs from the
+    /// declared one); other objects are stored as JSON. Reading through a
     /// whole XFile also finds values one level down (inside the file's wrapper node).
     /// </summary>
     public class XSerializer
@@ -99,7 +101,10 @@ namespace Sitana.Framework.Serialization
                 node.Attributes["Type"] = type.FullName + ", " + type.Assembly.GetName().Name;
 
             if (value is IXSerializable serializable)
+            {
+                SettingsFile.WriteMembers(node, value);
                 serializable.Serialize(node);
+            }
             else if (value is DateTime date)
                 node.Value = date.ToString("o", CultureInfo.InvariantCulture);
             else if (value is Enum || value is TimeSpan || value is Guid)
@@ -122,6 +127,7 @@ namespace Sitana.Framework.Serialization
             if (typeof(IXSerializable).IsAssignableFrom(type))
             {
                 var obj = (IXSerializable)Activator.CreateInstance(type, true);
+                SettingsFile.ReadMembers(node, obj);
                 obj.Deserialize(node);
                 return obj;
             }

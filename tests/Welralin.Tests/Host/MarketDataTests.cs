@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -5,10 +7,11 @@ using Xunit;
 namespace Welralin.Tests.Host
 {
     // Market data jobs as a user runs them after logging in: searching an instrument and adding it
-    // to the quotes table from the table's toolbar, pinning, moving and sorting its rows, the
-    // instrument details from the menu (quote, the session's offers and transactions, the chart
-    // page), the chart from the table's toolbar with its history from the RSQL stand-in, and the
-    // Norsavan details of a held row with its offers and the Buy and Sell buttons.
+    // to the quotes table from the table's toolbar, pinning, moving and sorting its rows, kept
+    // across a restart, the instrument details from the menu (quote, the session's offers and
+    // transactions, the chart page), the chart from the table's toolbar with its history from the
+    // RSQL stand-in, and the Norsavan details of a held row with its offers and the Buy and Sell
+    // buttons.
     [Collection("Host")]
     public class MarketDataTests
     {
@@ -29,9 +32,13 @@ wait 3
 ";
 
         [Fact]
-        public void SearchedInstrumentIsAddedToTheQuotesTable()
+        public void SearchedInstrumentIsAddedToTheQuotesTableAndKeptAcrossARestart()
         {
-            var screens = HostRun.Run("Tornera", TorneraLogin + @"
+            string storage = Path.Combine(Path.GetTempPath(), "welralin-table-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
+            try
+            {
+                var screens = HostRun.Run("Tornera", TorneraLogin + @"
 tap More
 tap Ui/Toolbar/Table/AssetAdd
 type AssetName fw
@@ -47,20 +54,34 @@ tap Ui/Toolbar/Table/AssetMove
 tap SortChange
 quit
 ");
-            string found = screens.Single(s => s.Command == "type AssetName fw").Screen;
-            Assert.Contains("UiButton #FW20Z2620: FW20Z2620", found);
-            Assert.DoesNotContain("UiButton #KGHM:", found);
-            Assert.Contains("UiLabel #AddedSymbolValue: FW20Z2620", screens.Single(s => s.Command == "tap FW20Z2620").Screen);
-            string table = screens.Single(s => s.Command == "wait 1").Screen;
-            Assert.DoesNotContain("#AssetName", table);
-            Assert.Matches(new Regex(@"UiButton #FW20Z2620\n *UiLabel: FW20Z2620\n *UiValueLabel: \d"), table);
-            // The row held is the toolbar's: pinned last it is on top, and it can move below ORLEN.
-            Assert.Contains("UiButton #Ui/Toolbar/Table/AssetMove: Przesuń\n", screens.Last(s => s.Command == "hold FW20Z2620").Screen);
-            Assert.Matches(new Regex(@"#List\n *UiButton #FW20Z2620\n(.*\n)* *UiButton #ORLEN\n"), screens.Last(s => s.Command == "tap Ui/Toolbar/Table/AssetPin").Screen);
-            string sorted = screens.Last().Screen;
-            Assert.Matches(new Regex(@"#List\n *UiButton #ORLEN\n(.*\n)* *UiButton #FW20Z2620\n"), sorted);
-            // Below the pinned rows, the highest change first.
-            var changes = Regex.Matches(sorted.Substring(sorted.IndexOf("#FW20Z2620")), @"UiValueLabel: (-?[\d.]+)%").Skip(1)
+                string found = screens.Single(s => s.Command == "type AssetName fw").Screen;
+                Assert.Contains("UiButton #FW20Z2620: FW20Z2620", found);
+                Assert.DoesNotContain("UiButton #KGHM:", found);
+                Assert.Contains("UiLabel #AddedSymbolValue: FW20Z2620", screens.Single(s => s.Command == "tap FW20Z2620").Screen);
+                string table = screens.Single(s => s.Command == "wait 1").Screen;
+                Assert.DoesNotContain("#AssetName", table);
+                Assert.Matches(new Regex(@"UiButton #FW20Z2620\n *UiLabel: FW20Z2620\n *UiValueLabel: \d"), table);
+                // The row held is the toolbar's: pinned last it is on top, and it can move below ORLEN.
+                Assert.Contains("UiButton #Ui/Toolbar/Table/AssetMove: Przesuń\n", screens.Last(s => s.Command == "hold FW20Z2620").Screen);
+                Assert.Matches(new Regex(@"#List\n *UiButton #FW20Z2620\n(.*\n)* *UiButton #ORLEN\n"), screens.Last(s => s.Command == "tap Ui/Toolbar/Table/AssetPin").Screen);
+                AssertPinnedAndSortedByChange(screens.Last().Screen);
+                // Started again, the one quotes table comes back as it was left.
+                string restarted = HostRun.Run("Tornera", TorneraLogin + "quit\n").Last().Screen;
+                Assert.Single(Regex.Matches(restarted, ": Notowania\n"));
+                AssertPinnedAndSortedByChange(restarted);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", null);
+                try { Directory.Delete(storage, true); } catch (IOException) { }
+            }
+        }
+
+        // ORLEN and FW20Z2620 pinned on top in that order, the other rows by change, the highest first.
+        static void AssertPinnedAndSortedByChange(string screen)
+        {
+            Assert.Matches(new Regex(@"#List\n *UiButton #ORLEN\n(.*\n)* *UiButton #FW20Z2620\n"), screen);
+            var changes = Regex.Matches(screen.Substring(screen.IndexOf("#FW20Z2620")), @"UiValueLabel: (-?[\d.]+)%").Skip(1)
                 .Select(m => double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture)).ToList();
             Assert.True(changes.Count == 3 && changes.SequenceEqual(changes.OrderByDescending(c => c)), string.Join(" ", changes));
         }
