@@ -67,7 +67,8 @@ namespace Sitana.Framework.Ui.DefinitionFiles
             string v = ValueOrNull(name);
             if (v == null) return null;
             object binding = ParseBinding(v.StartsWith("{") ? v : "{" + v + "}");
-            if (binding is FieldName f) return new MethodName(f.Name, f.OnBinding, new List<string>());
+            // "{@}" is the binding itself; another field is read or called, as it is found.
+            if (binding is FieldName f) return f.Name.Length == 0 ? binding : new MethodName(f.Name, f.OnBinding, new List<string>());
             return binding;
         }
 
