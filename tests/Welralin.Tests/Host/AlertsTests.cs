@@ -63,8 +63,10 @@ quit
             Assert.Contains("UiButton #AlertModify: Zmień (disabled)", After(screens, "tap AlertsDefined"));
         }
 
+        // The alert fires with the app in the background: its push is a notification, whose tap brings
+        // the app back on the alert history (under the connection status the return shows).
         [Fact]
-        public void AlertsManagerFromTheMenuDeletesAnAlert()
+        public void AlertPushedInTheBackgroundOpensTheHistoryAndTheManagerDeletesIt()
         {
             var screens = HostRun.Run("Norsavan", @"
 type UserName jan
@@ -73,15 +75,24 @@ tap Login
 wait 2
 tap MessageBoxButton2
 wait 3" + NewAlert + @"
+background
+wait 25
+notifications
+notification 1
+wait 3
+tap StatusClose
 tap Menu
 tap MenuAlerts
+tap AlertsDefined
 tap AlertDelete
 wait 1
 quit
 ");
             Assert.DoesNotContain("#AlertMail", After(screens, "tap AlertNext"));
-            string manager = After(screens, "tap MenuAlerts");
-            Assert.Matches(new Regex(@"#AlertsDefinedCount: 1\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n *UiLabel: KGHM POLSKA MIEDZ\n *UiButton #AlertModify: Zmień\n"), manager);
+            Assert.Matches(@"\nNotification: KGHM POLSKA MIEDZ \(1\): KGHM sprzedaż [\d.]+ \([\d:]+\)$", After(screens, "notifications"));
+            Assert.Matches(new Regex(@"#AlertsHistoryList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n"), After(screens, "tap StatusClose"));
+            string manager = After(screens, "tap AlertsDefined");
+            Assert.Matches(new Regex(@"#AlertsDefinedCount: 1\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n *UiLabel: KGHM POLSKA MIEDZ\n *UiButton #AlertModify: Zmień \(disabled\)\n"), manager);
             string deleted = After(screens, "wait 1");
             Assert.Contains("UiLabel #AlertsDefinedEmpty: Brak zdefiniowanych alertów", deleted);
             Assert.DoesNotContain("KGHM POLSKA MIEDZ (1)", deleted);
