@@ -8,6 +8,10 @@
 //   the user's choice and OK; back closes it without one)
 //   background | foreground (the user leaves the app and comes back: the activity pauses and
 //   stops, then restarts and resumes; the app loop stands still in between)
+//   rotate [portrait|landscape] (the phone turned: the screen's width and height swap)
+//   pinch <Id> <factor> (two fingers move apart, factor > 1, or together) | drag <Id> <fraction>
+//   (one finger moves across the view by this fraction of its width, negative to the left)
+// An <Id> shared by several views (list rows) is printed and named Id#1, Id#2, ... in screen order.
 //   notifications (list the phone's notifications) | notification <n> (tap the n-th, from 1)
 // quit, the app closing itself or the end of the commands leave the app as Android does: the
 // activity pauses, stops and is destroyed.
@@ -22,6 +26,7 @@ using System.Reflection;
 using System.Threading;
 using Android.App;
 using Android.Support.V4.Hardware.Fingerprint;
+using Microsoft.Xna.Framework;
 using Sitana.Framework.IO;
 using Sitana.Framework.Ui.Core;
 
@@ -194,6 +199,18 @@ namespace Host
                 case "screen" when parts.Length == 1:
                 case "notifications" when parts.Length == 1:
                     return true;
+                case "rotate" when parts.Length == 1 || parts[1] == "portrait" || parts[1] == "landscape":
+                    Point size = AppMain.Current.ScreenSize;
+                    if (parts.Length == 1 || (parts[1] == "landscape") != (size.X > size.Y))
+                        AppMain.Current.SetScreenSize(size.Y, size.X);
+                    done = true;
+                    break;
+                case "pinch" when parts.Length == 3 && float.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float factor):
+                    done = AppMain.Current.Fingers(parts[1], (0.4f, 0.5f - 0.1f * factor), (0.6f, 0.5f + 0.1f * factor));
+                    break;
+                case "drag" when parts.Length == 3 && float.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float across):
+                    done = AppMain.Current.Fingers(parts[1], (0.5f, 0.5f + across));
+                    break;
                 case "notification" when parts.Length == 2 && int.TryParse(parts[1], out int n) && n >= 1 && n <= Notifications(activity).Length:
                     // Android hands the tapped notification's intent to the activity and brings it back.
                     activity.PerformNewIntent(Notifications(activity)[n - 1].ContentIntent.Intent);

@@ -28,6 +28,7 @@ namespace Servers.Tallelio
         SslStream _stream;
         Timer _heartbeat;
         int _sequence;
+        static int _lastNoticeId = 900000;
 
         public User User { get; private set; }
 
@@ -238,6 +239,7 @@ namespace Servers.Tallelio
                 if (type == "NCBOE" && _book.Data.Permissions.TryGetValue(User.Login, out var permissions)) permissions["BMTQuotationsForeign"] = true;
             }
             Send(Answer("U18", m).Add(10600, "L"));
+            Send(Decision(m));
             if (type == "NCBOE")
             {
                 Permissions();
@@ -406,23 +408,53 @@ namespace Servers.Tallelio
                 {
                     Send(ExecutionNotice(account, report));
                 }
+                // A cancelled order is news of the outlook (category H), shown and notified.
+                if (report.Get(150) == "4")
+                {
+                    Send(Notice(account, "H", "B", NextNoticeId(), $"[Zlecenia] Zlecenie {report.Get(455)} na {report.Get(38)} szt. zostalo anulowane."));
+                }
             }
         }
 
         // A trade also comes as a notification (an outlook message of category D) with its
-        // details by name (10622 name, 10624 value): side K/S, instrument, done and ordered
-        // quantities, price kind (T = priced, P = market), price and currency.
+        // details: side K/S, instrument, done and ordered quantities, price kind (T = priced,
+        // P = market), price and currency.
         static FixMessage ExecutionNotice(string account, FixMessage trade)
         {
-            var notice = new FixMessage("B").Add(1, account).Add(10501, "O").Add(10503, "N").Add(10702, "N").Add(10612, "D")
-                .Add(10502, trade.Get(17)).Add(42, DateTime.Now).Add(61, "0").Add(355, $"Transakcja {trade.Get(455)}");
-            var details = new[] { ("TSD", trade.Get(54) == "1" ? "K" : "S"), ("TSC", trade.Get(455)), ("TDN", trade.Get(14)), ("TQT", trade.Get(38)),
-                ("TLT", trade.Get(40) == "1" ? "P" : "T"), ("TQU", trade.Get(31)), ("TCR", trade.Get(15)) };
+            return Notice(account, "D", "N", trade.Get(17), $"Transakcja {trade.Get(455)}", ("TSD", trade.Get(54) == "1" ? "K" : "S"), ("TSC", trade.Get(455)),
+                ("TDN", trade.Get(14)), ("TQT", trade.Get(38)), ("TLT", trade.Get(40) == "1" ? "P" : "T"), ("TQU", trade.Get(31)), ("TCR", trade.Get(15)));
+        }
+
+        // A notification: an outlook message of a category (10612) with its details by name
+        // (10622 name, 10624 value); of outlook type (10702) N it only notifies, of B it is also
+        // listed in the outlook.
+        static FixMessage Notice(string account, string category, string outlookType, object id, string text, params (string Name, string Value)[] details)
+        {
+            var notice = new FixMessage("B").Add(1, account).Add(10501, "O").Add(10503, "N").Add(10702, outlookType).Add(10612, category)
+                .Add(10502, id).Add(42, DateTime.Now).Add(61, "0").Add(355, text);
             foreach (var (name, value) in details)
             {
                 notice.Add(10622, name).Add(10624, value);
             }
             return notice;
+        }
+
+        // A price alert fired, as a notification of category K.
+        public void OnAlert(string instrument)
+        {
+            Send(Notice(User.Accounts.FirstOrDefault()?.Number, "K", "N", NextNoticeId(), $"Alert cenowy {instrument}"));
+        }
+
+        static int NextNoticeId()
+        {
+            return Interlocked.Increment(ref _lastNoticeId);
+        }
+
+        // A change of cash (transfer, credit) as a notification of category J: account, value
+        // and currency.
+        FixMessage IncomeNotice(string account, double value)
+        {
+            return Notice(account, "J", "N", NextNoticeId(), "Zmiana stanu rachunku", ("AAN", account), ("AVL", value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)), ("ACR", "PLN"));
         }
 
         void OnAccountChanged(string account)
@@ -438,35 +470,78 @@ namespace Servers.Tallelio
             }
         }
 
-        // Free cash and the account's bank account from the data (none if it names none) as the
-        // destination: an external account (Z), payable today, in the user's name.
+        // Free cash in the asked currency (15) and the destinations: the account's bank account
+        // from the data (an external account, Z) and the user's other accounts that hold the
+        // currency (internal, by kind: K shares, T derivatives, R foreign), each payable today or
+        // the next day, in the user's name.
         void TransferData(FixMessage m)
         {
+            var account = _book.FindAccount(User, m.Get(1));
+            string currency = m.Get(15) ?? "PLN";
             string bank = _book.Data.BankAccounts.GetValueOrDefault(m.Get(1) ?? "");
-            var answer = Answer("U2", m).Add(1, m.Get(1)).Add(15, "PLN").Add(10520, Free(m)).Add(10522, bank == null ? 0 : 1);
-            if (bank != null)
+            var destinations = User.Accounts.Where(a => a != account && (currency == "PLN" || a.Currencies.ContainsKey(currency)))
+                .Select(a => (a.Number, a.Type switch { "P" => "T", "K" => "R", _ => "K" })).Prepend((bank, "Z")).Where(d => d.Item1 != null).ToList();
+            var answer = Answer("U2", m).Add(1, m.Get(1)).Add(15, currency).Add(10520, account == null ? 0 : FreeIn(account, currency)).Add(10522, destinations.Count);
+            foreach (var (number, kind) in destinations)
             {
-                answer.Add(10523, bank).Add(10525, "Z").Add(10529, DateTime.Today).Add(10593, User.Name);
+                answer.Add(10523, number).Add(10525, kind).Add(10527, currency).Add(10529, DateTime.Today).Add(10529, DateTime.Today.AddDays(1)).Add(10593, User.Name);
             }
             Send(answer.Add(10589, User.Name));
         }
 
+        double FreeIn(UserAccount account, string currency)
+        {
+            return currency == "PLN" ? _book.FreeCash(account) : account.Currencies.GetValueOrDefault(currency);
+        }
+
+        static void AddCash(UserAccount account, string currency, double amount)
+        {
+            if (currency == "PLN")
+            {
+                account.Cash = Math.Round(account.Cash + amount, 2);
+            }
+            else
+            {
+                account.Currencies[currency] = Math.Round(account.Currencies[currency] + amount, 2);
+            }
+        }
+
+        // A transfer out of the account's cash in the currency (15), into another account of the
+        // user's when it names one (10523); the financial history books the PLN ones.
         void Transfer(FixMessage m)
         {
             var account = _book.FindAccount(User, m.Get(1));
+            var destination = User.Accounts.FirstOrDefault(a => a.Number == m.Get(10523) && a != account);
+            string currency = m.Get(15) ?? "PLN";
             double amount = m.GetDouble(10534);
-            if (account == null || amount <= 0 || amount > _book.FreeCash(account))
+            if (account == null || amount <= 0 || amount > FreeIn(account, currency) || currency != "PLN" && destination?.Currencies.ContainsKey(currency) == false)
             {
                 Reject(m, m.Get(923), "Transfer refused");
                 return;
             }
             lock (_book.SyncRoot)
             {
-                account.Cash = Math.Round(account.Cash - amount, 2);
-                _book.Operations.Add((account.Number, DateTime.Today, 2, -amount, "Przelew " + m.Get(10523)));
+                AddCash(account, currency, -amount);
+                if (destination != null)
+                {
+                    AddCash(destination, currency, amount);
+                }
+                if (currency == "PLN")
+                {
+                    _book.Operations.Add((account.Number, DateTime.Today, 2, -amount, "Przelew " + m.Get(10523)));
+                    if (destination != null)
+                    {
+                        _book.Operations.Add((destination.Number, DateTime.Today, 1, amount, "Przelew z " + account.Number));
+                    }
+                }
             }
             Send(Answer("U18", m).Add(10600, "T"));
+            Send(IncomeNotice(account.Number, -amount));
             OnAccountChanged(account.Number);
+            if (destination != null)
+            {
+                OnAccountChanged(destination.Number);
+            }
         }
 
         void Credit(FixMessage m)
@@ -510,6 +585,7 @@ namespace Servers.Tallelio
             }
             Send(Answer("U18", m).Add(10600, m.Type == "U8" ? "A" : "P"));
             Send(CreditInfo(account.Number));
+            Send(IncomeNotice(account.Number, amount));
             OnAccountChanged(account.Number);
         }
 
@@ -563,8 +639,7 @@ namespace Servers.Tallelio
             SendPage(m, trades, 584, new FixMessage("j").Add(372, "U33").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak transakcji"));
         }
 
-        // The book keeps the cash in PLN, so its operations are in PLN: another currency asked
-        // (15) has none.
+        // The book's operations are those of the PLN cash: another currency asked (15) has none.
         void Financial(FixMessage m)
         {
             int type = m.GetInt(10542, 7);
@@ -616,6 +691,14 @@ namespace Servers.Tallelio
                 .Add(703, "B110").Add(704, account == null ? 0 : _book.Held(account, instrument.Isin))
                 .Add(703, "BSCZ").Add(704, account == null ? 0 : _book.FreeCash(account))
                 .Add(269, "5").Add(271, instrument.Reference));
+        }
+
+        // An application (U30) is decided at once, in its favour: a notification of category I
+        // with its name, date and state (A accepted).
+        FixMessage Decision(FixMessage m)
+        {
+            return Notice(m.Get(1) ?? User.Accounts.FirstOrDefault()?.Number, "I", "N", NextNoticeId(), "Wniosek rozpatrzony",
+                ("PTP", "Wniosek " + m.Get(10708)), ("PNO", DateTime.Today.ToString("yyyy-MM-dd")), ("PST", "A"));
         }
 
         void Notifications(string requestId)
@@ -699,7 +782,8 @@ namespace Servers.Tallelio
                     Send(new FixMessage("B").Add(10501, "O").Add(10503, "E"));
                     break;
                 case "P":
-                    foreach (var item in _book.Data.Pap)
+                    // The live stream of today's news, as the client keeps only today's.
+                    foreach (var item in _book.Data.Pap.Where(p => p.Date.Date == DateTime.Today))
                     {
                         Send(PapOf(item, false).Add(923, requestId));
                     }
@@ -725,12 +809,17 @@ namespace Servers.Tallelio
             return body ? pap.Add(10626, item.Text).Add(10668, item.Attachment == null ? 0 : 1).Add(10667, item.Attachment == null ? (int?)null : item.Id * 10).Add(10645, item.Attachment) : pap;
         }
 
+        // The phrase (10626) in the column that 10669 names: T the title, D the body, A both; one
+        // page (10541 from 1, 10533 rows) of the news found.
         void PapSearch(FixMessage m)
         {
             string text = m.Get(10626) ?? "";
-            var found = _book.Data.Pap.Where(p => InRange(m, p.Date) && (p.Title + " " + p.Text + " " + p.Company).Contains(text, StringComparison.OrdinalIgnoreCase)).ToList();
-            var reply = Answer("U21", m).Add(911, found.Count).Add(912, true).Add(10572, true);
-            foreach (var item in found)
+            var found = _book.Data.Pap.Where(p => InRange(m, p.Date) && (m.Get(10669) switch { "D" => p.Text, "A" => p.Title + " " + p.Text, _ => p.Title })
+                .Contains(text, StringComparison.OrdinalIgnoreCase)).ToList();
+            int rows = m.GetInt(10533, 20);
+            int page = Math.Max(1, m.GetInt(10541, 1));
+            var reply = Answer("U21", m).Add(911, found.Count).Add(912, true).Add(10572, page * rows >= found.Count);
+            foreach (var item in found.Skip((page - 1) * rows).Take(rows))
             {
                 reply.Fields.AddRange(PapOf(item, false).Fields);
             }
