@@ -27,6 +27,13 @@ tap AlertSave
 wait 1
 ";
 
+        const string TorneraLogin = @"
+type Group demo
+type UserName jan
+type Password tajne123
+tap Login
+wait 2";
+
         static string After(System.Collections.Generic.List<(string Command, string Screen)> screens, string command)
         {
             return screens.Last(s => s.Command == command).Screen;
@@ -35,12 +42,7 @@ wait 1
         [Fact]
         public void NewAlertIsListedAndPopsUpWhenThePriceCrosses()
         {
-            var screens = HostRun.Run("Tornera", @"
-type Group demo
-type UserName jan
-type Password tajne123
-tap Login
-wait 2" + NewAlert + @"
+            var screens = HostRun.Run("Tornera", TorneraLogin + NewAlert + @"
 wait 25
 tap AlertEventClose
 tap AlertsHistory
@@ -74,12 +76,7 @@ quit
         [Fact]
         public void AlertFiredInTheBackgroundIsANotificationThatOpensTheHistory()
         {
-            var screens = HostRun.Run("Tornera", @"
-type Group demo
-type UserName jan
-type Password tajne123
-tap Login
-wait 2" + NewAlert + @"
+            var screens = HostRun.Run("Tornera", TorneraLogin + NewAlert + @"
 background
 wait 25
 notifications
