@@ -27,6 +27,13 @@ tap AlertSave
 wait 1
 ";
 
+        const string TorneraLogin = @"
+type Group demo
+type UserName jan
+type Password tajne123
+tap Login
+wait 2";
+
         static string After(System.Collections.Generic.List<(string Command, string Screen)> screens, string command)
         {
             return screens.Last(s => s.Command == command).Screen;
@@ -35,12 +42,7 @@ wait 1
         [Fact]
         public void NewAlertIsListedAndPopsUpWhenThePriceCrosses()
         {
-            var screens = HostRun.Run("Tornera", @"
-type Group demo
-type UserName jan
-type Password tajne123
-tap Login
-wait 2" + NewAlert + @"
+            var screens = HostRun.Run("Tornera", TorneraLogin + NewAlert + @"
 wait 25
 tap AlertEventClose
 tap AlertsHistory
@@ -67,6 +69,24 @@ quit
             Assert.Matches(new Regex(@"#AlertsHistoryList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n *UiLabel: [\d:]+\n *UiLabel: " + Regex.Escape(value.ToString("0.00", CultureInfo.InvariantCulture))), history);
             // The one-time alert has ended: the reload lists it, not editable, and keeps its event above.
             Assert.Contains("UiButton #AlertModify: Zmień (disabled)", After(screens, "tap AlertsDefined"));
+        }
+
+        // The alert fires with the app in the background: its push is a notification, whose tap brings
+        // the app back on the alert history.
+        [Fact]
+        public void AlertFiredInTheBackgroundIsANotificationThatOpensTheHistory()
+        {
+            var screens = HostRun.Run("Tornera", TorneraLogin + NewAlert + @"
+background
+wait 25
+notifications
+notification 1
+quit
+");
+            string listed = After(screens, "notifications");
+            Assert.Matches(@"\nNotification: KGHM POLSKA MIEDZ \(1\): KGHM sprzedaż [\d.]+ \([\d:]+\)$", listed);
+            Assert.DoesNotContain("#AlertsHistoryList", listed);
+            Assert.Matches(new Regex(@"#AlertsHistoryList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n"), After(screens, "notification 1"));
         }
 
         [Fact]
