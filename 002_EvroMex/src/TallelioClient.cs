@@ -975,10 +975,11 @@ namespace EvroMex
 				else if (executionReport.IsTransactionReport())
 				{
 					TransExecutionHandler?.Invoke(this, executionReport);
+					return;
 				}
 
-				// Unsolicited reports update the cached order, or add it if it is new, so that
-				// later status changes can raise notifications.
+				// Unsolicited order reports update the cached order, or add it if it is new, so
+				// that later status changes can raise notifications.
 				lock (_tallelioClientSynchronization)
 				{
 					int index = _receivedOrders.FindIndex(item => item.NormetorOrderId.Equals(executionReport.NormetorOrderId));

@@ -113,8 +113,9 @@ namespace Servers.Tallelio
             return order.Price ?? Market.Find(order.Isin)?.Last ?? 0;
         }
 
-        // A new order: null, or the reason it is refused.
-        public string Place(User user, TallelioOrder order)
+        // A new order: null, or the reason it is refused. Unless told not to (the parts of a
+        // conditional order, which trade once all are placed), it trades at once if it can.
+        public string Place(User user, TallelioOrder order, bool trade = true)
         {
             var account = FindAccount(user, order.Account);
             var instrument = Market.Find(order.Isin);
@@ -133,11 +134,11 @@ namespace Servers.Tallelio
             lock (_lock)
             {
                 double price = order.Price ?? instrument.Last;
-                if (order.DdmType == null && order.IsBuy && order.Quantity * price + CommissionOf(order.Quantity * price) > FreeCash(account))
+                if (!order.Waiting && order.IsBuy && order.Quantity * price + CommissionOf(order.Quantity * price) > FreeCash(account))
                 {
                     return "Insufficient funds";
                 }
-                if (order.DdmType == null && !order.IsBuy && instrument.Kind != "future" && order.Quantity > Held(account, order.Isin) - Blocked(account, order.Isin))
+                if (!order.Waiting && !order.IsBuy && instrument.Kind != "future" && order.Quantity > Held(account, order.Isin) - Blocked(account, order.Isin))
                 {
                     return "Insufficient securities";
                 }
@@ -146,7 +147,10 @@ namespace Servers.Tallelio
                 Orders.Add(order);
             }
             Emit(order, "0", order.ClOrdId);
-            TradeIfMarketable(order, instrument);
+            if (trade)
+            {
+                TradeIfMarketable(order, instrument);
+            }
             return null;
         }
 
@@ -195,6 +199,11 @@ namespace Servers.Tallelio
             }
         }
 
+        public void Trade(TallelioOrder order)
+        {
+            TradeIfMarketable(order, Market.Find(order.Isin));
+        }
+
         // An order that the current price reaches trades at once, at that price, in the market.
         void TradeIfMarketable(TallelioOrder order, Instrument instrument)
         {
@@ -240,6 +249,7 @@ namespace Servers.Tallelio
                 order.Value += value;
                 order.Commission += commission;
                 order.Status = "2";
+                Orders.Where(o => o.Waiting && o.DdmGroup == order.Id).ToList().ForEach(o => o.Waiting = false);
                 var instrument = Market.Find(order.Isin);
                 Operations.Add((order.Account, DateTime.Today, 6, order.IsBuy ? -value : value, $"{(order.IsBuy ? "K" : "S")} {instrument.Short} {quantity}@{price}"));
                 Operations.Add((order.Account, DateTime.Today, 3, -commission, $"Prowizja {instrument.Short}"));
@@ -276,20 +286,24 @@ namespace Servers.Tallelio
                 .Add(10602, order.DdmType).Add(10603, order.DdmGroup).Add(10500, order.Otp);
         }
 
-        // A trade of the market triggers stops and fills resting orders that it reaches.
+        // A trade of the market triggers stops (an exclusive leg cancels the others of its group)
+        // and fills resting orders that it reaches.
         void OnTraded(Instrument instrument, Trade trade)
         {
-            List<TallelioOrder> reached;
+            List<TallelioOrder> reached, cancelled;
             lock (_lock)
             {
                 if (_executing)
                 {
                     return;
                 }
-                Orders.Where(o => o.Isin == instrument.Isin).ToList().ForEach(o => o.Trigger(trade.Price));
+                var triggered = Orders.Where(o => o.Isin == instrument.Isin && !o.Triggered && o.Trigger(trade.Price)).ToList();
+                cancelled = triggered.Where(o => o.Exclusive).SelectMany(t => Orders.Where(o => o.Exclusive && o.DdmGroup == t.DdmGroup && !triggered.Contains(o) && o.IsActive)).ToList();
+                cancelled.ForEach(o => o.Status = "4");
                 reached = Orders.Where(o => o.Isin == instrument.Isin && o.Marketable(trade.Price)).ToList();
                 _executing = reached.Count > 0;
             }
+            cancelled.ForEach(o => Emit(o, "4", null));
             try
             {
                 foreach (var order in reached)

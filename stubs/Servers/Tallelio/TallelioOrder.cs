@@ -25,6 +25,11 @@ namespace Servers.Tallelio
         public string DdmType { get; set; }     // 10602
         public string DdmGroup { get; set; }    // 10603
         public string Otp { get; set; }         // 10500: deferred payment, as sent
+        public double? Trail { get; set; }      // 10575: a trailing stop's distance from the best price
+        public bool TrailPercent { get; set; }  // 10576=P: that distance in per cent
+        public double? Extreme { get; set; }    // the best price since the trailing stop was placed
+        public bool TakeProfit { get; set; }    // 10521=0: a leg triggered by a move in its favour
+        public bool Waiting { get; set; }       // a leg waiting for its group's main order to fill
         public DateTime Time { get; set; } = DateTime.UtcNow;
 
         public double LeavesQty => IsActive ? Quantity - CumQty : 0;
@@ -35,20 +40,31 @@ namespace Servers.Tallelio
 
         public bool IsMarket => Type == "1" || Type == "K" || (Triggered && Type == "3");
 
+        // The take-profit and stop-loss legs of an OCO and both legs of an ORO: the first to
+        // trigger cancels the others.
+        public bool Exclusive => DdmType == "D" || DdmType == "E" || DdmType == "R" || DdmType == "S";
+
         // Whether the order trades at the given price now (limit reached, or market).
         public bool Marketable(double price)
         {
-            if (!IsActive || (Type == "3" || Type == "4") && !Triggered || DdmType != null)
+            if (!IsActive || Waiting || StopPrice.HasValue && !Triggered)
             {
                 return false;
             }
             return IsMarket || Price.HasValue && (IsBuy ? price <= Price.Value : price >= Price.Value);
         }
 
-        // A stop (or stop limit) is triggered by a trade at or beyond its stop price.
+        // An order with a stop (activation) price is triggered by a trade at or beyond it (a take
+        // profit by one at or before it); a trailing stop's price follows the best price.
         public bool Trigger(double price)
         {
-            if (IsActive && !Triggered && StopPrice.HasValue && (Type == "3" || Type == "4") && (IsBuy ? price >= StopPrice.Value : price <= StopPrice.Value))
+            if (IsActive && !Triggered && !Waiting && Trail.HasValue)
+            {
+                Extreme = IsBuy ? Math.Min(Extreme ?? price, price) : Math.Max(Extreme ?? price, price);
+                double distance = TrailPercent ? Extreme.Value * Trail.Value / 100 : Trail.Value;
+                StopPrice = IsBuy ? Extreme + distance : Extreme - distance;
+            }
+            if (IsActive && !Triggered && !Waiting && StopPrice.HasValue && (IsBuy != TakeProfit ? price >= StopPrice.Value : price <= StopPrice.Value))
             {
                 Triggered = true;
             }

@@ -219,8 +219,8 @@ namespace Servers.Tallelio
             return new TallelioOrder
             {
                 ClOrdId = m.Get(11), Account = m.Get(1), Isin = m.Get(48), Side = m.Get(54), Type = m.Get(40), TimeInForce = m.Get(59),
-                Quantity = m.GetDouble(38), Price = Price(m, 44), StopPrice = Price(m, 99), TradeDate = m.GetDate(75) ?? DateTime.Today,
-                ExpireDate = m.GetDate(432), DdmType = ddmType, Otp = m.Get(10500),
+                Quantity = m.GetDouble(38), Price = Price(m, 44), StopPrice = Price(m, 99) ?? Price(m, 10574), TradeDate = m.GetDate(75) ?? DateTime.Today,
+                ExpireDate = m.GetDate(432), DdmType = ddmType, Otp = m.Get(10500), Trail = Price(m, 10575), TrailPercent = m.Get(10576) == "P",
             };
         }
 
@@ -240,8 +240,11 @@ namespace Servers.Tallelio
             }
         }
 
-        // A conditional (DDM) order: the main order and its legs rest as one group, one report
-        // each (10602 is the part of the group).
+        // A conditional (DDM) order: the main order (Stop: activation 10574, trailing stop: 10575
+        // in per cent or not by 10576, OTO/OCO: 99) and its legs (ORO: legs only) rest as one
+        // group, one report each (10602 is the part of the group). A leg has its side, quantity
+        // (10526), limit (10524, none: PKC), activation (10577 or 10548; 10521=0 take profit) and
+        // validity (10580, 10579); the OTO and OCO legs wait for the main order to fill.
         void Multileg(FixMessage m)
         {
             var parts = m.Get(10608) switch { "S" => new[] { "A" }, "T" => new[] { "B" }, "U" => new[] { "T", "U" }, "Z" => new[] { "R", "S" }, "W" => new[] { "C", "D", "E" }, _ => null };
@@ -251,20 +254,27 @@ namespace Servers.Tallelio
                 return;
             }
             var legs = Legs(m);
+            int first = parts.Length - legs.Count;
             string group = null;
+            var placed = new List<TallelioOrder>();
             for (int i = 0; i < parts.Length; i++)
             {
                 var order = OrderOf(m, parts[i]);
-                var leg = i > 0 && i - 1 < legs.Count ? legs[i - 1] : null;
+                var leg = i >= first ? legs[i - first] : null;
                 if (leg != null)
                 {
                     order.Side = leg.Get(624) ?? order.Side;
-                    order.Type = leg.Get(10573) ?? order.Type;
-                    order.Price = Price(leg, 10524) ?? order.Price;
-                    order.StopPrice = Price(leg, 10577) ?? order.StopPrice;
+                    order.Quantity = leg.GetDouble(10526);
+                    order.Price = Price(leg, 10524);
+                    order.Type = order.Price.HasValue ? "2" : "1";
+                    order.StopPrice = Price(leg, 10577) ?? Price(leg, 10548);
+                    order.TakeProfit = leg.Get(10521) == "0";
+                    order.TimeInForce = leg.Get(10580) ?? order.TimeInForce;
+                    order.ExpireDate = leg.GetDate(10579) ?? order.ExpireDate;
+                    order.Waiting = first > 0;
                 }
                 order.DdmGroup = group;
-                string error = _book.Place(User, order);
+                string error = _book.Place(User, order, false);
                 if (error != null)
                 {
                     Reject(m, m.Get(11), error);
@@ -272,7 +282,9 @@ namespace Servers.Tallelio
                 }
                 group = group ?? order.Id;
                 order.DdmGroup = group;
+                placed.Add(order);
             }
+            placed.ForEach(_book.Trade);
         }
 
         // The repeating leg group after 555: each leg starts at 600.
@@ -532,10 +544,11 @@ namespace Servers.Tallelio
                 return;
             }
             var account = _book.FindAccount(User, m.Get(1));
-            Send(Answer("U17", m).Add(10570, 4).Add(40, "1").Add(40, "2").Add(40, "3").Add(40, "4")
+            Send(Answer("U17", m).Add(10570, 4).Add(40, "1").Add(10611, "Y").Add(40, "2").Add(10611, "Y").Add(40, "3").Add(40, "4")
                 .Add(10581, 3).Add(59, "0").Add(10504, "Y").Add(10585, "D").Add(59, "1").Add(59, "6").Add(10585, "D")
                 .Add(75, DateTime.Today).Add(10500, "N")
                 .Add(10566, 1).Add(10567, 0).Add(10568, 1e9).Add(10569, Math.Pow(10, -instrument.Precision))
+                .Add(10576, "K").Add(10609, Math.Pow(10, -instrument.Precision)).Add(10610, Math.Pow(10, -instrument.Precision))
                 .Add(10583, "M").Add(10584, "09.00").Add(10583, "Z").Add(10584, "17.05")
                 .Add(703, "B110").Add(704, account == null ? 0 : _book.Held(account, instrument.Isin))
                 .Add(703, "BSCZ").Add(704, account == null ? 0 : _book.FreeCash(account))
@@ -571,7 +584,7 @@ namespace Servers.Tallelio
                 case "O":
                     foreach (var item in _book.Data.Outlook.Where(i => _book.FindAccount(User, i.Account) != null && (m.Get(10503) == "A" ? i.Account == m.Get(1) : i.Day == 0)))
                     {
-                        Send(NewsOf(item, "O", "N").Add(1, item.Account));
+                        Send(NewsOf(item, "O", "N").Add(1, item.Account).Add(10702, "O"));
                     }
                     Send(new FixMessage("B").Add(10501, "O").Add(10503, "E"));
                     break;
