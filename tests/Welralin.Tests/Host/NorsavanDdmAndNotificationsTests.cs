@@ -1,11 +1,13 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Welralin.Tests.Host
 {
     // Norsavan jobs on the stand-in servers: a DDM+ Stop order (buy KGHM with an activation
     // limit) made from the details toolbar through the wizard's pages, confirmed in its summary
-    // and accepted by Tallelio; a buy that trades at once comes back as an execution notice, a
+    // and accepted by Tallelio; an OCO order whose main buy fills, whose stop loss triggers and
+    // fills and whose take profit is cancelled; a buy that trades at once comes back as an execution notice, a
     // toast over the main screen that expands on a tap and opens the orders outlook; the page to
     // send a message to the broker opens from the main menu.
     [Collection("Host")]
@@ -20,10 +22,7 @@ tap MessageBoxButton2
 wait 3
 ";
 
-        [Fact]
-        public void StopOrderIsMadeInTheWizardAndAccepted()
-        {
-            var screens = HostRun.Run("Norsavan", Login + @"
+        const string Wizard = Login + @"
 tap Menu
 tap MenuAddDetails
 type AssetName kghm
@@ -32,6 +31,12 @@ wait 1
 tap More
 tap [BRAND]/Ui/Toolbar/MakeOrderDdm
 wait 2
+";
+
+        [Fact]
+        public void StopOrderIsMadeInTheWizardAndAccepted()
+        {
+            var screens = HostRun.Run("Norsavan", Wizard + @"
 tap DdmNext
 wait 1
 tap DdmBuy
@@ -47,11 +52,45 @@ tap SummarySend
 wait 2
 quit
 ");
-            Assert.Contains("UiCheckBox #DdmType: [x] Stop (zlecenie z limitem aktywacji)", screens.First(s => s.Command == "wait 2" && s.Screen.Contains("#DdmTypes")).Screen);
+            Assert.Contains("UiCheckBox #Stop (zlecenie z limitem aktywacji): [x] Stop (zlecenie z limitem aktywacji)", screens.First(s => s.Command == "wait 2" && s.Screen.Contains("#DdmTypes")).Screen);
             string summary = screens[screens.FindIndex(s => s.Command == "tap DdmProcess") + 1].Screen;
             Assert.Contains("UiLabel #DdmSummaryKind: ZLECENIE Z LIMITEM AKTYWACJI", summary);
             Assert.Contains("**Kupno** KGHM POLSKA MIEDZ, liczba **10**, limit **135.00**, cena aktywacji &nbsp;**134.00**", summary);
             Assert.Contains("UiLabel #MessageBoxText: Zlecenie zostało przyjęte.", screens.Last().Screen);
+        }
+
+        [Fact]
+        public void OcoOrderFillsItsStopLossAndCancelsItsTakeProfit()
+        {
+            var screens = HostRun.Run("Norsavan", Wizard + @"
+tap ""OCO (jedno anuluje drugie)""
+tap DdmNext
+wait 1
+tap DdmBuy
+wait 1
+type DdmCount 10
+type DdmLimit 150
+tap DdmNext
+wait 1
+tap DdmNext
+wait 1
+type DdmTakeProfit 160
+type DdmStopLoss 140
+tap DdmProcess
+wait 2
+tap SummarySend
+wait 2
+tap MessageBoxOk
+wait 2
+tap Menu
+tap MenuOrders
+wait 1
+tap OrdersArchiveTab
+wait 1
+quit
+");
+            Assert.Contains("UiLabel #DdmSummaryKind: JEDNO ANULUJE DRUGIE", screens.Single(s => s.Command == "tap DdmProcess").Screen);
+            Assert.Matches(new Regex(@"UiLabel: 150.00\n *UiLabel: Wykonane\n.*\n.*\n.*\n *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: Anulowane\n.*\n.*\n.*\n *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: Wykonane"), screens.Last().Screen);
         }
 
         [Fact]

@@ -7,7 +7,7 @@ namespace Welralin.Tests.Host
     // Norsavan orders panel on the stand-in servers: a resting limit buy of KGHM is modified from
     // the review (OrderChange) and, once cancelled, sent again from the archive (NewOrder); an
     // executed buy shows on the transactions page and in the orders history (after a direction
-    // filter is accepted); the outlook page lists the broker's outlook news.
+    // filter is accepted); the outlook page lists the broker's outlook news, and the older on "more".
     [Collection("Host")]
     public class NorsavanOrdersTests
     {
@@ -97,10 +97,11 @@ wait 1
         }
 
         [Fact]
-        public void OutlookPageListsTheBrokersNews()
+        public void OutlookPageListsTheBrokersNewsAndTheOlderOnMore()
         {
-            string screen = Run(200, "tap OrdersTabOutlook\nwait 2\n");
-            Assert.Matches(new Regex(@"UiListBox #Outlook\n *UiLabel: [\d:]+\n *UiLabel: Sesja otwarta bez wiekszych zmian\."), screen);
+            string screen = Run(200, "tap OrdersTabOutlook\nwait 2\ntap OutlookMore\nwait 2\n");
+            Assert.Matches(new Regex(@"UiListBox #Outlook\n *UiLabel: [\d:]+\n *UiLabel: Sesja otwarta bez wiekszych zmian\.\n.*\n *UiLabel: [\d:]+\n *UiLabel: Wczoraj WIG20 zyskal 1%\."), screen);
+            Assert.DoesNotContain("#OutlookMore", screen);
         }
 
         [Fact]
