@@ -28,6 +28,12 @@ namespace Servers.Tallelio
         public List<FixMessage> Executions { get; } = new List<FixMessage>();
         // Cash operations by account: date, type (OperationType), value, description.
         public List<(string Account, DateTime Date, int Type, double Value, string Description)> Operations { get; } = new List<(string, DateTime, int, double, string)>();
+        // Logins whose fingerprint logon is on (an accepted BMTBIA application; BMTBIR turns it off).
+        public HashSet<string> BiometricLogins { get; } = new HashSet<string>();
+        // The messages centre by user login: the ids of the messages read, and the user's messages to
+        // the help desk (e-mail, text) with the desk's answer to each.
+        public HashSet<(string Login, int Id)> ReadMessages { get; } = new HashSet<(string, int)>();
+        public List<(string Login, string Email, string Text, TallelioData.Item Answer)> Helpdesk { get; } = new List<(string, string, string, TallelioData.Item)>();
 
         // Every execution report and position change, by account; sessions pass on their user's.
         public event Action<string, FixMessage> Report;
@@ -39,6 +45,17 @@ namespace Servers.Tallelio
             Users = users;
             Data = data;
             market.Traded += OnTraded;
+            market.UserOrders = RestingOrders;
+        }
+
+        // The active limit orders (stop limits once triggered) that wait in the market's book.
+        IEnumerable<(bool Buy, double Price, double Quantity)> RestingOrders(Instrument instrument)
+        {
+            lock (_lock)
+            {
+                return Orders.Where(o => o.Isin == instrument.Isin && o.IsActive && o.DdmType == null && (o.Type == "2" || o.Type == "4" && o.Triggered))
+                    .Select(o => (o.IsBuy, o.Price.Value, o.LeavesQty)).ToList();
+            }
         }
 
         public object SyncRoot => _lock;

@@ -23,11 +23,26 @@ namespace Servers.Tallelio
             [JsonProperty("attachment")] public string Attachment { get; set; }
             // The account an outlook notice is for.
             [JsonProperty("account")] public string Account { get; set; }
+            // The attachment's address, which the attachment request (U27) gives the phone.
+            [JsonProperty("url")] public string Url { get; set; }
+            // A market comment's introduction; a stock event's market; a macro event's country,
+            // period, importance (1-3), values (actual, forecast, previous, revised), the chart's
+            // unit and its points, one a month up to the event.
+            [JsonProperty("introduction")] public string Introduction { get; set; }
+            [JsonProperty("market")] public string Market { get; set; }
+            [JsonProperty("country")] public string Country { get; set; }
+            [JsonProperty("period")] public string Period { get; set; }
+            [JsonProperty("importance")] public int? Importance { get; set; }
+            [JsonProperty("values")] public List<string> Values { get; set; } = new List<string>();
+            [JsonProperty("unit")] public string Unit { get; set; }
+            [JsonProperty("points")] public List<double> Points { get; set; } = new List<double>();
 
             public DateTime Date => DateTime.Today.AddDays(Day).AddHours(9);
         }
 
         [JsonProperty("welcome")] public List<Item> Welcome { get; set; } = new List<Item>();
+        // Older messages of the messages centre, sent page by page on request.
+        [JsonProperty("history")] public List<Item> History { get; set; } = new List<Item>();
         [JsonProperty("outlook")] public List<Item> Outlook { get; set; } = new List<Item>();
         [JsonProperty("pap")] public List<Item> Pap { get; set; } = new List<Item>();
         // Kind U23 market comment, U24 session comment, U25 macro calendar, U26 stock calendar.
@@ -40,6 +55,9 @@ namespace Servers.Tallelio
         [JsonProperty("notifications")] public Dictionary<string, string> Notifications { get; set; } = new Dictionary<string, string>();
         // Application type code (NorsavanAppRequestType) and its form text.
         [JsonProperty("applications")] public Dictionary<string, string> Applications { get; set; } = new Dictionary<string, string>();
+        // Permissions (U32: key 10712, value 10714) by user login; an accepted NCBOE application
+        // turns BMTQuotationsForeign on.
+        [JsonProperty("permissions")] public Dictionary<string, Dictionary<string, bool>> Permissions { get; set; } = new Dictionary<string, Dictionary<string, bool>>();
         // Ids of the YouTube playlists of video comments (Data/youtube.json holds the playlists).
         [JsonProperty("youtubePlaylists")] public List<string> YoutubePlaylists { get; set; } = new List<string>();
         // Cash of the account a demo registration opens.

@@ -28,6 +28,7 @@ namespace Servers.Tallelio
         SslStream _stream;
         Timer _heartbeat;
         int _sequence;
+        static int _lastNoticeId = 900000;
 
         public User User { get; private set; }
 
@@ -125,7 +126,7 @@ namespace Servers.Tallelio
                 case "U22": Pap(m, id); break;
                 case "U27": Attachment(m); break;
                 case "U29": Information(id, m.Get(10687), m.GetDate(10685) ?? DateTime.Today); break;
-                case "U30": Send(Answer("U18", m).Add(10600, "L")); break;
+                case "U30": Application(m); break;
                 case "U31": Send(Answer("U30", m).Add(10706, m.Get(10706)).Add(10708, m.Get(10706)).Add(10710, _book.Data.Applications.GetValueOrDefault(m.Get(10706) ?? "", "-"))); break;
                 case "U33": Transactions(m); break;
                 case "B": News(m, id); break;
@@ -173,6 +174,11 @@ namespace Servers.Tallelio
                 Send(new FixMessage("A").Add(1409, 1).Add(355, "Niepoprawny login lub haslo"));
                 return;
             }
+            if (m.Get(10032) != null && !_book.BiometricLogins.Contains(user.Login))
+            {
+                Send(new FixMessage("A").Add(1409, 1).Add(355, "Logowanie biometryczne jest wylaczone"));
+                return;
+            }
             User = user;
             var reply = new FixMessage("A").Add(1409, 0)
                 .Add(1402, Base64(_book.Users.IssueToken(user, "rsql")))
@@ -181,9 +187,10 @@ namespace Servers.Tallelio
                 .Add(10000, user.Accounts.Count);
             foreach (var account in user.Accounts)
             {
-                reply.Add(10001, account.Number).Add(10002, "M").Add(10003, "O").Add(10004, "N").Add(10005, "N").Add(10006, "N")
+                reply.Add(10001, account.Number).Add(10002, account.Type).Add(10003, "O").Add(10004, "N").Add(10005, "N").Add(10006, "N")
                     .Add(10007, _book.Data.Credits.ContainsKey(account.Number)).Add(10008, 4)
                     .Add(10009, "STM").Add(10009, "ORD").Add(10009, "TRI").Add(10009, "TRE").Add(10009, "INF").Add(10017, false).Add(10036, "PLN");
+                account.Currencies.Keys.ToList().ForEach(currency => reply.Add(10036, currency));
             }
             Send(reply);
             foreach (var order in ActiveOrders())
@@ -191,14 +198,52 @@ namespace Servers.Tallelio
                 Send(_book.ReportOf(order, "I"));
             }
             Send(new FixMessage("B").Add(10501, "D").Add(10503, "E"));
-            foreach (var item in _book.Data.Welcome)
+            foreach (var item in Messages())
             {
-                Send(NewsOf(item, "W", "N"));
+                Send(NewsOf(item, "W", IsRead(item) ? "C" : "N"));
             }
             // The video comments' playlist ids: a U28 list of kind YTB.
             var playlists = new FixMessage("U28").Add(10687, "YTB").Add(10678, _book.Data.YoutubePlaylists.Count);
             _book.Data.YoutubePlaylists.ForEach(id => playlists.Add(10680, id));
             Send(playlists);
+            Permissions();
+        }
+
+        // The user's permissions from the data (none for a user the data does not list).
+        void Permissions()
+        {
+            var config = new FixMessage("U32");
+            lock (_book.SyncRoot)
+            {
+                if (!_book.Data.Permissions.TryGetValue(User.Login, out var permissions))
+                {
+                    return;
+                }
+                foreach (var permission in permissions)
+                {
+                    config.Add(10712, permission.Key).Add(10714, permission.Value ? "true" : "false");
+                }
+            }
+            Send(config);
+        }
+
+        // An application (U30) is confirmed: BMTBIA/BMTBIR switch the user's fingerprint logon on
+        // or off, NCBOE switches CBOE quotes on and sends the permissions again.
+        void Application(FixMessage m)
+        {
+            string type = m.Get(10706);
+            lock (_book.SyncRoot)
+            {
+                if (type == "BMTBIA") _book.BiometricLogins.Add(User.Login);
+                if (type == "BMTBIR") _book.BiometricLogins.Remove(User.Login);
+                if (type == "NCBOE" && _book.Data.Permissions.TryGetValue(User.Login, out var permissions)) permissions["BMTQuotationsForeign"] = true;
+            }
+            Send(Answer("U18", m).Add(10600, "L"));
+            Send(Decision(m));
+            if (type == "NCBOE")
+            {
+                Permissions();
+            }
         }
 
         static string Base64(string token)
@@ -322,9 +367,10 @@ namespace Servers.Tallelio
             }
         }
 
-        // One AP for cash (BCSH cash, BCAV free, BSVL papers' value, BWVL the whole account), one a
-        // held instrument (B110 quantity, B120 blocked by sell orders, BVAL value at the last
-        // price), then the statement image end.
+        // One AP for cash (BCSH cash, BCAV free, BSVL papers' value, BWVL the whole account, BFLO
+        // and BCLO bound by buy orders, BMXB and BMXO the most to buy), one a held instrument
+        // (B110 quantity, B120 blocked by sell orders, 730 and BVAL the reference price and the
+        // value at it), then the statement image end.
         void SendPositions(string number, string requestId)
         {
             var account = _book.FindAccount(User, number);
@@ -341,18 +387,26 @@ namespace Servers.Tallelio
                     .Select(i => (i, _book.Held(account, i.Isin), _book.Blocked(account, i.Isin))).ToList();
                 held.ForEach(h => _reported.Add((number, h.Instrument.Isin)));
             }
-            // Cash first: the client takes the first report of the account and currency as its
-            // money report.
-            double value = held.Sum(h => h.Held * h.Instrument.Last);
-            Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(15, "PLN").Add(120, "PLN")
-                .Add(707, "BCSH").Add(708, account.Cash).Add(707, "BCAV").Add(708, _book.FreeCash(account)).Add(707, "BSVL").Add(708, Math.Round(value, 2))
-                .Add(707, "BWVL").Add(708, Math.Round(value + account.Cash, 2)));
+            // Cash first, one report a currency of the account (PLN takes the papers quoted in a
+            // currency the account has not): the client takes the first report of the account and
+            // currency as its money report.
+            foreach (string currency in account.Currencies.Keys.Prepend("PLN"))
+            {
+                double cash = currency == "PLN" ? account.Cash : account.Currencies[currency];
+                double free = currency == "PLN" ? _book.FreeCash(account) : cash;
+                double value = held.Where(h => h.Instrument.Currency == currency || currency == "PLN" && !account.Currencies.ContainsKey(h.Instrument.Currency))
+                    .Sum(h => h.Held * h.Instrument.Last);
+                Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(15, currency).Add(120, currency)
+                    .Add(707, "BCSH").Add(708, cash).Add(707, "BCAV").Add(708, free).Add(707, "BSVL").Add(708, Math.Round(value, 2))
+                    .Add(707, "BWVL").Add(708, Math.Round(value + cash, 2)).Add(707, "BFLO").Add(708, Math.Round(cash - free, 2))
+                    .Add(707, "BCLO").Add(708, Math.Round(cash - free, 2)).Add(707, "BMXB").Add(708, free).Add(707, "BMXO").Add(708, free));
+            }
             foreach (var (instrument, quantity, blocked) in held)
             {
                 Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(48, instrument.Isin).Add(55, instrument.Name).Add(455, instrument.Short)
                     .Add(15, instrument.Currency).Add(120, instrument.Currency).Add(10717, instrument.MarketName).Add(167, instrument.Kind == "future" ? "Derivatives" : null)
-                    .Add(727, held.Count).Add(730, instrument.Last).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked)
-                    .Add(707, "BVAL").Add(708, Math.Round(quantity * instrument.Last, 2)));
+                    .Add(727, held.Count).Add(730, instrument.Reference).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked)
+                    .Add(707, "BVAL").Add(708, Math.Round(quantity * instrument.Reference, 2)));
             }
             Send(new FixMessage("B").Add(1, number).Add(10501, "S").Add(10503, "E"));
         }
@@ -366,23 +420,53 @@ namespace Servers.Tallelio
                 {
                     Send(ExecutionNotice(account, report));
                 }
+                // A cancelled order is news of the outlook (category H), shown and notified.
+                if (report.Get(150) == "4")
+                {
+                    Send(Notice(account, "H", "B", NextNoticeId(), $"[Zlecenia] Zlecenie {report.Get(455)} na {report.Get(38)} szt. zostalo anulowane."));
+                }
             }
         }
 
         // A trade also comes as a notification (an outlook message of category D) with its
-        // details by name (10622 name, 10624 value): side K/S, instrument, done and ordered
-        // quantities, price kind (T = priced, P = market), price and currency.
+        // details: side K/S, instrument, done and ordered quantities, price kind (T = priced,
+        // P = market), price and currency.
         static FixMessage ExecutionNotice(string account, FixMessage trade)
         {
-            var notice = new FixMessage("B").Add(1, account).Add(10501, "O").Add(10503, "N").Add(10702, "N").Add(10612, "D")
-                .Add(10502, trade.Get(17)).Add(42, DateTime.Now).Add(61, "0").Add(355, $"Transakcja {trade.Get(455)}");
-            var details = new[] { ("TSD", trade.Get(54) == "1" ? "K" : "S"), ("TSC", trade.Get(455)), ("TDN", trade.Get(14)), ("TQT", trade.Get(38)),
-                ("TLT", trade.Get(40) == "1" ? "P" : "T"), ("TQU", trade.Get(31)), ("TCR", trade.Get(15)) };
+            return Notice(account, "D", "N", trade.Get(17), $"Transakcja {trade.Get(455)}", ("TSD", trade.Get(54) == "1" ? "K" : "S"), ("TSC", trade.Get(455)),
+                ("TDN", trade.Get(14)), ("TQT", trade.Get(38)), ("TLT", trade.Get(40) == "1" ? "P" : "T"), ("TQU", trade.Get(31)), ("TCR", trade.Get(15)));
+        }
+
+        // A notification: an outlook message of a category (10612) with its details by name
+        // (10622 name, 10624 value); of outlook type (10702) N it only notifies, of B it is also
+        // listed in the outlook.
+        static FixMessage Notice(string account, string category, string outlookType, object id, string text, params (string Name, string Value)[] details)
+        {
+            var notice = new FixMessage("B").Add(1, account).Add(10501, "O").Add(10503, "N").Add(10702, outlookType).Add(10612, category)
+                .Add(10502, id).Add(42, DateTime.Now).Add(61, "0").Add(355, text);
             foreach (var (name, value) in details)
             {
                 notice.Add(10622, name).Add(10624, value);
             }
             return notice;
+        }
+
+        // A price alert fired, as a notification of category K.
+        public void OnAlert(string instrument)
+        {
+            Send(Notice(User.Accounts.FirstOrDefault()?.Number, "K", "N", NextNoticeId(), $"Alert cenowy {instrument}"));
+        }
+
+        static int NextNoticeId()
+        {
+            return Interlocked.Increment(ref _lastNoticeId);
+        }
+
+        // A change of cash (transfer, credit) as a notification of category J: account, value
+        // and currency.
+        FixMessage IncomeNotice(string account, double value)
+        {
+            return Notice(account, "J", "N", NextNoticeId(), "Zmiana stanu rachunku", ("AAN", account), ("AVL", value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)), ("ACR", "PLN"));
         }
 
         void OnAccountChanged(string account)
@@ -398,56 +482,110 @@ namespace Servers.Tallelio
             }
         }
 
-        // Free cash and the account's bank account from the data (none if it names none) as the
-        // destination: an external account (Z), payable today, in the user's name.
+        // Free cash in the asked currency (15) and the destinations: the account's bank account
+        // from the data (an external account, Z) and the user's other accounts that hold the
+        // currency (internal, by kind: K shares, T derivatives, R foreign), each payable today or
+        // the next day, in the user's name.
         void TransferData(FixMessage m)
         {
+            var account = _book.FindAccount(User, m.Get(1));
+            string currency = m.Get(15) ?? "PLN";
             string bank = _book.Data.BankAccounts.GetValueOrDefault(m.Get(1) ?? "");
-            var answer = Answer("U2", m).Add(1, m.Get(1)).Add(15, "PLN").Add(10520, Free(m)).Add(10522, bank == null ? 0 : 1);
-            if (bank != null)
+            var destinations = User.Accounts.Where(a => a != account && (currency == "PLN" || a.Currencies.ContainsKey(currency)))
+                .Select(a => (a.Number, a.Type switch { "P" => "T", "K" => "R", _ => "K" })).Prepend((bank, "Z")).Where(d => d.Item1 != null).ToList();
+            var answer = Answer("U2", m).Add(1, m.Get(1)).Add(15, currency).Add(10520, account == null ? 0 : FreeIn(account, currency)).Add(10522, destinations.Count);
+            foreach (var (number, kind) in destinations)
             {
-                answer.Add(10523, bank).Add(10525, "Z").Add(10529, DateTime.Today).Add(10593, User.Name);
+                answer.Add(10523, number).Add(10525, kind).Add(10527, currency).Add(10529, DateTime.Today).Add(10529, DateTime.Today.AddDays(1)).Add(10593, User.Name);
             }
             Send(answer.Add(10589, User.Name));
         }
 
+        double FreeIn(UserAccount account, string currency)
+        {
+            return currency == "PLN" ? _book.FreeCash(account) : account.Currencies.GetValueOrDefault(currency);
+        }
+
+        static void AddCash(UserAccount account, string currency, double amount)
+        {
+            if (currency == "PLN")
+            {
+                account.Cash = Math.Round(account.Cash + amount, 2);
+            }
+            else
+            {
+                account.Currencies[currency] = Math.Round(account.Currencies[currency] + amount, 2);
+            }
+        }
+
+        // A transfer out of the account's cash in the currency (15), into another account of the
+        // user's when it names one (10523); the financial history books the PLN ones.
         void Transfer(FixMessage m)
         {
             var account = _book.FindAccount(User, m.Get(1));
+            var destination = User.Accounts.FirstOrDefault(a => a.Number == m.Get(10523) && a != account);
+            string currency = m.Get(15) ?? "PLN";
             double amount = m.GetDouble(10534);
-            if (account == null || amount <= 0 || amount > _book.FreeCash(account))
+            if (account == null || amount <= 0 || amount > FreeIn(account, currency) || currency != "PLN" && destination?.Currencies.ContainsKey(currency) == false)
             {
                 Reject(m, m.Get(923), "Transfer refused");
                 return;
             }
             lock (_book.SyncRoot)
             {
-                account.Cash = Math.Round(account.Cash - amount, 2);
-                _book.Operations.Add((account.Number, DateTime.Today, 2, -amount, "Przelew " + m.Get(10523)));
+                AddCash(account, currency, -amount);
+                if (destination != null)
+                {
+                    AddCash(destination, currency, amount);
+                }
+                if (currency == "PLN")
+                {
+                    _book.Operations.Add((account.Number, DateTime.Today, 2, -amount, "Przelew " + m.Get(10523)));
+                    if (destination != null)
+                    {
+                        _book.Operations.Add((destination.Number, DateTime.Today, 1, amount, "Przelew z " + account.Number));
+                    }
+                }
             }
             Send(Answer("U18", m).Add(10600, "T"));
+            Send(IncomeNotice(account.Number, -amount));
             OnAccountChanged(account.Number);
+            if (destination != null)
+            {
+                OnAccountChanged(destination.Number);
+            }
         }
 
         void Credit(FixMessage m)
         {
-            if (!_book.Data.Credits.TryGetValue(m.Get(1) ?? "", out double limit))
+            if (!_book.Data.Credits.ContainsKey(m.Get(1) ?? ""))
             {
                 Reject(m, m.Get(923), "No credit line");
                 return;
             }
-            double used = 0 - _book.Operations.Where(o => o.Account == m.Get(1) && o.Type == 4).Sum(o => o.Value);
-            Send(Answer("U5", m).Add(1, m.Get(1)).Add(10535, 1).Add(10587, "K/" + m.Get(1)).Add(10505, DateTime.Today.AddMonths(-1)).Add(10506, DateTime.Today.AddYears(1))
-                .Add(10507, limit).Add(10510, used).Add(10512, limit).Add(10513, used).Add(10514, limit - used).Add(10515, used).Add(10518, limit - used)
-                .Add(10536, 1).Add(10538, DateTime.Today));
+            Send(CreditInfo(m.Get(1)).Add(923, m.Get(923)));
         }
 
-        // Draw (U8) or pay back (U6) a credit: the cash moves by the amount (10537).
+        // The credit info (U5) of the account's line: what is used is the sum of its draws (plus)
+        // and paybacks (minus).
+        FixMessage CreditInfo(string account)
+        {
+            double limit = _book.Data.Credits[account];
+            double used = _book.Operations.Where(o => o.Account == account && o.Type == 4).Sum(o => o.Value);
+            return new FixMessage("U5").Add(1, account).Add(10535, 1).Add(10587, "K/" + account).Add(10505, DateTime.Today.AddMonths(-1)).Add(10506, DateTime.Today.AddYears(1))
+                .Add(10507, limit).Add(10510, used).Add(10512, limit).Add(10513, used).Add(10514, limit - used).Add(10515, used).Add(10518, limit - used)
+                .Add(10536, 1).Add(10538, DateTime.Today);
+        }
+
+        // Draw (U8) up to what is left of the line, or pay back (U6) up to what is used: the cash
+        // moves by the amount (10537), and the new credit info is pushed.
         void CreditDraw(FixMessage m)
         {
             var account = _book.FindAccount(User, m.Get(1));
             double amount = m.GetDouble(10537) * (m.Type == "U8" ? 1 : -1);
-            if (account == null || !_book.Data.Credits.ContainsKey(account.Number) || amount == 0 || account.Cash + amount < 0)
+            double used = _book.Operations.Where(o => o.Account == m.Get(1) && o.Type == 4).Sum(o => o.Value);
+            if (account == null || !_book.Data.Credits.TryGetValue(account.Number, out double limit) || amount == 0 || account.Cash + amount < 0
+                || used + amount > limit || used + amount < 0)
             {
                 Reject(m, m.Get(923), "Credit operation refused");
                 return;
@@ -455,9 +593,11 @@ namespace Servers.Tallelio
             lock (_book.SyncRoot)
             {
                 account.Cash = Math.Round(account.Cash + amount, 2);
-                _book.Operations.Add((account.Number, DateTime.Today, 4, -amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu"));
+                _book.Operations.Add((account.Number, DateTime.Today, 4, amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu"));
             }
             Send(Answer("U18", m).Add(10600, m.Type == "U8" ? "A" : "P"));
+            Send(CreditInfo(account.Number));
+            Send(IncomeNotice(account.Number, amount));
             OnAccountChanged(account.Number);
         }
 
@@ -511,15 +651,17 @@ namespace Servers.Tallelio
             SendPage(m, trades, 584, new FixMessage("j").Add(372, "U33").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak transakcji"));
         }
 
+        // The book's operations are those of the PLN cash: another currency asked (15) has none.
         void Financial(FixMessage m)
         {
             int type = m.GetInt(10542, 7);
+            string currency = m.Get(15) ?? "PLN";
             List<FixMessage> items;
             lock (_book.SyncRoot)
             {
-                items = _book.Operations.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, o.Date) && (type == 7 || type == o.Type))
+                items = _book.Operations.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, o.Date) && (type == 7 || type == o.Type) && currency == "PLN")
                     .Reverse().Select((o, n) => new FixMessage("U13").Add(1, o.Account).Add(10542, o.Type).Add(10543, o.Date).Add(10545, o.Description)
-                        .Add(10546, o.Value).Add(10547, n + 1).Add(15, "PLN")).ToList();
+                        .Add(10546, o.Value).Add(10547, n + 1).Add(15, currency)).ToList();
             }
             SendPage(m, items, 923, new FixMessage("j").Add(372, "U11").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak operacji"));
         }
@@ -530,6 +672,15 @@ namespace Servers.Tallelio
             var instrument = _book.Market.Find(m.Get(48) ?? "");
             double price = Price(m, 44) is double p && p > 0 ? p : instrument?.Last ?? 0;
             double quantity = m.Get(38) != null ? m.GetDouble(38) : (m.GetDouble(10550) > 0 && price > 0 ? Math.Floor(m.GetDouble(10550) / price) : 0);
+            // Neither a count nor an amount (the account balance): as many as the free cash pays
+            // for with the commission.
+            if (m.Get(38) == null && m.Get(10550) == null && price > 0)
+            {
+                double free = Free(m);
+                for (quantity = Math.Floor(free / price); quantity > 0 && price * quantity + TallelioBook.CommissionOf(price * quantity) > free; quantity--)
+                {
+                }
+            }
             double gross = Math.Round(price * quantity, 2);
             double commission = TallelioBook.CommissionOf(gross);
             Send(Answer("U15", m).Add(38, quantity).Add(44, price).Add(12, commission).Add(10550, gross).Add(10552, m.Get(54) == "2" ? gross - commission : gross + commission));
@@ -555,6 +706,14 @@ namespace Servers.Tallelio
                 .Add(269, "5").Add(271, instrument.Reference));
         }
 
+        // An application (U30) is decided at once, in its favour: a notification of category I
+        // with its name, date and state (A accepted).
+        FixMessage Decision(FixMessage m)
+        {
+            return Notice(m.Get(1) ?? User.Accounts.FirstOrDefault()?.Number, "I", "N", NextNoticeId(), "Wniosek rozpatrzony",
+                ("PTP", "Wniosek " + m.Get(10708)), ("PNO", DateTime.Today.ToString("yyyy-MM-dd")), ("PST", "A"));
+        }
+
         void Notifications(string requestId)
         {
             var reply = new FixMessage("U19").Add(923, requestId).Add(10613, _book.Data.Notifications.Count);
@@ -570,11 +729,58 @@ namespace Servers.Tallelio
             return new FixMessage("B").Add(10501, type).Add(10503, state).Add(10502, item.Id).Add(42, item.Date).Add(61, "0").Add(359, item.Title).Add(355, item.Text);
         }
 
+        // The messages centre's messages at logon: the welcome ones, then the help desk's answers.
+        List<TallelioData.Item> Messages()
+        {
+            lock (_book.SyncRoot)
+            {
+                return _book.Data.Welcome.Concat(_book.Helpdesk.Where(h => h.Login == User.Login).Select(h => h.Answer)).ToList();
+            }
+        }
+
+        bool IsRead(TallelioData.Item item)
+        {
+            lock (_book.SyncRoot)
+            {
+                return _book.ReadMessages.Contains((User.Login, item.Id));
+            }
+        }
+
+        // A message to the help desk (e-mail and text in the two 355 lines) is kept and confirmed
+        // (state C); the desk answers it at once with a message of the messages centre that is
+        // also a help-desk notification (category C).
+        void Helpdesk(FixMessage m)
+        {
+            var lines = m.GetAll(355);
+            var answer = new TallelioData.Item { Title = "Odpowiedz biura", Text = $"Dziekujemy za wiadomosc \"{lines.Last()}\". Odpowiemy na adres {lines.First()}." };
+            lock (_book.SyncRoot)
+            {
+                answer.Id = 500 + _book.Helpdesk.Count + 1;
+                _book.Helpdesk.Add((User.Login, lines.First(), lines.Last(), answer));
+            }
+            Send(new FixMessage("B").Add(10501, "H").Add(10503, "C").Add(10502, answer.Id));
+            Send(NewsOf(answer, "W", "N").Add(10702, "N").Add(10612, "C"));
+        }
+
         // B requests: outlook image (R: today's notices of every account) or one account's all
-        // (A, "more"), welcome/help-desk history, PAP image, information services.
+        // (A, "more"), welcome/help-desk history, PAP image, information services;
+        // the confirmation of a message read (state C) and a new message to the help desk.
         void News(FixMessage m, string requestId)
         {
             string type = m.Get(10501);
+            if (m.Get(10503) == "C")
+            {
+                lock (_book.SyncRoot)
+                {
+                    _book.ReadMessages.Add((User.Login, m.GetInt(10502)));
+                }
+                return;
+            }
+            if (type == "H" && m.Get(10503) == "N")
+            {
+                Helpdesk(m);
+                return;
+            }
             if (m.Get(10503) != "R" && (type != "O" || m.Get(10503) != "A"))
             {
                 return;
@@ -589,7 +795,8 @@ namespace Servers.Tallelio
                     Send(new FixMessage("B").Add(10501, "O").Add(10503, "E"));
                     break;
                 case "P":
-                    foreach (var item in _book.Data.Pap)
+                    // The live stream of today's news, as the client keeps only today's.
+                    foreach (var item in _book.Data.Pap.Where(p => p.Date.Date == DateTime.Today))
                     {
                         Send(PapOf(item, false).Add(923, requestId));
                     }
@@ -602,7 +809,7 @@ namespace Servers.Tallelio
                     }
                     break;
                 default:
-                    SendPage(m, _book.Data.Welcome.Select(item => NewsOf(item, type, "N")).ToList(), 923,
+                    SendPage(m, _book.Data.History.Select(item => NewsOf(item, type, IsRead(item) ? "C" : "N")).ToList(), 923,
                         new FixMessage("B").Add(923, requestId).Add(10501, type).Add(10503, "E").Add(912, true).Add(10572, true));
                     break;
             }
@@ -615,12 +822,17 @@ namespace Servers.Tallelio
             return body ? pap.Add(10626, item.Text).Add(10668, item.Attachment == null ? 0 : 1).Add(10667, item.Attachment == null ? (int?)null : item.Id * 10).Add(10645, item.Attachment) : pap;
         }
 
+        // The phrase (10626) in the column that 10669 names: T the title, D the body, A both; one
+        // page (10541 from 1, 10533 rows) of the news found.
         void PapSearch(FixMessage m)
         {
             string text = m.Get(10626) ?? "";
-            var found = _book.Data.Pap.Where(p => InRange(m, p.Date) && (p.Title + " " + p.Text + " " + p.Company).Contains(text, StringComparison.OrdinalIgnoreCase)).ToList();
-            var reply = Answer("U21", m).Add(911, found.Count).Add(912, true).Add(10572, true);
-            foreach (var item in found)
+            var found = _book.Data.Pap.Where(p => InRange(m, p.Date) && (m.Get(10669) switch { "D" => p.Text, "A" => p.Title + " " + p.Text, _ => p.Title })
+                .Contains(text, StringComparison.OrdinalIgnoreCase)).ToList();
+            int rows = m.GetInt(10533, 20);
+            int page = Math.Max(1, m.GetInt(10541, 1));
+            var reply = Answer("U21", m).Add(911, found.Count).Add(912, true).Add(10572, page * rows >= found.Count);
+            foreach (var item in found.Skip((page - 1) * rows).Take(rows))
             {
                 reply.Fields.AddRange(PapOf(item, false).Fields);
             }
@@ -635,8 +847,8 @@ namespace Servers.Tallelio
 
         void Attachment(FixMessage m)
         {
-            var item = _book.Data.Pap.FirstOrDefault(p => p.Id * 10 == m.GetInt(10667));
-            Send(Answer("U27", m).Add(10667, m.Get(10667)).Add(10633, m.Get(10633)).Add(10671, "D").Add(10628, item?.Attachment ?? "-"));
+            var item = _book.Data.Pap.Concat(_book.Data.Information).FirstOrDefault(p => p.Id * 10 == m.GetInt(10667));
+            Send(Answer("U27", m).Add(10667, m.Get(10667)).Add(10633, m.Get(10633)).Add(10671, "D").Add(10628, item?.Url ?? "-"));
         }
 
         // Information services of one kind for a day: the list of days that have items (U28),
@@ -656,9 +868,35 @@ namespace Servers.Tallelio
                 var i = shown[n];
                 var info = new FixMessage(kind).Add(923, requestId).Add(10667, i.Id).Add(10634, "N").Add(10635, i.Date).Add(912, n == shown.Count - 1);
                 Send(kind == "U26"
-                    ? info.Add(10661, i.Company).Add(10663, i.Title).Add(10665, i.Text).Add(10666, i.Date)
-                    : info.Add(10637, i.Author).Add(10639, i.Title).Add(10643, i.Text));
+                    ? info.Add(10661, i.Company).Add(10663, i.Title).Add(10665, i.Market).Add(10666, i.Date).Add(10643, i.Text)
+                    : Details(info.Add(10637, i.Author).Add(10639, i.Title).Add(10643, i.Text), i));
             }
+        }
+
+        // A comment's introduction and attachment list (10672, then id and name each); a macro
+        // event's country, period, importance, values (10688, then a publication with its actual,
+        // forecast, previous and revised values) and chart (10697, then date and value each).
+        static FixMessage Details(FixMessage info, TallelioData.Item i)
+        {
+            info.Add(10641, i.Introduction).Add(10649, i.Country).Add(10651, i.Period).Add(10681, i.Importance).Add(10695, i.Unit);
+            if (i.Attachment != null)
+            {
+                info.Add(10672, 1).Add(10667, i.Id * 10).Add(10645, i.Attachment);
+            }
+            if (i.Values.Count > 0)
+            {
+                info.Add(10688, 1).Add(10689, i.Date).Add(10653, i.Values[0]).Add(10655, i.Values.ElementAtOrDefault(1))
+                    .Add(10657, i.Values.ElementAtOrDefault(2)).Add(10659, i.Values.ElementAtOrDefault(3));
+            }
+            if (i.Points.Count > 0)
+            {
+                info.Add(10696, "L").Add(10697, i.Points.Count);
+                for (int k = 0; k < i.Points.Count; k++)
+                {
+                    info.Add(10698, i.Date.Date.AddMonths(k + 1 - i.Points.Count)).Add(10699, i.Points[k]);
+                }
+            }
+            return info;
         }
     }
 }

@@ -5,9 +5,10 @@ using Xunit;
 namespace Welralin.Tests.Host
 {
     // Market data jobs as a user runs them after logging in: searching an instrument and adding it
-    // to the quotes table from the table's toolbar, the instrument details from the menu (quote,
-    // the session's transactions, the chart page), the chart from the table's toolbar with its
-    // history from the RSQL stand-in, and the Norsavan details with their Buy and Sell buttons.
+    // to the quotes table from the table's toolbar, pinning, moving and sorting its rows, the
+    // instrument details from the menu (quote, the session's offers and transactions, the chart
+    // page), the chart from the table's toolbar with its history from the RSQL stand-in, and the
+    // Norsavan details of a held row with its offers and the Buy and Sell buttons.
     [Collection("Host")]
     public class MarketDataTests
     {
@@ -37,15 +38,31 @@ type AssetName fw
 tap FW20Z2620
 tap ChooseAssetClose
 wait 1
+hold ORLEN
+tap Ui/Toolbar/Table/AssetPin
+hold FW20Z2620
+tap Ui/Toolbar/Table/AssetPin
+hold FW20Z2620
+tap Ui/Toolbar/Table/AssetMove
+tap SortChange
 quit
 ");
             string found = screens.Single(s => s.Command == "type AssetName fw").Screen;
             Assert.Contains("UiButton #FW20Z2620: FW20Z2620", found);
-            Assert.DoesNotContain("UiButton #KGHM", found);
+            Assert.DoesNotContain("UiButton #KGHM:", found);
             Assert.Contains("UiLabel #AddedSymbolValue: FW20Z2620", screens.Single(s => s.Command == "tap FW20Z2620").Screen);
-            string table = screens.Last().Screen;
+            string table = screens.Single(s => s.Command == "wait 1").Screen;
             Assert.DoesNotContain("#AssetName", table);
-            Assert.Matches(new Regex(@"UiLabel: FW20Z2620\n *UiValueLabel: \d"), table);
+            Assert.Matches(new Regex(@"UiButton #FW20Z2620\n *UiLabel: FW20Z2620\n *UiValueLabel: \d"), table);
+            // The row held is the toolbar's: pinned last it is on top, and it can move below ORLEN.
+            Assert.Contains("UiButton #Ui/Toolbar/Table/AssetMove: Przesuń\n", screens.Last(s => s.Command == "hold FW20Z2620").Screen);
+            Assert.Matches(new Regex(@"#List\n *UiButton #FW20Z2620\n(.*\n)* *UiButton #ORLEN\n"), screens.Last(s => s.Command == "tap Ui/Toolbar/Table/AssetPin").Screen);
+            string sorted = screens.Last().Screen;
+            Assert.Matches(new Regex(@"#List\n *UiButton #ORLEN\n(.*\n)* *UiButton #FW20Z2620\n"), sorted);
+            // Below the pinned rows, the highest change first.
+            var changes = Regex.Matches(sorted.Substring(sorted.IndexOf("#FW20Z2620")), @"UiValueLabel: (-?[\d.]+)%").Skip(1)
+                .Select(m => double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture)).ToList();
+            Assert.True(changes.Count == 3 && changes.SequenceEqual(changes.OrderByDescending(c => c)), string.Join(" ", changes));
         }
 
         [Fact]
@@ -57,6 +74,7 @@ tap MenuAddDetails
 type AssetName kghm
 tap KGHM
 wait 1
+tap Tab1
 tap Tab2
 wait 1
 tap Tab3
@@ -66,6 +84,7 @@ quit
             string details = screens.Single(s => s.Command == "tap KGHM").Screen;
             Assert.Contains("UiLabel #AssetName: KGHM POLSKA", details);
             Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), details);
+            Assert.Matches(new Regex(@"UiValueLabel #OfferBuy1: \d+\.\d\d\n(.*\n)* *UiValueLabel #OfferSell1: \d"), screens.Single(s => s.Command == "tap Tab1").Screen);
             Assert.Matches(new Regex(@"UiListBox #TransactionsPage\n *UiLabel: \d"), screens.Single(s => s.Command == "tap Tab2").Screen);
             string chart = screens.Last().Screen;
             Assert.Contains("UiRadioButton #Tab3: (o) Wykres", chart);
@@ -90,20 +109,23 @@ quit
         }
 
         [Fact]
-        public void NorsavanDetailsOfferBuyAndSell()
+        public void NorsavanDetailsOfTheHeldRowShowItsOffersBuyAndSell()
         {
             var screens = HostRun.Run("Norsavan", NorsavanLogin + @"
-tap Menu
-tap MenuAddDetails
-type AssetName kghm
-tap KGHM
+hold ORLEN
+tap Ui/Toolbar/Table/GotoDetails
 wait 1
+tap Tab1
 quit
 ");
-            string details = screens.Last().Screen;
-            Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), details);
-            Assert.Contains("UiButton #DetailsBuy: Kup", details);
-            Assert.Contains("UiButton #DetailsSell: Sprzedaj", details);
+            Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), screens.Single(s => s.Command == "wait 1").Screen);
+            string offers = screens.Last().Screen;
+            Assert.Contains("UiLabel #AssetName: ORLEN", offers);
+            // The book's first two levels a side, from the RSQL stand-in's market.
+            Assert.Matches(new Regex(@"#OfferBuyVolume1: +\d+\n *UiValueLabel #OfferBuy1: \d+\.\d\d\n *UiValueLabel #OfferBuyVolume2: +\d+\n *UiValueLabel #OfferBuy2: \d"), offers);
+            Assert.Matches(new Regex(@"#OfferSell2: \d+\.\d\d\n *UiValueLabel #OfferSellVolume2: +\d"), offers);
+            Assert.Contains("UiButton #DetailsBuy: Kup", offers);
+            Assert.Contains("UiButton #DetailsSell: Sprzedaj", offers);
         }
     }
 }

@@ -29,7 +29,7 @@ type AssetName kghm
 tap KGHM
 wait 1
 tap More
-tap [BRAND]/Ui/Toolbar/MakeOrderDdm
+tap Norsavan/Ui/Toolbar/MakeOrderDdm
 wait 2
 ";
 
