@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Welralin.Tests.Host
@@ -6,9 +7,10 @@ namespace Welralin.Tests.Host
     // Norsavan jobs on the stand-in servers: a DDM+ Stop order (buy KGHM with an activation
     // limit) made from the details toolbar through the wizard's pages, confirmed in its summary
     // and accepted by Tallelio; an ORO order's second order (the order types Tallelio allows in
-    // conditional legs) and its summary; a buy that trades at once comes back as an execution
-    // notice, a toast over the main screen that expands on a tap and opens the orders outlook; the
-    // page to send a message to the broker opens from the main menu.
+    // conditional legs) and its summary; an OCO order whose main buy fills, whose stop loss
+    // triggers and fills and whose take profit is cancelled; a buy that trades at once comes back
+    // as an execution notice, a toast over the main screen that expands on a tap and opens the
+    // orders outlook; the page to send a message to the broker opens from the main menu.
     [Collection("Host")]
     public class NorsavanDdmAndNotificationsTests
     {
@@ -52,7 +54,7 @@ tap SummarySend
 wait 2
 quit
 ");
-            Assert.Contains("UiCheckBox #DdmType: [x] Stop (zlecenie z limitem aktywacji)", screens.First(s => s.Command == "wait 2" && s.Screen.Contains("#DdmTypes")).Screen);
+            Assert.Contains("UiCheckBox #Stop (zlecenie z limitem aktywacji): [x] Stop (zlecenie z limitem aktywacji)", screens.First(s => s.Command == "wait 2" && s.Screen.Contains("#DdmTypes")).Screen);
             string summary = screens[screens.FindIndex(s => s.Command == "tap DdmProcess") + 1].Screen;
             Assert.Contains("UiLabel #DdmSummaryKind: ZLECENIE Z LIMITEM AKTYWACJI", summary);
             Assert.Contains("**Kupno** KGHM POLSKA MIEDZ, liczba **10**, limit **135.00**, cena aktywacji &nbsp;**134.00**", summary);
@@ -86,6 +88,40 @@ quit
             string summary = screens.Last().Screen;
             Assert.Contains("UiLabel #DdmSummaryKind: JEDNO ZASTĘPUJE DRUGIE", summary);
             Assert.Contains("**Sprzedaż**\\n**KGHM POLSKA MIEDZ** &nbsp;liczba **10**, limit", summary);
+        }
+
+        [Fact]
+        public void OcoOrderFillsItsStopLossAndCancelsItsTakeProfit()
+        {
+            var screens = HostRun.Run("Norsavan", OpenDdm + @"
+tap ""OCO (jedno anuluje drugie)""
+tap DdmNext
+wait 1
+tap DdmBuy
+wait 1
+type DdmCount 10
+type DdmLimit 150
+tap DdmNext
+wait 1
+tap DdmNext
+wait 1
+type DdmTakeProfit 160
+type DdmStopLoss 140
+tap DdmProcess
+wait 2
+tap SummarySend
+wait 2
+tap MessageBoxOk
+wait 2
+tap Menu
+tap MenuOrders
+wait 1
+tap OrdersArchiveTab
+wait 1
+quit
+");
+            Assert.Contains("UiLabel #DdmSummaryKind: JEDNO ANULUJE DRUGIE", screens.Single(s => s.Command == "tap DdmProcess").Screen);
+            Assert.Matches(new Regex(@"UiLabel: 150.00\n *UiLabel: Wykonane\n.*\n.*\n.*\n *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: Anulowane\n.*\n.*\n.*\n *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: Wykonane"), screens.Last().Screen);
         }
 
         [Fact]
