@@ -44,6 +44,7 @@ namespace Servers.Tallelio
             Market = market;
             Users = users;
             Data = data;
+            Operations.AddRange(data.Operations.Select(o => (o.Account, o.Date.Date, int.Parse(o.Kind), o.Value, o.Text)));
             market.Traded += OnTraded;
         }
 

@@ -23,6 +23,8 @@ namespace Servers.Tallelio
             [JsonProperty("attachment")] public string Attachment { get; set; }
             // The account an outlook notice is for.
             [JsonProperty("account")] public string Account { get; set; }
+            // An earlier cash operation's value (its kind is the operation type).
+            [JsonProperty("value")] public double Value { get; set; }
             // The attachment's address, which the attachment request (U27) gives the phone.
             [JsonProperty("url")] public string Url { get; set; }
             // A market comment's introduction; a stock event's market; a macro event's country,
@@ -51,6 +53,8 @@ namespace Servers.Tallelio
         [JsonProperty("credits")] public Dictionary<string, double> Credits { get; set; } = new Dictionary<string, double>();
         // Bank account for transfers by broker account number.
         [JsonProperty("bankAccounts")] public Dictionary<string, string> BankAccounts { get; set; } = new Dictionary<string, string>();
+        // Earlier cash operations of the accounts, oldest first, in their financial history.
+        [JsonProperty("operations")] public List<Item> Operations { get; set; } = new List<Item>();
         // Notification category code and its name.
         [JsonProperty("notifications")] public Dictionary<string, string> Notifications { get; set; } = new Dictionary<string, string>();
         // Application type code (NorsavanAppRequestType) and its form text.

@@ -6,10 +6,10 @@ namespace Welralin.Tests.Host
 {
     // The Norsavan wallet on the stand-in servers, opened from the main menu after logging in as
     // a user of Data/users.json (jan: 50 000 PLN cash, 100 KGHM, a credit line; anna: two share
-    // accounts, a derivatives and a foreign one): the account summary and papers as Tallelio
-    // reports them, an order from a position, a credit draw and payback, a transfer between
-    // accounts, the financial history it leaves and its filter, and the choice of the active
-    // account, from the menu and from the wallet's header.
+    // accounts, a derivatives one with earlier operations and a foreign one): the account summary
+    // and papers as Tallelio reports them, an order from a position, a credit draw and payback, a
+    // transfer between accounts, the financial history, its filter and pages, and the choice of
+    // the active account, from the menu and from the wallet's header.
     [Collection("Host")]
     public class NorsavanWalletTests
     {
@@ -159,6 +159,33 @@ quit
             // Filtered by operation, then reopened and filtered again.
             Assert.Contains("UiLabel #HistoryEmpty: Brak operacji w wybranym okresie", screens.Last(s => s.Screen.Contains("#HistoryFilterCaption: Wpłaty, ")).Screen);
             Assert.Matches(new Regex(@"#HistoryFilterCaption: Wypłaty, .*\n *UiListBox #History\n *UiLabel: .*\n *UiLabel: Przelew "), screens.Last().Screen);
+        }
+
+        [Fact]
+        public void FinancialHistoryPagesWithoutRepeats()
+        {
+            // anna's derivatives account has 62 earlier operations (Data/tallelio.json), three
+            // pages of 30.
+            string screen = HostRun.Run("Norsavan", LogIn("anna", "haslo456") + @"
+tap MenuWallet
+wait 1
+tap WalletAccount
+tap 00-22-654323
+wait 1
+tap WalletTabHistory
+wait 1
+tap HistoryFilterAccept
+wait 2
+tap HistoryMore
+wait 2
+tap HistoryMore
+wait 2
+quit
+").Last().Screen;
+            var rows = Regex.Matches(screen, @"UiLabel: .*\n *UiLabel: .*\n *UiLabel: pln\n").Select(m => m.Value).ToList();
+            Assert.Equal(62, rows.Count);
+            Assert.Equal(62, rows.Distinct().Count());
+            Assert.DoesNotContain("#HistoryMore", screen);
         }
 
         [Fact]
