@@ -64,9 +64,9 @@ quit
         [Fact]
         public void OroOrderGoesFromItsFirstOrderToTheSecondAndItsSummary()
         {
-            // The last kind row is ORO; the first order's start date is chosen in the date picker.
+            // The first order's start date is chosen in the date picker.
             var screens = HostRun.Run("Norsavan", OpenDdm + @"
-tap DdmType
+tap ""ORO (jedno zastępuje drugie)""
 tap DdmNext
 wait 1
 tap DdmBuy
