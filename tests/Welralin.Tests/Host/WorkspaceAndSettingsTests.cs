@@ -73,32 +73,52 @@ quit
         [Fact]
         public void AlertSettingsSetTheEmailAndPhoneConfirmedBySmsAndTheChannels()
         {
-            var screens = RunReadingSms("Tornera", TorneraLogin + @"tap Menu
+            // The mail sink keeps the mails in the app's storage folder.
+            string storage = Path.Combine(Path.GetTempPath(), "welralin-mail-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
+            List<(string Command, string Screen)> screens;
+            try
+            {
+                screens = RunReadingSms("Tornera", TorneraLogin + @"tap Menu
 tap MenuAlertsOptions
 wait 2
 type AlertsSettingsEmail jan@example.com
 type AlertsSettingsPhone 600100200
 tap AlertsSettingsSave
 wait 2
-", code => $@"tap MessageBoxOk
+", code =>
+                {
+                    // The e-mail is confirmed by opening the link the alerts cloud mailed to it.
+                    var mails = Directory.Exists(storage) ? Directory.GetFiles(storage, "*.eml", SearchOption.AllDirectories) : new string[0];
+                    Match link = Regex.Match(string.Concat(mails.Select(File.ReadAllText)), @"http://\S+/confirm/\w+");
+                    if (link.Success) new System.Net.Http.HttpClient().GetAsync(link.Value).Wait();
+                    return $@"tap MessageBoxOk
 type AlertsSettingsToken {code}
 wait 2
 tap MessageBoxOk
 tap AlertsSettingsSms
+tap AlertsSettingsEmailOn
 tap AlertsSettingsSave
 wait 2
 quit
-");
+";
+                });
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", null);
+                try { Directory.Delete(storage, true); } catch (IOException) { }
+            }
             string saved = screens.Last().Screen;
             Assert.Contains("Zapisano nowy adres e-mail. Potwierdź go linkiem wysłanym na ten adres.\\nZapisano nowy numer telefonu. Wpisz kod z SMS.", screens[11].Screen);
             Assert.Contains("UiEditBox #AlertsSettingsToken: [] (Kod z SMS)", screens[11].Screen);
             string confirmed = screens.Single(s => s.Command.StartsWith("type AlertsSettingsToken")).Screen;
             Assert.Contains("UiLabel #MessageBoxText: Numer telefonu został potwierdzony.", confirmed);
             Assert.Contains("UiCheckBox #AlertsSettingsSms: [ ] SMS", confirmed);
-            // The pending e-mail is confirmed again (not the phone, which is confirmed already).
-            Assert.Contains("UiLabel #MessageBoxText: Wysłano ponownie link potwierdzający adres e-mail.\\nZapisano domyślne sposoby powiadomienia.", saved);
+            Assert.Contains("UiEditBox #AlertsSettingsEmail: [jan@example.com]", confirmed);
+            Assert.Contains("UiLabel #MessageBoxText: Zapisano domyślne sposoby powiadomienia.", saved);
             Assert.Contains("UiCheckBox #AlertsSettingsSms: [x] SMS", saved);
-            Assert.Contains("UiEditBox #AlertsSettingsEmail: [] (jan@example.com)", saved);
+            Assert.Contains("UiCheckBox #AlertsSettingsEmailOn: [x] E-mail", saved);
         }
 
         [Fact]
