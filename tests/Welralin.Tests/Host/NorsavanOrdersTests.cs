@@ -7,8 +7,8 @@ namespace Welralin.Tests.Host
     // Norsavan orders panel on the stand-in servers: a resting limit buy of KGHM is modified from
     // the review (OrderChange) and, once cancelled, sent again from the archive (NewOrder); an
     // executed buy shows on the transactions page and in the orders history (after a direction
-    // and a start date filter are accepted); the outlook page lists the broker's outlook news, and
-    // the older on "more".
+    // and a start date filter are accepted, then an instrument); the outlook page lists the
+    // broker's outlook news, and the older on "more".
     [Collection("Host")]
     public class NorsavanOrdersTests
     {
@@ -63,7 +63,7 @@ quit
             Assert.Contains("UiLabel #SummaryLimit: 95.00", summary);
             string screen = screens.Last().Screen;
             Assert.Matches(new Regex(@"UiLabel #MessageBoxText: Zlecenie \d+ zostało zmodyfikowane\."), screen);
-            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 95.00\n *UiLabel: Przyjęte"), screen);
+            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 95.00\n *UiLabel: Przyjęte"), screen);
         }
 
         [Fact]
@@ -87,14 +87,14 @@ tap MessageBoxOk
 tap OrdersActiveTab
 wait 1
 ");
-            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: 1000000002\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Przyjęte"), screen);
+            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: 1000000002\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Przyjęte"), screen);
         }
 
         [Fact]
         public void ExecutedOrderIsListedInTheTransactions()
         {
             string screen = Run(200, "tap OrdersTabTransactions\nwait 2\n");
-            Assert.Matches(new Regex(@"UiListBox #Transactions\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: \d+\n *UiValueLabel: 10\n *UiValueLabel: \d+\.\d\d"), screen);
+            Assert.Matches(new Regex(@"UiListBox #Transactions\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiValueLabel: 10\n *UiValueLabel: \d+\.\d\d\n *UiLabel: Wartość \[PLN\]\n *UiValueLabel: [\d ]+\.\d\d\n *UiLabel: Prowizja \[PLN\]\n *UiValueLabel: \d+\.\d\d"), screen);
         }
 
         [Fact]
@@ -109,9 +109,9 @@ wait 1
         public void HistoryListsTheExecutedBuyOnceAFilterIsAccepted()
         {
             string screen = Run(200, "tap OrdersTabHistory\nwait 1\ntap HistoryDirection\ntap Buy\ntap HistoryDateFrom\ntype DatePicker "
-                + System.DateTime.Today.ToString("dd.MM.yyyy") + "\ntap HistoryAccept\nwait 2\n");
-            Assert.Matches(new Regex(@"#HistoryFilter: .*?(\d+ \w+ \d{4}) - \1\n"), screen);
-            Assert.Matches(new Regex(@"UiListBox #HistoryOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 200.00\n *UiLabel: Wykonane"), screen);
+                + System.DateTime.Today.ToString("dd.MM.yyyy") + "\ntap HistoryAccept\nwait 2\ntap HistoryFilter\ntap HistorySymbol\nwait 1\ntap KGHM\ntap HistoryAccept\nwait 2\n");
+            Assert.Matches(new Regex(@"#HistoryFilter: .*?KGHM.*?(\d+ \w+ \d{4}) - \1\n"), screen);
+            Assert.Matches(new Regex(@"UiListBox #HistoryOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 200.00\n *UiLabel: Wykonane"), screen);
         }
     }
 }

@@ -7,7 +7,8 @@ namespace Welralin.Tests.Host
     // Norsavan trading on the stand-in servers: Tallelio refuses a wrong password and the login
     // screen shows its refusal; a limit buy of KGHM under the market (so that it rests) is made
     // from the main menu, confirmed in its summary, accepted by Tallelio and shown in the orders
-    // review; a resting order is cancelled from the review and moves to the archive.
+    // review; a resting order is cancelled from the review and moves to the archive; the review
+    // filtered by instrument and side lists only the orders that match.
     [Collection("Host")]
     public class NorsavanTradingTests
     {
@@ -72,7 +73,29 @@ quit
             Assert.Contains("UiLabel #SummaryCount: 10", summary);
             Assert.Contains("UiLabel #SummaryLimit: 100.00", summary);
             Assert.Contains("UiLabel #MessageBoxText: Zlecenie zostało przyjęte.", screens.Last(s => s.Command == "wait 2").Screen);
-            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Przyjęte\n *UiButton #OrderCancel"), screens.Last().Screen);
+            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Przyjęte\n *UiButton #OrderCancel"), screens.Last().Screen);
+        }
+
+        [Fact]
+        public void ReviewFilteredByInstrumentAndSideListsOnlyItsOrders()
+        {
+            string orlen = BuyAndOpenOrders.Substring(Login.Length).Replace("KGHM", "ORLEN").Replace("OrderLimit 100", "OrderLimit 50");
+            var screens = HostRun.Run("Norsavan", BuyAndOpenOrders + orlen + @"
+tap OrdersFilter
+tap OrdersSymbol
+wait 1
+tap KGHM
+tap OrdersDirection
+tap Buy
+tap OrdersAccept
+wait 2
+quit
+");
+            Assert.Contains("UiLabel: ORLEN", screens.Single(s => s.Command == "tap OrdersFilter").Screen);
+            string screen = screens.Last().Screen;
+            Assert.Contains("UiButton #OrdersFilter: K, KGHM, GPW", screen);
+            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00"), screen);
+            Assert.DoesNotContain("UiLabel: ORLEN", screen);
         }
 
         [Fact]
@@ -92,7 +115,7 @@ quit
             Assert.Matches(new Regex(@"UiLabel #MessageBoxText: Zlecenie \d+ zostało anulowane\."), screens.Last(s => s.Command == "wait 2").Screen);
             string archive = screens.Last().Screen;
             Assert.DoesNotContain("#OrderCancel", archive);
-            Assert.Matches(new Regex(@"UiListBox #ArchiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Anulowane"), archive);
+            Assert.Matches(new Regex(@"UiListBox #ArchiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Anulowane"), archive);
         }
     }
 }
