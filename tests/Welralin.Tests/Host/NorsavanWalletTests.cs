@@ -6,7 +6,7 @@ namespace Welralin.Tests.Host
 {
     // The Norsavan wallet on the stand-in servers, opened from the main menu after logging in as
     // a user of Data/users.json (jan: 50 000 PLN cash, 100 KGHM, a credit line; anna: two share
-    // accounts, a derivatives one with earlier operations and a foreign one): the account summary
+    // accounts, a derivatives one with earlier operations and a multi-currency one): the account summary
     // and papers as Tallelio reports them, an order from a position, a credit draw and payback, a
     // transfer between accounts, the financial history, its filter and pages, and the choice of
     // the active account, from the menu and from the wallet's header.
@@ -120,7 +120,8 @@ tap MessageBoxOk
 wait 1
 quit
 ");
-            // The last row's account, its bank account offered first, then the user's other accounts.
+            // The last row's account (rows follow the accounts' kinds, then numbers), its bank
+            // account offered first, then the user's other accounts.
             string form = screens.First(s => s.Command == "tap TransferDestination").Screen;
             Assert.Contains("UiLabel #TransferAccountNumber: 00-22-654322", form);
             Assert.Contains("UiValueLabel #TransferFreeFunds: 5 000.00", form);
@@ -202,7 +203,7 @@ tap WalletTabPapers
 wait 1
 tap WalletTabSummary
 tap WalletAccount
-tap 00-22-654324
+tap 00-22-654320
 wait 1
 tap CurrencyUSD
 quit
@@ -211,9 +212,9 @@ quit
             Assert.Contains("UiCheckBox #MenuAccount: [ ] Rachunek 00-22-654322", screens.First(s => s.Command == "tap 00-22-654322").Screen);
             Assert.Contains("UiValueLabel #SummaryCash: 5 000.00", screens.Last(s => s.Command == "wait 2").Screen);
             Assert.Matches(new Regex(@"UiListBox #Papers\n *UiLabel: ORLEN\n *UiValueLabel: 10\n"), screens.First(s => s.Command == "wait 1").Screen);
-            // The wallet's header lists the accounts; the foreign one shows a page a currency.
-            Assert.Contains("UiButton #00-22-654324: 00-22-654324", screens.First(s => s.Command == "tap WalletAccount").Screen);
-            Assert.Contains("UiButton #WalletAccount: 00-22-654324 Rachunek zagraniczny", screens.Last().Screen);
+            // The wallet's header lists the accounts; the multi-currency one shows a page a currency.
+            Assert.Contains("UiButton #00-22-654320: 00-22-654320", screens.First(s => s.Command == "tap WalletAccount").Screen);
+            Assert.Contains("UiButton #WalletAccount: 00-22-654320 Rachunek inwestycyjny", screens.Last().Screen);
             Assert.Matches(new Regex(@"#CurrencyUSD: \(o\) USD\n(.*\n)*? *UiLabel: Gotówka\n *UiValueLabel: 3 000.00\n *UiLabel: Wartość rachunku USD"), screens.Last().Screen);
         }
     }
