@@ -132,12 +132,10 @@ namespace Welralin.FenveTec.Controllers
                 {
                     _request.NorsavanPageRowNumber = DefaultRowNumberOnPage;
                     int numberOfElements = GetHistElementCount();
-                    // Page numbers start at 0. With 60 rows loaded, 60 % 30 == 0 gives page 3.
-                    // With 45 rows it gives 45 / 30 = 1, so the page is asked for again and the
-                    // merge skips the rows already shown.
-                    _request.NorsavanPageNumber = numberOfElements%DefaultRowNumberOnPage == 0
-                        ? numberOfElements/DefaultRowNumberOnPage + 1
-                        : numberOfElements/DefaultRowNumberOnPage;
+                    // Page numbers start at 0. With 60 rows loaded this gives page 2. With 45 rows
+                    // it gives 45 / 30 = 1, so the page is asked for again and the merge skips the
+                    // rows already shown.
+                    _request.NorsavanPageNumber = numberOfElements/DefaultRowNumberOnPage;
                 }
                 else
                 {

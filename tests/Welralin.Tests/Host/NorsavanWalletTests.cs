@@ -165,9 +165,9 @@ quit
         [Fact]
         public void FinancialHistoryPagesWithoutRepeats()
         {
-            // anna's derivatives account has 62 earlier operations (Data/tallelio.json), three
-            // pages of 30.
-            string screen = HostRun.Run("Norsavan", LogIn("anna", "haslo456") + @"
+            // anna's derivatives account has 92 earlier operations (Data/tallelio.json), four pages
+            // of 30; back on the page, the 90 rows shown come again as one page before the last.
+            var screens = HostRun.Run("Norsavan", LogIn("anna", "haslo456") + @"
 tap MenuWallet
 wait 1
 tap WalletAccount
@@ -181,12 +181,20 @@ tap HistoryMore
 wait 2
 tap HistoryMore
 wait 2
+tap WalletTabSummary
+tap WalletTabHistory
+wait 2
+tap HistoryMore
+wait 2
 quit
-").Last().Screen;
-            var rows = Regex.Matches(screen, @"UiLabel: .*\n *UiLabel: .*\n *UiLabel: pln\n").Select(m => m.Value).ToList();
-            Assert.Equal(62, rows.Count);
-            Assert.Equal(62, rows.Distinct().Count());
-            Assert.DoesNotContain("#HistoryMore", screen);
+");
+            foreach (var (screen, count) in new[] { (screens[screens.FindIndex(s => s.Command == "tap WalletTabSummary") - 1].Screen, 90), (screens.Last().Screen, 92) })
+            {
+                var rows = Regex.Matches(screen, @"UiLabel: .*\n *UiLabel: .*\n *UiLabel: pln\n").Select(m => m.Value).ToList();
+                Assert.Equal(count, rows.Count);
+                Assert.Equal(count, rows.Distinct().Count());
+            }
+            Assert.DoesNotContain("#HistoryMore", screens.Last().Screen);
         }
 
         [Fact]
