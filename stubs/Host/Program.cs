@@ -8,6 +8,11 @@
 //   the user's choice and OK; back closes it without one)
 //   background | foreground (the user leaves the app and comes back: the activity pauses and
 //   stops, then restarts and resumes; the app loop stands still in between)
+//   rotate [portrait|landscape] (the phone turned: the screen's width and height swap)
+//   pinch <Id> <factor> (two fingers move apart, factor > 1, or together) | drag <Id> <fraction>
+//   (one finger moves across the view by this fraction of its width, negative to the left)
+// An <Id> shared by several views (list rows) is printed and named Id#1, Id#2, ... in screen order.
+//   notifications (list the phone's notifications) | notification <n> (tap the n-th, from 1)
 // quit, the app closing itself or the end of the commands leave the app as Android does: the
 // activity pauses, stops and is destroyed.
 // The screen goes to standard output, the app's and the host's logs to standard error. The app's
@@ -21,6 +26,7 @@ using System.Reflection;
 using System.Threading;
 using Android.App;
 using Android.Support.V4.Hardware.Fingerprint;
+using Microsoft.Xna.Framework;
 using Sitana.Framework.IO;
 using Sitana.Framework.Ui.Core;
 
@@ -62,6 +68,12 @@ namespace Host
                 try
                 {
                     Activity activity = CreateActivity(brand);
+                    // A push for this phone's token goes to the app's own messaging service.
+                    servers.Fcm.Delivered += (token, data) =>
+                    {
+                        if (token == Firebase.Iid.FirebaseInstanceId.Instance.Token)
+                            new RemoteNotifications.NomGcmListenerService().OnMessageReceived(new Firebase.Messaging.RemoteMessage(data));
+                    };
                     Sitana.Framework.Platform.CurrentActivity = activity;
                     activity.PerformCreate();
                     ServerSettings.PointApp(brand);
@@ -83,6 +95,8 @@ namespace Host
         static Activity CreateActivity(string brand)
         {
             Assembly app = Assembly.Load(brand == "Tornera" ? "Welralin.ZalviZa" : "Welralin.FenveTec");
+            // The app names its activity "Welralin.MainActivity,Welralin" (its intents): the brand's.
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) => new AssemblyName(e.Name).Name == "Welralin" ? app : null;
             return (Activity)Activator.CreateInstance(app.GetType("Welralin.MainActivity", true));
         }
 
@@ -128,6 +142,9 @@ namespace Host
 
                 screen.WriteLine("--- " + line.Trim());
                 screen.Write(AppMain.Current.ScreenText());
+                if (parts[0] == "notifications")
+                    foreach (var shown in Notifications(activity))
+                        screen.WriteLine("Notification: {0}: {1}", shown.Title, shown.Text);
                 Dialog picker = ShownPicker(activity);
                 if (picker is DatePickerDialog date)
                     screen.WriteLine("DatePickerDialog #DatePicker: {0:00}.{1:00}.{2}", date.DatePicker.DayOfMonth, date.DatePicker.Month + 1, date.DatePicker.Year);
@@ -180,7 +197,27 @@ namespace Host
                     done = parts[1] == "ok" ? FingerprintManagerCompat.From(null).Succeed() : FingerprintManagerCompat.From(null).Reject();
                     break;
                 case "screen" when parts.Length == 1:
+                case "notifications" when parts.Length == 1:
                     return true;
+                case "rotate" when parts.Length == 1 || parts[1] == "portrait" || parts[1] == "landscape":
+                    Point size = AppMain.Current.ScreenSize;
+                    if (parts.Length == 1 || (parts[1] == "landscape") != (size.X > size.Y))
+                        AppMain.Current.SetScreenSize(size.Y, size.X);
+                    done = true;
+                    break;
+                case "pinch" when parts.Length == 3 && float.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float factor):
+                    done = AppMain.Current.Fingers(parts[1], (0.4f, 0.5f - 0.1f * factor), (0.6f, 0.5f + 0.1f * factor));
+                    break;
+                case "drag" when parts.Length == 3 && float.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float across):
+                    done = AppMain.Current.Fingers(parts[1], (0.5f, 0.5f + across));
+                    break;
+                case "notification" when parts.Length == 2 && int.TryParse(parts[1], out int n) && n >= 1 && n <= Notifications(activity).Length:
+                    // Android hands the tapped notification's intent to the activity and brings it back.
+                    activity.PerformNewIntent(Notifications(activity)[n - 1].ContentIntent.Intent);
+                    if (!_resumed)
+                        Foreground(activity, true);
+                    done = true;
+                    break;
                 case "background" when parts.Length == 1 && _resumed:
                     Background(activity);
                     return true;
@@ -194,6 +231,8 @@ namespace Host
             Frames(SettleSeconds);
             return done;
         }
+
+        static Notification[] Notifications(Activity activity) => ((NotificationManager)activity.GetSystemService(Android.Content.Context.NotificationService)).GetActiveNotifications();
 
         // The date or time picker the app opened over its screen, if one is showing.
         static Dialog ShownPicker(Activity activity) =>

@@ -674,8 +674,10 @@ namespace Welralin.FenveTec.Logic
         {
             UiTask.BeginInvoke(() =>
             {
+                bool connecting;
                 lock (_nomServiceLock)
                 {
+                    connecting = _tallelioStatus.Status == TallelioClientStatus.Connecting;
                     _tallelioStatus.Status = eventArgs.NorsavanClientStatus;
                     _tallelioStatus.AdditionalInfo = eventArgs.AdditionalInfo;
                 }
@@ -697,6 +699,14 @@ namespace Welralin.FenveTec.Logic
                                 isActive = _isActivated;
                             }
                             Services.Get<AppBehavior>().NavigateToConnectionStatus(isActive);
+                        }
+                        break;
+                    // A connection refused while connecting (a certificate not accepted, no
+                    // server) ends a login that was waiting for the result.
+                    case TallelioClientStatus.ConnectionError:
+                        if (connecting)
+                        {
+                            FinishedLogging(_tallelioStatus);
                         }
                         break;
                     case TallelioClientStatus.LoggedIn:

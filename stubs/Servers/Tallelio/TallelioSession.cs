@@ -28,6 +28,7 @@ namespace Servers.Tallelio
         SslStream _stream;
         Timer _heartbeat;
         int _sequence;
+        static int _lastNoticeId = 900000;
 
         public User User { get; private set; }
 
@@ -238,6 +239,7 @@ namespace Servers.Tallelio
                 if (type == "NCBOE" && _book.Data.Permissions.TryGetValue(User.Login, out var permissions)) permissions["BMTQuotationsForeign"] = true;
             }
             Send(Answer("U18", m).Add(10600, "L"));
+            Send(Decision(m));
             if (type == "NCBOE")
             {
                 Permissions();
@@ -262,8 +264,8 @@ namespace Servers.Tallelio
             return new TallelioOrder
             {
                 ClOrdId = m.Get(11), Account = m.Get(1), Isin = m.Get(48), Side = m.Get(54), Type = m.Get(40), TimeInForce = m.Get(59),
-                Quantity = m.GetDouble(38), Price = Price(m, 44), StopPrice = Price(m, 99), TradeDate = m.GetDate(75) ?? DateTime.Today,
-                ExpireDate = m.GetDate(432), DdmType = ddmType, Otp = m.Get(10500),
+                Quantity = m.GetDouble(38), Price = Price(m, 44), StopPrice = Price(m, 99) ?? Price(m, 10574), TradeDate = m.GetDate(75) ?? DateTime.Today,
+                ExpireDate = m.GetDate(432), DdmType = ddmType, Otp = m.Get(10500), Trail = Price(m, 10575), TrailPercent = m.Get(10576) == "P",
             };
         }
 
@@ -283,8 +285,11 @@ namespace Servers.Tallelio
             }
         }
 
-        // A conditional (DDM) order: the main order and its legs rest as one group, one report
-        // each (10602 is the part of the group).
+        // A conditional (DDM) order: the main order (Stop: activation 10574, trailing stop: 10575
+        // in per cent or not by 10576, OTO/OCO: 99) and its legs (ORO: legs only) rest as one
+        // group, one report each (10602 is the part of the group). A leg has its side, quantity
+        // (10526), limit (10524, none: PKC), activation (10577 or 10548; 10521=0 take profit) and
+        // validity (10580, 10579); the OTO and OCO legs wait for the main order to fill.
         void Multileg(FixMessage m)
         {
             var parts = m.Get(10608) switch { "S" => new[] { "A" }, "T" => new[] { "B" }, "U" => new[] { "T", "U" }, "Z" => new[] { "R", "S" }, "W" => new[] { "C", "D", "E" }, _ => null };
@@ -294,20 +299,27 @@ namespace Servers.Tallelio
                 return;
             }
             var legs = Legs(m);
+            int first = parts.Length - legs.Count;
             string group = null;
+            var placed = new List<TallelioOrder>();
             for (int i = 0; i < parts.Length; i++)
             {
                 var order = OrderOf(m, parts[i]);
-                var leg = i > 0 && i - 1 < legs.Count ? legs[i - 1] : null;
+                var leg = i >= first ? legs[i - first] : null;
                 if (leg != null)
                 {
                     order.Side = leg.Get(624) ?? order.Side;
-                    order.Type = leg.Get(10573) ?? order.Type;
-                    order.Price = Price(leg, 10524) ?? order.Price;
-                    order.StopPrice = Price(leg, 10577) ?? order.StopPrice;
+                    order.Quantity = leg.GetDouble(10526);
+                    order.Price = Price(leg, 10524);
+                    order.Type = order.Price.HasValue ? "2" : "1";
+                    order.StopPrice = Price(leg, 10577) ?? Price(leg, 10548);
+                    order.TakeProfit = leg.Get(10521) == "0";
+                    order.TimeInForce = leg.Get(10580) ?? order.TimeInForce;
+                    order.ExpireDate = leg.GetDate(10579) ?? order.ExpireDate;
+                    order.Waiting = first > 0;
                 }
                 order.DdmGroup = group;
-                string error = _book.Place(User, order);
+                string error = _book.Place(User, order, false);
                 if (error != null)
                 {
                     Reject(m, m.Get(11), error);
@@ -315,7 +327,9 @@ namespace Servers.Tallelio
                 }
                 group = group ?? order.Id;
                 order.DdmGroup = group;
+                placed.Add(order);
             }
+            placed.ForEach(_book.Trade);
         }
 
         // The repeating leg group after 555: each leg starts at 600.
@@ -406,23 +420,53 @@ namespace Servers.Tallelio
                 {
                     Send(ExecutionNotice(account, report));
                 }
+                // A cancelled order is news of the outlook (category H), shown and notified.
+                if (report.Get(150) == "4")
+                {
+                    Send(Notice(account, "H", "B", NextNoticeId(), $"[Zlecenia] Zlecenie {report.Get(455)} na {report.Get(38)} szt. zostalo anulowane."));
+                }
             }
         }
 
         // A trade also comes as a notification (an outlook message of category D) with its
-        // details by name (10622 name, 10624 value): side K/S, instrument, done and ordered
-        // quantities, price kind (T = priced, P = market), price and currency.
+        // details: side K/S, instrument, done and ordered quantities, price kind (T = priced,
+        // P = market), price and currency.
         static FixMessage ExecutionNotice(string account, FixMessage trade)
         {
-            var notice = new FixMessage("B").Add(1, account).Add(10501, "O").Add(10503, "N").Add(10702, "N").Add(10612, "D")
-                .Add(10502, trade.Get(17)).Add(42, DateTime.Now).Add(61, "0").Add(355, $"Transakcja {trade.Get(455)}");
-            var details = new[] { ("TSD", trade.Get(54) == "1" ? "K" : "S"), ("TSC", trade.Get(455)), ("TDN", trade.Get(14)), ("TQT", trade.Get(38)),
-                ("TLT", trade.Get(40) == "1" ? "P" : "T"), ("TQU", trade.Get(31)), ("TCR", trade.Get(15)) };
+            return Notice(account, "D", "N", trade.Get(17), $"Transakcja {trade.Get(455)}", ("TSD", trade.Get(54) == "1" ? "K" : "S"), ("TSC", trade.Get(455)),
+                ("TDN", trade.Get(14)), ("TQT", trade.Get(38)), ("TLT", trade.Get(40) == "1" ? "P" : "T"), ("TQU", trade.Get(31)), ("TCR", trade.Get(15)));
+        }
+
+        // A notification: an outlook message of a category (10612) with its details by name
+        // (10622 name, 10624 value); of outlook type (10702) N it only notifies, of B it is also
+        // listed in the outlook.
+        static FixMessage Notice(string account, string category, string outlookType, object id, string text, params (string Name, string Value)[] details)
+        {
+            var notice = new FixMessage("B").Add(1, account).Add(10501, "O").Add(10503, "N").Add(10702, outlookType).Add(10612, category)
+                .Add(10502, id).Add(42, DateTime.Now).Add(61, "0").Add(355, text);
             foreach (var (name, value) in details)
             {
                 notice.Add(10622, name).Add(10624, value);
             }
             return notice;
+        }
+
+        // A price alert fired, as a notification of category K.
+        public void OnAlert(string instrument)
+        {
+            Send(Notice(User.Accounts.FirstOrDefault()?.Number, "K", "N", NextNoticeId(), $"Alert cenowy {instrument}"));
+        }
+
+        static int NextNoticeId()
+        {
+            return Interlocked.Increment(ref _lastNoticeId);
+        }
+
+        // A change of cash (transfer, credit) as a notification of category J: account, value
+        // and currency.
+        FixMessage IncomeNotice(string account, double value)
+        {
+            return Notice(account, "J", "N", NextNoticeId(), "Zmiana stanu rachunku", ("AAN", account), ("AVL", value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)), ("ACR", "PLN"));
         }
 
         void OnAccountChanged(string account)
@@ -504,6 +548,7 @@ namespace Servers.Tallelio
                 }
             }
             Send(Answer("U18", m).Add(10600, "T"));
+            Send(IncomeNotice(account.Number, -amount));
             OnAccountChanged(account.Number);
             if (destination != null)
             {
@@ -552,6 +597,7 @@ namespace Servers.Tallelio
             }
             Send(Answer("U18", m).Add(10600, m.Type == "U8" ? "A" : "P"));
             Send(CreditInfo(account.Number));
+            Send(IncomeNotice(account.Number, amount));
             OnAccountChanged(account.Number);
         }
 
@@ -649,14 +695,36 @@ namespace Servers.Tallelio
                 return;
             }
             var account = _book.FindAccount(User, m.Get(1));
-            Send(Answer("U17", m).Add(10570, 4).Add(40, "1").Add(40, "2").Add(40, "3").Add(40, "4")
+            Send(OrderTypes(Answer("U17", m).Add(10570, 4), instrument)
                 .Add(10581, 3).Add(59, "0").Add(10504, "Y").Add(10585, "D").Add(59, "1").Add(59, "6").Add(10585, "D")
                 .Add(75, DateTime.Today).Add(10500, "N")
                 .Add(10566, 1).Add(10567, 0).Add(10568, 1e9).Add(10569, Math.Pow(10, -instrument.Precision))
+                .Add(10576, "K").Add(10609, Math.Pow(10, -instrument.Precision)).Add(10610, Math.Pow(10, -instrument.Precision))
                 .Add(10583, "M").Add(10584, "09.00").Add(10583, "Z").Add(10584, "17.05")
                 .Add(703, "B110").Add(704, account == null ? 0 : _book.Held(account, instrument.Isin))
                 .Add(703, "BSCZ").Add(704, account == null ? 0 : _book.FreeCash(account))
                 .Add(269, "5").Add(271, instrument.Reference));
+        }
+
+        // An application (U30) is decided at once, in its favour: a notification of category I
+        // with its name, date and state (A accepted).
+        FixMessage Decision(FixMessage m)
+        {
+            return Notice(m.Get(1) ?? User.Accounts.FirstOrDefault()?.Number, "I", "N", NextNoticeId(), "Wniosek rozpatrzony",
+                ("PTP", "Wniosek " + m.Get(10708)), ("PNO", DateTime.Today.ToString("yyyy-MM-dd")), ("PST", "A"));
+        }
+
+        // The order types (40), each followed by whether it may be a leg of a conditional order
+        // (10611) where the instrument allows such legs (its legOrderTypes).
+        static FixMessage OrderTypes(FixMessage reply, Instrument instrument)
+        {
+            foreach (string type in new[] { "1", "2", "3", "4" })
+            {
+                reply.Add(40, type);
+                if (instrument.LegOrderTypes != null)
+                    reply.Add(10611, instrument.LegOrderTypes.Contains(type) ? "Y" : "N");
+            }
+            return reply;
         }
 
         void Notifications(string requestId)
@@ -735,12 +803,13 @@ namespace Servers.Tallelio
                 case "O":
                     foreach (var item in _book.Data.Outlook.Where(i => _book.FindAccount(User, i.Account) != null && (m.Get(10503) == "A" ? i.Account == m.Get(1) : i.Day == 0)))
                     {
-                        Send(NewsOf(item, "O", "N").Add(1, item.Account));
+                        Send(NewsOf(item, "O", "N").Add(1, item.Account).Add(10702, "O"));
                     }
                     Send(new FixMessage("B").Add(10501, "O").Add(10503, "E"));
                     break;
                 case "P":
-                    foreach (var item in _book.Data.Pap)
+                    // The live stream of today's news, as the client keeps only today's.
+                    foreach (var item in _book.Data.Pap.Where(p => p.Date.Date == DateTime.Today))
                     {
                         Send(PapOf(item, false).Add(923, requestId));
                     }
@@ -766,12 +835,17 @@ namespace Servers.Tallelio
             return body ? pap.Add(10626, item.Text).Add(10668, item.Attachment == null ? 0 : 1).Add(10667, item.Attachment == null ? (int?)null : item.Id * 10).Add(10645, item.Attachment) : pap;
         }
 
+        // The phrase (10626) in the column that 10669 names: T the title, D the body, A both; one
+        // page (10541 from 1, 10533 rows) of the news found.
         void PapSearch(FixMessage m)
         {
             string text = m.Get(10626) ?? "";
-            var found = _book.Data.Pap.Where(p => InRange(m, p.Date) && (p.Title + " " + p.Text + " " + p.Company).Contains(text, StringComparison.OrdinalIgnoreCase)).ToList();
-            var reply = Answer("U21", m).Add(911, found.Count).Add(912, true).Add(10572, true);
-            foreach (var item in found)
+            var found = _book.Data.Pap.Where(p => InRange(m, p.Date) && (m.Get(10669) switch { "D" => p.Text, "A" => p.Title + " " + p.Text, _ => p.Title })
+                .Contains(text, StringComparison.OrdinalIgnoreCase)).ToList();
+            int rows = m.GetInt(10533, 20);
+            int page = Math.Max(1, m.GetInt(10541, 1));
+            var reply = Answer("U21", m).Add(911, found.Count).Add(912, true).Add(10572, page * rows >= found.Count);
+            foreach (var item in found.Skip((page - 1) * rows).Take(rows))
             {
                 reply.Fields.AddRange(PapOf(item, false).Fields);
             }

@@ -6,9 +6,9 @@ using Xunit;
 namespace Welralin.Tests.Host
 {
     // Price alerts on the alerts cloud stand-in, as a user sets them: the wizard from the main menu
-    // saves a sell alert "KGHM below 128.50" (the market's walk is seeded: KGHM stays above it for
-    // some 20 seconds after the login, then falls through it), the alerts manager lists it, and the
-    // pop-up shows when the price crosses.
+    // saves a sell alert "KGHM below 128.50", its kind (the rate) picked from the list of kinds (the
+    // market's walk is seeded: KGHM stays above it for some 20 seconds after the login, then falls
+    // through it), the alerts manager lists it, and the pop-up shows when the price crosses.
     [Collection("Host")]
     public class AlertsTests
     {
@@ -18,12 +18,21 @@ tap MenuNewAlert
 type AssetName KGHM
 wait 2
 tap AlertNext
+tap AlertKind
+tap Value
 tap AlertActive
 type AlertValue 128.5
 tap AlertNext
 tap AlertSave
 wait 1
 ";
+
+        const string TorneraLogin = @"
+type Group demo
+type UserName jan
+type Password tajne123
+tap Login
+wait 2";
 
         static string After(System.Collections.Generic.List<(string Command, string Screen)> screens, string command)
         {
@@ -33,12 +42,7 @@ wait 1
         [Fact]
         public void NewAlertIsListedAndPopsUpWhenThePriceCrosses()
         {
-            var screens = HostRun.Run("Tornera", @"
-type Group demo
-type UserName jan
-type Password tajne123
-tap Login
-wait 2" + NewAlert + @"
+            var screens = HostRun.Run("Tornera", TorneraLogin + NewAlert + @"
 wait 25
 tap AlertEventClose
 tap AlertsHistory
@@ -46,6 +50,10 @@ tap AlertsDefined
 quit
 ");
             Assert.Contains("UiCheckBox #AlertMail: [ ] E-mail", After(screens, "tap AlertNext"));
+            // Each kind the editor handles once, with its label.
+            Assert.Matches(new Regex(@"#ChooseList\n *UiButton #Value: Kurs\n *UiButton #BuyOffer: Oferta kupna\n *UiButton #SellOffer: .+\n"
+                + @" *UiButton #ChangePt: .+\n *UiButton #ChangePtABS: .+\n *UiButton #ChangePrc: .+\n *UiButton #ChangePercent: .+\n"
+                + @" *UiButton #VolumeInUnit: Wolumen\n *UiButton #TradesCount: Liczba transakcji\n"), After(screens, "tap AlertKind"));
             string saved = After(screens, "tap AlertSave");
             Assert.DoesNotContain("#AlertEventBox", saved);
             Assert.Matches(new Regex(@"#AlertsDefinedCount: 1\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)"), saved);
@@ -63,8 +71,26 @@ quit
             Assert.Contains("UiButton #AlertModify: Zmień (disabled)", After(screens, "tap AlertsDefined"));
         }
 
+        // The alert fires with the app in the background: its push is a notification, whose tap brings
+        // the app back on the alert history.
         [Fact]
-        public void AlertsManagerFromTheMenuDeletesAnAlert()
+        public void AlertFiredInTheBackgroundIsANotificationThatOpensTheHistory()
+        {
+            var screens = HostRun.Run("Tornera", TorneraLogin + NewAlert + @"
+background
+wait 25
+notifications
+notification 1
+quit
+");
+            string listed = After(screens, "notifications");
+            Assert.Matches(@"\nNotification: KGHM POLSKA MIEDZ \(1\): KGHM sprzedaż [\d.]+ \([\d:]+\)$", listed);
+            Assert.DoesNotContain("#AlertsHistoryList", listed);
+            Assert.Matches(new Regex(@"#AlertsHistoryList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n"), After(screens, "notification 1"));
+        }
+
+        [Fact]
+        public void AlertsManagerFromTheMenuDeletesTheChosenAlert()
         {
             var screens = HostRun.Run("Norsavan", @"
 type UserName jan
@@ -72,18 +98,20 @@ type Password tajne123
 tap Login
 wait 2
 tap MessageBoxButton2
-wait 3" + NewAlert + @"
+wait 3" + NewAlert + NewAlert + @"
 tap Menu
 tap MenuAlerts
-tap AlertDelete
+tap AlertDelete#1
 wait 1
 quit
 ");
             Assert.DoesNotContain("#AlertMail", After(screens, "tap AlertNext"));
             string manager = After(screens, "tap MenuAlerts");
-            Assert.Matches(new Regex(@"#AlertsDefinedCount: 1\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n *UiLabel: KGHM POLSKA MIEDZ\n *UiButton #AlertModify: Zmień\n"), manager);
+            // Rows share their buttons' ids: the screen numbers them and the tap names the first.
+            Assert.Matches(new Regex(@"#AlertsDefinedCount: 2\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n *UiLabel: KGHM POLSKA MIEDZ\n *UiButton #AlertModify#1: Zmień\n(.*\n)* *UiLabel: KGHM POLSKA MIEDZ \(2\)\n *UiLabel: KGHM POLSKA MIEDZ\n *UiButton #AlertModify#2: Zmień\n"), manager);
             string deleted = After(screens, "wait 1");
-            Assert.Contains("UiLabel #AlertsDefinedEmpty: Brak zdefiniowanych alertów", deleted);
+            Assert.Contains("UiLabel #AlertsDefinedCount: 1", deleted);
+            Assert.Contains("KGHM POLSKA MIEDZ (2)", deleted);
             Assert.DoesNotContain("KGHM POLSKA MIEDZ (1)", deleted);
         }
     }
