@@ -19,12 +19,15 @@ tap Menu
 ";
 
         [Fact]
-        public void MessagesCentreShowsTheWelcomeMessageAndOpensIt()
+        public void MessagesCentreOpensTheWelcomeMessageAndKeepsItOpenWithTheOlderOnes()
         {
-            var screens = HostRun.Run("Norsavan", Login + "tap MenuMessagesCenter\nwait 1\ntap Message\nquit\n");
+            var screens = HostRun.Run("Norsavan", Login + "tap MenuMessagesCenter\nwait 1\ntap Message\ntap Menu\ntap MessagesGetMore\nwait 1\nquit\n");
+            Assert.Contains("UiImage #MessagesCenterIcon: [BRAND]/Ui/MessagesCenter1\n", screens.First(s => s.Command == "tap Menu").Screen);
+            Assert.Contains("UiImage #MessagesCenterIcon: [BRAND]/Ui/MessagesCenter\n", screens.Last(s => s.Command == "tap Menu").Screen);
             string screen = screens.Last().Screen;
             Assert.Contains("UiCheckBox #Message: [x] Witamy", screen);
             Assert.Contains("Rachunek jest gotowy do skladania zlecen.", screen);
+            Assert.Contains("UiCheckBox #Message: [ ] Zmiana regulaminu", screen);
         }
 
         [Fact]
@@ -40,40 +43,91 @@ tap Menu
         }
 
         [Fact]
-        public void PapNewsOpensItsBodyAndFiltersByPhrase()
+        public void PapNewsOpensTodaysBodyAndSearchesInTheBodies()
         {
             var screens = HostRun.Run("Norsavan", Login + @"tap MenuPap
 wait 2
 tap PapItem
 wait 1
 tap PapFilter
-type PapPhrase ORLEN
+type PapPhrase podala
 tap PapApply
+wait 2
+tap PapFilter
+tap PapSearchInBody
+tap PapApply
+wait 2
+tap PapItem
+wait 1
+tap PapAttachments
+tap PapAttachment
+wait 1
+quit
+");
+            Assert.Contains("UiRichView #PapBody: <html><body>Zarzad poinformowal o umowie.</body></html>",
+                screens.First(s => s.Command == "wait 1").Screen);
+            Assert.Contains("UiLabel #PapMessage: Brak wiadomości spełniających kryteria", screens[screens.FindIndex(s => s.Command == "tap PapSearchInBody") - 2].Screen);
+            string found = screens.Last(s => s.Command == "wait 2").Screen;
+            Assert.Contains("UiButton #PapItem: KGHM: wyniki kwartalne", found);
+            Assert.DoesNotContain("ORLEN: raport biezacy", found);
+            Assert.Contains("Platform: DownloadAndOpenFile https://127.0.0.1/zalaczniki/1010/raport-kwartalny-kghm.pdf", screens.Single(s => s.Command == "tap PapAttachment").Screen);
+        }
+
+        [Fact]
+        public void StraightFromMarketOpensTodaysCommentWithItsLinkAndAttachmentAndTheArchive()
+        {
+            var screens = HostRun.Run("Norsavan", Login + @"tap MenuStraightFromMarket
+wait 2
+tap Comment
+tap CommentBody
+wait 1
+tap CommentAttachments
+tap 2010
+wait 1
+tap CommentsArchive
 wait 2
 quit
 ");
-            Assert.Contains("UiRichView #PapBody: <html><body>Spolka podala wyniki za kwartal.</body></html>",
-                screens.Single(s => s.Command == "wait 1").Screen);
-            string filtered = screens.Last().Screen;
-            Assert.Contains("UiButton #PapItem: ORLEN: raport biezacy", filtered);
-            Assert.DoesNotContain("KGHM: wyniki kwartalne", filtered);
+            Assert.Contains("UiLabel #UnreadComments: 2", screens[screens.FindIndex(s => s.Command == "tap Comment") - 1].Screen);
+            string screen = screens.Single(s => s.Command == "tap Comment").Screen;
+            Assert.Contains("UiLabel #UnreadComments: 1", screen);
+            Assert.Contains("UiButton #Comment: Komentarz poranny (Dzial analiz)", screen);
+            Assert.Contains("UiLabel #CommentIntroduction: Dobry poczatek tygodnia.", screen);
+            Assert.Contains("UiHtmlView #CommentBody: Rynki w Europie otwieraja sie wzrostami. Szczegoly w raporcie (2010).", screen);
+            Assert.Contains("Platform: DownloadAndOpenFile https://127.0.0.1/zalaczniki/2010/raport-poranny.pdf", screens.Single(s => s.Command == "tap CommentBody").Screen);
+            Assert.Contains("Platform: OpenWebsite https://127.0.0.1/zalaczniki/2010/raport-poranny.pdf", screens.Single(s => s.Command == "tap 2010").Screen);
+            Assert.Contains("UiButton #Comment: Komentarz wczorajszy (Dzial analiz)", screens.Last().Screen);
         }
 
         [Fact]
-        public void StraightFromMarketOpensTodaysComment()
+        public void CalendarsShowTheirNearestDayAndAnotherChosenOne()
         {
-            var screens = HostRun.Run("Norsavan", Login + "tap MenuStraightFromMarket\nwait 2\ntap Comment\nquit\n");
-            string screen = screens.Last().Screen;
-            Assert.Contains("UiCheckBox #Comment: [x] Komentarz poranny (Dzial analiz)", screen);
-            Assert.Contains("Rynki w Europie otwieraja sie wzrostami.", screen);
-        }
-
-        [Fact]
-        public void CalendarsShowTheirNearestDay()
-        {
-            var screens = HostRun.Run("Norsavan", Login + "tap MenuStockCalendar\nwait 2\ntap Menu\ntap MenuMacroCalendar\nwait 2\nquit\n");
-            Assert.Contains("UiLabel #StockCalendarSymbol: KGHM", screens[screens.FindIndex(s => s.Command == "tap MenuStockCalendar") + 1].Screen);
-            Assert.Contains("UiCheckBox #MacroCalendarItem: [ ] Decyzja RPP", screens.Last().Screen);
+            var screens = HostRun.Run("Norsavan", Login + @"tap MenuStockCalendar
+wait 2
+tap StockCalendarDate
+wait 2
+tap Menu
+tap MenuMacroCalendar
+wait 2
+tap MacroCalendarDate
+wait 2
+quit
+");
+            string last = System.DateTime.Today.AddDays(2).ToString("dd.MM.yy");
+            Assert.Contains("UiLabel #StockCalendarSymbol: KGHM", screens[screens.FindIndex(s => s.Command == "tap StockCalendarDate") - 1].Screen);
+            string stock = screens.Single(s => s.Command == "tap StockCalendarDate").Screen;
+            Assert.Contains("UiLabel #StockCalendarDay: " + last, stock);
+            Assert.Contains("UiLabel #StockCalendarSymbol: ORLEN", stock);
+            Assert.Contains("UiLabel #StockCalendarBody: Wyplata dywidendy.", stock);
+            string macro = screens[screens.FindIndex(s => s.Command == "tap MacroCalendarDate") - 1].Screen;
+            Assert.Contains("UiCheckBox #MacroCalendarItem: [ ] Decyzja RPP", macro);
+            Assert.Contains("UiFlag #MacroCalendarCountry: PL", macro);
+            Assert.Contains("UiImage #MacroCalendarImportance: [BRAND]/Ui/MacroCalendarDataImportance_3", macro);
+            Assert.Contains("UiMacroCalendarRow #MacroCalendarValues: 5.75 | 5.75 | 5.75 | " + System.DateTime.Today.ToString("dd.MM.yyyy"), macro);
+            string other = screens.Last().Screen;
+            Assert.Contains("UiLabel #MacroCalendarDay: " + last, other);
+            Assert.Contains("UiCheckBox #MacroCalendarItem: [ ] Stopa bezrobocia", other);
+            Assert.Contains("UiMacroCalendarRow #MacroCalendarValues: 5.1 | 5.0 | " + System.DateTime.Today.AddDays(2).ToString("dd.MM.yyyy"), other);
         }
     }
 }
