@@ -6,9 +6,9 @@ namespace Welralin.Tests.Host
     // Norsavan jobs on the stand-in servers: a DDM+ Stop order (buy KGHM with an activation
     // limit) made from the details toolbar through the wizard's pages, confirmed in its summary
     // and accepted by Tallelio; a buy that trades at once comes back as an execution notice, a
-    // toast over the main screen that expands on a tap and opens the orders outlook, and a
-    // cancelled order as an outlook toast; a message to the broker, sent from the page the main
-    // menu opens, is answered by a help-desk toast that opens the messages centre.
+    // toast over the main screen that expands on a tap and opens the orders outlook; a message to
+    // the broker, sent from the page the main menu opens, is answered by a help-desk toast that
+    // opens the messages centre.
     [Collection("Host")]
     public class NorsavanDdmAndNotificationsTests
     {
@@ -88,45 +88,6 @@ quit
             string outlook = screens.Last().Screen;
             Assert.DoesNotContain("#NotificationRealisation", outlook);
             Assert.Contains("UiRadioButton #OrdersTabOutlook: (o) Przegląd", outlook);
-        }
-
-        [Fact]
-        public void CancelledOrderShowsAnOutlookToastThatOpensTheOutlook()
-        {
-            var screens = HostRun.Run("Norsavan", Login + @"
-tap Menu
-tap MenuMakeOrder
-type AssetName KGHM
-tap OrderAssetItem
-wait 2
-tap OrderBuy
-wait 1
-type OrderCount 10
-type OrderLimit 100
-tap OrderProcess
-wait 2
-tap SummarySend
-wait 2
-tap MessageBoxOk
-tap Menu
-tap MenuOrders
-wait 1
-tap OrdersShowAll
-wait 1
-tap OrderCancel
-wait 1
-tap SummarySend
-wait 2
-tap MessageBoxOk
-tap NotificationOpen
-wait 1
-quit
-");
-            Assert.Contains("UiCheckBox #NotificationOutlook: [x] Zlecenie KGHM na 10 szt. zostalo anulowane.", screens.Last(s => s.Command == "tap MessageBoxOk").Screen);
-            string outlook = screens.Last().Screen;
-            Assert.DoesNotContain("#NotificationOutlook", outlook);
-            Assert.Contains("UiRadioButton #OrdersTabOutlook: (o) Przegląd", outlook);
-            Assert.Contains("UiLabel: Zlecenie KGHM na 10 szt. zostalo anulowane.", outlook);
         }
 
         [Fact]

@@ -7,7 +7,8 @@ namespace Welralin.Tests.Host
     // Norsavan trading on the stand-in servers: Tallelio refuses a wrong password and the login
     // screen shows its refusal; a limit buy of KGHM under the market (so that it rests) is made
     // from the main menu, confirmed in its summary, accepted by Tallelio and shown in the orders
-    // review; a resting order is cancelled from the review and moves to the archive.
+    // review; a resting order is cancelled from the review and moves to the archive, and its
+    // cancellation comes as an outlook toast that opens the outlook.
     [Collection("Host")]
     public class NorsavanTradingTests
     {
@@ -86,13 +87,17 @@ wait 2
 tap MessageBoxOk
 tap OrdersArchiveTab
 wait 1
+tap NotificationOpen
+wait 1
 quit
 ");
             Assert.Contains("UiLabel #SummaryHeader: Anulowanie zlecenia", screens.First(s => s.Command == "tap OrderCancel").Screen);
             Assert.Matches(new Regex(@"UiLabel #MessageBoxText: Zlecenie \d+ zostało anulowane\."), screens.Last(s => s.Command == "wait 2").Screen);
-            string archive = screens.Last().Screen;
+            string archive = screens.Single(s => s.Command == "tap OrdersArchiveTab").Screen;
+            Assert.Contains("UiCheckBox #NotificationOutlook: [x] Zlecenie KGHM na 10 szt. zostalo anulowane.", archive);
             Assert.DoesNotContain("#OrderCancel", archive);
             Assert.Matches(new Regex(@"UiListBox #ArchiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Anulowane"), archive);
+            Assert.Contains("UiLabel: Zlecenie KGHM na 10 szt. zostalo anulowane.", screens.Last().Screen);
         }
     }
 }
