@@ -399,7 +399,7 @@ namespace Servers.Tallelio
 
         // A change of cash (transfer, credit) as a notification of category J: account, value
         // and currency.
-        FixMessage IncomeNotice(string account, double value)
+        static FixMessage IncomeNotice(string account, double value)
         {
             return Notice(account, "J", "N", NextNoticeId(), "Zmiana stanu rachunku", ("AAN", account), ("AVL", value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)), ("ACR", "PLN"));
         }
