@@ -10,7 +10,8 @@ namespace Welralin.Tests.Host
     // conditional legs) and its summary; an OCO order whose main buy fills, whose stop loss
     // triggers and fills and whose take profit is cancelled; a buy that trades at once comes back
     // as an execution notice, a toast over the main screen that expands on a tap and opens the
-    // orders outlook; the page to send a message to the broker opens from the main menu.
+    // orders outlook; a message to the broker, sent from the page the main menu opens, is answered
+    // by a help-desk toast that opens the messages centre.
     [Collection("Host")]
     public class NorsavanDdmAndNotificationsTests
     {
@@ -121,7 +122,7 @@ wait 1
 quit
 ");
             Assert.Contains("UiLabel #DdmSummaryKind: JEDNO ANULUJE DRUGIE", screens.Single(s => s.Command == "tap DdmProcess").Screen);
-            Assert.Matches(new Regex(@"UiLabel: 150.00\n *UiLabel: Wykonane\n.*\n.*\n.*\n *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: Anulowane\n.*\n.*\n.*\n *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: Wykonane"), screens.Last().Screen);
+            Assert.Matches(new Regex(@"UiLabel: 150.00\n *UiLabel: Wykonane\n(.*\n){5} *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: Anulowane\n(.*\n){5} *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: Wykonane"), screens.Last().Screen);
         }
 
         [Fact]
@@ -160,15 +161,31 @@ quit
         }
 
         [Fact]
-        public void SendMessagePageOpensFromTheMenu()
+        public void MessageToTheBrokerIsAnsweredInAHelpdeskToastThatOpensTheMessagesCentre()
         {
             var screens = HostRun.Run("Norsavan", Login + @"
 tap Menu
 tap MenuSendMessage
 wait 1
+tap SendMessageSend
+tap MessageBoxOk
+type SendMessageEmail jan@example.com
+type SendMessageText Prosze o kontakt
+tap SendMessageSend
+wait 2
+tap NotificationHelpdesk
+tap NotificationOpen
+wait 1
 quit
 ");
-            Assert.Contains("UiLabel #SendMessageTitle: Wyślij wiadomość do biura", screens.Last().Screen);
+            Assert.Contains("UiLabel #SendMessageTitle: Wyślij wiadomość do biura", screens.First(s => s.Command == "wait 1").Screen);
+            Assert.Contains("UiLabel #MessageBoxText: Niepoprawny argument: email", screens.First(s => s.Command == "tap SendMessageSend").Screen);
+            string toast = screens[screens.FindIndex(s => s.Command == "tap NotificationHelpdesk") - 1].Screen;
+            Assert.Contains("UiCheckBox #NotificationHelpdesk: [ ] Wiadomość z biura", toast);
+            Assert.Contains("UiLabel #NotificationMessage: Dziekujemy za wiadomosc \"Prosze o kontakt\". Odpowiemy na adres jan@example.com.", toast);
+            string centre = screens.Last().Screen;
+            Assert.DoesNotContain("#NotificationHelpdesk", centre);
+            Assert.Contains("UiCheckBox #Message: [ ] Odpowiedz biura", centre);
         }
     }
 }
