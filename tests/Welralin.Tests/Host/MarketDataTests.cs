@@ -9,9 +9,9 @@ namespace Welralin.Tests.Host
     // Market data jobs as a user runs them after logging in: searching an instrument and adding it
     // to the quotes table from the table's toolbar, pinning, moving and sorting its rows, kept
     // across a restart, the instrument details from the menu (quote, the session's offers and
-    // transactions, the chart page), the chart from the table's toolbar with its history from the
-    // RSQL stand-in, and the Norsavan details of a held row with its offers and the Buy and Sell
-    // buttons.
+    // transactions, the chart page), the chart of a held row with its history from the RSQL
+    // stand-in, full screen in landscape, and the Norsavan details of a held row with its offers
+    // and the Buy and Sell buttons.
     [Collection("Host")]
     public class MarketDataTests
     {
@@ -114,19 +114,25 @@ quit
         }
 
         [Fact]
-        public void ChartFromTheTableLoadsItsHistory()
+        public void ChartOfTheHeldRowLoadsItsHistoryAndTurnsFullScreen()
         {
             var screens = HostRun.Run("Tornera", TorneraLogin + @"
-tap More
+hold ORLEN
 tap Ui/Toolbar/Table/GotoChart
 wait 3
+rotate
+rotate
 quit
 ");
-            string chart = screens.Last().Screen;
+            string chart = screens.Single(s => s.Command == "wait 3").Screen;
+            Assert.Contains("UiButton #Welralin.CommonUi.Controllers.Content.ChartContent: ORLEN", chart);
             Assert.Contains("UiNomChart #Chart", chart);
             // The wait label goes once the history came; no data would show "Brak transakcji".
             Assert.DoesNotContain("#ChartWaiting", chart);
             Assert.Matches(new Regex(@"UiLabel #ChartInfo\n"), chart);
+            // Turned to landscape the phone shows the chart full screen, turned back the tab.
+            Assert.Matches(new Regex(@"UiBorder #FullscreenChartPlaceholder\n *UiNomChart #FullscreenChart\n"), screens.First(s => s.Command == "rotate").Screen);
+            Assert.DoesNotContain("#FullscreenChart", screens.Last().Screen);
         }
 
         [Fact]
