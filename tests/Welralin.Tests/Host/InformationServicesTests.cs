@@ -22,12 +22,12 @@ tap Menu
         public void MessagesCentreOpensTheWelcomeMessageAndKeepsItOpenWithTheOlderOnes()
         {
             var screens = HostRun.Run("Norsavan", Login + "tap MenuMessagesCenter\nwait 1\ntap Message\ntap Menu\ntap MessagesGetMore\nwait 1\nquit\n");
-            Assert.Contains("UiImage #MessagesCenterIcon: [BRAND]/Ui/MessagesCenter1\n", screens.First(s => s.Command == "tap Menu").Screen);
-            Assert.Contains("UiImage #MessagesCenterIcon: [BRAND]/Ui/MessagesCenter\n", screens.Last(s => s.Command == "tap Menu").Screen);
+            Assert.Contains("UiImage #MessagesCenterIcon: Norsavan/Ui/MessagesCenter1\n", screens.First(s => s.Command == "tap Menu").Screen);
+            Assert.Contains("UiImage #MessagesCenterIcon: Norsavan/Ui/MessagesCenter\n", screens.Last(s => s.Command == "tap Menu").Screen);
             string screen = screens.Last().Screen;
-            Assert.Contains("UiCheckBox #Message: [x] Witamy", screen);
+            Assert.Contains("UiCheckBox #Message#1: [x] Witamy", screen);
             Assert.Contains("Rachunek jest gotowy do skladania zlecen.", screen);
-            Assert.Contains("UiCheckBox #Message: [ ] Zmiana regulaminu", screen);
+            Assert.Contains("UiCheckBox #Message#2: [ ] Zmiana regulaminu", screen);
         }
 
         [Fact]
@@ -35,7 +35,7 @@ tap Menu
         {
             var screens = HostRun.Run("Norsavan", Login + "tap MenuVideo\nwait 2\ntap ChangePlayList\ntap PlayList\nquit\n");
             string all = screens.Last(s => s.Command == "wait 2").Screen;
-            Assert.Contains("UiButton #Video: Morning comment: banks lead the index", all);
+            Assert.Contains("UiButton #Video#1: Morning comment: banks lead the index", all);
             Assert.DoesNotContain("Index futures expiry", all);
             string school = screens.Last().Screen;
             Assert.Contains("UiLabel #PlayListTitle: Trading school", school);
@@ -95,12 +95,12 @@ quit
             Assert.Contains("UiLabel #UnreadComments: 2", screens[screens.FindIndex(s => s.Command == "tap Comment") - 1].Screen);
             string screen = screens.Single(s => s.Command == "tap Comment").Screen;
             Assert.Contains("UiLabel #UnreadComments: 1", screen);
-            Assert.Contains("UiButton #Comment: Komentarz poranny (Dzial analiz)", screen);
-            Assert.Contains("UiLabel #CommentIntroduction: Dobry poczatek tygodnia.", screen);
+            Assert.Contains("UiButton #Comment#2: Komentarz poranny (Dzial analiz)", screen);
+            Assert.Contains("UiLabel #CommentIntroduction#2: Dobry poczatek tygodnia.", screen);
             Assert.Contains("UiHtmlView #CommentBody: Rynki w Europie otwieraja sie wzrostami. Szczegoly w raporcie (2010).", screen);
             Assert.Contains("Platform: DownloadAndOpenFile https://127.0.0.1/zalaczniki/2010/raport-poranny.pdf", screens.Single(s => s.Command == "tap CommentBody").Screen);
             Assert.Contains("Platform: OpenWebsite https://127.0.0.1/zalaczniki/2010/raport-poranny.pdf", screens.Single(s => s.Command == "tap 2010").Screen);
-            Assert.Contains("UiButton #Comment: Komentarz wczorajszy (Dzial analiz)", screens.Last().Screen);
+            Assert.Contains("UiButton #Comment#4: Komentarz wczorajszy (Dzial analiz)", screens.Last().Screen);
         }
 
         [Fact]
@@ -126,7 +126,7 @@ quit
             string macro = screens[screens.FindIndex(s => s.Command == "tap MacroCalendarDate") - 1].Screen;
             Assert.Contains("UiCheckBox #MacroCalendarItem: [ ] Decyzja RPP", macro);
             Assert.Contains("UiFlag #MacroCalendarCountry: PL", macro);
-            Assert.Contains("UiImage #MacroCalendarImportance: [BRAND]/Ui/MacroCalendarDataImportance_3", macro);
+            Assert.Contains("UiImage #MacroCalendarImportance: Norsavan/Ui/MacroCalendarDataImportance_3", macro);
             Assert.Contains("UiMacroCalendarRow #MacroCalendarValues: 5.75 | 5.75 | 5.75 | " + System.DateTime.Today.ToString("dd.MM.yyyy"), macro);
             string other = screens.Last().Screen;
             Assert.Contains("UiLabel #MacroCalendarDay: " + last, other);

@@ -185,7 +185,7 @@ quit
             Assert.Contains("UiLabel #NotificationMessage: Dziekujemy za wiadomosc \"Prosze o kontakt\". Odpowiemy na adres jan@example.com.", toast);
             string centre = screens.Last().Screen;
             Assert.DoesNotContain("#NotificationHelpdesk", centre);
-            Assert.Contains("UiCheckBox #Message: [ ] Odpowiedz biura", centre);
+            Assert.Matches(@"UiCheckBox #Message#\d: \[ \] Odpowiedz biura", centre);
         }
     }
 }
