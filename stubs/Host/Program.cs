@@ -1,5 +1,6 @@
 // Stand-in for the phone: starts the stand-in servers, points the app's server settings at them,
-// creates the brand's Welralin.MainActivity as Android would, runs the app loop and prints the
+// creates the brand's Welralin.MainActivity and starts it as Android would (create, start, resume;
+// the game is activated, then makes its views on the first frame), runs the app loop and prints the
 // screen (and the phone requests the app made, "Platform: ...") after each command read from
 // standard input:
 //   tap <Id> | hold <Id> | type <Id> <text> | back | wait <seconds> | screen | quit

@@ -22,14 +22,18 @@ namespace Welralin.Tests.Host
             {
                 // The instrument added to the table is kept after the app is left and started again.
                 HostRun.Run("Tornera", TorneraLogin + "tap Remember\ntap Login\nwait 2\ntap More\ntap Ui/Toolbar/Table/AssetAdd\ntype AssetName fw\ntap FW20Z2620\ntap ChooseAssetClose\nquit\n");
+                // On a phone with a fingerprint, the automatic login asks to turn fingerprint login on.
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", "1");
                 string start = HostRun.Run("Tornera", "wait 2\nquit\n").Last().Screen;
                 Assert.DoesNotContain("#Login", start);
                 Assert.Contains("UiLabel: KGHM POLSKA MIEDZ", start);
                 Assert.Contains("UiLabel: FW20Z2620", start);
+                Assert.Contains("UiLabel #MessageBoxText: Czy włączyć logowanie odciskiem palca?", start);
             }
             finally
             {
                 Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", null);
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", null);
                 try { Directory.Delete(storage, true); } catch (IOException) { }
             }
         }
@@ -46,11 +50,11 @@ tap MessageBoxButton2
 wait 3
 tap Menu
 tap MenuConnectionStatus
-tap StatusConnect
-wait 4
 background
 foreground
 wait 3
+tap StatusConnect
+wait 4
 quit
 ");
             string status = screens[7].Screen;
@@ -58,11 +62,11 @@ quit
             Assert.Contains("UiLabel #BosStatus: Zalogowany\nUiLabel #BosGreen", status);
             Assert.Contains("UiLabel #WasStatus: Połączony\nUiLabel #WasGreen", status);
             Assert.Contains("UiButton #StatusClose", status);
-            Assert.Contains("UiLabel #BosStatus: Rozłączony", screens[8].Screen);
-            Assert.DoesNotContain("#StatusClose", screens[8].Screen);
-            Assert.Contains("UiLabel #BosStatus: Zalogowany", screens[9].Screen);
-            Assert.Contains("UiButton #StatusClose", screens[9].Screen);
             // Leaving the app logs out silently; coming back connects again.
+            Assert.DoesNotContain("#StatusClose", screens[9].Screen);
+            Assert.Contains("UiLabel #BosStatus: Zalogowany", screens[10].Screen);
+            Assert.Contains("UiButton #StatusClose", screens[10].Screen);
+            Assert.Contains("UiLabel #BosStatus: Rozłączony", screens[11].Screen);
             Assert.DoesNotContain("#StatusClose", screens[11].Screen);
             Assert.Contains("UiLabel #BosStatus: Zalogowany", screens[12].Screen);
             Assert.Contains("UiButton #StatusClose", screens[12].Screen);

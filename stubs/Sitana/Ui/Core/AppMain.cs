@@ -27,6 +27,8 @@ namespace Sitana.Framework.Ui.Core
         readonly List<UiController> _controllers = new List<UiController>();
         IFocusable _focused;
         bool _layoutDirty = true;
+        bool _started;
+        string _viewToLoad;
 
         public static AppMain Current { get; private set; }
 
@@ -93,6 +95,13 @@ namespace Sitana.Framework.Ui.Core
         /// root controller's public static OnLoadContent(AppMain), if either exists.</summary>
         public void LoadView(string path)
         {
+            // As a game loads its content on its first frame, after its activity has resumed (and
+            // the game was activated), a view asked for before then is made on the first Update.
+            if (!_started)
+            {
+                _viewToLoad = path;
+                return;
+            }
             DefinitionFile definition = ContentLoader.Current.Load<DefinitionFile>(path);
             MethodInfo hook = FindLoadContentHook(definition);
             if (hook != null)
@@ -124,6 +133,11 @@ namespace Sitana.Framework.Ui.Core
         /// <summary>One frame: runs the queued UI tasks, then Update of the views and of the attached controllers, then layout.</summary>
         public void Update(float time)
         {
+            if (!_started)
+            {
+                _started = true;
+                if (_viewToLoad != null) LoadView(_viewToLoad);
+            }
             UiTask.Process();
             MainView?.ViewUpdate(time);
             UiController[] controllers;
