@@ -79,7 +79,7 @@ quit
             Assert.DoesNotContain("#AlertMail", After(screens, "tap AlertNext"));
             string manager = After(screens, "tap MenuAlerts");
             // Rows share their buttons' ids: the screen numbers them and the tap names the first.
-            Assert.Matches(new Regex(@"#AlertsDefinedCount: 2\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n *UiLabel: KGHM POLSKA MIEDZ\n *UiButton #AlertModify#1: Zmień\n(.*\n)* *UiLabel: KGHM POLSKA MIEDZ \(2\)\n *UiLabel: KGHM POLSKA MIEDZ\n *UiButton #AlertModify#2: Zmień\n"), manager);
+            Assert.Matches(new Regex(@"#AlertsDefinedCount: 2\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n *UiLabel: KGHM POLSKA MIEDZ\n *UiButton #AlertModify: Zmień \(AlertModify#1\)\n(.*\n)* *UiLabel: KGHM POLSKA MIEDZ \(2\)\n *UiLabel: KGHM POLSKA MIEDZ\n *UiButton #AlertModify: Zmień \(AlertModify#2\)\n"), manager);
             string deleted = After(screens, "wait 1");
             Assert.Contains("UiLabel #AlertsDefinedCount: 1", deleted);
             Assert.Contains("KGHM POLSKA MIEDZ (2)", deleted);

@@ -255,7 +255,7 @@ namespace Sitana.Framework.Ui.Core
 
         /// <summary>The displayed views, one a line, indented by depth: type, #id and text or value.
         /// Framework containers without an id are left out (their children move up). Views that
-        /// share an id are numbered in screen order: #Id#1, #Id#2, ...</summary>
+        /// share an id end with their name in screen order, the one a command takes: (Id#1), (Id#2), ...</summary>
         public string ScreenText()
         {
             var sb = new StringBuilder();
@@ -273,8 +273,8 @@ namespace Sitana.Framework.Ui.Core
             {
                 sb.Append(' ', depth * 2).Append(view.GetType().Name);
                 if (view.Id != null) sb.Append(" #").Append(view.Id);
-                if (view.Id != null && shared.ContainsKey(view.Id)) sb.Append('#').Append(++shared[view.Id]);
                 if (!string.IsNullOrEmpty(value)) sb.Append(": ").Append(value.Replace("\r", "").Replace("\n", "\\n"));
+                if (view.Id != null && shared.ContainsKey(view.Id)) sb.Append(" (").Append(view.Id).Append('#').Append(++shared[view.Id]).Append(')');
                 sb.AppendLine();
                 depth++;
             }
