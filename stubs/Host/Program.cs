@@ -50,6 +50,7 @@ namespace Host
             }
 
             TextWriter screen = Console.Out;
+            AppMain.ScreenValueOf = ChartScreen.Text;
             Console.SetOut(Console.Error);
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             string keptStorage = Environment.GetEnvironmentVariable("WELRALIN_HOST_STORAGE");

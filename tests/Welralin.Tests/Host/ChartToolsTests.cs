@@ -24,6 +24,7 @@ wait 1.5
 tap ChartTypeCandle
 tap ChartPropertiesClose
 wait 1
+pinch Chart 2
 tap Ui/Toolbar/Chart/ChartSettings
 quit
 ");
@@ -36,6 +37,9 @@ quit
             string applied = screens.Single(s => s.Command == "wait 2.5").Screen;
             Assert.DoesNotContain("#ChartPropertiesWait", applied);
             Assert.Contains("UiRadioButton #ChartRange1R: (o) 1R", applied);
+            // The chart draws daily candles of its model; two fingers moving apart zoom in.
+            Assert.Matches(new Regex(@"UiNomChart #Chart: CandleStick, Dzienny, (\d+) of \1 points, Value [\d.]+, Open [\d.]+, Min [\d.]+, Max [\d.]+, Volume \d+"), screens.Single(s => s.Command == "wait 1").Screen);
+            Assert.Matches(new Regex(@"UiNomChart #Chart: CandleStick, Dzienny, (\d+) of (?!\1 )\d+ points"), screens.Single(s => s.Command == "pinch Chart 2").Screen);
             // Opened again, the settings are read back from the chart, which has its data.
             string again = screens.Last().Screen;
             Assert.Contains("UiRadioButton #ChartIntervalDay: (o) 1 dzień", again);

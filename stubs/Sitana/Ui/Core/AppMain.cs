@@ -56,6 +56,9 @@ namespace Sitana.Framework.Ui.Core
         public bool IsClosed { get; private set; }
         public UiView MainView { get; private set; }
 
+        /// <summary>The screen text of a view that the host describes itself (a drawn chart), null for the others.</summary>
+        public static Func<UiView, string> ScreenValueOf { get; set; }
+
         public event EmptyArgsVoidDelegate AppActivated;
         public event EmptyArgsVoidDelegate AppDeactivated;
 
@@ -267,7 +270,7 @@ namespace Sitana.Framework.Ui.Core
         static void Write(StringBuilder sb, UiView view, int depth, Dictionary<string, int> shared)
         {
             if (view == null || !view.Visible || (view is UiPage page && page.Closing)) return;
-            string value = view.ScreenValue ?? ValueOf(view);
+            string value = view.ScreenValue ?? ScreenValueOf?.Invoke(view) ?? ValueOf(view);
             bool plain = view.Id == null && value == null && view is UiContainer && view.GetType().Assembly == typeof(UiView).Assembly;
             if (!plain)
             {
