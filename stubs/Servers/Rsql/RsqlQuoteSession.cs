@@ -207,6 +207,11 @@ namespace Servers.Rsql
                 list.Add(RsqlFraming.Plain("LE", ""));
                 frames.Add(RsqlFraming.Many(list.ToArray()));
             }
+            // The user's notices (Data/users.json), each with its id after the text.
+            foreach (var notice in user.Notices)
+            {
+                frames.Add(RsqlFraming.Plain("KO", "," + notice.Value + "##" + notice.Key));
+            }
             frames.ForEach(Send);
         }
 

@@ -12,5 +12,7 @@ namespace Servers.Users
         [JsonProperty("activation")] public string Activation { get; set; }
         [JsonProperty("name")] public string Name { get; set; }
         [JsonProperty("accounts")] public List<UserAccount> Accounts { get; set; } = new List<UserAccount>();
+        // The notices the RSQL server sends after each login: id and text ("##" parts a line).
+        [JsonProperty("notices")] public Dictionary<int, string> Notices { get; set; } = new Dictionary<int, string>();
     }
 }

@@ -72,6 +72,21 @@ quit
             Assert.Contains("UiButton #StatusClose", screens[12].Screen);
         }
 
+        // The RSQL server sends a user's notices after each login: one is shown once a notice id,
+        // and one telling of a logout ends the session.
+        [Fact]
+        public void ServerNoticeShowsOnceAndALogoutNoticeEndsTheSession()
+        {
+            const string Ewa = "type Group demo\ntype UserName ewa\ntype Password haslo789\ntap Login\nwait 2\n";
+            var screens = HostRun.Run("Tornera", Ewa + "tap MessageBoxOk\ntap Menu\ntap MenuConnection\n" + Ewa + "quit\n");
+            Assert.Contains("UiLabel #MessageBoxText: W sobotę od 6:00 do 8:00 przerwa techniczna serwera notowań.", screens[4].Screen);
+            Assert.DoesNotContain("#MessageBox", screens.Last().Screen);
+            Assert.Contains("UiLabel: KGHM POLSKA MIEDZ", screens.Last().Screen);
+            string logout = HostRun.Run("Tornera", "type Group demo\ntype UserName piotr\ntype Password haslo321\ntap Login\nwait 2\nquit\n").Last().Screen;
+            Assert.Contains("UiLabel #MessageBoxText: Zostałeś wylogowany Hasło wymaga zmiany w serwisie.", logout);
+            Assert.Contains("UiButton #Login", logout);
+        }
+
         [Fact]
         public void TorneraDisconnectShowsTheLoginAgain()
         {
