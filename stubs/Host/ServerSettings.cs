@@ -18,7 +18,9 @@ namespace Host
         public static StandInServers Start(string brand)
         {
             // Tallelio on a free port (port 0): hosts running side by side must not share one.
-            var servers = new StandInServers(brand == "Norsavan" ? new WasConnectionData().OperationsAuthKey : null, 0, TimeSpan.FromSeconds(1));
+            // The mail sink stores the mails in the app's storage folder (Mails).
+            var servers = new StandInServers(brand == "Norsavan" ? new WasConnectionData().OperationsAuthKey : null, 0, TimeSpan.FromSeconds(1),
+                System.IO.Path.Combine(Sitana.Framework.IO.IsolatedStorageManager.RootFolder, "Mails"));
             Defines.IPCluster1 = Defines.IPCluster2 = RsqlServer.Host;
             Defines.ClusterPort = servers.Rsql.AddressPort;
             Defines.MainServerPort = servers.Rsql.QuotePort;

@@ -27,15 +27,16 @@ namespace Servers
         public SmtpSink Smtp { get; }
 
         // wasOperationsKey: the key the WAS client sends with its instruments request; null runs
-        // no trading servers. tick: how often the market trades (null: only by orders).
-        public StandInServers(string wasOperationsKey = null, int tallelioPort = TallelioServer.DefaultPort, TimeSpan? tick = null)
+        // no trading servers. tick: how often the market trades (null: only by orders). mailFolder:
+        // where the mail sink stores the mails (null: in memory only).
+        public StandInServers(string wasOperationsKey = null, int tallelioPort = TallelioServer.DefaultPort, TimeSpan? tick = null, string mailFolder = null)
         {
             Rsql = new RsqlServer(Market, Users);
             Rsql.Start();
             Alerts = new AlertsCloud(Market, Users, Rsql);
             Alerts.Start();
             // The account the apps send their service log and state with.
-            Smtp = new SmtpSink("crashlog@reports.example", "<SMTP_PASSWORD>");
+            Smtp = new SmtpSink("crashlog@reports.example", "<SMTP_PASSWORD>", mailFolder);
             Smtp.Start();
             if (wasOperationsKey != null)
             {

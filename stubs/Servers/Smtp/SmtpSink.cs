@@ -1,10 +1,13 @@
 // Stand-in of the crash-log mail server (SMTP over TLS from the first byte, as on port 465): on
 // 127.0.0.1 and a free port, with a self-signed certificate made at start. It takes mail only
 // after AUTH with its one account, and keeps each mail in Mails (and, when a folder is given, as
-// <n>.eml there).
+// <n>.eml there, numbered after the mails already in it); each mail is told on standard error in
+// one line: recipients, subject, attachment names and sizes.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using MimeKit;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
@@ -59,9 +62,17 @@ namespace Servers.Smtp
                 if (_folder != null)
                 {
                     Directory.CreateDirectory(_folder);
-                    File.WriteAllBytes(Path.Combine(_folder, _mails.Count + ".eml"), mail.Data);
+                    File.WriteAllBytes(Path.Combine(_folder, Directory.GetFiles(_folder, "*.eml").Length + 1 + ".eml"), mail.Data);
                 }
             }
+            MimeMessage message = MimeMessage.Load(new MemoryStream(mail.Data));
+            var attachments = message.Attachments.OfType<MimePart>().Select(part =>
+            {
+                var content = new MemoryStream();
+                part.Content.DecodeTo(content);
+                return part.FileName + " (" + content.Length + " B)";
+            });
+            Console.Error.WriteLine("mail to {0}: \"{1}\", attachments: {2}", string.Join(", ", mail.To), message.Subject, string.Join(", ", attachments));
         }
 
         async Task AcceptLoop()

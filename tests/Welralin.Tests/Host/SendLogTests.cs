@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -12,7 +15,13 @@ namespace Welralin.Tests.Host
         [Fact]
         public void MenuSendsTheServiceLogAndTheAppStateToTheMailSink()
         {
-            var screens = HostRun.Run("Tornera", @"
+            string storage = Path.Combine(Path.GetTempPath(), "welralin-mail-" + Guid.NewGuid().ToString("N"));
+            List<(string Command, string Screen)> screens;
+            string[] mails;
+            Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
+            try
+            {
+                screens = HostRun.Run("Tornera", @"
 type Group demo
 type UserName jan
 type Password tajne123
@@ -24,8 +33,19 @@ tap MessageBoxOk
 tap MenuSendState
 quit
 ");
+                // The sink keeps each mail in the app's storage folder.
+                mails = Directory.GetFiles(Path.Combine(storage, "Mails")).OrderBy(f => f).Select(File.ReadAllText).ToArray();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", null);
+                try { Directory.Delete(storage, true); } catch (IOException) { }
+            }
             Assert.Contains("UiLabel #MessageBoxText: Log serwisowy został wysłany.", screens.Single(s => s.Command == "tap MenuSendLog").Screen);
             Assert.Contains("UiLabel #MessageBoxText: Stan aplikacji został wysłany.", screens.Last().Screen);
+            Assert.Equal(2, mails.Length);
+            Assert.Contains("filename=log.txt", mails[0]);
+            Assert.Contains("filename=state.zip", mails[1]);
         }
     }
 }
