@@ -10,13 +10,16 @@
 //   rotate [portrait|landscape] (the phone turned: the screen's width and height swap)
 //   pinch <Id> <factor> (two fingers move apart, factor > 1, or together) | drag <Id> <fraction>
 //   (one finger moves across the view by this fraction of its width, negative to the left)
-// An <Id> shared by several views (list rows) is printed and named Id#1, Id#2, ... in screen order.
+// An <Id> shared by several views (list rows) is named Id#1, Id#2, ... in screen order, as the
+// screen prints at the end of their lines.
 // quit, the app closing itself or the end of the commands leave the app as Android does: the
 // activity pauses, stops and is destroyed.
-// The screen goes to standard output, the app's and the host's logs to standard error. The app's
-// storage is a new folder for each run, or the folder WELRALIN_HOST_STORAGE names, which is kept
-// (a second run then starts as the app would after a restart). WELRALIN_HOST_FINGERPRINT=1 makes
-// it a phone with a fingerprint sensor and an enrolled finger.
+// A chart is printed with what it would draw (ChartScreen). The screen goes to standard output,
+// the app's and the host's logs to standard error. The app's storage is a new folder for each run,
+// or the folder WELRALIN_HOST_STORAGE names, which is kept (a second run then starts as the app
+// would after a restart; the key store's keys are kept in its KeyStore folder, the mail sink's
+// mails in Mails). WELRALIN_HOST_FINGERPRINT=1 makes it a phone with a fingerprint sensor and an
+// enrolled finger.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -55,6 +58,8 @@ namespace Host
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             string keptStorage = Environment.GetEnvironmentVariable("WELRALIN_HOST_STORAGE");
             IsolatedStorageManager.RootFolder = keptStorage ?? Path.Combine(Path.GetTempPath(), "welralin-host-" + Guid.NewGuid().ToString("N"));
+            // The phone's key store keeps the app's keys until the app is removed.
+            Java.Security.KeyStore.Folder = Path.Combine(IsolatedStorageManager.RootFolder, "KeyStore");
 
             if (Environment.GetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT") == "1")
             {

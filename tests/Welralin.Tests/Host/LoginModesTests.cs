@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -61,16 +62,19 @@ quit
         }
 
         // On a phone with an enrolled finger: the menu's security option turns fingerprint login on
-        // after the password is confirmed; after logging out the login page waits for the finger
-        // (a wrong one is refused, the enrolled one logs in); the option then turns it off.
+        // after the password is confirmed; after a restart (the key store keeps its keys) the login
+        // page waits for the finger (a wrong one is refused, the enrolled one logs in); the option
+        // then turns it off.
         [Fact]
-        public void TorneraUserTurnsOnFingerprintLogsInWithItAndTurnsItOff()
+        public void TorneraUserTurnsOnFingerprintLogsInWithItAfterARestartAndTurnsItOff()
         {
-            List<(string Command, string Screen)> screens;
+            string storage = Path.Combine(Path.GetTempPath(), "welralin-finger-" + Guid.NewGuid().ToString("N"));
+            List<(string Command, string Screen)> first, screens;
             try
             {
                 Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", "1");
-                screens = HostRun.Run("Tornera", @"
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
+                first = HostRun.Run("Tornera", @"
 type Group demo
 type UserName jan
 type Password tajne123
@@ -82,7 +86,9 @@ tap SecurityBiometric
 type AuthorizationPassword tajne123
 tap AuthorizationLogin
 wait 1
-tap MenuConnection
+quit
+");
+                screens = HostRun.Run("Tornera", @"
 wait 1
 finger wrong
 finger ok
@@ -97,12 +103,14 @@ quit
             finally
             {
                 Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", null);
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", null);
+                try { Directory.Delete(storage, true); } catch (IOException) { }
             }
-            Assert.Contains("UiContainer #AuthorizarionBox", screens[7].Screen);
-            Assert.Contains("UiContainer #BiometricPage", screens[11].Screen);
-            Assert.Contains("UiLabel #MessageBoxText: Nie rozpoznano", screens[13].Screen);
-            Assert.Matches(new Regex(@"UiLabel: KGHM POLSKA MIEDZ\n *UiValueLabel: \d"), screens[15].Screen);
-            Assert.DoesNotContain("#BiometricPage", screens[15].Screen);
+            Assert.Contains("UiContainer #AuthorizarionBox", first[7].Screen);
+            Assert.Contains("UiContainer #BiometricPage", screens[1].Screen);
+            Assert.Contains("UiLabel #MessageBoxText: Nie rozpoznano", screens[1].Screen);
+            Assert.Matches(new Regex(@"UiLabel: KGHM POLSKA MIEDZ\n *UiValueLabel: \d"), screens[3].Screen);
+            Assert.DoesNotContain("#BiometricPage", screens[3].Screen);
             string last = screens.Last().Screen;
             Assert.Contains("UiCheckBox #SecurityBiometric: [ ] odcisk palca", last);
             Assert.Contains("Logowanie odciskiem palca zostało wyłączone.", last);
