@@ -27,6 +27,8 @@ namespace Sitana.Framework.Ui.Core
         readonly List<UiController> _controllers = new List<UiController>();
         IFocusable _focused;
         bool _layoutDirty = true;
+        bool _started;
+        string _viewToLoad;
 
         public static AppMain Current { get; private set; }
 
@@ -53,6 +55,9 @@ namespace Sitana.Framework.Ui.Core
         public bool IsActive { get; private set; }
         public bool IsClosed { get; private set; }
         public UiView MainView { get; private set; }
+
+        /// <summary>The screen text of a view that the host describes itself (a drawn chart), null for the others.</summary>
+        public static Func<UiView, string> ScreenValueOf { get; set; }
 
         public event EmptyArgsVoidDelegate AppActivated;
         public event EmptyArgsVoidDelegate AppDeactivated;
@@ -93,6 +98,13 @@ namespace Sitana.Framework.Ui.Core
         /// root controller's public static OnLoadContent(AppMain), if either exists.</summary>
         public void LoadView(string path)
         {
+            // As a game loads its content on its first frame, after its activity has resumed (and
+            // the game was activated), a view asked for before then is made on the first Update.
+            if (!_started)
+            {
+                _viewToLoad = path;
+                return;
+            }
             DefinitionFile definition = ContentLoader.Current.Load<DefinitionFile>(path);
             MethodInfo hook = FindLoadContentHook(definition);
             if (hook != null)
@@ -124,6 +136,11 @@ namespace Sitana.Framework.Ui.Core
         /// <summary>One frame: runs the queued UI tasks, then Update of the views and of the attached controllers, then layout.</summary>
         public void Update(float time)
         {
+            if (!_started)
+            {
+                _started = true;
+                if (_viewToLoad != null) LoadView(_viewToLoad);
+            }
             UiTask.Process();
             MainView?.ViewUpdate(time);
             UiController[] controllers;
@@ -241,7 +258,7 @@ namespace Sitana.Framework.Ui.Core
 
         /// <summary>The displayed views, one a line, indented by depth: type, #id and text or value.
         /// Framework containers without an id are left out (their children move up). Views that
-        /// share an id are numbered in screen order: #Id#1, #Id#2, ...</summary>
+        /// share an id end with their name in screen order, the one a command takes: (Id#1), (Id#2), ...</summary>
         public string ScreenText()
         {
             var sb = new StringBuilder();
@@ -253,14 +270,14 @@ namespace Sitana.Framework.Ui.Core
         static void Write(StringBuilder sb, UiView view, int depth, Dictionary<string, int> shared)
         {
             if (view == null || !view.Visible || (view is UiPage page && page.Closing)) return;
-            string value = view.ScreenValue ?? ValueOf(view);
+            string value = view.ScreenValue ?? ScreenValueOf?.Invoke(view) ?? ValueOf(view);
             bool plain = view.Id == null && value == null && view is UiContainer && view.GetType().Assembly == typeof(UiView).Assembly;
             if (!plain)
             {
                 sb.Append(' ', depth * 2).Append(view.GetType().Name);
                 if (view.Id != null) sb.Append(" #").Append(view.Id);
-                if (view.Id != null && shared.ContainsKey(view.Id)) sb.Append('#').Append(++shared[view.Id]);
                 if (!string.IsNullOrEmpty(value)) sb.Append(": ").Append(value.Replace("\r", "").Replace("\n", "\\n"));
+                if (view.Id != null && shared.ContainsKey(view.Id)) sb.Append(" (").Append(view.Id).Append('#').Append(++shared[view.Id]).Append(')');
                 sb.AppendLine();
                 depth++;
             }
