@@ -45,6 +45,15 @@ namespace Servers.Tallelio
             Users = users;
             Data = data;
             market.Traded += OnTraded;
+            foreach (var past in data.Past)
+            {
+                for (int i = 0; i < past.Count; i++)
+                {
+                    var day = DateTime.Today.AddDays(past.Day);
+                    Orders.Add(new TallelioOrder { Id = (900000001 + Orders.Count).ToString(), Account = past.Account, Isin = past.Isin, Side = past.Side, Type = "2",
+                        TimeInForce = "0", Quantity = past.Quantity, Price = past.Price, Status = "4", TradeDate = day, Time = day.AddHours(9).AddMinutes(i).ToUniversalTime() });
+                }
+            }
             market.UserOrders = RestingOrders;
         }
 

@@ -40,6 +40,18 @@ namespace Servers.Tallelio
             public DateTime Date => DateTime.Today.AddDays(Day).AddHours(9);
         }
 
+        // Cancelled orders of a past day, Count alike a minute apart from 9:00.
+        public class PastOrders
+        {
+            [JsonProperty("account")] public string Account { get; set; }
+            [JsonProperty("isin")] public string Isin { get; set; }
+            [JsonProperty("side")] public string Side { get; set; }
+            [JsonProperty("quantity")] public double Quantity { get; set; }
+            [JsonProperty("price")] public double Price { get; set; }
+            [JsonProperty("day")] public int Day { get; set; }
+            [JsonProperty("count")] public int Count { get; set; }
+        }
+
         [JsonProperty("welcome")] public List<Item> Welcome { get; set; } = new List<Item>();
         // Older messages of the messages centre, sent page by page on request.
         [JsonProperty("history")] public List<Item> History { get; set; } = new List<Item>();
@@ -60,6 +72,8 @@ namespace Servers.Tallelio
         [JsonProperty("permissions")] public Dictionary<string, Dictionary<string, bool>> Permissions { get; set; } = new Dictionary<string, Dictionary<string, bool>>();
         // Ids of the YouTube playlists of video comments (Data/youtube.json holds the playlists).
         [JsonProperty("youtubePlaylists")] public List<string> YoutubePlaylists { get; set; } = new List<string>();
+        // The orders history before today, so that it runs over more than one page.
+        [JsonProperty("pastOrders")] public List<PastOrders> Past { get; set; } = new List<PastOrders>();
         // Cash of the account a demo registration opens.
         [JsonProperty("demoCash")] public double DemoCash { get; set; }
 

@@ -601,12 +601,13 @@ namespace Servers.Tallelio
             OnAccountChanged(account.Number);
         }
 
-        // A page (10541 from 0, as the client counts, 10533 rows) of the items, each with 584/923 of the request,
-        // 911, 912 (Y on the last of the page) and 10572 (Y when no page follows).
-        void SendPage(FixMessage m, List<FixMessage> items, int idTag, FixMessage none)
+        // A page (10541 from 0 as the client counts, or from firstPage; 10533 rows) of the items,
+        // each with 584/923 of the request, 911, 912 (Y on the last of the page) and 10572 (Y when
+        // no page follows).
+        void SendPage(FixMessage m, List<FixMessage> items, int idTag, FixMessage none, int firstPage = 0)
         {
             int rows = m.GetInt(10533, 20);
-            int page = Math.Max(0, m.GetInt(10541, 0));
+            int page = Math.Max(firstPage, m.GetInt(10541, firstPage)) - firstPage;
             var shown = items.Skip(page * rows).Take(rows).ToList();
             if (shown.Count == 0)
             {
@@ -809,8 +810,9 @@ namespace Servers.Tallelio
                     }
                     break;
                 default:
+                    // The welcome history from page 1: page 0 is the welcome messages sent at logon.
                     SendPage(m, _book.Data.History.Select(item => NewsOf(item, type, IsRead(item) ? "C" : "N")).ToList(), 923,
-                        new FixMessage("B").Add(923, requestId).Add(10501, type).Add(10503, "E").Add(912, true).Add(10572, true));
+                        new FixMessage("B").Add(923, requestId).Add(10501, type).Add(10503, "E").Add(912, true).Add(10572, true), 1);
                     break;
             }
         }

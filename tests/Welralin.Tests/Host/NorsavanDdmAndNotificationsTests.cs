@@ -6,8 +6,8 @@ namespace Welralin.Tests.Host
 {
     // Norsavan jobs on the stand-in servers: a DDM+ Stop order (buy KGHM with an activation
     // limit) made from the details toolbar through the wizard's pages, confirmed in its summary
-    // and accepted by Tallelio; an OCO order whose main buy fills, whose stop loss triggers and
-    // fills and whose take profit is cancelled; a buy that trades at once comes back as an execution notice, a
+    // and accepted by Tallelio; an OCO order, from the main menu, whose main buy fills, whose stop
+    // loss triggers and fills and whose take profit is cancelled; a buy that trades at once comes back as an execution notice, a
     // toast over the main screen that expands on a tap and opens the orders outlook; the page to
     // send a message to the broker opens from the main menu.
     [Collection("Host")]
@@ -22,7 +22,10 @@ tap MessageBoxButton2
 wait 3
 ";
 
-        const string Wizard = Login + @"
+        [Fact]
+        public void StopOrderIsMadeInTheWizardAndAccepted()
+        {
+            var screens = HostRun.Run("Norsavan", Login + @"
 tap Menu
 tap MenuAddDetails
 type AssetName kghm
@@ -31,12 +34,6 @@ wait 1
 tap More
 tap Norsavan/Ui/Toolbar/MakeOrderDdm
 wait 2
-";
-
-        [Fact]
-        public void StopOrderIsMadeInTheWizardAndAccepted()
-        {
-            var screens = HostRun.Run("Norsavan", Wizard + @"
 tap DdmNext
 wait 1
 tap DdmBuy
@@ -62,7 +59,12 @@ quit
         [Fact]
         public void OcoOrderFillsItsStopLossAndCancelsItsTakeProfit()
         {
-            var screens = HostRun.Run("Norsavan", Wizard + @"
+            var screens = HostRun.Run("Norsavan", Login + @"
+tap Menu
+tap MenuMakeDdmOrder
+type AssetName kghm
+tap DdmAssetItem
+wait 2
 tap ""OCO (jedno anuluje drugie)""
 tap DdmNext
 wait 1
@@ -90,7 +92,8 @@ wait 1
 quit
 ");
             Assert.Contains("UiLabel #DdmSummaryKind: JEDNO ANULUJE DRUGIE", screens.Single(s => s.Command == "tap DdmProcess").Screen);
-            Assert.Matches(new Regex(@"UiLabel: 150.00\n *UiLabel: Wykonane\n.*\n.*\n.*\n *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: Anulowane\n.*\n.*\n.*\n *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: Wykonane"), screens.Last().Screen);
+            string leg = @"(\n.*){3}\n *UiLabel: Sprzedaż\n.*\n *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: ";
+            Assert.Matches(new Regex(@"UiLabel: 150.00\n *UiLabel: Wykonane" + leg + "Anulowane" + leg + "Wykonane"), screens.Last().Screen);
         }
 
         [Fact]

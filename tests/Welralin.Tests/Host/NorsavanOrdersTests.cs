@@ -8,7 +8,8 @@ namespace Welralin.Tests.Host
     // the review (OrderChange) and, once cancelled, sent again from the archive (NewOrder); an
     // executed buy shows on the transactions page and in the orders history (after a direction
     // and a start date filter are accepted, then an instrument); the outlook page lists the
-    // broker's outlook news, and the older on "more".
+    // broker's outlook news, and the older on "more"; the history of past days pages on "more"
+    // without repeats.
     [Collection("Host")]
     public class NorsavanOrdersTests
     {
@@ -95,6 +96,31 @@ wait 1
         {
             string screen = Run(200, "tap OrdersTabTransactions\nwait 2\n");
             Assert.Matches(new Regex(@"UiListBox #Transactions\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiValueLabel: 10\n *UiValueLabel: \d+\.\d\d\n *UiLabel: Wartość \[PLN\]\n *UiValueLabel: [\d ]+\.\d\d\n *UiLabel: Prowizja \[PLN\]\n *UiValueLabel: \d+\.\d\d"), screen);
+        }
+
+        [Fact]
+        public void HistoryPagesOnMoreWithoutRepeats()
+        {
+            var screens = HostRun.Run("Norsavan", Buy.Remove(Buy.IndexOf("tap Menu")) + @"
+tap Menu
+tap MenuOrders
+wait 1
+tap OrdersTabHistory
+wait 1
+tap HistoryDirection
+tap Buy
+tap HistoryAccept
+wait 2
+tap HistoryMore
+wait 2
+quit
+");
+            string first = screens[screens.FindIndex(s => s.Command == "tap HistoryMore") - 1].Screen;
+            Assert.Equal(30, Regex.Matches(first, @"UiLabel: 9000000\d\d").Count);
+            Assert.Contains("UiButton #HistoryMore", first);
+            var ids = Regex.Matches(screens.Last().Screen, @"UiLabel: 9000000\d\d").Select(m => m.Value).ToList();
+            Assert.Equal(32, ids.Distinct().Count());
+            Assert.Equal(32, ids.Count);
         }
 
         [Fact]

@@ -6,9 +6,10 @@ namespace Welralin.Tests.Host
 {
     // Norsavan trading on the stand-in servers: Tallelio refuses a wrong password and the login
     // screen shows its refusal; a limit buy of KGHM under the market (so that it rests) is made
-    // from the main menu, confirmed in its summary, accepted by Tallelio and shown in the orders
-    // review; a resting order is cancelled from the review and moves to the archive; the review
-    // filtered by instrument and side lists only the orders that match.
+    // from the quotes table's held row, confirmed in its summary, accepted by Tallelio and shown
+    // in the orders review; one valid from tomorrow to a chosen day waits behind "show all"; a
+    // resting order is cancelled from the review and moves to the archive; the review filtered by
+    // instrument and side lists only the orders that match.
     [Collection("Host")]
     public class NorsavanTradingTests
     {
@@ -24,10 +25,8 @@ wait 3
         // An order placed after the session counts for the next one: the review then lists it
         // only after "show all" (the tap is ignored when there is no such button).
         const string BuyAndOpenOrders = Login + @"
-tap Menu
-tap MenuMakeOrder
-type AssetName KGHM
-tap OrderAssetItem
+hold KGHM
+tap Norsavan/Ui/Toolbar/MakeOrderBuy
 wait 2
 tap OrderBuy
 wait 1
@@ -79,8 +78,8 @@ quit
         [Fact]
         public void ReviewFilteredByInstrumentAndSideListsOnlyItsOrders()
         {
-            string orlen = BuyAndOpenOrders.Substring(Login.Length).Replace("KGHM", "ORLEN").Replace("OrderLimit 100", "OrderLimit 50");
-            var screens = HostRun.Run("Norsavan", BuyAndOpenOrders + orlen + @"
+            string orlen = BuyAndOpenOrders.Substring(BuyAndOpenOrders.IndexOf("tap OrderBuy")).Replace("OrderLimit 100", "OrderLimit 50");
+            var screens = HostRun.Run("Norsavan", BuyAndOpenOrders + "tap Menu\ntap MenuMakeOrder\ntype AssetName ORLEN\ntap OrderAssetItem\nwait 2\n" + orlen + @"
 tap OrdersFilter
 tap OrdersSymbol
 wait 1
@@ -96,6 +95,38 @@ quit
             Assert.Contains("UiButton #OrdersFilter: K, KGHM, GPW", screen);
             Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00"), screen);
             Assert.DoesNotContain("UiLabel: ORLEN", screen);
+        }
+
+        [Fact]
+        public void OrderFromTomorrowToAChosenDayWaitsBehindShowAll()
+        {
+            var screens = HostRun.Run("Norsavan", Login + $@"
+hold KGHM
+tap Norsavan/Ui/Toolbar/MakeOrderBuy
+wait 2
+type OrderCount 10
+type OrderLimit 100
+tap OrderValidity
+tap ToDay
+tap OrderFrom
+type DatePicker {System.DateTime.Today.AddDays(1):dd.MM.yyyy}
+tap OrderTo
+type DatePicker {System.DateTime.Today.AddDays(2):dd.MM.yyyy}
+tap OrderProcess
+wait 2
+tap SummarySend
+wait 2
+tap MessageBoxOk
+tap Menu
+tap MenuOrders
+wait 1
+tap OrdersShowAll
+wait 1
+quit
+");
+            Assert.Matches(new Regex(@"UiLabel #SummaryValidity: do \d+ \w+ \d{4}"), screens[screens.FindIndex(s => s.Command == "tap OrderProcess") + 1].Screen);
+            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiButton #OrdersShowAll"), screens.Single(s => s.Command == "tap MenuOrders").Screen);
+            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00"), screens.Last().Screen);
         }
 
         [Fact]
