@@ -100,30 +100,13 @@ quit
         [Fact]
         public void OrderFromTomorrowToAChosenDayWaitsBehindShowAll()
         {
-            var screens = HostRun.Run("Norsavan", Login + $@"
-hold KGHM
-tap Norsavan/Ui/Toolbar/MakeOrderBuy
-wait 2
-type OrderCount 10
-type OrderLimit 100
-tap OrderValidity
+            var screens = HostRun.Run("Norsavan", BuyAndOpenOrders.Replace("tap OrderProcess", $@"tap OrderValidity
 tap ToDay
 tap OrderFrom
 type DatePicker {System.DateTime.Today.AddDays(1):dd.MM.yyyy}
 tap OrderTo
 type DatePicker {System.DateTime.Today.AddDays(2):dd.MM.yyyy}
-tap OrderProcess
-wait 2
-tap SummarySend
-wait 2
-tap MessageBoxOk
-tap Menu
-tap MenuOrders
-wait 1
-tap OrdersShowAll
-wait 1
-quit
-");
+tap OrderProcess") + "quit\n");
             Assert.Matches(new Regex(@"UiLabel #SummaryValidity: do \d+ \w+ \d{4}"), screens[screens.FindIndex(s => s.Command == "tap OrderProcess") + 1].Screen);
             Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiButton #OrdersShowAll"), screens.Single(s => s.Command == "tap MenuOrders").Screen);
             Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00"), screens.Last().Screen);
