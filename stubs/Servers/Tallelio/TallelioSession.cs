@@ -601,8 +601,9 @@ namespace Servers.Tallelio
             OnAccountChanged(account.Number);
         }
 
-        // A page (10541 from 0, as the client counts, 10533 rows) of the items, each with 584/923 of the request,
-        // 911, 912 (Y on the last of the page) and 10572 (Y when no page follows).
+        // A page (10541 from 0 as the client counts, or from firstPage; 10533 rows) of the items,
+        // each with 584/923 of the request, 911, 912 (Y on the last of the page) and 10572 (Y when
+        // no page follows).
         void SendPage(FixMessage m, List<FixMessage> items, int idTag, FixMessage none, int firstPage = 0)
         {
             int rows = m.GetInt(10533, 20);
@@ -822,7 +823,7 @@ namespace Servers.Tallelio
                     }
                     break;
                 default:
-                    // Page 0 of the messages centre is what the logon sent; the older ones start at page 1.
+                    // The welcome history from page 1: page 0 is the welcome messages sent at logon.
                     SendPage(m, _book.Data.History.Select(item => NewsOf(item, type, IsRead(item) ? "C" : "N")).ToList(), 923,
                         new FixMessage("B").Add(923, requestId).Add(10501, type).Add(10503, "E").Add(912, true).Add(10572, true), 1);
                     break;

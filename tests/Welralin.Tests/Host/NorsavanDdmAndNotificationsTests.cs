@@ -7,11 +7,11 @@ namespace Welralin.Tests.Host
     // Norsavan jobs on the stand-in servers: a DDM+ Stop order (buy KGHM with an activation
     // limit) made from the details toolbar through the wizard's pages, confirmed in its summary
     // and accepted by Tallelio; an ORO order's second order (the order types Tallelio allows in
-    // conditional legs) and its summary; an OCO order whose main buy fills, whose stop loss
-    // triggers and fills and whose take profit is cancelled; a buy that trades at once comes back
-    // as an execution notice, a toast over the main screen that expands on a tap and opens the
-    // orders outlook; a message to the broker, sent from the page the main menu opens, is answered
-    // by a help-desk toast that opens the messages centre.
+    // conditional legs) and its summary; an OCO order, from the main menu, whose main buy fills,
+    // whose stop loss triggers and fills and whose take profit is cancelled; a buy that trades at
+    // once comes back as an execution notice, a toast over the main screen that expands on a tap
+    // and opens the orders outlook; a message to the broker, sent from the page the main menu
+    // opens, is answered by a help-desk toast that opens the messages centre.
     [Collection("Host")]
     public class NorsavanDdmAndNotificationsTests
     {
@@ -94,7 +94,12 @@ quit
         [Fact]
         public void OcoOrderFillsItsStopLossAndCancelsItsTakeProfit()
         {
-            var screens = HostRun.Run("Norsavan", OpenDdm + @"
+            var screens = HostRun.Run("Norsavan", Login + @"
+tap Menu
+tap MenuMakeDdmOrder
+type AssetName kghm
+tap DdmAssetItem
+wait 2
 tap ""OCO (jedno anuluje drugie)""
 tap DdmNext
 wait 1
@@ -122,7 +127,8 @@ wait 1
 quit
 ");
             Assert.Contains("UiLabel #DdmSummaryKind: JEDNO ANULUJE DRUGIE", screens.Single(s => s.Command == "tap DdmProcess").Screen);
-            Assert.Matches(new Regex(@"UiLabel: 150.00\n *UiLabel: Wykonane\n(.*\n){5} *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: Anulowane\n(.*\n){5} *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: Wykonane"), screens.Last().Screen);
+            string leg = @"(\n.*){3}\n *UiLabel: Sprzedaż\n.*\n *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: ";
+            Assert.Matches(new Regex(@"UiLabel: 150.00\n *UiLabel: Wykonane" + leg + "Anulowane" + leg + "Wykonane"), screens.Last().Screen);
         }
 
         [Fact]
