@@ -131,7 +131,7 @@ quit
             Assert.DoesNotContain("#ChartWaiting", chart);
             Assert.Matches(new Regex(@"UiLabel #ChartInfo\n"), chart);
             // Turned to landscape the phone shows the chart full screen, turned back the tab.
-            Assert.Matches(new Regex(@"UiBorder #FullscreenChartPlaceholder\n *UiNomChart #FullscreenChart\n"), screens.First(s => s.Command == "rotate").Screen);
+            Assert.Matches(new Regex(@"UiBorder #FullscreenChartPlaceholder\n *UiNomChart #FullscreenChart: "), screens.First(s => s.Command == "rotate").Screen);
             Assert.DoesNotContain("#FullscreenChart", screens.Last().Screen);
         }
 
