@@ -329,6 +329,11 @@ namespace ElteVex
                 }
                 BeginRead(networkStream);
             }
+            catch (ObjectDisposedException)
+            {
+                // The stream was closed by a disconnect of ours, which may come late, after the
+                // next connection has begun: that one has not failed.
+            }
             catch (Exception exception)
             {
                 ProcessException(exception);
