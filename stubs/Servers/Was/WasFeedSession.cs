@@ -26,6 +26,7 @@ namespace Servers.Was
         readonly WebSocket _socket;
         readonly Channel<string> _outbox = Channel.CreateUnbounded<string>();
         readonly ConcurrentDictionary<string, Instrument> _subscribed = new ConcurrentDictionary<string, Instrument>();
+        readonly ConcurrentDictionary<string, int> _offers = new ConcurrentDictionary<string, int>();
         bool _authorized;
 
         public WasFeedSession(WasServer server, WebSocket socket)
@@ -188,7 +189,8 @@ namespace Servers.Was
         }
 
         // data: {"MARKET:ISIN": {..., "trades": from}} subscribes, {"MARKET:ISIN": false} stops.
-        // trades: a record number sends today's trades from it on, -n the last n, none nothing.
+        // trades: a record number sends today's trades from it on, -n the last n, none nothing;
+        // offers: the order book's depth sent with each quote, none no book.
         void Subscribe(JObject data, string reqId)
         {
             foreach (var item in data?.Properties() ?? Enumerable.Empty<JProperty>())
@@ -205,6 +207,7 @@ namespace Servers.Was
                     continue;
                 }
                 _subscribed[item.Name] = instrument;
+                _offers[item.Name] = item.Value["offers"]?.Type == JTokenType.Integer ? (int)item.Value["offers"] : 0;
                 var today = _server.Market.TodayTrades(instrument);
                 var from = item.Value["trades"];
                 IEnumerable<Trade> trades = Enumerable.Empty<Trade>();
@@ -213,7 +216,7 @@ namespace Servers.Was
                     int n = (int)from;
                     trades = n >= 0 ? today.Where(t => t.No - 1 >= n) : today.Skip(Math.Max(0, today.Count + n));
                 }
-                Send(new JObject { ["op"] = "data", ["data"] = new JObject { [item.Name] = WasJson.Quote(_server.Market, instrument, trades) } });
+                Send(new JObject { ["op"] = "data", ["data"] = new JObject { [item.Name] = WasJson.Quote(_server.Market, instrument, trades, _offers[item.Name]) } });
             }
         }
 
@@ -222,7 +225,7 @@ namespace Servers.Was
             string code = WasJson.Code(instrument);
             if (_subscribed.ContainsKey(code))
             {
-                Send(new JObject { ["op"] = "data", ["data"] = new JObject { [code] = WasJson.Quote(_server.Market, instrument, new[] { trade }) } });
+                Send(new JObject { ["op"] = "data", ["data"] = new JObject { [code] = WasJson.Quote(_server.Market, instrument, new[] { trade }, _offers.GetValueOrDefault(code)) } });
             }
         }
 

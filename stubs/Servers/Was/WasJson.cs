@@ -73,8 +73,9 @@ namespace Servers.Was
 
         // The quote of an instrument now, with the given trades of today's session. Record
         // numbers run from 0 within the session, and lastTradeNo is the count of today's trades
-        // (the next number), or -1 before the first one.
-        public static JObject Quote(MarketState market, Instrument instrument, IEnumerable<Trade> trades)
+        // (the next number), or -1 before the first one. offers is the order book's depth the
+        // subscription asked for (none for an index).
+        public static JObject Quote(MarketState market, Instrument instrument, IEnumerable<Trade> trades, int offers)
         {
             var quote = new JObject();
             lock (market.SyncRoot)
@@ -92,6 +93,16 @@ namespace Servers.Was
             }
             quote["trades"] = new JArray(trades.Select(t => new JObject { ["t"] = Unix(t.Time), ["p"] = t.Price, ["v"] = t.Volume, ["u"] = t.Price * t.Volume, ["n"] = t.No - 1 }));
             quote["status"] = "O";
+            if (offers > 0 && instrument.Kind != "index")
+            {
+                var buy = market.Offers(instrument, true, offers);
+                var sell = market.Offers(instrument, false, offers);
+                quote["offers"] = new JObject
+                {
+                    ["ap"] = new JArray(sell.Select(l => l.Price)), ["as"] = new JArray(sell.Select(l => (long)l.Volume)), ["an"] = new JArray(sell.Select(l => l.Orders)),
+                    ["bp"] = new JArray(buy.Select(l => l.Price)), ["bs"] = new JArray(buy.Select(l => (long)l.Volume)), ["bn"] = new JArray(buy.Select(l => l.Orders))
+                };
+            }
             return quote;
         }
     }
