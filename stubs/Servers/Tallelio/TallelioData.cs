@@ -72,7 +72,7 @@ namespace Servers.Tallelio
         // Application type code (NorsavanAppRequestType) and its form text.
         [JsonProperty("applications")] public Dictionary<string, string> Applications { get; set; } = new Dictionary<string, string>();
         // Permissions (U32: key 10712, value 10714) by user login; an accepted NCBOE application
-        // turns BMTQuotationsForeign on.
+        // turns BMTQuotationsForeign on, a BMTORFRN one BMTOrderForeign.
         [JsonProperty("permissions")] public Dictionary<string, Dictionary<string, bool>> Permissions { get; set; } = new Dictionary<string, Dictionary<string, bool>>();
         // Ids of the YouTube playlists of video comments (Data/youtube.json holds the playlists).
         [JsonProperty("youtubePlaylists")] public List<string> YoutubePlaylists { get; set; } = new List<string>();

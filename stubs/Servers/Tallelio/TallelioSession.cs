@@ -228,7 +228,8 @@ namespace Servers.Tallelio
         }
 
         // An application (U30) is confirmed: BMTBIA/BMTBIR switch the user's fingerprint logon on
-        // or off, NCBOE switches CBOE quotes on and sends the permissions again.
+        // or off, NCBOE switches CBOE quotes on and BMTORFRN foreign orders (for a user with no
+        // permissions yet too); both send the permissions again.
         void Application(FixMessage m)
         {
             string type = m.Get(10706);
@@ -237,10 +238,15 @@ namespace Servers.Tallelio
                 if (type == "BMTBIA") _book.BiometricLogins.Add(User.Login);
                 if (type == "BMTBIR") _book.BiometricLogins.Remove(User.Login);
                 if (type == "NCBOE" && _book.Data.Permissions.TryGetValue(User.Login, out var permissions)) permissions["BMTQuotationsForeign"] = true;
+                if (type == "BMTORFRN")
+                {
+                    _book.Data.Permissions.TryAdd(User.Login, new Dictionary<string, bool>());
+                    _book.Data.Permissions[User.Login]["BMTOrderForeign"] = true;
+                }
             }
             Send(Answer("U18", m).Add(10600, "L"));
             Send(Decision(m));
-            if (type == "NCBOE")
+            if (type == "NCBOE" || type == "BMTORFRN")
             {
                 Permissions();
             }

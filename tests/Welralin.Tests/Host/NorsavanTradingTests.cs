@@ -10,7 +10,8 @@ namespace Welralin.Tests.Host
     // in the orders review; one valid from tomorrow to a chosen day waits behind "show all"; a
     // resting order is cancelled from the review and moves to the archive, and its cancellation
     // comes as an outlook toast that opens the outlook; the review filtered by
-    // instrument and side lists only the orders that match.
+    // instrument and side lists only the orders that match; a foreign share (AAPL, WAS) is bought
+    // once the foreign-orders application is accepted, and the next order of it asks for none.
     [Collection("Host")]
     public class NorsavanTradingTests
     {
@@ -96,6 +97,18 @@ quit
             Assert.Contains("UiButton #OrdersFilter: K, KGHM, GPW", screen);
             Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00"), screen);
             Assert.DoesNotContain("UiLabel: ORLEN", screen);
+        }
+
+        [Fact]
+        public void ForeignShareIsBoughtAfterTheForeignOrdersApplication()
+        {
+            const string Aapl = "tap Menu\ntap MenuMakeOrder\ntype AssetName AAPL\ntap OrderAssetItem\nwait 2\n";
+            var screens = HostRun.Run("Norsavan", Login + Aapl + "tap MessageBoxButton1\nwait 2\n" + BuyAndOpenOrders.Substring(BuyAndOpenOrders.IndexOf("tap OrderBuy")) + Aapl + "quit\n");
+            Assert.Contains("UiLabel #MessageBoxText: **BMTORFRN**", screens[screens.FindIndex(s => s.Command == "tap OrderAssetItem") + 1].Screen);
+            Assert.Contains("UiLabel #SummaryName: AAPL", screens[screens.FindIndex(s => s.Command == "tap OrderProcess") + 1].Screen);
+            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: AAPL\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Przyjęte"), screens.Single(s => s.Command == "tap OrdersShowAll").Screen);
+            Assert.Contains("UiButton #OrderAsset: AAPL", screens.Last().Screen);
+            Assert.DoesNotContain("UiLabel #MessageBoxText: **BMTORFRN**", screens.Last().Screen);
         }
 
         [Fact]
