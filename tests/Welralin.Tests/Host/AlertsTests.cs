@@ -27,12 +27,7 @@ tap AlertSave
 wait 1
 ";
 
-        const string TorneraLogin = @"
-type Group demo
-type UserName jan
-type Password tajne123
-tap Login
-wait 2";
+        const string TorneraLogin = HostRun.TorneraLogin;
 
         static string After(System.Collections.Generic.List<(string Command, string Screen)> screens, string command)
         {
@@ -92,13 +87,7 @@ quit
         [Fact]
         public void AlertsManagerFromTheMenuDeletesTheChosenAlert()
         {
-            var screens = HostRun.Run("Norsavan", @"
-type UserName jan
-type Password tajne123
-tap Login
-wait 2
-tap MessageBoxButton2
-wait 3" + NewAlert + NewAlert + @"
+            var screens = HostRun.Run("Norsavan", HostRun.NorsavanLogin + NewAlert + NewAlert + @"
 tap Menu
 tap MenuAlerts
 tap AlertDelete#1

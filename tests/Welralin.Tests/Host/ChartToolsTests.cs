@@ -15,7 +15,7 @@ namespace Welralin.Tests.Host
         [Fact]
         public void ChartSettingsChangeTheIntervalRangeAndType()
         {
-            var screens = HostRun.Run("Tornera", "type Group demo\ntype UserName jan\ntype Password tajne123\ntap Login\nwait 2\n" + OpenChart + @"
+            var screens = HostRun.Run("Tornera", HostRun.TorneraLogin + OpenChart + @"
 tap Ui/Toolbar/Chart/ChartSettings
 tap ChartIntervalDay
 wait 2.5
@@ -55,7 +55,7 @@ quit
         [Fact]
         public void IndicatorIsAddedConfiguredAndRemoved()
         {
-            var screens = HostRun.Run("Norsavan", "type UserName jan\ntype Password tajne123\ntap Login\nwait 2\ntap MessageBoxButton2\nwait 3\n" + OpenChart + @"
+            var screens = HostRun.Run("Norsavan", HostRun.NorsavanLogin + OpenChart + @"
 tap Ui/Toolbar/Chart/ChartSeriesAndPointers
 tap RSI
 type ""RSI (10)0"" 20
@@ -81,13 +81,7 @@ quit
         [Fact]
         public void SessionStatisticsShowTheMarket()
         {
-            var screens = HostRun.Run("Tornera", @"
-type Group demo
-type UserName jan
-type Password tajne123
-tap Login
-wait 2
-tap Menu
+            var screens = HostRun.Run("Tornera", HostRun.TorneraLogin + @"tap Menu
 tap MenuSessionStatistics
 wait 2
 tap StatisticsNextChart

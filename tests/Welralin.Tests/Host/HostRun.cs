@@ -9,6 +9,11 @@ namespace Welralin.Tests.Host
     // pipe one in, and splits its standard output into the screens printed after each command.
     static class HostRun
     {
+        // The logins most jobs start with: jan in Tornera's demo group, and jan in Norsavan, who
+        // connects to the trading stand-in despite its self-signed certificate.
+        public const string TorneraLogin = "\ntype Group demo\ntype UserName jan\ntype Password tajne123\ntap Login\nwait 2\n";
+        public const string NorsavanLogin = "\ntype UserName jan\ntype Password tajne123\ntap Login\nwait 2\ntap MessageBoxButton2\nwait 3\n";
+
         public static List<(string Command, string Screen)> Run(string brand, string script)
         {
             var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));

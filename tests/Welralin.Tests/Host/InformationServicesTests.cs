@@ -8,14 +8,7 @@ namespace Welralin.Tests.Host
     [Collection("Host")]
     public class InformationServicesTests
     {
-        const string Login = @"
-type UserName jan
-type Password tajne123
-tap Login
-wait 2
-tap MessageBoxButton2
-wait 3
-tap Menu
+        const string Login = HostRun.NorsavanLogin + @"tap Menu
 ";
 
         [Fact]

@@ -90,13 +90,7 @@ quit
             {
                 Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", "1");
                 Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
-                first = HostRun.Run("Tornera", @"
-type Group demo
-type UserName jan
-type Password tajne123
-tap Login
-wait 2
-tap Menu
+                first = HostRun.Run("Tornera", HostRun.TorneraLogin + @"tap Menu
 tap MenuSecurity
 tap SecurityBiometric
 type AuthorizationPassword tajne123
@@ -139,14 +133,7 @@ quit
         [Fact]
         public void NorsavanUserTurnsOnFingerprintLogsInWithItAndTurnsItOff()
         {
-            var screens = RunWithFinger("Norsavan", @"
-type UserName jan
-type Password tajne123
-tap Login
-wait 2
-tap MessageBoxButton2
-wait 3
-tap MessageBoxButton2
+            var screens = RunWithFinger("Norsavan", HostRun.NorsavanLogin + @"tap MessageBoxButton2
 tap Menu
 tap MenuSecurity
 tap SecurityBiometric

@@ -15,21 +15,8 @@ namespace Welralin.Tests.Host
     [Collection("Host")]
     public class MarketDataTests
     {
-        const string TorneraLogin = @"
-type Group demo
-type UserName jan
-type Password tajne123
-tap Login
-wait 2
-";
-        const string NorsavanLogin = @"
-type UserName jan
-type Password tajne123
-tap Login
-wait 2
-tap MessageBoxButton2
-wait 3
-";
+        const string TorneraLogin = HostRun.TorneraLogin;
+        const string NorsavanLogin = HostRun.NorsavanLogin;
 
         [Fact]
         public void SearchedInstrumentIsAddedToTheQuotesTableAndKeptAcrossARestart()

@@ -15,14 +15,7 @@ namespace Welralin.Tests.Host
     [Collection("Host")]
     public class NorsavanDdmAndNotificationsTests
     {
-        const string Login = @"
-type UserName jan
-type Password tajne123
-tap Login
-wait 2
-tap MessageBoxButton2
-wait 3
-";
+        const string Login = HostRun.NorsavanLogin;
 
         // The DDM+ wizard opened from KGHM's details toolbar.
         const string OpenDdm = Login + @"

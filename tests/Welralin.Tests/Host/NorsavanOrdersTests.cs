@@ -13,14 +13,7 @@ namespace Welralin.Tests.Host
     [Collection("Host")]
     public class NorsavanOrdersTests
     {
-        const string Buy = @"
-type UserName jan
-type Password tajne123
-tap Login
-wait 2
-tap MessageBoxButton2
-wait 3
-tap Menu
+        const string Buy = HostRun.NorsavanLogin + @"tap Menu
 tap MenuMakeOrder
 type AssetName KGHM
 tap OrderAssetItem

@@ -15,14 +15,7 @@ namespace Welralin.Tests.Host
     [Collection("Host")]
     public class NorsavanTradingTests
     {
-        const string Login = @"
-type UserName jan
-type Password tajne123
-tap Login
-wait 2
-tap MessageBoxButton2
-wait 3
-";
+        const string Login = HostRun.NorsavanLogin;
 
         // An order placed after the session counts for the next one: the review then lists it
         // only after "show all" (the tap is ignored when there is no such button).

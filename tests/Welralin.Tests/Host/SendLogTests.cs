@@ -21,13 +21,7 @@ namespace Welralin.Tests.Host
             Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
             try
             {
-                screens = HostRun.Run("Tornera", @"
-type Group demo
-type UserName jan
-type Password tajne123
-tap Login
-wait 2
-tap Menu
+                screens = HostRun.Run("Tornera", HostRun.TorneraLogin + @"tap Menu
 tap MenuSendLog
 tap MessageBoxOk
 tap MenuSendState

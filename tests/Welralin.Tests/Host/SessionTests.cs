@@ -41,14 +41,7 @@ namespace Welralin.Tests.Host
         [Fact]
         public void NorsavanStatusShowsEveryLinkUpAndReconnects()
         {
-            var screens = HostRun.Run("Norsavan", @"
-type UserName jan
-type Password tajne123
-tap Login
-wait 2
-tap MessageBoxButton2
-wait 3
-tap Menu
+            var screens = HostRun.Run("Norsavan", HostRun.NorsavanLogin + @"tap Menu
 tap MenuConnectionStatus
 background
 foreground

@@ -17,15 +17,8 @@ namespace Welralin.Tests.Host
     [Collection("Host")]
     public class WorkspaceAndSettingsTests
     {
-        const string NorsavanLogin = @"
-type UserName jan
-type Password tajne123
-tap Login
-wait 2
-tap MessageBoxButton2
-wait 3
-";
-        const string TorneraLogin = "type Group demo\ntype UserName jan\ntype Password tajne123\ntap Login\nwait 2\n";
+        const string NorsavanLogin = HostRun.NorsavanLogin;
+        const string TorneraLogin = HostRun.TorneraLogin;
         const string TableTab = "Welralin.CommonUi.TableContent";
         const string AlertsTab = "Welralin.CommonUi.Panels.AlertsManagerContent";
 
