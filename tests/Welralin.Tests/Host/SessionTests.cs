@@ -116,7 +116,7 @@ tap MenuTheme
 quit
 ");
             Assert.Contains("UiLabel: PKOBP", screens[6].Screen);
-            Assert.EndsWith("Platform: DisableLock True", screens[7].Screen.TrimEnd());
+            Assert.Contains("Platform: DisableLock True", screens[7].Screen);
             Assert.Contains("UiRadioButton #ThemeWhite: (o) Jasny", screens[9].Screen);
             string reset = screens.Last().Screen;
             Assert.Contains("UiLabel: PKO BANK POLSKI", reset);

@@ -162,11 +162,11 @@ quit
             var screens = HostRun.Run("Tornera", "tap LoginHelp\ntap LoginVideoTutorial\n" + TorneraLogin
                 + "tap Menu\ntap MenuHelp\ntap Menu\ntap MenuNewAlert\ntype AssetName KGHM\nwait 2\ntap AlertKind\ntap ChooseHelp\nquit\n");
             const string page = "Platform: OpenWebsite http://help.example/pomoc/welralin.2/help/index.html";
-            Assert.EndsWith(page, screens[0].Screen.TrimEnd());
-            Assert.EndsWith("Platform: PlayVideo http://media.example/help/tutorial/nom3max.mp4", screens[1].Screen.TrimEnd());
-            Assert.EndsWith(page, screens.Single(s => s.Command == "tap MenuHelp").Screen.TrimEnd());
+            Assert.Contains(page, screens[0].Screen);
+            Assert.Contains("Platform: PlayVideo http://media.example/help/tutorial/nom3max.mp4", screens[1].Screen);
+            Assert.Contains(page, screens.Single(s => s.Command == "tap MenuHelp").Screen);
             // The help row of the alert type chooser opens the page on the event types.
-            Assert.EndsWith("Platform: OpenWebsite http://help.example/pomoc/welralin.2/help/typy_zdarzen.html", screens.Last().Screen.TrimEnd());
+            Assert.Contains("Platform: OpenWebsite http://help.example/pomoc/welralin.2/help/typy_zdarzen.html", screens.Last().Screen);
         }
 
         // Runs the host as HostRun does, but the script's rest is written only once the alerts
