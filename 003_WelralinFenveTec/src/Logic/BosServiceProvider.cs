@@ -156,6 +156,13 @@ namespace Welralin.FenveTec.Logic
         /// </summary>
         public override void Logout()
         {
+            // A login still waiting is abandoned: its screen's callbacks must not run after it.
+            lock (_nomServiceLock)
+            {
+                _onFinishedTallelioLogging = null;
+                _onFinishedWasLogging = null;
+            }
+
             base.Logout();
             AlreadyTallelioLoggedIn = false;
             _tallelioClient.DenyConnection();

@@ -78,6 +78,15 @@ quit
             string logout = HostRun.Run("Tornera", "type Group demo\ntype UserName piotr\ntype Password haslo321\ntap Login\nwait 2\nquit\n").Last().Screen;
             Assert.Contains("UiLabel #MessageBoxText: Zostałeś wylogowany Hasło wymaga zmiany w serwisie.", logout);
             Assert.Contains("UiButton #Login", logout);
+            // In Norsavan the notice comes while the login still waits for WAS: the session ends
+            // on the login page, where another user then logs in.
+            var norsavan = HostRun.Run("Norsavan", "type UserName piotr\ntype Password haslo321\ntap Login\nwait 2\ntap MessageBoxButton2\nwait 3\ntap MessageBoxOk"
+                + HostRun.NorsavanLogin + "quit\n");
+            logout = norsavan.First(s => s.Command == "wait 3").Screen;
+            Assert.Contains("UiLabel #MessageBoxText: Zostałeś wylogowany Hasło wymaga zmiany w serwisie.", logout);
+            Assert.Contains("UiEditBoxEx #UserName: [piotr]", logout);
+            Assert.Contains("UiButton #Menu", norsavan.Last().Screen);
+            Assert.Contains("UiLabel: KGHM POLSKA MIEDZ", norsavan.Last().Screen);
         }
 
         [Fact]
