@@ -308,7 +308,7 @@ namespace Servers.Tallelio
                 .Add(48, order.Isin).Add(55, instrument?.Name).Add(455, instrument?.Short).Add(10717, instrument?.MarketName)
                 .Add(54, order.Side).Add(40, order.Type).Add(38, order.Quantity).Add(44, order.Price).Add(99, order.StopPrice)
                 .Add(59, order.TimeInForce).Add(60, order.Time).Add(75, order.TradeDate).Add(432, order.ExpireDate)
-                .Add(14, order.CumQty).Add(151, order.LeavesQty).Add(15, instrument?.Currency).Add(120, instrument?.Currency)
+                .Add(14, order.CumQty).Add(151, order.LeavesQty).Add(15, instrument?.Currency).Add(120, order.Settlement ?? instrument?.Currency)
                 .Add(118, order.CumQty > 0 ? order.Value + (order.IsBuy ? order.Commission : -order.Commission) : (double?)null)
                 .Add(10602, order.DdmType).Add(10603, order.DdmGroup).Add(10500, order.Otp);
         }

@@ -25,6 +25,7 @@ namespace Servers.Tallelio
         public string DdmType { get; set; }     // 10602
         public string DdmGroup { get; set; }    // 10603
         public string Otp { get; set; }         // 10500: deferred payment, as sent
+        public string Settlement { get; set; }  // 120: the settlement currency a foreign order names
         public double? Trail { get; set; }      // 10575: a trailing stop's distance from the best price
         public bool TrailPercent { get; set; }  // 10576=P: that distance in per cent
         public double? Extreme { get; set; }    // the best price since the trailing stop was placed

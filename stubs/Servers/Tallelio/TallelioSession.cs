@@ -271,7 +271,7 @@ namespace Servers.Tallelio
             {
                 ClOrdId = m.Get(11), Account = m.Get(1), Isin = m.Get(48), Side = m.Get(54), Type = m.Get(40), TimeInForce = m.Get(59),
                 Quantity = m.GetDouble(38), Price = Price(m, 44), StopPrice = Price(m, 99) ?? Price(m, 10574), TradeDate = m.GetDate(75) ?? DateTime.Today,
-                ExpireDate = m.GetDate(432), DdmType = ddmType, Otp = m.Get(10500), Trail = Price(m, 10575), TrailPercent = m.Get(10576) == "P",
+                ExpireDate = m.GetDate(432), DdmType = ddmType, Otp = m.Get(10500), Settlement = m.Get(120), Trail = Price(m, 10575), TrailPercent = m.Get(10576) == "P",
             };
         }
 
