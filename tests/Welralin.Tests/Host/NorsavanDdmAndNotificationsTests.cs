@@ -52,6 +52,7 @@ quit
             string summary = screens[screens.FindIndex(s => s.Command == "tap DdmProcess") + 1].Screen;
             Assert.Contains("UiLabel #DdmSummaryKind: ZLECENIE Z LIMITEM AKTYWACJI", summary);
             Assert.Contains("**Kupno** KGHM POLSKA MIEDZ, liczba **10**, limit **135.00**, cena aktywacji &nbsp;**134.00**", summary);
+            Assert.Matches(new Regex(@"UiLabel: Prowizja\n *UiLabel: [\d.]+\n *UiLabel: pln\n"), summary);
             Assert.Contains("UiLabel #MessageBoxText: Zlecenie zostało przyjęte.", screens.Last().Screen);
         }
 

@@ -54,7 +54,7 @@ quit
 ");
             string summary = screens[screens.FindIndex(s => s.Command == "tap OrderModifyProcess") + 1].Screen;
             Assert.Contains("UiLabel #SummaryHeader: Modyfikacja zlecenia", summary);
-            Assert.Contains("UiLabel #SummaryLimit: 95.00", summary);
+            Assert.Matches(new Regex(@"UiLabel #SummaryLimit: 95.00\n *UiLabel #SummaryUnit: pln\n"), summary);
             string screen = screens.Last().Screen;
             Assert.Matches(new Regex(@"UiLabel #MessageBoxText: Zlecenie \d+ zostało zmodyfikowane\."), screen);
             Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 95.00\n *UiLabel: Przyjęte"), screen);

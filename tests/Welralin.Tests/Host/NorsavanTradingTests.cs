@@ -7,11 +7,12 @@ namespace Welralin.Tests.Host
     // Norsavan trading on the stand-in servers: Tallelio refuses a wrong password and the login
     // screen shows its refusal; a limit buy of KGHM under the market (so that it rests) is made
     // from the quotes table's held row, confirmed in its summary, accepted by Tallelio and shown
-    // in the orders review; one valid from tomorrow to a chosen day waits behind "show all"; a
-    // resting order is cancelled from the review and moves to the archive, and its cancellation
-    // comes as an outlook toast that opens the outlook; the review filtered by
-    // instrument and side lists only the orders that match; a foreign share (AAPL, WAS) is bought
-    // once the foreign-orders application is accepted, and the next order of it asks for none.
+    // in the orders review; one valid from tomorrow to a chosen day, with an activation limit that
+    // its summary shows, waits behind "show all"; a resting order is cancelled from the review and
+    // moves to the archive, and its cancellation comes as an outlook toast that opens the outlook;
+    // the review filtered by instrument and side lists only the orders that match; a foreign share
+    // (AAPL, WAS; its summary names its market and currency) is bought once the foreign-orders
+    // application is accepted, and the next order of it asks for none.
     [Collection("Host")]
     public class NorsavanTradingTests
     {
@@ -98,7 +99,10 @@ quit
             const string Aapl = "tap Menu\ntap MenuMakeOrder\ntype AssetName AAPL\ntap OrderAssetItem\nwait 2\n";
             var screens = HostRun.Run("Norsavan", Login + Aapl + "tap MessageBoxButton1\nwait 2\n" + BuyAndOpenOrders.Substring(BuyAndOpenOrders.IndexOf("tap OrderBuy")) + Aapl + "quit\n");
             Assert.Contains("UiLabel #MessageBoxText: **BMTORFRN**", screens[screens.FindIndex(s => s.Command == "tap OrderAssetItem") + 1].Screen);
-            Assert.Contains("UiLabel #SummaryName: AAPL", screens[screens.FindIndex(s => s.Command == "tap OrderProcess") + 1].Screen);
+            string summary = screens[screens.FindIndex(s => s.Command == "tap OrderProcess") + 1].Screen;
+            Assert.Contains("UiLabel #SummaryName: AAPL", summary);
+            Assert.Contains("UiLabel #SummaryNameSuffix: (NSQ-USD US0378331005)", summary);
+            Assert.Contains("UiLabel #SummaryUnit: usd", summary);
             Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: AAPL\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Przyjęte"), screens.Single(s => s.Command == "tap OrdersShowAll").Screen);
             Assert.Contains("UiButton #OrderAsset: AAPL", screens.Last().Screen);
             Assert.DoesNotContain("UiLabel #MessageBoxText: **BMTORFRN**", screens.Last().Screen);
@@ -113,10 +117,11 @@ tap OrderFrom
 type DatePicker {System.DateTime.Today.AddDays(1):dd.MM.yyyy}
 tap OrderTo
 type DatePicker {System.DateTime.Today.AddDays(2):dd.MM.yyyy}
-tap OrderProcess") + "quit\n");
-            Assert.Matches(new Regex(@"UiLabel #SummaryValidity: do \d+ \w+ \d{4}"), screens[screens.FindIndex(s => s.Command == "tap OrderProcess") + 1].Screen);
+tap OrderProcess").Replace("OrderLimit 100", "OrderLimit 145\ntype OrderLimitAct 140") + "quit\n");
+            string summary = screens[screens.FindIndex(s => s.Command == "tap OrderProcess") + 1].Screen;
+            Assert.Matches(new Regex(@"UiLabel #SummaryLimit: 145.00\n *UiLabel #SummaryUnit: pln\n *UiLabel #SummaryLimitAct: 140.00\n *UiLabel #SummaryValidity: do \d+ \w+ \d{4}"), summary);
             Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiButton #OrdersShowAll"), screens.Single(s => s.Command == "tap MenuOrders").Screen);
-            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00"), screens.Last().Screen);
+            Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 145.00"), screens.Last().Screen);
         }
 
         [Fact]
@@ -134,7 +139,9 @@ tap NotificationOpen
 wait 1
 quit
 ");
-            Assert.Contains("UiLabel #SummaryHeader: Anulowanie zlecenia", screens.First(s => s.Command == "tap OrderCancel").Screen);
+            string summary = screens.First(s => s.Command == "tap OrderCancel").Screen;
+            Assert.Contains("UiLabel #SummaryHeader: Anulowanie zlecenia", summary);
+            Assert.Contains("UiLabel #SummaryValidity: Na sesję", summary);
             Assert.Matches(new Regex(@"UiLabel #MessageBoxText: Zlecenie \d+ zostało anulowane\."), screens.Last(s => s.Command == "wait 2").Screen);
             string archive = screens.Single(s => s.Command == "tap OrdersArchiveTab").Screen;
             Assert.Contains("UiCheckBox #NotificationOutlook: [x] Zlecenie KGHM na 10 szt. zostalo anulowane.", archive);
