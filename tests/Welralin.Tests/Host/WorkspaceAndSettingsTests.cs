@@ -10,10 +10,10 @@ using Xunit;
 namespace Welralin.Tests.Host
 {
     // The workspace and the settings in the menu as a user runs them: tabs added from the empty
-    // tab, cut, pasted, locked and removed through the tab toolbar and kept across a restart; the
-    // alerts cloud account (e-mail, phone confirmed with the code sent by SMS, default channels);
-    // own instruments from the positions in the quotes table; the order defaults; the help page
-    // and video tutorial.
+    // tab, cut, pasted, locked (its menu then can't move it) and removed through the tab toolbar
+    // and kept across a restart; the alerts cloud account (e-mail, phone confirmed with the code
+    // sent by SMS, default channels); own instruments from the positions in the quotes table; the
+    // order defaults; the help page and video tutorial.
     [Collection("Host")]
     public class WorkspaceAndSettingsTests
     {
@@ -47,8 +47,12 @@ quit
                 Assert.Contains("UiButton #AddAlertsManager: Dodaj alerty", first.Single(s => s.Command == "tap Ui/Toolbar/Tab/Add").Screen);
                 Assert.Matches($"^ *UiButton #{TableTab}: Notowania\n *UiButton #{AlertsTab}: Alerty\n", Tabs(first.Single(s => s.Command == "tap AddAlertsManager").Screen));
 
-                var second = HostRun.Run("Norsavan", NorsavanLogin + "tap More\ntap Ui/Toolbar/Tab/Unlock\ntap More\ntap Ui/Toolbar/Tab/Delete\nquit\n");
-                string restarted = second[6].Screen;
+                // The locked tab's menu, held, can't remove or move it; the other tab's can.
+                var second = HostRun.Run("Norsavan", NorsavanLogin + $"hold {TableTab}\nback\nhold {AlertsTab}\nback\n"
+                    + "tap More\ntap Ui/Toolbar/Tab/Unlock\ntap More\ntap Ui/Toolbar/Tab/Delete\nquit\n");
+                Assert.Contains("UiButton #TabCut: Przenieś\n", second.Single(s => s.Command == $"hold {TableTab}").Screen);
+                Assert.Matches("UiButton #TabRemove: Usuń \\(disabled\\)\n *UiButton #TabCut: Przenieś \\(disabled\\)", second.Single(s => s.Command == $"hold {AlertsTab}").Screen);
+                string restarted = second.First(s => s.Command == "tap More").Screen;
                 Assert.Matches($"^ *UiButton #{AlertsTab}: Alerty\n *UiButton #{TableTab}: Notowania\n", Tabs(restarted));
                 Assert.Contains("UiButton #Ui/Toolbar/Tab/Delete: Usuń (disabled)", restarted);
                 Assert.Contains("UiButton #Ui/Toolbar/Tab/Unlock: Odblokuj", restarted);
