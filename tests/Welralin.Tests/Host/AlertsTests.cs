@@ -48,7 +48,7 @@ quit
             // Each kind the editor handles once, with its label.
             Assert.Matches(new Regex(@"#ChooseList\n *UiButton #Value: Kurs\n *UiButton #BuyOffer: Oferta kupna\n *UiButton #SellOffer: .+\n"
                 + @" *UiButton #ChangePt: .+\n *UiButton #ChangePtABS: .+\n *UiButton #ChangePrc: .+\n *UiButton #ChangePercent: .+\n"
-                + @" *UiButton #VolumeInUnit: Wolumen\n *UiButton #TradesCount: Liczba transakcji\n"), After(screens, "tap AlertKind"));
+                + @" *UiButton #VolumeInUnit: Wolumen\n *UiButton #TradesCount: Obrót sesji \(PLN\)\n"), After(screens, "tap AlertKind"));
             string saved = After(screens, "tap AlertSave");
             Assert.DoesNotContain("#AlertEventBox", saved);
             Assert.Matches(new Regex(@"#AlertsDefinedCount: 1\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)"), saved);
