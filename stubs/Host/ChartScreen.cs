@@ -50,7 +50,7 @@ namespace Host
 
         static string Number(double value) => value.ToString("0.####", CultureInfo.InvariantCulture);
 
-        static object Get(object from, string name)
+        internal static object Get(object from, string name)
         {
             const BindingFlags members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             for (Type type = from.GetType(); type != null; type = type.BaseType)

@@ -17,7 +17,8 @@
 //   notifications (list the phone's notifications) | notification <n> (tap the n-th, from 1)
 // quit, the app closing itself or the end of the commands leave the app as Android does: the
 // activity pauses, stops and is destroyed.
-// A chart is printed with what it would draw (ChartScreen). The screen goes to standard output,
+// A chart and a connection status are printed with what they would draw (ChartScreen,
+// ProviderStatusScreen). The screen goes to standard output,
 // the app's and the host's logs to standard error. The app's storage is a new folder for each run,
 // or the folder WELRALIN_HOST_STORAGE names, which is kept (a second run then starts as the app
 // would after a restart; the key store's keys are kept in its KeyStore folder, the mail sink's
@@ -56,7 +57,7 @@ namespace Host
             }
 
             TextWriter screen = Console.Out;
-            AppMain.ScreenValueOf = ChartScreen.Text;
+            AppMain.ScreenValueOf = view => ChartScreen.Text(view) ?? ProviderStatusScreen.Text(view);
             Console.SetOut(Console.Error);
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             string keptStorage = Environment.GetEnvironmentVariable("WELRALIN_HOST_STORAGE");

@@ -89,7 +89,8 @@ quit
                 + string.Concat(Enumerable.Repeat("tap MenuStocksQuotes\n", 7)) + "type SecretIPMain 127.0.0.2\ntap SecretIPApply\ntap MenuConnection\n"
                 + "type Password tajne123\ntap Login\nwait 3\nquit\n");
             Assert.Contains("UiButton #MenuConnection: Rozłącz", screens[5].Screen);
-            Assert.Contains("UiLabel #RsqlLabel: Notowania\nUiProviderStatus #RsqlStatus\nUiButton #StatusClose", screens[6].Screen);
+            // The status shows the connection's state in its colour and the time of the last message.
+            Assert.Matches(@"UiLabel #RsqlLabel: Notowania\nUiProviderStatus #RsqlStatus: Połączony \(#2eb82e\) \d\d:\d\d:\d\d\nUiButton #StatusClose", screens[6].Screen);
             Assert.DoesNotContain("#RsqlStatus", screens[7].Screen);
             string login = screens.Single(s => s.Command == "tap MenuConnection").Screen;
             Assert.Contains("UiButton #Login", login);
