@@ -3,7 +3,7 @@
 // the game is activated, then makes its views on the first frame), runs the app loop and prints the
 // screen (and the phone requests the app made, "Platform: ...") after each command read from
 // standard input:
-//   tap <Id> | hold <Id> | type <Id> <text> | back | wait <seconds> | screen | quit
+//   tap <Id> | doubletap <Id> | hold <Id> | type <Id> <text> | back | wait <seconds> | screen | quit
 //   finger ok|wrong (the enrolled finger or another one on the sensor)
 //   type DatePicker <dd.MM.yyyy> | type TimePicker <HH:mm> (the phone's own picker the app opened:
 //   the user's choice and OK; back closes it without one)
@@ -11,7 +11,8 @@
 //   stops, then restarts and resumes; the app loop stands still in between)
 //   rotate [portrait|landscape] (the phone turned: the screen's width and height swap)
 //   pinch <Id> <factor> (two fingers move apart, factor > 1, or together) | drag <Id> <fraction>
-//   (one finger moves across the view by this fraction of its width, negative to the left)
+//   (one finger moves across the view by this fraction of its width on the screen, negative to
+//   the left: a pan, a swipe)
 // An <Id> shared by several views (list rows) is named Id#1, Id#2, ... in screen order, as the
 // screen prints at the end of their lines.
 //   notifications (list the phone's notifications) | notification <n> (tap the n-th, from 1)
@@ -173,6 +174,9 @@ namespace Host
             {
                 case "tap" when parts.Length == 2:
                     done = AppMain.Current.Tap(parts[1]);
+                    break;
+                case "doubletap" when parts.Length == 2:
+                    done = AppMain.Current.DoubleTap(parts[1]);
                     break;
                 case "hold" when parts.Length == 2:
                     done = AppMain.Current.Hold(parts[1]);

@@ -9,9 +9,10 @@ namespace Welralin.Tests.Host
     // and accepted by Tallelio; an ORO order's second order (the order types Tallelio allows in
     // conditional legs) and its summary; an OCO order, from the main menu, whose main buy fills,
     // whose stop loss triggers and fills and whose take profit is cancelled; a buy that trades at
-    // once comes back as an execution notice, a toast over the main screen that expands on a tap
-    // and opens the orders outlook; a message to the broker, sent from the page the main menu
-    // opens, is answered by a help-desk toast that opens the messages centre.
+    // once comes back as an execution notice, a toast over the main screen that a swipe brings in
+    // and another takes away; the next one, brought in by a double tap, opens the orders outlook
+    // on a second; a message to the broker, sent from the page the main menu opens, is answered
+    // by a help-desk toast that opens the messages centre.
     [Collection("Host")]
     public class NorsavanDdmAndNotificationsTests
     {
@@ -127,7 +128,8 @@ quit
         [Fact]
         public void ExecutionShowsAToastThatOpensTheOutlook()
         {
-            var screens = HostRun.Run("Norsavan", Login + @"
+            // A buy of KGHM over its price, which trades at once.
+            const string Buy = @"
 tap Menu
 tap MenuMakeOrder
 type AssetName KGHM
@@ -143,17 +145,25 @@ tap SummarySend
 wait 2
 tap MessageBoxOk
 wait 1
-tap NotificationRealisation
-tap NotificationOpen
+";
+            var screens = HostRun.Run("Norsavan", Login + Buy + @"drag NotificationRealisation -0.6
+drag NotificationRealisation -0.6
+" + Buy + @"doubletap NotificationRealisation
+doubletap NotificationRealisation
 wait 1
 quit
 ");
-            string toast = screens.Single(s => s.Command == "tap MessageBoxOk").Screen;
-            Assert.Contains("UiCheckBox #NotificationRealisation: [ ] Realizacja zlecenia", toast);
-            Assert.Contains("UiLabel #NotificationAsset: KGHM", toast);
-            Assert.Contains("UiLabel #NotificationQuantity: 10", toast);
-            Assert.DoesNotContain("#NotificationOpen", toast);
-            Assert.Contains("UiButton #NotificationOpen: Otwórz", screens.Single(s => s.Command == "tap NotificationRealisation").Screen);
+            // The toast comes in slid aside, its kind on the screen's edge; a swipe to the left
+            // brings it in, another one past a quarter of its width takes it away.
+            string toast = screens.First(s => s.Command == "tap MessageBoxOk").Screen;
+            Assert.Matches(new Regex(@"UiNotificationClassView #NotificationRealisation\n *UiLabel: Realizacja zlecenia\n"), toast);
+            Assert.DoesNotContain("#NotificationAsset", toast);
+            string swiped = screens.First(s => s.Command == "drag NotificationRealisation -0.6").Screen;
+            Assert.Contains("UiLabel #NotificationAsset: KGHM", swiped);
+            Assert.Contains("UiLabel #NotificationQuantity: 10", swiped);
+            Assert.DoesNotContain("#NotificationRealisation", screens.Last(s => s.Command == "drag NotificationRealisation -0.6").Screen);
+            // The next one is brought in and opened by double taps.
+            Assert.Contains("UiLabel #NotificationAsset: KGHM", screens.First(s => s.Command == "doubletap NotificationRealisation").Screen);
             string outlook = screens.Last().Screen;
             Assert.DoesNotContain("#NotificationRealisation", outlook);
             Assert.Contains("UiRadioButton #OrdersTabOutlook: (o) Przegląd", outlook);
@@ -172,16 +182,16 @@ type SendMessageEmail jan@example.com
 type SendMessageText Prosze o kontakt
 tap SendMessageSend
 wait 2
-tap NotificationHelpdesk
-tap NotificationOpen
+doubletap NotificationHelpdesk
+doubletap NotificationHelpdesk
 wait 1
 quit
 ");
             Assert.Contains("UiLabel #SendMessageTitle: Wyślij wiadomość do biura", screens.First(s => s.Command == "wait 1").Screen);
             Assert.Contains("UiLabel #MessageBoxText: Niepoprawny argument: email", screens.First(s => s.Command == "tap SendMessageSend").Screen);
-            string toast = screens[screens.FindIndex(s => s.Command == "tap NotificationHelpdesk") - 1].Screen;
-            Assert.Contains("UiCheckBox #NotificationHelpdesk: [ ] Wiadomość z biura", toast);
-            Assert.Contains("UiLabel #NotificationMessage: Dziekujemy za wiadomosc \"Prosze o kontakt\". Odpowiemy na adres jan@example.com.", toast);
+            int toast = screens.FindIndex(s => s.Command == "doubletap NotificationHelpdesk");
+            Assert.Matches(new Regex(@"UiNotificationClassView #NotificationHelpdesk\n *UiLabel: Wiadomość z biura\n"), screens[toast - 1].Screen);
+            Assert.Contains("UiLabel #NotificationMessage: Dziekujemy za wiadomosc \"Prosze o kontakt\". Odpowiemy na adres jan@example.com.", screens[toast].Screen);
             string centre = screens.Last().Screen;
             Assert.DoesNotContain("#NotificationHelpdesk", centre);
             Assert.Contains("UiCheckBox #Message: [ ] Odpowiedz biura", centre);

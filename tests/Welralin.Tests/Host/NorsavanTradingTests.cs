@@ -130,14 +130,14 @@ wait 2
 tap MessageBoxOk
 tap OrdersArchiveTab
 wait 1
-tap NotificationOpen
+doubletap NotificationOutlook
 wait 1
 quit
 ");
             Assert.Contains("UiLabel #SummaryHeader: Anulowanie zlecenia", screens.First(s => s.Command == "tap OrderCancel").Screen);
             Assert.Matches(new Regex(@"UiLabel #MessageBoxText: Zlecenie \d+ zostało anulowane\."), screens.Last(s => s.Command == "wait 2").Screen);
             string archive = screens.Single(s => s.Command == "tap OrdersArchiveTab").Screen;
-            Assert.Contains("UiCheckBox #NotificationOutlook: [x] Zlecenie KGHM na 10 szt. zostalo anulowane.", archive);
+            Assert.Matches(new Regex(@"UiNotificationClassView #NotificationOutlook\n *UiLabel: Zlecenie KGHM na 10 szt. zostalo anulowane.\n"), archive);
             Assert.DoesNotContain("#OrderCancel", archive);
             Assert.Matches(new Regex(@"UiListBox #ArchiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Anulowane"), archive);
             Assert.Contains("UiLabel: Zlecenie KGHM na 10 szt. zostalo anulowane.", screens.Last().Screen);

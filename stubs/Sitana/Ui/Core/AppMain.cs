@@ -188,29 +188,49 @@ namespace Sitana.Framework.Ui.Core
         public bool Hold(string id) => FindDisplayed(id) is UiButton button && button.Hold();
 
         /// <summary>Fingers on the displayed view with this id, each moving across it from one x to
-        /// another (fractions of its width, at half its height), as the touch pad reports them: all
-        /// touch down, a frame, each moves (a horizontal drag), a frame, all lift. One finger pans,
-        /// two pinch.</summary>
+        /// another (fractions of its width on the screen, at half its height), as the touch pad
+        /// reports them: all touch down (a drag begins), a frame, each moves (a horizontal and a free
+        /// drag), a frame, the drags complete and all lift. One finger pans or swipes, two pinch.</summary>
         public bool Fingers(string id, params (float From, float To)[] fingers)
         {
             UiView view = FindDisplayed(id);
             if (view == null) return false;
-            Rectangle r = view.ScreenBounds;
+            Rectangle r = OnScreen(view);
             Vector2 At(float x) => new Vector2(r.X + x * r.Width, r.Center.Y);
-            for (int i = 0; i < fingers.Length; i++)
-                view.DoGesture(new Gesture(GestureType.TouchDown, At(fingers[i].From)) { TouchId = i + 1 });
+            foreach (GestureType type in new[] { GestureType.TouchDown, GestureType.REGULAR_TOUCH, GestureType.DragBegin })
+                for (int i = 0; i < fingers.Length; i++)
+                    view.DoGesture(new Gesture(type, At(fingers[i].From)) { TouchId = i + 1 });
             Update(0);
             for (int i = 0; i < fingers.Length; i++)
             {
                 var move = new Gesture(GestureType.Move, At(fingers[i].To)) { TouchId = i + 1, Origin = At(fingers[i].From) };
                 move.Offset = move.Position - move.Origin;
                 view.DoGesture(move);
-                view.DoGesture(new Gesture(GestureType.HorizontalDrag, move.Position) { TouchId = i + 1, Origin = move.Origin, Offset = move.Offset });
+                foreach (GestureType type in new[] { GestureType.HorizontalDrag, GestureType.FreeDrag })
+                    view.DoGesture(new Gesture(type, move.Position) { TouchId = i + 1, Origin = move.Origin, Offset = move.Offset });
             }
             Update(0);
-            for (int i = 0; i < fingers.Length; i++)
-                view.DoGesture(new Gesture(GestureType.TouchUp, At(fingers[i].To)) { TouchId = i + 1 });
+            foreach (GestureType type in new[] { GestureType.DragComplete, GestureType.TouchUp })
+                for (int i = 0; i < fingers.Length; i++)
+                    view.DoGesture(new Gesture(type, At(fingers[i].To)) { TouchId = i + 1 });
             return true;
+        }
+
+        /// <summary>Taps the displayed view with this id twice in quick succession: the first tap,
+        /// then a DoubleTap gesture on the part of it that is on the screen.</summary>
+        public bool DoubleTap(string id)
+        {
+            if (!Tap(id) || !(FindDisplayed(id) is UiView view)) return false;
+            view.DoGesture(new Gesture(GestureType.DoubleTap, OnScreen(view).Center.ToVector2()));
+            return true;
+        }
+
+        /// <summary>The part of the view on the screen, the one a finger reaches (a toast slid
+        /// aside shows only its edge); all of it when none is.</summary>
+        Rectangle OnScreen(UiView view)
+        {
+            Rectangle r = Rectangle.Intersect(view.ScreenBounds, new Rectangle(Point.Zero, ScreenSize));
+            return r.IsEmpty ? view.ScreenBounds : r;
         }
 
         /// <summary>Types text into the displayed edit box with this id (it replaces the text).</summary>
