@@ -7,11 +7,12 @@ using Xunit;
 namespace Welralin.Tests.Host
 {
     // Market data jobs as a user runs them after logging in: searching an instrument and adding it
-    // to the quotes table from the table's toolbar, pinning, moving and sorting its rows, kept
-    // across a restart, the instrument details from the menu (quote, the session's offers and
-    // transactions, the chart page), the chart of a held row with its history from the RSQL
-    // stand-in, full screen in landscape, and the Norsavan details of a held row with its offers
-    // and the Buy and Sell buttons.
+    // to the quotes table from the table's toolbar, pinning (the row shows it), moving and sorting
+    // its rows, kept across a restart, the instrument details from the menu (quote, the session's
+    // offers and transactions, the chart page), the chart of a held row with its history from the
+    // RSQL stand-in, full screen in landscape, and in Norsavan a tapped row's best offers with its
+    // Buy (an order) and Sell buttons, Sell held for the row's toolbar and its details with the
+    // offers and the Buy and Sell buttons.
     [Collection("Host")]
     public class MarketDataTests
     {
@@ -49,7 +50,9 @@ quit
                 Assert.DoesNotContain("#AssetName", table);
                 Assert.Matches(new Regex(@"UiButton #FW20Z2620\n *UiLabel: FW20Z2620\n *UiValueLabel: \d"), table);
                 // The row held is the toolbar's: pinned last it is on top, and it can move below ORLEN.
-                Assert.Contains("UiButton #Ui/Toolbar/Table/AssetMove: Przesuń\n", screens.Last(s => s.Command == "hold FW20Z2620").Screen);
+                string held = screens.Last(s => s.Command == "hold FW20Z2620").Screen;
+                Assert.Contains("UiButton #Ui/Toolbar/Table/AssetMove: Przesuń\n", held);
+                Assert.Matches(new Regex(@"UiButton #FW20Z2620\n(.*\n){3} *UiImage #TablePinned: Ui/Table/Pinned \(TablePinned#1\)\n *UiBorder #TableSelected\n"), held);
                 Assert.Matches(new Regex(@"#List\n *UiButton #FW20Z2620\n(.*\n)* *UiButton #ORLEN\n"), screens.Last(s => s.Command == "tap Ui/Toolbar/Table/AssetPin").Screen);
                 AssertPinnedAndSortedByChange(screens.Last().Screen);
                 // Started again, the one quotes table comes back as it was left.
@@ -126,13 +129,25 @@ quit
         public void NorsavanDetailsOfTheHeldRowShowItsOffersBuyAndSell()
         {
             var screens = HostRun.Run("Norsavan", NorsavanLogin + @"
-hold ORLEN
+tap ORLEN
+wait 1
+tap TableBuy
+wait 1
+tap MakeOrderClose
+hold TableSell
 tap Ui/Toolbar/Table/GotoDetails
 wait 1
 tap Tab1
 quit
 ");
-            Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), screens.Single(s => s.Command == "wait 1").Screen);
+            // The tapped row shows its best offers, each side with its volume and button.
+            Assert.Matches(new Regex(@"UiButton #ORLEN\n(.*\n){3} *UiTurnPage #TablePanels\n *UiContainer #TableOffers\n *UiButton #TableBuy: Kupno\n *UiLabel #TableBuyValue: \d+\.\d\d\n *UiLabel: wol\.\n *UiLabel #TableBuyVolume: \d+\n *UiButton #TableSell: Sprzedaż\n *UiLabel #TableSellValue: \d+\.\d\d\n"),
+                screens.First(s => s.Command == "wait 1").Screen);
+            string order = screens.Single(s => s.Command == "tap TableBuy").Screen;
+            Assert.Contains("UiButton #OrderAsset: ORLEN", order);
+            Assert.Contains("UiRadioButton #OrderBuy: (o) Kupno", order);
+            Assert.Matches(new Regex(@"UiButton #ORLEN\n(.*\n){3} *UiBorder #TableSelected\n"), screens.Single(s => s.Command == "hold TableSell").Screen);
+            Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), screens.Last(s => s.Command == "wait 1").Screen);
             string offers = screens.Last().Screen;
             Assert.Contains("UiLabel #AssetName: ORLEN", offers);
             // The book's first two levels a side, from the RSQL stand-in's market.

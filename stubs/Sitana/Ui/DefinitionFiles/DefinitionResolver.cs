@@ -139,8 +139,8 @@ namespace Sitana.Framework.Ui.DefinitionFiles
             var candidates = new List<MethodInfo>();
             for (Type t = target.GetType(); t != null; t = t.BaseType)
                 candidates.AddRange(t.GetMethods(AnyMember | BindingFlags.DeclaredOnly).Where(m => m.Name == method.Name && !m.IsGenericMethod));
-            // A value given where a delegate may stand ("{@Value}" of a value label) is the member's value.
-            if (candidates.Count == 0 && method.Args.Count == 0 && TryReadMember(target, method.Name, out object member)) return member;
+            // A value given where a delegate may stand ("{@Value}", "{@ValueBuy[1]}" of a value label) is the member's value.
+            if (candidates.Count == 0 && method.Args.Count == 0 && TryReadPath(target, method.Name, out object member)) return member;
             if (candidates.Count == 0) throw new MissingMethodException(target.GetType().FullName, method.Name);
 
             MethodInfo info = candidates.FirstOrDefault(m => m.GetParameters().Length == method.Args.Count)

@@ -9,7 +9,8 @@ using Sitana.Framework.Xml;
 
 namespace Sitana.Framework.Ui.Views
 {
-    /// <summary>Click="{Method(...)}" runs when tapped while enabled, Hold="{Method(...)}" when held.</summary>
+    /// <summary>Click="{Method(...)}" runs when tapped while enabled, Hold="{Method(...)}" when held;
+    /// Pushed and Released when the finger goes down on it and lifts.</summary>
     public class UiButton : UiView
     {
         SharedValue<bool> _enabled = new SharedValue<bool>(true);
@@ -33,6 +34,8 @@ namespace Sitana.Framework.Ui.Views
             file["Enabled"] = p.ParseBoolean("Enabled");
             file["Click"] = p.ParseDelegate("Click");
             file["Hold"] = p.ParseDelegate("Hold");
+            file["Pushed"] = p.ParseDelegate("Pushed");
+            file["Released"] = p.ParseDelegate("Released");
             foreach (XNode child in node.Nodes.Where(n => n.Tag.EndsWith(".Drawables")))
                 ParseDrawables(child, file, typeof(ButtonDrawable), "Drawables");
         }
@@ -44,6 +47,8 @@ namespace Sitana.Framework.Ui.Views
             _enabled = DefinitionResolver.GetShared(Controller, Binding, definition["Enabled"], true);
             RegisterDelegate("Click", definition["Click"]);
             RegisterDelegate("Hold", definition["Hold"]);
+            RegisterDelegate("Pushed", definition["Pushed"]);
+            RegisterDelegate("Released", definition["Released"]);
             return true;
         }
 
@@ -52,8 +57,9 @@ namespace Sitana.Framework.Ui.Views
         {
             if (!Enabled) return false;
             IsPushed = true;
+            CallDelegate("Pushed");
             try { OnTapped(); CallDelegate("Click"); }
-            finally { IsPushed = false; }
+            finally { IsPushed = false; CallDelegate("Released"); }
             return true;
         }
 
@@ -61,7 +67,9 @@ namespace Sitana.Framework.Ui.Views
         internal bool Hold()
         {
             if (!Enabled) return false;
+            CallDelegate("Pushed");
             CallDelegate("Hold");
+            CallDelegate("Released");
             return true;
         }
 
