@@ -3,14 +3,16 @@
 // credential of a UserStore user ("login:password", or "_key_<brand>:<token the trading stand-in
 // issued>") and gives a token that expires; the other requests send Basic "_token:<token>".
 // user/* keeps the user's profile, alertdefinition stores the user's alert definitions and
-// alertevent lists the events. Each definition is checked on every MarketState trade; an event is
-// stored and sent as a CA message to the user's RSQL sessions, and every definition change sends
-// a "definitions changed" CA. An event also goes by the alert's channels: e-mail to the mail
-// stand-in (Mail), SMS to standard error (kept in Sms) and a push through the FCM stand-in (Fcm)
-// to each device the user registered (user/register_mobile). A new e-mail address is confirmed by
-// opening the link mailed to it (GET confirm/<code>, no token). Replies wrap the payload in one
-// property; a refused request gives 4xx with {"error":{"status":0,"errors":{field:message}}}, an
-// unknown or expired token 401 with no body.
+// alertevent lists the events; a stored definition carries SpecificMessage (the client's box)
+// exactly while its Window channel is on. Each definition is checked on every MarketState trade
+// and the order book after it; an event is stored and sent as a CA message to the user's RSQL
+// sessions, and every definition change sends a "definitions changed" CA. An event also goes by
+// the alert's channels: e-mail to the mail stand-in (Mail), SMS to standard error (kept in Sms)
+// and a push through the FCM stand-in (Fcm) to each device the user registered
+// (user/register_mobile), its value written with the instrument's precision. A new e-mail address
+// is confirmed by opening the link mailed to it (GET confirm/<code>, no token). Replies wrap the
+// payload in one property; a refused request gives 4xx with
+// {"error":{"status":0,"errors":{field:message}}}, an unknown or expired token 401 with no body.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,7 +39,8 @@ namespace Servers.Alerts
         readonly List<CloudAlert> _alerts = new List<CloudAlert>();
         readonly List<JObject> _events = new List<JObject>();
 
-        // An alert fired: the user's login and the instrument (the trading stand-in notifies it).
+        // An alert fired, once an event: the user's login and the instrument (the trading stand-in
+        // notifies it).
         public event Action<string, string> Fired;
         readonly RsqlServer _rsql;
         int _lastAlertId, _lastEventId;
@@ -270,6 +273,8 @@ namespace Servers.Alerts
                     var fields = (JObject)data.DeepClone();
                     fields.Remove("id");
                     fields["instrument"] = instrument.Short;
+                    int channels = (int?)fields["notifications"] ?? 0;
+                    fields["notifications"] = (channels & CloudUser.Window) != 0 ? channels | CloudUser.SpecificMessage : channels & ~CloudUser.SpecificMessage;
                     if (alert == null)
                     {
                         alert = new CloudAlert(++_lastAlertId, user.Login, fields);
@@ -326,11 +331,13 @@ namespace Servers.Alerts
         void OnTraded(Instrument instrument, Trade trade)
         {
             var pushes = new List<(string Login, byte[] Body)>();
+            var fired = new List<string>();
+            double bid = Market.Offers(instrument, true, 1).First().Price, ask = Market.Offers(instrument, false, 1).First().Price;
             lock (_lock)
             {
                 foreach (var alert in _alerts.Where(a => !a.Finished && a.Isin == instrument.Isin))
                 {
-                    int side = alert.Check(instrument, trade, out double value);
+                    int side = alert.Check(instrument, trade, bid, ask, out double value);
                     if (side < 0)
                     {
                         continue;
@@ -349,6 +356,7 @@ namespace Servers.Alerts
                         ["transaction_no"] = trade.No
                     });
                     pushes.Add((alert.Login, AlertPush.Generated(eventId, alert.Id, side == 0 ? 'B' : 'S', value, trade.No, now, trade.Time)));
+                    fired.Add(alert.Login);
                     if (alert.Finished)
                     {
                         pushes.Add((alert.Login, AlertPush.DefinitionsChanged()));
@@ -357,7 +365,7 @@ namespace Servers.Alerts
                 }
             }
             pushes.ForEach(p => _rsql?.SendAlert(p.Login, p.Body));
-            pushes.ForEach(p => Fired?.Invoke(p.Login, instrument.Short));
+            fired.ForEach(login => Fired?.Invoke(login, instrument.Short));
         }
 
         CloudUser Profile(User user)
@@ -503,7 +511,7 @@ namespace Servers.Alerts
             {
                 return;
             }
-            string name = (string)alert.Data["name"], text = $"{instrument.Short} {(side == 0 ? "kupno" : "sprzedaż")} {value.ToString(System.Globalization.CultureInfo.InvariantCulture)} ({trade.Time:HH:mm:ss})";
+            string name = (string)alert.Data["name"], text = $"{instrument.Short} {(side == 0 ? "kupno" : "sprzedaż")} {value.ToString("F" + instrument.Precision, System.Globalization.CultureInfo.InvariantCulture)} ({trade.Time:HH:mm:ss})";
             if ((channels & CloudUser.Email) != 0 && profile.EmailAddress != null)
             {
                 SendMail(profile.EmailAddress, "Alert " + name, name + ": " + text);

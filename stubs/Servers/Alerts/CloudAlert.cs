@@ -1,5 +1,6 @@
 // Stand-in servers: one alert definition stored by the alerts cloud stand-in (AlertsCloud), and
-// the check of its buy and sell conditions against a trade of the stand-in market.
+// the check of its buy and sell conditions against a trade of the stand-in market and its order
+// book.
 using System;
 using Newtonsoft.Json.Linq;
 using Servers.Market;
@@ -9,10 +10,10 @@ namespace Servers.Alerts
     public class CloudAlert
     {
         // Kinds as the client numbers them (AlertsModule BuySellItemType): 0 none (inactive side),
-        // 2 price, 5/6 change from the reference (signed/absolute), 7/8 the same in percent,
-        // 9 the last trade's volume, 10 the session turnover (the values the editor's hints show).
-        // The stand-in market has no order book, so the offer and spread kinds are never met.
-        const int KindPrice = 2, KindChange = 5, KindChangeAbs = 6, KindPercent = 7, KindPercentAbs = 8, KindVolume = 9, KindTurnover = 10;
+        // 2 price, 3/4 the best bid/ask, 5/6 change from the reference (signed/absolute), 7/8 the
+        // same in percent, 9 the last trade's volume, 10 the session turnover (the values the
+        // editor's hints show). The spread and the other kinds are never met.
+        const int KindPrice = 2, KindBid = 3, KindAsk = 4, KindChange = 5, KindChangeAbs = 6, KindPercent = 7, KindPercentAbs = 8, KindVolume = 9, KindTurnover = 10;
         static readonly string[] Sides = { "buy", "sell" };
 
         readonly bool[] _met = new bool[2];
@@ -46,15 +47,16 @@ namespace Servers.Alerts
             Finished = false;
         }
 
-        // The side (0 buy, 1 sell) whose condition has just become true on this trade, with the
-        // value compared, or -1. A once alert is finished by its first event.
-        public int Check(Instrument instrument, Trade trade, out double value)
+        // The side (0 buy, 1 sell) whose condition has just become true on this trade and the book's
+        // best bid and ask after it, with the value compared, or -1. A once alert is finished by
+        // its first event.
+        public int Check(Instrument instrument, Trade trade, double bid, double ask, out double value)
         {
             value = 0;
             int fired = -1;
             for (int side = 0; side < 2; side++)
             {
-                double? current = Value((int?)Data[Sides[side] + "_item_type"] ?? 0, instrument, trade);
+                double? current = Value((int?)Data[Sides[side] + "_item_type"] ?? 0, instrument, trade, bid, ask);
                 bool met = current.HasValue && Compare(current.Value, (int?)Data[Sides[side] + "_operator"] ?? -1, (double?)Data[Sides[side] + "_value"] ?? 0);
                 if (met && !_met[side] && fired < 0 && (_firstSide < 0 || _firstSide == side))
                 {
@@ -83,13 +85,15 @@ namespace Servers.Alerts
             return json;
         }
 
-        static double? Value(int kind, Instrument instrument, Trade trade)
+        static double? Value(int kind, Instrument instrument, Trade trade, double bid, double ask)
         {
             double change = trade.Price - instrument.Reference;
             double percent = instrument.Reference == 0 ? 0 : change / instrument.Reference * 100;
             switch (kind)
             {
                 case KindPrice: return trade.Price;
+                case KindBid: return bid;
+                case KindAsk: return ask;
                 case KindChange: return change;
                 case KindChangeAbs: return Math.Abs(change);
                 case KindPercent: return percent;

@@ -8,24 +8,27 @@ namespace Welralin.Tests.Host
     // Price alerts on the alerts cloud stand-in, as a user sets them: the wizard from the main menu
     // saves a sell alert "KGHM below 128.50", its kind (the rate) picked from the list of kinds (the
     // market's walk is seeded: KGHM stays above it for some 20 seconds after the login, then falls
-    // through it), the alerts manager lists it, and the pop-up shows when the price crosses.
+    // through it, and its change from the reference 128.50 below 0 %), the alerts manager lists
+    // it, and the pop-up shows when the price crosses; an offer alert "best ask below 128.50", met
+    // a trade later, fires too, without a pop-up as its "Okno" channel is off.
     [Collection("Host")]
     public class AlertsTests
     {
-        const string NewAlert = @"
+        // The wizard from the main menu up to its channels: a sell alert on KGHM of the kind and value given.
+        internal static string Alert(string kind, string value) => $@"
 tap Menu
 tap MenuNewAlert
 type AssetName KGHM
 wait 2
 tap AlertNext
 tap AlertKind
-tap Value
+tap {kind}
 tap AlertActive
-type AlertValue 128.5
+type AlertValue {value}
 tap AlertNext
-tap AlertSave
-wait 1
 ";
+
+        static readonly string NewAlert = Alert("Value", "128.5") + "tap AlertSave\nwait 1\n";
 
         const string TorneraLogin = HostRun.TorneraLogin;
 
@@ -37,7 +40,8 @@ wait 1
         [Fact]
         public void NewAlertIsListedAndPopsUpWhenThePriceCrosses()
         {
-            var screens = HostRun.Run("Tornera", TorneraLogin + NewAlert + @"
+            var screens = HostRun.Run("Tornera", TorneraLogin + NewAlert + Alert("SellOffer", "128.5") + @"tap AlertWindow
+tap AlertSave
 wait 25
 tap AlertEventClose
 tap AlertsHistory
@@ -49,10 +53,11 @@ quit
             Assert.Matches(new Regex(@"#ChooseList\n *UiButton #Value: Kurs\n *UiButton #BuyOffer: Oferta kupna\n *UiButton #SellOffer: .+\n"
                 + @" *UiButton #ChangePt: .+\n *UiButton #ChangePtABS: .+\n *UiButton #ChangePrc: .+\n *UiButton #ChangePercent: .+\n"
                 + @" *UiButton #VolumeInUnit: Wolumen\n *UiButton #TradesCount: Liczba transakcji\n"), After(screens, "tap AlertKind"));
-            string saved = After(screens, "tap AlertSave");
+            string saved = screens.First(s => s.Command == "tap AlertSave").Screen;
             Assert.DoesNotContain("#AlertEventBox", saved);
             Assert.Matches(new Regex(@"#AlertsDefinedCount: 1\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)"), saved);
 
+            // The offer alert's event came after the price's and popped up nothing over its box.
             string fired = After(screens, "wait 25");
             Assert.Contains("UiLabel #AlertEventName: KGHM POLSKA MIEDZ (1)", fired);
             double value = double.Parse(Regex.Match(fired, @"#AlertEventValue: ([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
@@ -61,17 +66,20 @@ quit
 
             string history = After(screens, "tap AlertsHistory");
             Assert.DoesNotContain("#AlertEventBox", history);
-            Assert.Matches(new Regex(@"#AlertsHistoryList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n *UiLabel: [\d:]+\n *UiLabel: " + Regex.Escape(value.ToString("0.00", CultureInfo.InvariantCulture))), history);
+            Assert.Matches(new Regex(@"#AlertsHistoryList\n *UiLabel: KGHM POLSKA MIEDZ \(2\)\n *UiLabel: [\d:]+\n *UiLabel: 128\.[0-4]\d\n"
+                + @"(.*\n)* *UiLabel: KGHM POLSKA MIEDZ \(1\)\n *UiLabel: [\d:]+\n *UiLabel: " + Regex.Escape(value.ToString("0.00", CultureInfo.InvariantCulture))), history);
             // The one-time alert has ended: the reload lists it, not editable, and keeps its event above.
             Assert.Contains("UiButton #AlertModify: Zmień (disabled)", After(screens, "tap AlertsDefined"));
         }
 
-        // The alert fires with the app in the background: its push is a notification, whose tap brings
-        // the app back on the alert history.
+        // The alert (KGHM's change below 0 %) fires with the app in the background: its push is a
+        // notification, its value written with the instrument's precision, whose tap brings the app
+        // back on the alert history.
         [Fact]
         public void AlertFiredInTheBackgroundIsANotificationThatOpensTheHistory()
         {
-            var screens = HostRun.Run("Tornera", TorneraLogin + NewAlert + @"
+            var screens = HostRun.Run("Tornera", TorneraLogin + Alert("ChangePrc", "0") + @"tap AlertSave
+wait 1
 background
 wait 25
 notifications
@@ -79,7 +87,7 @@ notification 1
 quit
 ");
             string listed = After(screens, "notifications");
-            Assert.Matches(@"\nNotification: KGHM POLSKA MIEDZ \(1\): KGHM sprzedaż [\d.]+ \([\d:]+\)$", listed);
+            Assert.Matches(@"\nNotification: KGHM POLSKA MIEDZ \(1\): KGHM sprzedaż -\d+\.\d\d \([\d:]+\)$", listed);
             Assert.DoesNotContain("#AlertsHistoryList", listed);
             Assert.Matches(new Regex(@"#AlertsHistoryList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n"), After(screens, "notification 1"));
         }

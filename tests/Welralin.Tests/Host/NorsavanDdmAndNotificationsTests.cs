@@ -10,8 +10,9 @@ namespace Welralin.Tests.Host
     // conditional legs) and its summary; an OCO order, from the main menu, whose main buy fills,
     // whose stop loss triggers and fills and whose take profit is cancelled; a buy that trades at
     // once comes back as an execution notice, a toast over the main screen that expands on a tap
-    // and opens the orders outlook; a message to the broker, sent from the page the main menu
-    // opens, is answered by a help-desk toast that opens the messages centre.
+    // and opens the orders outlook, and a one-time offer alert met at once is one alert toast; a
+    // message to the broker, sent from the page the main menu opens, is answered by a help-desk
+    // toast that opens the messages centre.
     [Collection("Host")]
     public class NorsavanDdmAndNotificationsTests
     {
@@ -146,6 +147,8 @@ wait 1
 tap NotificationRealisation
 tap NotificationOpen
 wait 1
+" + AlertsTests.Alert("BuyOffer", "1000") + @"tap AlertSave
+wait 3
 quit
 ");
             string toast = screens.Single(s => s.Command == "tap MessageBoxOk").Screen;
@@ -154,9 +157,11 @@ quit
             Assert.Contains("UiLabel #NotificationQuantity: 10", toast);
             Assert.DoesNotContain("#NotificationOpen", toast);
             Assert.Contains("UiButton #NotificationOpen: Otwórz", screens.Single(s => s.Command == "tap NotificationRealisation").Screen);
-            string outlook = screens.Last().Screen;
+            string outlook = screens[screens.FindIndex(s => s.Command == "tap NotificationOpen") + 1].Screen;
             Assert.DoesNotContain("#NotificationRealisation", outlook);
             Assert.Contains("UiRadioButton #OrdersTabOutlook: (o) Przegląd", outlook);
+            string alert = screens.Last().Screen;
+            Assert.Matches(new Regex(@"#Notifications\n *UiCheckBox #NotificationAlert: \[ \] Alert cenowy\n *UiButton #NotificationClose: "), alert);
         }
 
         [Fact]
