@@ -72,8 +72,8 @@ namespace Servers.Was
         }
 
         // The quote of an instrument now, with the given trades of today's session. Record
-        // numbers run from 0 within the session, and lastTradeNo is the count of today's trades
-        // (the next number), or -1 before the first one. offers is the order book's depth the
+        // numbers run from 0 within the session, and lastTradeNo is the last one's number (as
+        // the trades carry it), or -1 before the first one. offers is the order book's depth the
         // subscription asked for (none for an index).
         public static JObject Quote(MarketState market, Instrument instrument, IEnumerable<Trade> trades, int offers)
         {
@@ -89,7 +89,7 @@ namespace Servers.Was
                         ["m"] = instrument.Low, ["x"] = instrument.High, ["l"] = instrument.Volume, ["e"] = instrument.Turnover, ["q"] = instrument.TradeNo
                     }
                     : new JObject { ["p"] = instrument.Last };
-                quote["lastTradeNo"] = traded ? instrument.TradeNo : -1;
+                quote["lastTradeNo"] = instrument.TradeNo - 1;
             }
             quote["trades"] = new JArray(trades.Select(t => new JObject { ["t"] = Unix(t.Time), ["p"] = t.Price, ["v"] = t.Volume, ["u"] = t.Price * t.Volume, ["n"] = t.No - 1 }));
             quote["status"] = "O";

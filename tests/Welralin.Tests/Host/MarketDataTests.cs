@@ -11,7 +11,8 @@ namespace Welralin.Tests.Host
     // across a restart, the instrument details from the menu (quote, the session's offers and
     // transactions, the chart page), the chart of a held row with its history from the RSQL
     // stand-in, full screen in landscape, and the Norsavan details of a held row with its offers
-    // and the Buy and Sell buttons.
+    // and the Buy and Sell buttons, and of a foreign share (SAP, WAS) whose chart keeps its zoom
+    // over the live trades.
     [Collection("Host")]
     public class MarketDataTests
     {
@@ -130,16 +131,30 @@ hold ORLEN
 tap Ui/Toolbar/Table/GotoDetails
 wait 1
 tap Tab1
+tap Menu
+tap MenuAddDetails
+type AssetName sap
+tap SAP
+wait 1
+tap Tab3
+wait 2
+pinch Chart 2
+wait 3
 quit
 ");
-            Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), screens.Single(s => s.Command == "wait 1").Screen);
-            string offers = screens.Last().Screen;
+            Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), screens.First(s => s.Command == "wait 1").Screen);
+            string offers = screens.Single(s => s.Command == "tap Tab1").Screen;
             Assert.Contains("UiLabel #AssetName: ORLEN", offers);
             // The book's first two levels a side, from the RSQL stand-in's market.
             Assert.Matches(new Regex(@"#OfferBuyVolume1: +\d+\n *UiValueLabel #OfferBuy1: \d+\.\d\d\n *UiValueLabel #OfferBuyVolume2: +\d+\n *UiValueLabel #OfferBuy2: \d"), offers);
             Assert.Matches(new Regex(@"#OfferSell2: \d+\.\d\d\n *UiValueLabel #OfferSellVolume2: +\d"), offers);
             Assert.Contains("UiButton #DetailsBuy: Kup", offers);
             Assert.Contains("UiButton #DetailsSell: Sprzedaj", offers);
+            // Zoomed in, SAP's tick chart keeps the points in view while the feed's trades add points.
+            var zoomed = Regex.Match(screens.Single(s => s.Command == "pinch Chart 2").Screen, @"UiNomChart #Chart: Linear, Tik, (\d+) of (\d+) points");
+            var traded = Regex.Match(screens.Last().Screen, @"UiNomChart #Chart: Linear, Tik, (\d+) of (\d+) points");
+            Assert.True(zoomed.Success && traded.Groups[1].Value == zoomed.Groups[1].Value
+                && int.Parse(traded.Groups[2].Value) > int.Parse(zoomed.Groups[2].Value), zoomed.Value + " / " + traded.Value);
         }
     }
 }
