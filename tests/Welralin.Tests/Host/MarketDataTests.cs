@@ -12,7 +12,8 @@ namespace Welralin.Tests.Host
     // offers and transactions, the chart page), the chart of a held row with its history from the
     // RSQL stand-in, full screen in landscape, and in Norsavan a tapped row's best offers with its
     // Buy (an order) and Sell buttons, Sell held for the row's toolbar and its details with the
-    // offers and the Buy and Sell buttons.
+    // offers and the Buy and Sell buttons, and a foreign share (SAP, WAS) whose chart keeps its
+    // zoom over the live trades.
     [Collection("Host")]
     public class MarketDataTests
     {
@@ -138,6 +139,15 @@ hold TableSell
 tap Ui/Toolbar/Table/GotoDetails
 wait 1
 tap Tab1
+tap Menu
+tap MenuAddDetails
+type AssetName sap
+tap SAP
+wait 1
+tap Tab3
+wait 2
+pinch Chart 2
+wait 3
 quit
 ");
             // The tapped row shows its best offers, each side with its volume and button.
@@ -147,14 +157,19 @@ quit
             Assert.Contains("UiButton #OrderAsset: ORLEN", order);
             Assert.Contains("UiRadioButton #OrderBuy: (o) Kupno", order);
             Assert.Matches(new Regex(@"UiButton #ORLEN\n(.*\n){3} *UiBorder #TableSelected\n"), screens.Single(s => s.Command == "hold TableSell").Screen);
-            Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), screens.Last(s => s.Command == "wait 1").Screen);
-            string offers = screens.Last().Screen;
+            Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), screens[screens.FindIndex(s => s.Command == "tap Ui/Toolbar/Table/GotoDetails") + 1].Screen);
+            string offers = screens.Single(s => s.Command == "tap Tab1").Screen;
             Assert.Contains("UiLabel #AssetName: ORLEN", offers);
             // The book's first two levels a side, from the RSQL stand-in's market.
             Assert.Matches(new Regex(@"#OfferBuyVolume1: +\d+\n *UiValueLabel #OfferBuy1: \d+\.\d\d\n *UiValueLabel #OfferBuyVolume2: +\d+\n *UiValueLabel #OfferBuy2: \d"), offers);
             Assert.Matches(new Regex(@"#OfferSell2: \d+\.\d\d\n *UiValueLabel #OfferSellVolume2: +\d"), offers);
             Assert.Contains("UiButton #DetailsBuy: Kup", offers);
             Assert.Contains("UiButton #DetailsSell: Sprzedaj", offers);
+            // Zoomed in, SAP's tick chart keeps the points in view while the feed's trades add points.
+            var zoomed = Regex.Match(screens.Single(s => s.Command == "pinch Chart 2").Screen, @"UiNomChart #Chart: Linear, Tik, (\d+) of (\d+) points");
+            var traded = Regex.Match(screens.Last().Screen, @"UiNomChart #Chart: Linear, Tik, (\d+) of (\d+) points");
+            Assert.True(zoomed.Success && traded.Groups[1].Value == zoomed.Groups[1].Value
+                && int.Parse(traded.Groups[2].Value) > int.Parse(zoomed.Groups[2].Value), zoomed.Value + " / " + traded.Value);
         }
     }
 }

@@ -11,8 +11,9 @@ namespace Welralin.Tests.Host
     // whose stop loss triggers and fills and whose take profit is cancelled; a buy that trades at
     // once comes back as an execution notice, a toast over the main screen that a swipe brings in
     // and another takes away; the next one, brought in by a double tap, opens the orders outlook
-    // on a second; a message to the broker, sent from the page the main menu opens, is answered
-    // by a help-desk toast that opens the messages centre.
+    // on a second; a one-time offer alert met at once is one alert toast; a message to the broker,
+    // sent from the page the main menu opens, is answered by a help-desk toast that opens the
+    // messages centre.
     [Collection("Host")]
     public class NorsavanDdmAndNotificationsTests
     {
@@ -152,6 +153,8 @@ drag NotificationRealisation -0.6
 " + Buy + @"doubletap NotificationRealisation
 doubletap NotificationRealisation
 wait 1
+" + AlertsTests.Alert("BuyOffer", "1000") + @"tap AlertSave
+wait 3
 quit
 ");
             // The toast comes in slid aside, its kind on the screen's edge; a swipe to the left
@@ -165,9 +168,11 @@ quit
             Assert.DoesNotContain("#NotificationRealisation", screens.Last(s => s.Command == "drag NotificationRealisation -0.6").Screen);
             // The next one is brought in and opened by double taps.
             Assert.Contains("UiLabel #NotificationAsset: KGHM", screens.First(s => s.Command == "doubletap NotificationRealisation").Screen);
-            string outlook = screens.Last().Screen;
+            string outlook = screens.Last(s => s.Command == "wait 1").Screen;
             Assert.DoesNotContain("#NotificationRealisation", outlook);
             Assert.Contains("UiRadioButton #OrdersTabOutlook: (o) Przegląd", outlook);
+            string alert = screens.Last().Screen;
+            Assert.Matches(new Regex(@"#Notifications\n *UiNotificationClassView #NotificationAlert\n *UiLabel: Alert cenowy\n(?! *UiLabel #NotificationNumber)"), alert);
         }
 
         [Fact]
