@@ -30,8 +30,10 @@ namespace Servers
 
         // wasOperationsKey: the key the WAS client sends with its instruments request; null runs
         // no trading servers. tick: how often the market trades (null: only by orders). mailFolder:
-        // where the mail sink stores the mails (null: in memory only).
-        public StandInServers(string wasOperationsKey = null, int tallelioPort = TallelioServer.DefaultPort, TimeSpan? tick = null, string mailFolder = null)
+        // where the mail sink stores the mails, tallelioFolder: where the trading server keeps
+        // the state that outlives a restart (null: in memory only).
+        public StandInServers(string wasOperationsKey = null, int tallelioPort = TallelioServer.DefaultPort, TimeSpan? tick = null, string mailFolder = null,
+            string tallelioFolder = null)
         {
             Rsql = new RsqlServer(Market, Users);
             Rsql.Start();
@@ -46,7 +48,7 @@ namespace Servers
             {
                 Was = new WasServer(Market, Users, wasOperationsKey);
                 Was.Start();
-                Tallelio = new TallelioServer(Market, Users);
+                Tallelio = new TallelioServer(Market, Users, null, tallelioFolder);
                 Tallelio.Start(tallelioPort);
                 Alerts.Fired += Tallelio.OnAlert;
                 Youtube = new YoutubeServer();

@@ -3,6 +3,7 @@
 // a fill changes the position and the cash and shows in the quotes.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -16,6 +17,8 @@ namespace Servers.Tallelio
         readonly object _lock = new object();
         // Demo users by the device (10016) that registered them.
         readonly Dictionary<string, User> _demoDevices = new Dictionary<string, User>();
+        // Where the state kept across restarts is stored (null: in memory only).
+        readonly string _stateFolder;
         int _lastOrderId = 1000000000;
         int _lastExecId;
         bool _executing;
@@ -26,9 +29,10 @@ namespace Servers.Tallelio
 
         public List<TallelioOrder> Orders { get; } = new List<TallelioOrder>();
         public List<FixMessage> Executions { get; } = new List<FixMessage>();
-        // Cash operations by account: date, type (OperationType), value, description.
-        public List<(string Account, DateTime Date, int Type, double Value, string Description)> Operations { get; } = new List<(string, DateTime, int, double, string)>();
-        // Logins whose fingerprint logon is on (an accepted BMTBIA application; BMTBIR turns it off).
+        // Cash operations by account: date, type (OperationType), value, description, currency.
+        public List<(string Account, DateTime Date, int Type, double Value, string Description, string Currency)> Operations { get; } = new List<(string, DateTime, int, double, string, string)>();
+        // Logins whose fingerprint logon is on (an accepted BMTBIA application; BMTBIR turns it
+        // off), kept in the state folder's Biometric.txt, one a line.
         public HashSet<string> BiometricLogins { get; } = new HashSet<string>();
         // The messages centre by user login: the ids of the messages read, and the user's messages to
         // the help desk (e-mail, text) with the desk's answer to each.
@@ -39,12 +43,17 @@ namespace Servers.Tallelio
         public event Action<string, FixMessage> Report;
         public event Action<string> AccountChanged;
 
-        public TallelioBook(MarketState market, UserStore users, TallelioData data)
+        public TallelioBook(MarketState market, UserStore users, TallelioData data, string stateFolder = null)
         {
             Market = market;
             Users = users;
             Data = data;
-            Operations.AddRange(data.Operations.Select(o => (o.Account, o.Date.Date, int.Parse(o.Kind), o.Value, o.Text)));
+            _stateFolder = stateFolder;
+            if (stateFolder != null && File.Exists(Path.Combine(stateFolder, "Biometric.txt")))
+            {
+                BiometricLogins.UnionWith(File.ReadAllLines(Path.Combine(stateFolder, "Biometric.txt")));
+            }
+            Operations.AddRange(data.Operations.Select(o => (o.Account, o.Date.Date, int.Parse(o.Kind), o.Value, o.Text, "PLN")));
             market.Traded += OnTraded;
             foreach (var past in data.Past)
             {
@@ -55,7 +64,31 @@ namespace Servers.Tallelio
                         TimeInForce = "0", Quantity = past.Quantity, Price = past.Price, Status = "4", TradeDate = day, Time = day.AddHours(9).AddMinutes(i).ToUniversalTime() });
                 }
             }
+            // A PAP item with a count stands for that many alike, a minute apart, numbered.
+            data.Pap = data.Pap.SelectMany(p => p.Count == 0 ? new[] { p } : Enumerable.Range(0, p.Count).Select(i => new TallelioData.Item { Id = p.Id + i, Kind = p.Kind,
+                Company = p.Company, Title = $"{p.Title} {i + 1}", Text = p.Text, Day = p.Day, Minute = p.Minute + i })).ToList();
             market.UserOrders = RestingOrders;
+        }
+
+        // Fingerprint logon on or off for the login, kept in the state folder.
+        public void SetBiometric(string login, bool on)
+        {
+            lock (_lock)
+            {
+                if (on)
+                {
+                    BiometricLogins.Add(login);
+                }
+                else
+                {
+                    BiometricLogins.Remove(login);
+                }
+                if (_stateFolder != null)
+                {
+                    Directory.CreateDirectory(_stateFolder);
+                    File.WriteAllLines(Path.Combine(_stateFolder, "Biometric.txt"), BiometricLogins);
+                }
+            }
         }
 
         // The active limit orders (stop limits once triggered) that wait in the market's book.
@@ -112,13 +145,33 @@ namespace Servers.Tallelio
             return value == 0 ? 0 : Math.Round(Math.Max(3, value * 0.0039), 2);
         }
 
-        // Cash not bound by active buy orders.
-        public double FreeCash(UserAccount account)
+        // The cash a trade of the instrument moves: the instrument's currency where the account
+        // holds it, PLN otherwise.
+        public static string CashCurrency(UserAccount account, Instrument instrument)
+        {
+            return instrument != null && account.Currencies.ContainsKey(instrument.Currency) ? instrument.Currency : "PLN";
+        }
+
+        public static void AddCash(UserAccount account, string currency, double amount)
+        {
+            if (currency == "PLN")
+            {
+                account.Cash = Math.Round(account.Cash + amount, 2);
+            }
+            else
+            {
+                account.Currencies[currency] = Math.Round(account.Currencies[currency] + amount, 2);
+            }
+        }
+
+        // Cash in the currency not bound by active buy orders paid in it.
+        public double FreeCash(UserAccount account, string currency = "PLN")
         {
             lock (_lock)
             {
-                double bound = Orders.Where(o => o.Account == account.Number && o.IsActive && o.IsBuy).Sum(o => o.LeavesQty * PriceOf(o));
-                return Math.Round(account.Cash - bound, 2);
+                double bound = Orders.Where(o => o.Account == account.Number && o.IsActive && o.IsBuy && CashCurrency(account, Market.Find(o.Isin)) == currency)
+                    .Sum(o => o.LeavesQty * PriceOf(o));
+                return Math.Round((currency == "PLN" ? account.Cash : account.Currencies.GetValueOrDefault(currency)) - bound, 2);
             }
         }
 
@@ -154,14 +207,14 @@ namespace Servers.Tallelio
             {
                 return "Unknown instrument";
             }
-            if (order.Quantity <= 0 || (order.Type == "2" || order.Type == "4") && !(order.Price > 0))
+            if (order.Quantity <= 0 || (order.Type == "2" && order.Trail == null || order.Type == "4") && !(order.Price > 0))
             {
                 return "Wrong quantity or price";
             }
             lock (_lock)
             {
                 double price = order.Price ?? instrument.Last;
-                if (!order.Waiting && order.IsBuy && order.Quantity * price + CommissionOf(order.Quantity * price) > FreeCash(account))
+                if (!order.Waiting && order.IsBuy && order.Quantity * price + CommissionOf(order.Quantity * price) > FreeCash(account, CashCurrency(account, instrument)))
                 {
                     return "Insufficient funds";
                 }
@@ -255,8 +308,8 @@ namespace Servers.Tallelio
             }
         }
 
-        // Fills what is left of the order at the price: moves securities and cash, books the
-        // commission, and reports the trade and the new order state.
+        // Fills what is left of the order at the price: moves securities and cash (in the currency
+        // the trade is paid in), books the commission, and reports the trade and the new order state.
         void Fill(TallelioOrder order, double price)
         {
             FixMessage trade;
@@ -271,15 +324,16 @@ namespace Servers.Tallelio
                 {
                     owner.Positions.Remove(order.Isin);
                 }
-                owner.Cash = Math.Round(owner.Cash + (order.IsBuy ? -value - commission : value - commission), 2);
+                var instrument = Market.Find(order.Isin);
+                string currency = CashCurrency(owner, instrument);
+                AddCash(owner, currency, order.IsBuy ? -value - commission : value - commission);
                 order.CumQty += quantity;
                 order.Value += value;
                 order.Commission += commission;
                 order.Status = "2";
                 Orders.Where(o => o.Waiting && o.DdmGroup == order.Id).ToList().ForEach(o => o.Waiting = false);
-                var instrument = Market.Find(order.Isin);
-                Operations.Add((order.Account, DateTime.Today, 6, order.IsBuy ? -value : value, $"{(order.IsBuy ? "K" : "S")} {instrument.Short} {quantity}@{price}"));
-                Operations.Add((order.Account, DateTime.Today, 3, -commission, $"Prowizja {instrument.Short}"));
+                Operations.Add((order.Account, DateTime.Today, 6, order.IsBuy ? -value : value, $"{(order.IsBuy ? "K" : "S")} {instrument.Short} {quantity}@{price}", currency));
+                Operations.Add((order.Account, DateTime.Today, 3, -commission, $"Prowizja {instrument.Short}", currency));
                 trade = ReportOf(order, "F").Add(17, ++_lastExecId).Add(31, price).Add(32, quantity).Add(12, commission).Add(381, value);
                 Executions.Add(trade);
             }

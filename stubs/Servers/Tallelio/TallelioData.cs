@@ -20,6 +20,9 @@ namespace Servers.Tallelio
             [JsonProperty("author")] public string Author { get; set; }
             [JsonProperty("company")] public string Company { get; set; }
             [JsonProperty("day")] public int Day { get; set; }
+            // A PAP item's minutes after 9:00, and how many alike it stands for (past days' news).
+            [JsonProperty("minute")] public int Minute { get; set; }
+            [JsonProperty("count")] public int Count { get; set; }
             [JsonProperty("attachment")] public string Attachment { get; set; }
             // The account an outlook notice is for.
             [JsonProperty("account")] public string Account { get; set; }
@@ -39,7 +42,7 @@ namespace Servers.Tallelio
             [JsonProperty("unit")] public string Unit { get; set; }
             [JsonProperty("points")] public List<double> Points { get; set; } = new List<double>();
 
-            public DateTime Date => DateTime.Today.AddDays(Day).AddHours(9);
+            public DateTime Date => DateTime.Today.AddDays(Day).AddHours(9).AddMinutes(Minute);
         }
 
         // Cancelled orders of a past day, Count alike a minute apart from 9:00.
@@ -63,14 +66,14 @@ namespace Servers.Tallelio
         [JsonProperty("information")] public List<Item> Information { get; set; } = new List<Item>();
         // Credit line by account number.
         [JsonProperty("credits")] public Dictionary<string, double> Credits { get; set; } = new Dictionary<string, double>();
-        // Bank account for transfers by broker account number.
-        [JsonProperty("bankAccounts")] public Dictionary<string, string> BankAccounts { get; set; } = new Dictionary<string, string>();
+        // Bank account for transfers by broker account number and currency.
+        [JsonProperty("bankAccounts")] public Dictionary<string, Dictionary<string, string>> BankAccounts { get; set; } = new Dictionary<string, Dictionary<string, string>>();
         // Earlier cash operations of the accounts, oldest first, in their financial history.
         [JsonProperty("operations")] public List<Item> Operations { get; set; } = new List<Item>();
         // Notification category code and its name.
         [JsonProperty("notifications")] public Dictionary<string, string> Notifications { get; set; } = new Dictionary<string, string>();
-        // Application type code (NorsavanAppRequestType) and its form text.
-        [JsonProperty("applications")] public Dictionary<string, string> Applications { get; set; } = new Dictionary<string, string>();
+        // Application type code (NorsavanAppRequestType) and its form: name (title) and text.
+        [JsonProperty("applications")] public Dictionary<string, Item> Applications { get; set; } = new Dictionary<string, Item>();
         // Permissions (U32: key 10712, value 10714) by user login; an accepted NCBOE application
         // turns BMTQuotationsForeign on, a BMTORFRN one BMTOrderForeign.
         [JsonProperty("permissions")] public Dictionary<string, Dictionary<string, bool>> Permissions { get; set; } = new Dictionary<string, Dictionary<string, bool>>();

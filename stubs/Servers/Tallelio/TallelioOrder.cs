@@ -47,7 +47,7 @@ namespace Servers.Tallelio
         // Whether the order trades at the given price now (limit reached, or market).
         public bool Marketable(double price)
         {
-            if (!IsActive || Waiting || StopPrice.HasValue && !Triggered)
+            if (!IsActive || Waiting || (StopPrice.HasValue || Trail.HasValue) && !Triggered)
             {
                 return false;
             }
@@ -55,7 +55,9 @@ namespace Servers.Tallelio
         }
 
         // An order with a stop (activation) price is triggered by a trade at or beyond it (a take
-        // profit by one at or before it); a trailing stop's price follows the best price.
+        // profit by one at or before it); a trailing stop's price follows the best price. A limit
+        // order triggered without a price (a trailing stop with a limit: the client sends none for
+        // that kind) takes the price that triggered it as its limit.
         public bool Trigger(double price)
         {
             if (IsActive && !Triggered && !Waiting && Trail.HasValue)
@@ -67,6 +69,7 @@ namespace Servers.Tallelio
             if (IsActive && !Triggered && !Waiting && StopPrice.HasValue && (IsBuy != TakeProfit ? price >= StopPrice.Value : price <= StopPrice.Value))
             {
                 Triggered = true;
+                Price ??= Type == "2" ? price : null;
             }
             return Triggered;
         }

@@ -25,9 +25,10 @@ namespace Servers.Tallelio
         public X509Certificate2 Certificate { get; private set; }
         public int Port { get; private set; }
 
-        public TallelioServer(MarketState market, UserStore users, TallelioData data = null)
+        // stateFolder: where the book keeps the state that outlives a restart (null: in memory only).
+        public TallelioServer(MarketState market, UserStore users, TallelioData data = null, string stateFolder = null)
         {
-            Book = new TallelioBook(market, users, data ?? TallelioData.Load());
+            Book = new TallelioBook(market, users, data ?? TallelioData.Load(), stateFolder);
         }
 
         public List<TallelioSession> Sessions

@@ -127,7 +127,7 @@ namespace Servers.Tallelio
                 case "U27": Attachment(m); break;
                 case "U29": Information(id, m.Get(10687), m.GetDate(10685) ?? DateTime.Today); break;
                 case "U30": Application(m); break;
-                case "U31": Send(Answer("U30", m).Add(10706, m.Get(10706)).Add(10708, m.Get(10706)).Add(10710, _book.Data.Applications.GetValueOrDefault(m.Get(10706) ?? "", "-"))); break;
+                case "U31": Send(ApplicationForm(m)); break;
                 case "U33": Transactions(m); break;
                 case "B": News(m, id); break;
             }
@@ -144,10 +144,11 @@ namespace Servers.Tallelio
             return m.Get(tag) == null ? (double?)null : m.GetDouble(tag);
         }
 
+        // Free cash of the account (1) in the currency that the instrument (48) is paid in.
         double Free(FixMessage m)
         {
             var account = _book.FindAccount(User, m.Get(1));
-            return account == null ? 0 : _book.FreeCash(account);
+            return account == null ? 0 : _book.FreeCash(account, TallelioBook.CashCurrency(account, _book.Market.Find(m.Get(48) ?? "")));
         }
 
         // A demo logon (464=Y) is known by its device (10016). An unregistered device is cut off,
@@ -228,15 +229,14 @@ namespace Servers.Tallelio
         }
 
         // An application (U30) is confirmed: BMTBIA/BMTBIR switch the user's fingerprint logon on
-        // or off, NCBOE switches CBOE quotes on and BMTORFRN foreign orders (for a user with no
+        // or off (kept across restarts), NCBOE switches CBOE quotes on and BMTORFRN foreign orders (for a user with no
         // permissions yet too); both send the permissions again.
         void Application(FixMessage m)
         {
             string type = m.Get(10706);
             lock (_book.SyncRoot)
             {
-                if (type == "BMTBIA") _book.BiometricLogins.Add(User.Login);
-                if (type == "BMTBIR") _book.BiometricLogins.Remove(User.Login);
+                if (type == "BMTBIA" || type == "BMTBIR") _book.SetBiometric(User.Login, type == "BMTBIA");
                 if (type == "NCBOE" && _book.Data.Permissions.TryGetValue(User.Login, out var permissions)) permissions["BMTQuotationsForeign"] = true;
                 if (type == "BMTORFRN")
                 {
@@ -376,7 +376,7 @@ namespace Servers.Tallelio
         // One AP for cash (BCSH cash, BCAV free, BSVL papers' value, BWVL the whole account, BFLO
         // and BCLO bound by buy orders, BMXB and BMXO the most to buy), one a held instrument
         // (B110 quantity, B120 blocked by sell orders, 730 and BVAL the reference price and the
-        // value at it), then the statement image end.
+        // value at it, 10721 and BVAQ the same in the quote currency), then the statement image end.
         void SendPositions(string number, string requestId)
         {
             var account = _book.FindAccount(User, number);
@@ -399,9 +399,8 @@ namespace Servers.Tallelio
             foreach (string currency in account.Currencies.Keys.Prepend("PLN"))
             {
                 double cash = currency == "PLN" ? account.Cash : account.Currencies[currency];
-                double free = currency == "PLN" ? _book.FreeCash(account) : cash;
-                double value = held.Where(h => h.Instrument.Currency == currency || currency == "PLN" && !account.Currencies.ContainsKey(h.Instrument.Currency))
-                    .Sum(h => h.Held * h.Instrument.Last);
+                double free = _book.FreeCash(account, currency);
+                double value = held.Where(h => TallelioBook.CashCurrency(account, h.Instrument) == currency).Sum(h => h.Held * h.Instrument.Last);
                 Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(15, currency).Add(120, currency)
                     .Add(707, "BCSH").Add(708, cash).Add(707, "BCAV").Add(708, free).Add(707, "BSVL").Add(708, Math.Round(value, 2))
                     .Add(707, "BWVL").Add(708, Math.Round(value + cash, 2)).Add(707, "BFLO").Add(708, Math.Round(cash - free, 2))
@@ -411,8 +410,8 @@ namespace Servers.Tallelio
             {
                 Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(48, instrument.Isin).Add(55, instrument.Name).Add(455, instrument.Short)
                     .Add(15, instrument.Currency).Add(120, instrument.Currency).Add(10717, instrument.MarketName).Add(167, instrument.Kind == "future" ? "Derivatives" : null)
-                    .Add(727, held.Count).Add(730, instrument.Reference).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked)
-                    .Add(707, "BVAL").Add(708, Math.Round(quantity * instrument.Reference, 2)));
+                    .Add(727, held.Count).Add(730, instrument.Reference).Add(10721, instrument.Reference).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked)
+                    .Add(707, "BVAL").Add(708, Math.Round(quantity * instrument.Reference, 2)).Add(707, "BVAQ").Add(708, Math.Round(quantity * instrument.Reference, 2)));
             }
             Send(new FixMessage("B").Add(1, number).Add(10501, "S").Add(10503, "E"));
         }
@@ -470,9 +469,9 @@ namespace Servers.Tallelio
 
         // A change of cash (transfer, credit) as a notification of category J: account, value
         // and currency.
-        static FixMessage IncomeNotice(string account, double value)
+        static FixMessage IncomeNotice(string account, double value, string currency = "PLN")
         {
-            return Notice(account, "J", "N", NextNoticeId(), "Zmiana stanu rachunku", ("AAN", account), ("AVL", value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)), ("ACR", "PLN"));
+            return Notice(account, "J", "N", NextNoticeId(), "Zmiana stanu rachunku", ("AAN", account), ("AVL", value.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)), ("ACR", currency));
         }
 
         void OnAccountChanged(string account)
@@ -488,18 +487,18 @@ namespace Servers.Tallelio
             }
         }
 
-        // Free cash in the asked currency (15) and the destinations: the account's bank account
-        // from the data (an external account, Z) and the user's other accounts that hold the
-        // currency (internal, by kind: K shares, T derivatives, R foreign), each payable today or
-        // the next day, in the user's name.
+        // Free cash in the asked currency (15) and the destinations: the account's bank account in
+        // the currency from the data (an external account, Z) and the user's other accounts that
+        // hold the currency (internal, by kind: K shares, T derivatives, R foreign), each payable
+        // today or the next day, in the user's name.
         void TransferData(FixMessage m)
         {
             var account = _book.FindAccount(User, m.Get(1));
             string currency = m.Get(15) ?? "PLN";
-            string bank = _book.Data.BankAccounts.GetValueOrDefault(m.Get(1) ?? "");
+            string bank = _book.Data.BankAccounts.GetValueOrDefault(m.Get(1) ?? "")?.GetValueOrDefault(currency);
             var destinations = User.Accounts.Where(a => a != account && (currency == "PLN" || a.Currencies.ContainsKey(currency)))
                 .Select(a => (a.Number, a.Type switch { "P" => "T", "K" => "R", _ => "K" })).Prepend((bank, "Z")).Where(d => d.Item1 != null).ToList();
-            var answer = Answer("U2", m).Add(1, m.Get(1)).Add(15, currency).Add(10520, account == null ? 0 : FreeIn(account, currency)).Add(10522, destinations.Count);
+            var answer = Answer("U2", m).Add(1, m.Get(1)).Add(15, currency).Add(10520, account == null ? 0 : _book.FreeCash(account, currency)).Add(10522, destinations.Count);
             foreach (var (number, kind) in destinations)
             {
                 answer.Add(10523, number).Add(10525, kind).Add(10527, currency).Add(10529, DateTime.Today).Add(10529, DateTime.Today.AddDays(1)).Add(10593, User.Name);
@@ -507,54 +506,33 @@ namespace Servers.Tallelio
             Send(answer.Add(10589, User.Name));
         }
 
-        double FreeIn(UserAccount account, string currency)
-        {
-            return currency == "PLN" ? _book.FreeCash(account) : account.Currencies.GetValueOrDefault(currency);
-        }
-
-        static void AddCash(UserAccount account, string currency, double amount)
-        {
-            if (currency == "PLN")
-            {
-                account.Cash = Math.Round(account.Cash + amount, 2);
-            }
-            else
-            {
-                account.Currencies[currency] = Math.Round(account.Currencies[currency] + amount, 2);
-            }
-        }
-
         // A transfer out of the account's cash in the currency (15), into another account of the
-        // user's when it names one (10523); the financial history books the PLN ones.
+        // user's when it names one (10523), booked in the financial history in that currency on
+        // the transfer's date (10529).
         void Transfer(FixMessage m)
         {
             var account = _book.FindAccount(User, m.Get(1));
             var destination = User.Accounts.FirstOrDefault(a => a.Number == m.Get(10523) && a != account);
             string currency = m.Get(15) ?? "PLN";
             double amount = m.GetDouble(10534);
-            if (account == null || amount <= 0 || amount > FreeIn(account, currency) || currency != "PLN" && destination?.Currencies.ContainsKey(currency) == false)
+            DateTime date = m.GetDate(10529) ?? DateTime.Today;
+            if (account == null || amount <= 0 || amount > _book.FreeCash(account, currency) || currency != "PLN" && destination?.Currencies.ContainsKey(currency) == false)
             {
                 Reject(m, m.Get(923), "Transfer refused");
                 return;
             }
             lock (_book.SyncRoot)
             {
-                AddCash(account, currency, -amount);
+                TallelioBook.AddCash(account, currency, -amount);
+                _book.Operations.Add((account.Number, date, 2, -amount, "Przelew " + m.Get(10523), currency));
                 if (destination != null)
                 {
-                    AddCash(destination, currency, amount);
-                }
-                if (currency == "PLN")
-                {
-                    _book.Operations.Add((account.Number, DateTime.Today, 2, -amount, "Przelew " + m.Get(10523)));
-                    if (destination != null)
-                    {
-                        _book.Operations.Add((destination.Number, DateTime.Today, 1, amount, "Przelew z " + account.Number));
-                    }
+                    TallelioBook.AddCash(destination, currency, amount);
+                    _book.Operations.Add((destination.Number, date, 1, amount, "Przelew z " + account.Number, currency));
                 }
             }
             Send(Answer("U18", m).Add(10600, "T"));
-            Send(IncomeNotice(account.Number, -amount));
+            Send(IncomeNotice(account.Number, -amount, currency));
             OnAccountChanged(account.Number);
             if (destination != null)
             {
@@ -599,7 +577,7 @@ namespace Servers.Tallelio
             lock (_book.SyncRoot)
             {
                 account.Cash = Math.Round(account.Cash + amount, 2);
-                _book.Operations.Add((account.Number, DateTime.Today, 4, amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu"));
+                _book.Operations.Add((account.Number, DateTime.Today, 4, amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu", "PLN"));
             }
             Send(Answer("U18", m).Add(10600, m.Type == "U8" ? "A" : "P"));
             Send(CreditInfo(account.Number));
@@ -627,9 +605,11 @@ namespace Servers.Tallelio
             }
         }
 
-        static bool InRange(FixMessage m, DateTime date)
+        // The date from 10604 to 10605, both days in; the PAP search sends the day after its last
+        // (endExcluded).
+        static bool InRange(FixMessage m, DateTime date, bool endExcluded = false)
         {
-            return date.Date >= (m.GetDate(10604) ?? DateTime.MinValue) && date.Date <= (m.GetDate(10605) ?? DateTime.MaxValue);
+            return date.Date >= (m.GetDate(10604) ?? DateTime.MinValue) && date.Date <= (m.GetDate(10605)?.AddDays(endExcluded ? -1 : 0) ?? DateTime.MaxValue);
         }
 
         void History(FixMessage m)
@@ -658,17 +638,19 @@ namespace Servers.Tallelio
             SendPage(m, trades, 584, new FixMessage("j").Add(372, "U33").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak transakcji"));
         }
 
-        // The book's operations are those of the PLN cash: another currency asked (15) has none.
+        // The operations of a type (10542: 7 all, 0 all but trades) in a currency (15, none: all),
+        // each in its own.
         void Financial(FixMessage m)
         {
             int type = m.GetInt(10542, 7);
-            string currency = m.Get(15) ?? "PLN";
+            string currency = m.Get(15);
             List<FixMessage> items;
             lock (_book.SyncRoot)
             {
-                items = _book.Operations.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, o.Date) && (type == 7 || type == o.Type) && currency == "PLN")
+                items = _book.Operations.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, o.Date)
+                        && (type == 7 || type == o.Type || type == 0 && o.Type != 6) && (currency == null || currency == o.Currency))
                     .Reverse().Select((o, n) => new FixMessage("U13").Add(1, o.Account).Add(10542, o.Type).Add(10543, o.Date).Add(10545, o.Description)
-                        .Add(10546, o.Value).Add(10547, n + 1).Add(15, currency)).ToList();
+                        .Add(10546, o.Value).Add(10547, n + 1).Add(15, o.Currency)).ToList();
             }
             SendPage(m, items, 923, new FixMessage("j").Add(372, "U11").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak operacji"));
         }
@@ -704,13 +686,21 @@ namespace Servers.Tallelio
             var account = _book.FindAccount(User, m.Get(1));
             Send(OrderTypes(Answer("U17", m).Add(10570, 4), instrument)
                 .Add(10581, 3).Add(59, "0").Add(10504, "Y").Add(10585, "D").Add(59, "1").Add(59, "6").Add(10585, "D")
-                .Add(75, DateTime.Today).Add(10500, "N")
+                .Add(75, DateTime.Today).Add(10500, User.DeferredPayment)
                 .Add(10566, 1).Add(10567, 0).Add(10568, 1e9).Add(10569, Math.Pow(10, -instrument.Precision))
                 .Add(10576, "K").Add(10609, Math.Pow(10, -instrument.Precision)).Add(10610, Math.Pow(10, -instrument.Precision))
                 .Add(10583, "M").Add(10584, "09.00").Add(10583, "Z").Add(10584, "17.05")
                 .Add(703, "B110").Add(704, account == null ? 0 : _book.Held(account, instrument.Isin))
-                .Add(703, "BSCZ").Add(704, account == null ? 0 : _book.FreeCash(account))
+                .Add(703, "BSCZ").Add(704, Free(m))
                 .Add(269, "5").Add(271, instrument.Reference));
+        }
+
+        // The form of an application that the client asks for (U31): its name (10708) and text
+        // (10710) from the data, which the client shows and sends back as the application.
+        FixMessage ApplicationForm(FixMessage m)
+        {
+            var form = _book.Data.Applications.GetValueOrDefault(m.Get(10706) ?? "");
+            return Answer("U30", m).Add(10706, m.Get(10706)).Add(10708, form?.Title ?? m.Get(10706)).Add(10710, form?.Text ?? "-");
         }
 
         // An application (U30) is decided at once, in its favour: a notification of category I
@@ -844,16 +834,16 @@ namespace Servers.Tallelio
         }
 
         // The phrase (10626) in the column that 10669 names: T the title, D the body, A both; one
-        // page (10541 from 1, 10533 rows) of the news found.
+        // page (10541 from 0, 10533 rows) of the news found, newest first.
         void PapSearch(FixMessage m)
         {
             string text = m.Get(10626) ?? "";
-            var found = _book.Data.Pap.Where(p => InRange(m, p.Date) && (m.Get(10669) switch { "D" => p.Text, "A" => p.Title + " " + p.Text, _ => p.Title })
-                .Contains(text, StringComparison.OrdinalIgnoreCase)).ToList();
+            var found = _book.Data.Pap.Where(p => InRange(m, p.Date, true) && (m.Get(10669) switch { "D" => p.Text, "A" => p.Title + " " + p.Text, _ => p.Title })
+                .Contains(text, StringComparison.OrdinalIgnoreCase)).OrderByDescending(p => p.Date).ToList();
             int rows = m.GetInt(10533, 20);
-            int page = Math.Max(1, m.GetInt(10541, 1));
-            var reply = Answer("U21", m).Add(911, found.Count).Add(912, true).Add(10572, page * rows >= found.Count);
-            foreach (var item in found.Skip((page - 1) * rows).Take(rows))
+            int page = Math.Max(0, m.GetInt(10541));
+            var reply = Answer("U21", m).Add(911, found.Count).Add(912, true).Add(10572, (page + 1) * rows >= found.Count);
+            foreach (var item in found.Skip(page * rows).Take(rows))
             {
                 reply.Fields.AddRange(PapOf(item, false).Fields);
             }
