@@ -229,8 +229,8 @@ namespace Servers.Tallelio
         }
 
         // An application (U30) is confirmed: BMTBIA/BMTBIR switch the user's fingerprint logon on
-        // or off (kept across restarts), NCBOE switches CBOE quotes on and BMTORFRN foreign orders (for a user with no
-        // permissions yet too); both send the permissions again.
+        // or off (kept across restarts), NCBOE switches CBOE quotes on and BMTORFRN foreign orders
+        // (for a user with no permissions yet too); both send the permissions again.
         void Application(FixMessage m)
         {
             string type = m.Get(10706);

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Welralin.Tests.Host
@@ -40,7 +41,7 @@ namespace Welralin.Tests.Host
         {
             var screens = HostRun.Run("Norsavan", Login + @"tap MenuPap
 wait 2
-tap PapItem
+tap PapItem#1
 wait 1
 tap PapFilter
 type PapPhrase podala
@@ -57,17 +58,30 @@ wait 1
 tap PapAttachments
 tap PapAttachment
 wait 1
+tap PapFilter
+type PapPhrase komunikat
+tap PapApply
+wait 2
+tap PapMore
+wait 2
 quit
 ");
             Assert.Contains("UiRichView #PapBody: <html><body>Zarzad poinformowal o umowie.</body></html>",
                 screens.First(s => s.Command == "wait 1").Screen);
             Assert.Contains("UiLabel #PapMessage: Brak wiadomości spełniających kryteria", screens[screens.FindIndex(s => s.Command == "tap PapSearchInBody") - 2].Screen);
-            string found = screens.Last(s => s.Command == "wait 2").Screen;
+            string found = screens[screens.FindIndex(s => s.Command == "tap PapItem") - 1].Screen;
             Assert.Contains("UiButton #PapItem: KGHM: wyniki kwartalne", found);
             Assert.DoesNotContain("ORLEN: raport biezacy", found);
             // The end date, not set, follows the start date chosen in the date picker.
             Assert.Contains(System.DateTime.Today.AddDays(-1).ToString("'#PapFilterDates: 'dd.MM.yyyy' - 'dd.MM.yyyy"), found);
             Assert.Contains("Platform: DownloadAndOpenFile https://127.0.0.1/zalaczniki/1010/raport-kwartalny-kghm.pdf", screens.Single(s => s.Command == "tap PapAttachment").Screen);
+            // Yesterday's 35 notices in the bodies: a page of 30, then the rest on "more"; today's
+            // are not of that day.
+            Assert.Contains("UiButton #PapMore", screens[screens.FindIndex(s => s.Command == "tap PapMore") - 1].Screen);
+            string pages = screens.Last().Screen;
+            Assert.Equal(35, Regex.Matches(pages, @"#PapItem: PKO BP: komunikat \d+ ").Select(m => m.Value).Distinct().Count());
+            Assert.DoesNotContain("ORLEN: komunikat", pages);
+            Assert.DoesNotContain("#PapMore", pages);
         }
 
         [Fact]

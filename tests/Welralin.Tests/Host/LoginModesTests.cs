@@ -64,16 +64,22 @@ quit
             Assert.Matches(new Regex(@"UiCheckBox #MenuAccount: \[.\] Rachunek 99-00-\d{6}"), menu);
         }
 
-        static List<(string Command, string Screen)> RunWithFinger(string brand, string script)
+        // The scripts one after another on a phone with an enrolled finger, each run a restart of
+        // the app on the storage of the one before (the key store's keys, Tallelio's state).
+        static List<List<(string Command, string Screen)>> RunWithFinger(string brand, params string[] scripts)
         {
+            string storage = Path.Combine(Path.GetTempPath(), "welralin-finger-" + Guid.NewGuid().ToString("N"));
             try
             {
                 Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", "1");
-                return HostRun.Run(brand, script);
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
+                return scripts.Select(script => HostRun.Run(brand, script)).ToList();
             }
             finally
             {
                 Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", null);
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", null);
+                try { Directory.Delete(storage, true); } catch (IOException) { }
             }
         }
 
@@ -84,21 +90,14 @@ quit
         [Fact]
         public void TorneraUserTurnsOnFingerprintLogsInWithItAfterARestartAndTurnsItOff()
         {
-            string storage = Path.Combine(Path.GetTempPath(), "welralin-finger-" + Guid.NewGuid().ToString("N"));
-            List<(string Command, string Screen)> first, screens;
-            try
-            {
-                Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", "1");
-                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
-                first = HostRun.Run("Tornera", HostRun.TorneraLogin + @"tap Menu
+            var runs = RunWithFinger("Tornera", HostRun.TorneraLogin + @"tap Menu
 tap MenuSecurity
 tap SecurityBiometric
 type AuthorizationPassword tajne123
 tap AuthorizationLogin
 wait 1
 quit
-");
-                screens = HostRun.Run("Tornera", @"
+", @"
 wait 1
 finger wrong
 finger ok
@@ -109,13 +108,7 @@ tap SecurityBiometric
 wait 1
 quit
 ");
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", null);
-                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", null);
-                try { Directory.Delete(storage, true); } catch (IOException) { }
-            }
+            var (first, screens) = (runs[0], runs[1]);
             Assert.Contains("UiContainer #AuthorizarionBox", first[7].Screen);
             Assert.Contains("UiContainer #BiometricPage", screens[1].Screen);
             Assert.Contains("UiLabel #MessageBoxText: Nie rozpoznano", screens[1].Screen);
@@ -127,13 +120,20 @@ quit
         }
 
         // Norsavan: the security option asks for the password (an empty one is refused), then
-        // Tallelio confirms the fingerprint logon, which it accepts from then on; after logging
-        // out a wrong finger is refused and the enrolled one logs in; turned off, Tallelio confirms
-        // that too.
+        // Tallelio confirms the fingerprint logon, which it accepts from then on, after a restart
+        // too; after logging out, and after the restart, a wrong finger is refused and the
+        // enrolled one logs in; turned off, Tallelio confirms that too.
         [Fact]
-        public void NorsavanUserTurnsOnFingerprintLogsInWithItAndTurnsItOff()
+        public void NorsavanUserTurnsOnFingerprintLogsInWithItAfterARestartAndTurnsItOff()
         {
-            var screens = RunWithFinger("Norsavan", HostRun.NorsavanLogin + @"tap MessageBoxButton2
+            const string Finger = @"finger wrong
+tap MessageBoxOk
+finger ok
+wait 2
+tap MessageBoxButton2
+wait 3
+";
+            var runs = RunWithFinger("Norsavan", HostRun.NorsavanLogin + @"tap MessageBoxButton2
 tap Menu
 tap MenuSecurity
 tap SecurityBiometric
@@ -144,25 +144,23 @@ tap AuthorizationLogin
 wait 1
 tap MenuLogout
 wait 1
-finger wrong
-tap MessageBoxOk
-finger ok
-wait 2
-tap MessageBoxButton2
-wait 3
-tap Menu
+" + Finger + "quit\n", "\nwait 1\n" + Finger + @"tap Menu
 tap MenuSecurity
 tap SecurityBiometric
 wait 1
 quit
 ");
-            Assert.Contains("UiLabel #SecurityInfo: Logowanie biometryczne zapisuje dane", screens[8].Screen);
-            Assert.Contains("UiLabel #MessageBoxText: Uzupełnij formularz logowania:\\n- hasło", screens[10].Screen);
-            Assert.Contains("UiCheckBox #SecurityBiometric: [x] odcisk palca", screens[14].Screen);
-            Assert.Contains("UiContainer #BiometricPage", screens[15].Screen);
-            Assert.Contains("UiLabel #MessageBoxText: Nie rozpoznano", screens[17].Screen);
-            Assert.Contains("UiButton #MessageBoxButton2: Połącz", screens[19].Screen);
-            Assert.Matches(new Regex(@"UiLabel: KGHM POLSKA MIEDZ\n *UiValueLabel: \d"), screens[22].Screen);
+            var (first, screens) = (runs[0], runs[1]);
+            Assert.Contains("UiLabel #SecurityInfo: Logowanie biometryczne zapisuje dane", first[8].Screen);
+            Assert.Contains("UiLabel #MessageBoxText: Uzupełnij formularz logowania:\\n- hasło", first[10].Screen);
+            Assert.Contains("UiCheckBox #SecurityBiometric: [x] odcisk palca", first[14].Screen);
+            Assert.Contains("UiContainer #BiometricPage", first[15].Screen);
+            Assert.Contains("UiLabel #MessageBoxText: Nie rozpoznano", first[17].Screen);
+            Assert.Contains("UiButton #MessageBoxButton2: Połącz", first[19].Screen);
+            Assert.Matches(new Regex(@"UiLabel: KGHM POLSKA MIEDZ\n *UiValueLabel: \d"), first[22].Screen);
+            Assert.Contains("UiContainer #BiometricPage", screens[0].Screen);
+            Assert.Contains("UiLabel #MessageBoxText: Nie rozpoznano", screens[1].Screen);
+            Assert.Matches(new Regex(@"UiLabel: KGHM POLSKA MIEDZ\n *UiValueLabel: \d"), screens[6].Screen);
             string last = screens.Last().Screen;
             Assert.Contains("UiCheckBox #SecurityBiometric: [ ] odcisk palca", last);
             Assert.Contains("Logowanie odciskiem palca zostało wyłączone.", last);

@@ -6,7 +6,8 @@ namespace Welralin.Tests.Host
 {
     // Norsavan jobs on the stand-in servers: a DDM+ Stop order (buy KGHM with an activation
     // limit) made from the details toolbar through the wizard's pages, confirmed in its summary
-    // and accepted by Tallelio; an ORO order's second order (the order types Tallelio allows in
+    // and accepted by Tallelio, then a trailing stop with a limit (sell KGHM) that the market
+    // triggers and fills; an ORO order's second order (the order types Tallelio allows in
     // conditional legs) and its summary; an OCO order, from the main menu, whose main buy fills,
     // whose stop loss triggers and fills and whose take profit is cancelled; a buy that trades at
     // once comes back as an execution notice, a toast over the main screen that expands on a tap
@@ -30,7 +31,7 @@ wait 2
 ";
 
         [Fact]
-        public void StopOrderIsMadeInTheWizardAndAccepted()
+        public void StopOrderIsAcceptedAndATrailingStopFilled()
         {
             var screens = HostRun.Run("Norsavan", OpenDdm + @"
 tap DdmNext
@@ -46,13 +47,41 @@ tap DdmProcess
 wait 2
 tap SummarySend
 wait 2
+tap MessageBoxOk
+tap Menu
+tap MenuMakeDdmOrder
+type AssetName kghm
+tap DdmAssetItem
+wait 2
+tap ""Trailing stop (kroczący próg aktywacji)""
+tap DdmNext
+wait 1
+tap DdmSell
+wait 1
+type DdmCount 10
+type DdmLimit 120
+type DdmLimitAct 0.01
+tap DdmNext
+wait 1
+tap DdmProcess
+wait 2
+tap SummarySend
+wait 5
+tap MessageBoxOk
+tap Menu
+tap MenuOrders
+wait 1
+tap OrdersArchiveTab
+wait 1
 quit
 ");
             Assert.Contains("UiCheckBox #Stop (zlecenie z limitem aktywacji): [x] Stop (zlecenie z limitem aktywacji)", screens.First(s => s.Command == "wait 2" && s.Screen.Contains("#DdmTypes")).Screen);
             string summary = screens[screens.FindIndex(s => s.Command == "tap DdmProcess") + 1].Screen;
             Assert.Contains("UiLabel #DdmSummaryKind: ZLECENIE Z LIMITEM AKTYWACJI", summary);
             Assert.Contains("**Kupno** KGHM POLSKA MIEDZ, liczba **10**, limit **135.00**, cena aktywacji &nbsp;**134.00**", summary);
-            Assert.Contains("UiLabel #MessageBoxText: Zlecenie zostało przyjęte.", screens.Last().Screen);
+            Assert.Contains("UiLabel #MessageBoxText: Zlecenie zostało przyjęte.", screens[screens.FindIndex(s => s.Command == "tap SummarySend") + 1].Screen);
+            Assert.Contains("UiLabel #DdmSummaryKind: KROCZĄCY PRÓG AKTYWACJI", screens[screens.FindLastIndex(s => s.Command == "tap DdmProcess") + 1].Screen);
+            Assert.Matches(new Regex(@"UiListBox #ArchiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Sprzedaż\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: \d+\.\d\d\n *UiLabel: Wykonane"), screens.Last().Screen);
         }
 
         [Fact]

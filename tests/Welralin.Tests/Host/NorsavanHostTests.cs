@@ -52,8 +52,9 @@ quit
         }
 
         // anna may have CBOE quotes (Tallelio's permissions): after the logon the app asks whether
-        // to activate them, and the menu's CBOE option sends the application; accepted, Tallelio
-        // sends the permissions again, so the menu shows CBOE as active when opened anew.
+        // to activate them, and the menu's CBOE option sends the application that Tallelio names;
+        // accepted, a toast names it too and Tallelio sends the permissions again, so the menu
+        // shows CBOE as active when opened anew.
         [Fact]
         public void CboeIsActivatedFromTheQuestionAfterLogon()
         {
@@ -77,8 +78,9 @@ quit
 ");
             Assert.Contains("UiLabel #MessageBoxText: Czy aktywować notowania CBOE?", screens[5].Screen);
             Assert.Contains("UiCheckBox #CboeCheckBox: [ ] Aktywuj notowania CBOE", screens[6].Screen);
-            Assert.Contains("UiLabel #MessageBoxText: **NCBOE**\\nWniosek o notowania CBOE w czasie rzeczywistym", screens[8].Screen);
+            Assert.Contains("UiLabel #MessageBoxText: **Notowania CBOE w czasie rzeczywistym**\\nWnioskuję o notowania CBOE w czasie rzeczywistym.", screens[8].Screen);
             Assert.Contains("UiLabel #MessageBoxText: Notowania CBOE zostały aktywowane.", screens[10].Screen);
+            Assert.Contains("UiLabel #NotificationName: Notowania CBOE w czasie rzeczywistym", screens.Single(s => s.Command == "tap MenuClose").Screen);
             Assert.Contains("UiCheckBox #CboeCheckBox: [x] Notowania CBOE aktywne (disabled)", screens.Last().Screen);
         }
     }

@@ -4,12 +4,12 @@ using Xunit;
 
 namespace Welralin.Tests.Host
 {
-    // Norsavan orders panel on the stand-in servers: a resting limit buy of KGHM is modified from
-    // the review (OrderChange) and, once cancelled, sent again from the archive (NewOrder); an
-    // executed buy shows on the transactions page and in the orders history (after a direction
-    // and a start date filter are accepted, then an instrument); the outlook page lists the
-    // broker's outlook news, and the older on "more"; the history of past days pages on "more"
-    // without repeats.
+    // Norsavan orders panel on the stand-in servers: a resting limit buy of KGHM with a deferred
+    // payment (OTP) is modified from the review (OrderChange), keeping the OTP that Tallelio
+    // reports, and, once cancelled, sent again from the archive (NewOrder); an executed buy shows
+    // on the transactions page and in the orders history (after a direction and a start date
+    // filter are accepted, then an instrument); the outlook page lists the broker's outlook news,
+    // and the older on "more"; the history of past days pages on "more" without repeats.
     [Collection("Host")]
     public class NorsavanOrdersTests
     {
@@ -42,7 +42,7 @@ wait 1
         [Fact]
         public void RestingOrderIsModifiedWithANewLimit()
         {
-            var screens = HostRun.Run("Norsavan", string.Format(Buy, 100) + @"
+            var screens = HostRun.Run("Norsavan", string.Format(Buy, 100).Replace("tap OrderProcess", "tap OrderOtp\ntap Secure\ntap OrderProcess") + @"
 tap OrderModify
 wait 2
 type OrderLimit 95
@@ -52,9 +52,11 @@ tap SummarySend
 wait 2
 quit
 ");
+            Assert.Contains("UiLabel #SummaryOtp: OTP z zabezpieczeniem", screens[screens.FindIndex(s => s.Command == "tap OrderProcess") + 1].Screen);
             string summary = screens[screens.FindIndex(s => s.Command == "tap OrderModifyProcess") + 1].Screen;
             Assert.Contains("UiLabel #SummaryHeader: Modyfikacja zlecenia", summary);
             Assert.Contains("UiLabel #SummaryLimit: 95.00", summary);
+            Assert.Contains("UiLabel #SummaryOtp: OTP z zabezpieczeniem", summary);
             string screen = screens.Last().Screen;
             Assert.Matches(new Regex(@"UiLabel #MessageBoxText: Zlecenie \d+ zostało zmodyfikowane\."), screen);
             Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 95.00\n *UiLabel: Przyjęte"), screen);

@@ -97,11 +97,11 @@ quit
         {
             const string Aapl = "tap Menu\ntap MenuMakeOrder\ntype AssetName AAPL\ntap OrderAssetItem\nwait 2\n";
             var screens = HostRun.Run("Norsavan", Login + Aapl + "tap MessageBoxButton1\nwait 2\n" + BuyAndOpenOrders.Substring(BuyAndOpenOrders.IndexOf("tap OrderBuy")) + Aapl + "quit\n");
-            Assert.Contains("UiLabel #MessageBoxText: **BMTORFRN**", screens[screens.FindIndex(s => s.Command == "tap OrderAssetItem") + 1].Screen);
+            Assert.Contains("UiLabel #MessageBoxText: **Zlecenia na rynkach zagranicznych**", screens[screens.FindIndex(s => s.Command == "tap OrderAssetItem") + 1].Screen);
             Assert.Contains("UiLabel #SummaryName: AAPL", screens[screens.FindIndex(s => s.Command == "tap OrderProcess") + 1].Screen);
             Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: AAPL\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Przyjęte"), screens.Single(s => s.Command == "tap OrdersShowAll").Screen);
             Assert.Contains("UiButton #OrderAsset: AAPL", screens.Last().Screen);
-            Assert.DoesNotContain("UiLabel #MessageBoxText: **BMTORFRN**", screens.Last().Screen);
+            Assert.DoesNotContain("UiLabel #MessageBoxText: **Zlecenia na rynkach zagranicznych**", screens.Last().Screen);
         }
 
         [Fact]

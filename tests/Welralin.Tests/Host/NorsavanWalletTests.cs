@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -8,8 +10,9 @@ namespace Welralin.Tests.Host
     // a user of Data/users.json (jan: 50 000 PLN cash, 100 KGHM, a credit line; anna: two share
     // accounts, a derivatives one with earlier operations and a multi-currency one): the account summary
     // and papers as Tallelio reports them, an order from a position, a credit draw and payback, a
-    // transfer between accounts, the financial history, its filter and pages, and the choice of
-    // the active account, from the menu and from the wallet's header.
+    // transfer between accounts and one from the multi-currency account's USD, the financial
+    // history, its filter and pages, and the choice of the active account, from the menu and from
+    // the wallet's header, where a sale of AAPL shows in the USD cash.
     [Collection("Host")]
     public class NorsavanWalletTests
     {
@@ -118,6 +121,13 @@ tap Accept
 wait 1
 tap MessageBoxOk
 wait 1
+tap TransferDo#3
+wait 1
+type TransferAmount 100
+tap Accept
+wait 1
+tap MessageBoxOk
+wait 1
 quit
 ");
             // The last row's account (rows follow the accounts' kinds, then numbers), its bank
@@ -129,7 +139,13 @@ quit
             Assert.Contains("UiButton #00-22-654321: 00...654321", form);
             Assert.Contains("UiButton #TransferDestination: 00...654321", screens.First(s => s.Command == "type TransferAmount 250").Screen);
             Assert.Contains(screens, s => s.Screen.Contains("UiLabel #MessageBoxText: Dyspozycja przelewu została przyjęta."));
-            Assert.Matches(new Regex(@"UiLabel: 00-22-654321\n *UiLabel: Rachunek inwestycyjny\n *UiValueLabel: 20 250.00\n(.*\n)*? *UiLabel: 00-22-654322\n *UiLabel: Rachunek inwestycyjny\n *UiValueLabel: 4 750.00"), screens.Last().Screen);
+            Assert.Matches(new Regex(@"UiLabel: 00-22-654321\n *UiLabel: Rachunek inwestycyjny\n *UiValueLabel: 20 250.00\n(.*\n)*? *UiLabel: 00-22-654322\n *UiLabel: Rachunek inwestycyjny\n *UiValueLabel: 4 750.00"), screens[screens.FindIndex(s => s.Command == "tap TransferDo#3") - 1].Screen);
+            // The multi-currency account's USD row: its USD bank account, and the transfer leaves
+            // the USD cash.
+            string usd = screens.Single(s => s.Command == "type TransferAmount 100").Screen;
+            Assert.Contains("UiLabel #TransferAccount: Rachunek inwestycyjny (USD)", usd);
+            Assert.Contains("UiButton #TransferDestination: 27...355840", usd);
+            Assert.Matches(new Regex(@"UiLabel: 00-22-654320\n *UiLabel: Rachunek inwestycyjny\n *UiValueLabel: 2 900.00\n *UiLabel: USD"), screens.Last().Screen);
         }
 
         [Fact]
@@ -150,6 +166,11 @@ tap Operacje
 tap Withdrawals
 tap HistoryFilterAccept
 wait 2
+tap HistoryFilterCaption
+tap Operacje
+tap WithoutTransactions
+tap HistoryFilterAccept
+wait 2
 quit
 ");
             string screen = screens.First(s => s.Command == "wait 2" && s.Screen.Contains("#History\n")).Screen;
@@ -159,7 +180,9 @@ quit
             Assert.Matches(new Regex(@"UiListBox #History\n *UiLabel: .*\n *UiLabel: Przelew 61109010140000071219812874\n *UiLabel: -100.00\n *UiLabel: pln\n(.*\n)*? *UiLabel: -100.00\n *UiLabel: -100.00\n *UiDispositionNavigation"), screen);
             // Filtered by operation, then reopened and filtered again.
             Assert.Contains("UiLabel #HistoryEmpty: Brak operacji w wybranym okresie", screens.Last(s => s.Screen.Contains("#HistoryFilterCaption: Wpłaty, ")).Screen);
-            Assert.Matches(new Regex(@"#HistoryFilterCaption: Wypłaty, .*\n *UiListBox #History\n *UiLabel: .*\n *UiLabel: Przelew "), screens.Last().Screen);
+            Assert.Matches(new Regex(@"#HistoryFilterCaption: Wypłaty, .*\n *UiListBox #History\n *UiLabel: .*\n *UiLabel: Przelew "), screens[screens.FindLastIndex(s => s.Command == "tap HistoryFilterCaption") - 1].Screen);
+            // Every operation but trades.
+            Assert.Matches(new Regex(@"#HistoryFilterCaption: Bez transakcji, .*\n *UiListBox #History\n *UiLabel: .*\n *UiLabel: Przelew "), screens.Last().Screen);
         }
 
         [Fact]
@@ -201,6 +224,22 @@ quit
         public void ChosenAccountIsShownInTheWallet()
         {
             var screens = HostRun.Run("Norsavan", LogIn("anna", "haslo456") + @"
+tap MenuMakeOrder
+type AssetName AAPL
+tap OrderAssetItem
+wait 2
+tap OrderSell
+wait 1
+tap AccountsPopupTargetWhenAlot
+tap 00-22-654320
+type OrderCount 2
+type OrderLimit 200
+tap OrderProcess
+wait 2
+tap SummarySend
+wait 2
+tap MessageBoxOk
+tap Menu
 tap MenuWallet
 wait 2
 tap Menu
@@ -219,11 +258,14 @@ quit
             Assert.Contains("UiValueLabel #SummaryCash: 20 000.00", screens.First(s => s.Command == "tap MenuWallet").Screen);
             Assert.Contains("UiCheckBox #MenuAccount: [ ] Rachunek 00-22-654322", screens.First(s => s.Command == "tap 00-22-654322").Screen);
             Assert.Contains("UiValueLabel #SummaryCash: 5 000.00", screens.Last(s => s.Command == "wait 2").Screen);
-            Assert.Matches(new Regex(@"UiListBox #Papers\n *UiLabel: ORLEN\n *UiValueLabel: 10\n"), screens.First(s => s.Command == "wait 1").Screen);
+            Assert.Matches(new Regex(@"UiListBox #Papers\n *UiLabel: ORLEN\n *UiValueLabel: 10\n"), screens[screens.FindIndex(s => s.Command == "tap WalletTabPapers") + 1].Screen);
             // The wallet's header lists the accounts; the multi-currency one shows a page a currency.
             Assert.Contains("UiButton #00-22-654320: 00-22-654320", screens.First(s => s.Command == "tap WalletAccount").Screen);
             Assert.Contains("UiButton #WalletAccount: 00-22-654320 Rachunek inwestycyjny", screens.Last().Screen);
-            Assert.Matches(new Regex(@"#CurrencyUSD: \(o\) USD\n(.*\n)*? *UiLabel: Gotówka\n *UiValueLabel: 3 000.00\n *UiLabel: Wartość rachunku USD"), screens.Last().Screen);
+            // The 2 AAPL sold at the start are paid in USD, less the commission.
+            double price = double.Parse(screens.Select(s => Regex.Match(s.Screen, @"#NotificationPrice: ([\d.]+)")).First(m => m.Success).Groups[1].Value, CultureInfo.InvariantCulture);
+            string cash = (3000 + 2 * price - Math.Round(Math.Max(3, 2 * price * 0.0039), 2)).ToString("0.00", CultureInfo.InvariantCulture).Insert(1, " ");
+            Assert.Matches(new Regex(@"#CurrencyUSD: \(o\) USD\n(.*\n)*? *UiLabel: Gotówka\n *UiValueLabel: " + cash + @"\n *UiLabel: Wartość rachunku USD"), screens.Last().Screen);
         }
     }
 }
