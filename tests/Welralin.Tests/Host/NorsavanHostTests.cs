@@ -72,6 +72,7 @@ tap MessageBoxButton1
 wait 1
 tap MessageBoxOk
 tap MenuClose
+drag NotificationApplication -0.6
 tap Menu
 tap MenuCboe
 quit
@@ -80,7 +81,7 @@ quit
             Assert.Contains("UiCheckBox #CboeCheckBox: [ ] Aktywuj notowania CBOE", screens[6].Screen);
             Assert.Contains("UiLabel #MessageBoxText: **Notowania CBOE w czasie rzeczywistym**\\nWnioskuję o notowania CBOE w czasie rzeczywistym.", screens[8].Screen);
             Assert.Contains("UiLabel #MessageBoxText: Notowania CBOE zostały aktywowane.", screens[10].Screen);
-            Assert.Contains("UiLabel #NotificationName: Notowania CBOE w czasie rzeczywistym", screens.Single(s => s.Command == "tap MenuClose").Screen);
+            Assert.Contains("UiLabel #NotificationName: Notowania CBOE w czasie rzeczywistym", screens.Single(s => s.Command == "drag NotificationApplication -0.6").Screen);
             Assert.Contains("UiCheckBox #CboeCheckBox: [x] Notowania CBOE aktywne (disabled)", screens.Last().Screen);
         }
     }

@@ -239,6 +239,7 @@ wait 2
 tap SummarySend
 wait 2
 tap MessageBoxOk
+drag NotificationRealisation -0.6
 tap Menu
 tap MenuWallet
 wait 2
