@@ -71,6 +71,8 @@ namespace Welralin.FenveTec.DataObject
                 {
                     Clear();
 
+                    TransferDataRequest transferDataRequest = null;
+
                     lock (_accountSynchronization)
                     {
                         _transferDataRequest = new TransferDataRequest
@@ -84,8 +86,15 @@ namespace Welralin.FenveTec.DataObject
                         if (_canUpdateFreeFunds)
                         {
                             _transferDataRequest.TransferHandler += transferDataRequest_TransferHandler;
-                            _tallelioClient.AskTransfer(_transferDataRequest);
+                            transferDataRequest = _transferDataRequest;
                         }
+                    }
+
+                    // Asked outside the lock: the client runs the reply handler under its own
+                    // lock, and that handler takes this one.
+                    if (transferDataRequest != null)
+                    {
+                        _tallelioClient.AskTransfer(transferDataRequest);
                     }
                 }
             });

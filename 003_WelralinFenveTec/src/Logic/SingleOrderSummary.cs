@@ -241,7 +241,7 @@ namespace Welralin.FenveTec.Logic
 		}
 
 		/// <summary>
-		/// Sell and SellShort use the cash sell breakdown; every other side, including Buy, uses the
+		/// Only SellShort uses the cash sell breakdown; every other side, including Buy, uses the
 		/// buy breakdown. Non-cash segments use the contracted breakdown for both sides. properties
 		/// must not be null here, unlike in Update.
 		/// </summary>
@@ -252,7 +252,6 @@ namespace Welralin.FenveTec.Logic
 
 			switch (order.Side.Value)
 			{
-				case OrderSide.SideValue.Sell:
 				case OrderSide.SideValue.SellShort:
 					
 					switch (properties.MarketSegment.Value)

@@ -770,7 +770,7 @@ namespace Welralin.FenveTec.Panels
         {
             lock (_papSynchronizatoin)
             {
-                if (_moreItem != null || ((!_currentFilter.IsEmpty() && _currentFilter.ReveivedAll) || _receivedCurrentDayAll))
+                if (_moreItem != null || (!_currentFilter.IsEmpty() ? _currentFilter.ReveivedAll : _receivedCurrentDayAll))
                 {
                     return;
                 }

@@ -15,12 +15,12 @@ namespace ElteVex.Enums
             Buy = 1,
             Sell = 2,
             Any = 0,
-            SellShort = 5,
             // Other names callers use.
             BUY = Buy,
             buy = Buy,
             Forward = Buy,
             sell = Sell,
+            SellShort = Sell,
             Revert = Sell,
             notset = Any,
             Both = Any,
