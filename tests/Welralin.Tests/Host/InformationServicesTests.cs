@@ -41,6 +41,8 @@ namespace Welralin.Tests.Host
         {
             var screens = HostRun.Run("Norsavan", Login + @"tap MenuPap
 wait 2
+tap PapMore
+wait 2
 tap PapItem#1
 wait 1
 tap PapFilter
@@ -75,9 +77,10 @@ quit
             // The end date, not set, follows the start date chosen in the date picker.
             Assert.Contains(System.DateTime.Today.AddDays(-1).ToString("'#PapFilterDates: 'dd.MM.yyyy' - 'dd.MM.yyyy"), found);
             Assert.Contains("Platform: DownloadAndOpenFile https://127.0.0.1/zalaczniki/1010/raport-kwartalny-kghm.pdf", screens.Single(s => s.Command == "tap PapAttachment").Screen);
-            // Yesterday's 35 notices in the bodies: a page of 30, then the rest on "more"; today's
-            // are not of that day.
-            Assert.Contains("UiButton #PapMore", screens[screens.FindIndex(s => s.Command == "tap PapMore") - 1].Screen);
+            // Yesterday's 35 notices in the bodies: a page of 30, then the rest on "more", though
+            // today's list was paged to its end; today's are not of that day.
+            Assert.DoesNotContain("#PapMore", screens[screens.FindIndex(s => s.Command == "tap PapMore") + 1].Screen);
+            Assert.Contains("UiButton #PapMore", screens[screens.FindLastIndex(s => s.Command == "tap PapMore") - 1].Screen);
             string pages = screens.Last().Screen;
             Assert.Equal(35, Regex.Matches(pages, @"#PapItem: PKO BP: komunikat \d+ ").Select(m => m.Value).Distinct().Count());
             Assert.DoesNotContain("ORLEN: komunikat", pages);

@@ -11,9 +11,9 @@ namespace Welralin.Tests.Host
     // its rows, kept across a restart, the instrument details from the menu (quote, the session's
     // offers and transactions, the chart page), the chart of a held row with its history from the
     // RSQL stand-in, full screen in landscape, and in Norsavan a tapped row's best offers with its
-    // Buy (an order) and Sell buttons, Sell held for the row's toolbar and its details with the
-    // offers and the Buy and Sell buttons, and a foreign share (SAP, WAS) whose chart keeps its
-    // zoom over the live trades.
+    // Buy (an order) and Sell (a sale of the held count) buttons, Sell held for the row's toolbar
+    // and its details with the offers and the Buy and Sell buttons, and a foreign share (SAP, WAS)
+    // whose chart keeps its zoom over the live trades.
     [Collection("Host")]
     public class MarketDataTests
     {
@@ -135,6 +135,11 @@ wait 1
 tap TableBuy
 wait 1
 tap MakeOrderClose
+tap KGHM
+wait 1
+tap TableSell#1
+wait 1
+tap MakeOrderClose
 hold TableSell
 tap Ui/Toolbar/Table/GotoDetails
 wait 1
@@ -156,6 +161,10 @@ quit
             string order = screens.Single(s => s.Command == "tap TableBuy").Screen;
             Assert.Contains("UiButton #OrderAsset: ORLEN", order);
             Assert.Contains("UiRadioButton #OrderBuy: (o) Kupno", order);
+            // Sell on a held row opens a sale of the held count.
+            string sale = screens.Single(s => s.Command == "tap TableSell#1").Screen;
+            Assert.Contains("UiRadioButton #OrderSell: (o) Sprzedaż", sale);
+            Assert.Contains("UiEditBox #OrderCount: [100]", sale);
             Assert.Matches(new Regex(@"UiButton #ORLEN\n(.*\n){3} *UiBorder #TableSelected\n"), screens.Single(s => s.Command == "hold TableSell").Screen);
             Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), screens[screens.FindIndex(s => s.Command == "tap Ui/Toolbar/Table/GotoDetails") + 1].Screen);
             string offers = screens.Single(s => s.Command == "tap Tab1").Screen;
