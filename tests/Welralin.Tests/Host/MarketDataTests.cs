@@ -12,7 +12,7 @@ namespace Welralin.Tests.Host
     // offers and transactions, the chart page), the chart of a held row with its history from the
     // RSQL stand-in, full screen in landscape, and in Norsavan a tapped row's best offers with its
     // Buy (an order) and Sell buttons, Sell held for the row's toolbar and its details with the
-    // offers and the Buy and Sell buttons, and a foreign share (SAP, WAS) whose chart keeps its
+    // offers, the trades and the Buy and Sell buttons, and a foreign share (SAP, WAS) whose chart keeps its
     // zoom over the live trades.
     [Collection("Host")]
     public class MarketDataTests
@@ -97,7 +97,8 @@ quit
             Assert.Contains("UiLabel #AssetName: KGHM POLSKA", details);
             Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), details);
             Assert.Matches(new Regex(@"UiValueLabel #OfferBuy1: \d+\.\d\d\n(.*\n)* *UiValueLabel #OfferSell1: \d"), screens.Single(s => s.Command == "tap Tab1").Screen);
-            Assert.Matches(new Regex(@"UiListBox #TransactionsPage\n *UiLabel: \d"), screens.Single(s => s.Command == "tap Tab2").Screen);
+            // Each trade with its time, price and volume.
+            Assert.Matches(new Regex(@"UiListBox #TransactionsPage\n *UiLabel: \d\d:\d\d:\d\d\n *UiLabel: \d+\.\d\d\n *UiLabel: \d[\d ]*\n"), screens.Single(s => s.Command == "tap Tab2").Screen);
             string chart = screens.Last().Screen;
             Assert.Contains("UiRadioButton #Tab3: (o) Wykres", chart);
             Assert.DoesNotContain("#ChartWaiting", chart);
@@ -139,6 +140,7 @@ hold TableSell
 tap Ui/Toolbar/Table/GotoDetails
 wait 1
 tap Tab1
+tap Tab2
 tap Menu
 tap MenuAddDetails
 type AssetName sap
@@ -165,6 +167,7 @@ quit
             Assert.Matches(new Regex(@"#OfferSell2: \d+\.\d\d\n *UiValueLabel #OfferSellVolume2: +\d"), offers);
             Assert.Contains("UiButton #DetailsBuy: Kup", offers);
             Assert.Contains("UiButton #DetailsSell: Sprzedaj", offers);
+            Assert.Matches(new Regex(@"UiListBox #TransactionsPage\n *UiLabel: \d\d:\d\d:\d\d\n *UiLabel: \d+\.\d\d\n *UiLabel: \d[\d ]*\n"), screens.Single(s => s.Command == "tap Tab2").Screen);
             // Zoomed in, SAP's tick chart keeps the points in view while the feed's trades add points.
             var zoomed = Regex.Match(screens.Single(s => s.Command == "pinch Chart 2").Screen, @"UiNomChart #Chart: Linear, Tik, (\d+) of (\d+) points");
             var traded = Regex.Match(screens.Last().Screen, @"UiNomChart #Chart: Linear, Tik, (\d+) of (\d+) points");
