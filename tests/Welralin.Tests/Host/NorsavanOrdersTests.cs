@@ -7,9 +7,10 @@ namespace Welralin.Tests.Host
     // Norsavan orders panel on the stand-in servers: a resting limit buy of KGHM with a deferred
     // payment (OTP) is modified from the review (OrderChange), keeping the OTP that Tallelio
     // reports, and, once cancelled, sent again from the archive (NewOrder); an executed buy shows
-    // on the transactions page and in the orders history (after a direction and a start date
-    // filter are accepted, then an instrument); the outlook page lists the broker's outlook news,
-    // and the older on "more"; the history of past days pages on "more" without repeats.
+    // on the transactions page (filtered by its instrument, with the summary) and in the orders
+    // history (after a direction and a start date filter are accepted, then an instrument); the
+    // outlook page lists the broker's outlook news, and the older on "more"; the history of past
+    // days pages on "more" without repeats.
     [Collection("Host")]
     public class NorsavanOrdersTests
     {
@@ -89,8 +90,10 @@ wait 1
         [Fact]
         public void ExecutedOrderIsListedInTheTransactions()
         {
-            string screen = Run(200, "tap OrdersTabTransactions\nwait 2\n");
-            Assert.Matches(new Regex(@"UiListBox #Transactions\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiValueLabel: 10\n *UiValueLabel: \d+\.\d\d\n *UiLabel: Wartość \[PLN\]\n *UiValueLabel: [\d ]+\.\d\d\n *UiLabel: Prowizja \[PLN\]\n *UiValueLabel: \d+\.\d\d"), screen);
+            string screen = Run(200, "tap OrdersTabTransactions\nwait 2\ntap TransactionsFilter\ntap Instrument\nwait 1\ntap KGHM\ntap TransactionsFilterAccept\nwait 2\n");
+            // Filtered by the instrument, the summary of its one buy: its value, commission and price.
+            Assert.Matches(new Regex(@"UiListBox #Transactions\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiValueLabel: 10\n *UiValueLabel: (\d+\.\d\d)\n *UiLabel: Wartość \[PLN\]\n *UiValueLabel: ([\d ]+\.\d\d)\n *UiLabel: Prowizja \[PLN\]\n *UiValueLabel: (\d+\.\d\d)\n"
+                + @" *UiLabel: Podsumowanie\n *UiLabel: Kupno\n *UiLabel #TransactionsSummaryBuyValue: \2\n *UiLabel #TransactionsSummaryBuyCommision: \3\n *UiValueLabel #TransactionsSummaryBuyAvgPrice: \1\n"), screen);
         }
 
         [Fact]
