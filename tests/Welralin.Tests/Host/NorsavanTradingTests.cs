@@ -7,7 +7,7 @@ namespace Welralin.Tests.Host
     // Norsavan trading on the stand-in servers: Tallelio refuses a wrong password and the login
     // screen shows its refusal; a limit buy of KGHM under the market (so that it rests) is made
     // from the quotes table's held row, confirmed in its summary, accepted by Tallelio and shown
-    // in the orders review; one valid from tomorrow to a chosen day, with an activation limit that
+    // in the orders review (a future's form asks for its limit in points); one valid from tomorrow to a chosen day, with an activation limit that
     // its summary shows, waits behind "show all"; a resting order is cancelled from the review and
     // moves to the archive, and its cancellation comes as an outlook toast that opens the outlook;
     // the review filtered by instrument and side lists only the orders that match; a foreign share
@@ -69,6 +69,10 @@ quit
             Assert.Contains("UiLabel #SummaryLimit: 100.00", summary);
             Assert.Contains("UiLabel #MessageBoxText: Zlecenie zostało przyjęte.", screens.Last(s => s.Command == "wait 2").Screen);
             Assert.Matches(new Regex(@"UiListBox #ActiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Przyjęte\n *UiButton #OrderCancel"), screens.Last().Screen);
+            // A future's limit is in points (anna's derivatives account may trade FW20Z2620).
+            string future = HostRun.Run("Norsavan", Login.Replace("jan", "anna").Replace("tajne123", "haslo456")
+                + "tap MessageBoxButton2\ntap Menu\ntap MenuMakeOrder\ntype AssetName FW20\ntap OrderAssetItem\nwait 2\nquit\n").Last().Screen;
+            Assert.Matches(new Regex(@"UiLabel: Limit \[pkt\]\n *UiEditBox #OrderLimit"), future);
         }
 
         [Fact]
