@@ -18,7 +18,8 @@ namespace Welralin.Tests.Host
         internal static string Alert(string kind, string value) => $@"
 tap Menu
 tap MenuNewAlert
-type AssetName KGHM
+type AssetName KGH
+tap KGHM
 wait 2
 tap AlertNext
 tap AlertKind

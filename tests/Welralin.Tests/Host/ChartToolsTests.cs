@@ -65,6 +65,8 @@ wait 1
 tap RSI
 tap ChoosePointerClose
 tap Ui/Toolbar/Chart/ChartSeriesAndPointers
+tap MA1
+tap EMA
 quit
 ");
             string list = screens.First(s => s.Command == "tap Ui/Toolbar/Chart/ChartSeriesAndPointers").Screen;
@@ -75,7 +77,9 @@ quit
             string added = screens.Single(s => s.Command == "wait 1").Screen;
             Assert.Contains("UiCheckBox #RSI: [x] RSI (20)", added);
             Assert.Contains("UiEditBox #RSI (10)0: [20]", added);
-            Assert.Contains("UiCheckBox #RSI: [ ] RSI (14)", screens.Last().Screen);
+            Assert.Contains("UiCheckBox #RSI: [ ] RSI (14)", screens.Last(s => s.Command == "tap Ui/Toolbar/Chart/ChartSeriesAndPointers").Screen);
+            // A moving average's kind is chosen from its variants.
+            Assert.Contains("UiCheckBox #MA1: [x] EMA (15)", screens.Last().Screen);
         }
 
         [Fact]
