@@ -152,6 +152,33 @@ namespace Servers.Tallelio
             return instrument != null && account.Currencies.ContainsKey(instrument.Currency) ? instrument.Currency : "PLN";
         }
 
+        // The cash an order is paid in: the currency it names (120), else its instrument's cash.
+        public string CurrencyOf(UserAccount account, TallelioOrder order)
+        {
+            return order.Settlement ?? CashCurrency(account, Market.Find(order.Isin));
+        }
+
+        // The code of a rate (10725): QTNBLK, then S for an order of one session (of a day's
+        // validity, or from and to the same day) or D for one over dates, then B for a buy or S
+        // for a sale.
+        public static string RateCode(bool buy, bool session)
+        {
+            return "QTNBLK" + (session ? "S" : "D") + (buy ? "B" : "S");
+        }
+
+        // The rate of the code from one currency into another, through their rates against PLN.
+        public double Rate(string code, string from, string to)
+        {
+            return Math.Round((from == "PLN" ? 1 : Data.Rates[from][code]) / (to == "PLN" ? 1 : Data.Rates[to][code]), 4);
+        }
+
+        // The rate at which the order's value in its instrument's currency is paid in its own.
+        double RateOf(UserAccount account, TallelioOrder order)
+        {
+            bool session = order.TimeInForce == "0" || (order.ExpireDate ?? order.TradeDate).Date == order.TradeDate.Date;
+            return Rate(RateCode(order.IsBuy, session), Market.Find(order.Isin).Currency, CurrencyOf(account, order));
+        }
+
         public static void AddCash(UserAccount account, string currency, double amount)
         {
             if (currency == "PLN")
@@ -169,8 +196,8 @@ namespace Servers.Tallelio
         {
             lock (_lock)
             {
-                double bound = Orders.Where(o => o.Account == account.Number && o.IsActive && o.IsBuy && CashCurrency(account, Market.Find(o.Isin)) == currency)
-                    .Sum(o => o.LeavesQty * PriceOf(o));
+                double bound = Orders.Where(o => o.Account == account.Number && o.IsActive && o.IsBuy && CurrencyOf(account, o) == currency)
+                    .Sum(o => o.LeavesQty * PriceOf(o) * RateOf(account, o));
                 return Math.Round((currency == "PLN" ? account.Cash : account.Currencies.GetValueOrDefault(currency)) - bound, 2);
             }
         }
@@ -213,8 +240,8 @@ namespace Servers.Tallelio
             }
             lock (_lock)
             {
-                double price = order.Price ?? instrument.Last;
-                if (!order.Waiting && order.IsBuy && order.Quantity * price + CommissionOf(order.Quantity * price) > FreeCash(account, CashCurrency(account, instrument)))
+                double price = (order.Price ?? instrument.Last) * RateOf(account, order);
+                if (!order.Waiting && order.IsBuy && order.Quantity * price + CommissionOf(order.Quantity * price) > FreeCash(account, CurrencyOf(account, order)))
                 {
                     return "Insufficient funds";
                 }
@@ -309,7 +336,8 @@ namespace Servers.Tallelio
         }
 
         // Fills what is left of the order at the price: moves securities and cash (in the currency
-        // the trade is paid in), books the commission, and reports the trade and the new order state.
+        // the trade is paid in, at the order's rate, which the trade reports where it is not the
+        // instrument's), books the commission, and reports the trade and the new order state.
         void Fill(TallelioOrder order, double price)
         {
             FixMessage trade;
@@ -317,7 +345,8 @@ namespace Servers.Tallelio
             {
                 var owner = Users.Users.SelectMany(u => u.Accounts).First(a => a.Number == order.Account);
                 double quantity = order.LeavesQty;
-                double value = Math.Round(quantity * price, 2);
+                double rate = RateOf(owner, order);
+                double value = Math.Round(quantity * price * rate, 2);
                 double commission = CommissionOf(value);
                 owner.Positions[order.Isin] = (long)(Held(owner, order.Isin) + (order.IsBuy ? quantity : -quantity));
                 if (owner.Positions[order.Isin] == 0)
@@ -325,7 +354,7 @@ namespace Servers.Tallelio
                     owner.Positions.Remove(order.Isin);
                 }
                 var instrument = Market.Find(order.Isin);
-                string currency = CashCurrency(owner, instrument);
+                string currency = CurrencyOf(owner, order);
                 AddCash(owner, currency, order.IsBuy ? -value - commission : value - commission);
                 order.CumQty += quantity;
                 order.Value += value;
@@ -335,6 +364,10 @@ namespace Servers.Tallelio
                 Operations.Add((order.Account, DateTime.Today, 6, order.IsBuy ? -value : value, $"{(order.IsBuy ? "K" : "S")} {instrument.Short} {quantity}@{price}", currency));
                 Operations.Add((order.Account, DateTime.Today, 3, -commission, $"Prowizja {instrument.Short}", currency));
                 trade = ReportOf(order, "F").Add(17, ++_lastExecId).Add(31, price).Add(32, quantity).Add(12, commission).Add(381, value);
+                if (currency != instrument.Currency)
+                {
+                    trade.Add(10718, instrument.Currency).Add(10719, currency).Add(10720, rate);
+                }
                 Executions.Add(trade);
             }
             Report?.Invoke(order.Account, trade);

@@ -1,6 +1,7 @@
 // Stand-in of the trading (Tallelio) server: the per-user extras that the shared users file does
 // not hold (Data/tallelio.json): news, research (PAP), comments, calendars, credit lines, bank
-// accounts for transfers, notification settings and applications. Dates are days from today.
+// accounts for transfers, exchange rates, notification settings and applications. Dates are days
+// from today.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -66,6 +67,9 @@ namespace Servers.Tallelio
         [JsonProperty("information")] public List<Item> Information { get; set; } = new List<Item>();
         // Credit line by account number.
         [JsonProperty("credits")] public Dictionary<string, double> Credits { get; set; } = new Dictionary<string, double>();
+        // Each currency's rates against PLN by the code the client reads (10725): QTNBLK, then S
+        // for an order of one session or D for one over dates, then B for a buy or S for a sale.
+        [JsonProperty("rates")] public Dictionary<string, Dictionary<string, double>> Rates { get; set; } = new Dictionary<string, Dictionary<string, double>>();
         // Bank account for transfers by broker account number and currency.
         [JsonProperty("bankAccounts")] public Dictionary<string, Dictionary<string, string>> BankAccounts { get; set; } = new Dictionary<string, Dictionary<string, string>>();
         // Earlier cash operations of the accounts, oldest first, in their financial history.

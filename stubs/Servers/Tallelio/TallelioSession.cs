@@ -144,11 +144,29 @@ namespace Servers.Tallelio
             return m.Get(tag) == null ? (double?)null : m.GetDouble(tag);
         }
 
-        // Free cash of the account (1) in the currency that the instrument (48) is paid in.
+        // Free cash of the account (1) in the settlement currency the request names (120), else in
+        // the one that the instrument (48) is paid in.
         double Free(FixMessage m)
         {
             var account = _book.FindAccount(User, m.Get(1));
-            return account == null ? 0 : _book.FreeCash(account, TallelioBook.CashCurrency(account, _book.Market.Find(m.Get(48) ?? "")));
+            return account == null ? 0 : _book.FreeCash(account, m.Get(120) ?? TallelioBook.CashCurrency(account, _book.Market.Find(m.Get(48) ?? "")));
+        }
+
+        // The rates (10724 their count, then each one's code 10725 and rate 10726) of the
+        // instrument's currency in the settlement currency that the request names (120), where
+        // the two differ.
+        FixMessage Rates(FixMessage reply, Instrument instrument, string settlement, params string[] codes)
+        {
+            if (instrument == null || settlement == null || settlement == instrument.Currency)
+            {
+                return reply;
+            }
+            reply.Add(10724, codes.Length);
+            foreach (string code in codes)
+            {
+                reply.Add(10725, code).Add(10726, _book.Rate(code, instrument.Currency, settlement));
+            }
+            return reply;
         }
 
         // A demo logon (464=Y) is known by its device (10016). An unregistered device is cut off,
@@ -376,7 +394,9 @@ namespace Servers.Tallelio
         // One AP for cash (BCSH cash, BCAV free, BSVL papers' value, BWVL the whole account, BFLO
         // and BCLO bound by buy orders, BMXB and BMXO the most to buy), one a held instrument
         // (B110 quantity, B120 blocked by sell orders, 730 and BVAL the reference price and the
-        // value at it, 10721 and BVAQ the same in the quote currency), then the statement image end.
+        // value at it, 10721 and BVAQ the same in the quote currency; where the cash it is paid in
+        // is another, 10718 and 10719 the two and 10720 the rate of a sale today), then the
+        // statement image end.
         void SendPositions(string number, string requestId)
         {
             var account = _book.FindAccount(User, number);
@@ -400,7 +420,7 @@ namespace Servers.Tallelio
             {
                 double cash = currency == "PLN" ? account.Cash : account.Currencies[currency];
                 double free = _book.FreeCash(account, currency);
-                double value = held.Where(h => TallelioBook.CashCurrency(account, h.Instrument) == currency).Sum(h => h.Held * h.Instrument.Last);
+                double value = held.Where(h => TallelioBook.CashCurrency(account, h.Instrument) == currency).Sum(h => h.Held * h.Instrument.Last * SaleRate(h.Instrument, currency));
                 Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(15, currency).Add(120, currency)
                     .Add(707, "BCSH").Add(708, cash).Add(707, "BCAV").Add(708, free).Add(707, "BSVL").Add(708, Math.Round(value, 2))
                     .Add(707, "BWVL").Add(708, Math.Round(value + cash, 2)).Add(707, "BFLO").Add(708, Math.Round(cash - free, 2))
@@ -408,12 +428,25 @@ namespace Servers.Tallelio
             }
             foreach (var (instrument, quantity, blocked) in held)
             {
-                Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(48, instrument.Isin).Add(55, instrument.Name).Add(455, instrument.Short)
-                    .Add(15, instrument.Currency).Add(120, instrument.Currency).Add(10717, instrument.MarketName).Add(167, instrument.Kind == "future" ? "Derivatives" : null)
-                    .Add(727, held.Count).Add(730, instrument.Reference).Add(10721, instrument.Reference).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked)
-                    .Add(707, "BVAL").Add(708, Math.Round(quantity * instrument.Reference, 2)).Add(707, "BVAQ").Add(708, Math.Round(quantity * instrument.Reference, 2)));
+                string currency = TallelioBook.CashCurrency(account, instrument);
+                double rate = SaleRate(instrument, currency);
+                var report = new FixMessage("AP").Add(710, requestId).Add(1, number).Add(48, instrument.Isin).Add(55, instrument.Name).Add(455, instrument.Short)
+                    .Add(15, instrument.Currency).Add(120, currency).Add(10717, instrument.MarketName).Add(167, instrument.Kind == "future" ? "Derivatives" : null)
+                    .Add(727, held.Count).Add(730, Math.Round(instrument.Reference * rate, 4)).Add(10721, instrument.Reference).Add(703, "B110").Add(704, quantity).Add(703, "B120").Add(704, blocked)
+                    .Add(707, "BVAL").Add(708, Math.Round(quantity * instrument.Reference * rate, 2)).Add(707, "BVAQ").Add(708, Math.Round(quantity * instrument.Reference, 2));
+                if (currency != instrument.Currency)
+                {
+                    report.Add(10718, instrument.Currency).Add(10719, currency).Add(10720, rate);
+                }
+                Send(report);
             }
             Send(new FixMessage("B").Add(1, number).Add(10501, "S").Add(10503, "E"));
+        }
+
+        // The rate of a sale today from the instrument's currency into the one it is paid in.
+        double SaleRate(Instrument instrument, string currency)
+        {
+            return _book.Rate(TallelioBook.RateCode(false, true), instrument.Currency, currency);
         }
 
         void OnReport(string account, FixMessage report)
@@ -655,24 +688,28 @@ namespace Servers.Tallelio
             SendPage(m, items, 923, new FixMessage("j").Add(372, "U11").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak operacji"));
         }
 
-        // Order value at the limit (or the current) price with the commission.
+        // Order value at the limit (or the current) price with the commission, in the settlement
+        // currency the order names (120) at the rate of its side and validity, which it sends.
         void Calculate(FixMessage m)
         {
             var instrument = _book.Market.Find(m.Get(48) ?? "");
             double price = Price(m, 44) is double p && p > 0 ? p : instrument?.Last ?? 0;
-            double quantity = m.Get(38) != null ? m.GetDouble(38) : (m.GetDouble(10550) > 0 && price > 0 ? Math.Floor(m.GetDouble(10550) / price) : 0);
+            string code = TallelioBook.RateCode(m.Get(54) == "1", m.Get(59) == "0" || m.GetDate(10604) == m.GetDate(10605));
+            double paid = instrument == null || m.Get(120) == null ? price : price * _book.Rate(code, instrument.Currency, m.Get(120));
+            double quantity = m.Get(38) != null ? m.GetDouble(38) : (m.GetDouble(10550) > 0 && paid > 0 ? Math.Floor(m.GetDouble(10550) / paid) : 0);
             // Neither a count nor an amount (the account balance): as many as the free cash pays
             // for with the commission.
-            if (m.Get(38) == null && m.Get(10550) == null && price > 0)
+            if (m.Get(38) == null && m.Get(10550) == null && paid > 0)
             {
                 double free = Free(m);
-                for (quantity = Math.Floor(free / price); quantity > 0 && price * quantity + TallelioBook.CommissionOf(price * quantity) > free; quantity--)
+                for (quantity = Math.Floor(free / paid); quantity > 0 && paid * quantity + TallelioBook.CommissionOf(paid * quantity) > free; quantity--)
                 {
                 }
             }
-            double gross = Math.Round(price * quantity, 2);
+            double gross = Math.Round(paid * quantity, 2);
             double commission = TallelioBook.CommissionOf(gross);
-            Send(Answer("U15", m).Add(38, quantity).Add(44, price).Add(12, commission).Add(10550, gross).Add(10552, m.Get(54) == "2" ? gross - commission : gross + commission));
+            Send(Rates(Answer("U15", m).Add(38, quantity).Add(44, price).Add(12, commission).Add(10550, gross).Add(10552, m.Get(54) == "2" ? gross - commission : gross + commission),
+                instrument, m.Get(120), code));
         }
 
         void SecInfo(FixMessage m)
@@ -684,7 +721,7 @@ namespace Servers.Tallelio
                 return;
             }
             var account = _book.FindAccount(User, m.Get(1));
-            Send(OrderTypes(Answer("U17", m).Add(10570, 4), instrument)
+            Send(Rates(OrderTypes(Answer("U17", m).Add(10570, 4), instrument)
                 .Add(10581, 3).Add(59, "0").Add(10504, "Y").Add(10585, "D").Add(59, "1").Add(59, "6").Add(10585, "D")
                 .Add(75, DateTime.Today).Add(10500, User.DeferredPayment)
                 .Add(10566, 1).Add(10567, 0).Add(10568, 1e9).Add(10569, Math.Pow(10, -instrument.Precision))
@@ -692,7 +729,7 @@ namespace Servers.Tallelio
                 .Add(10583, "M").Add(10584, "09.00").Add(10583, "Z").Add(10584, "17.05")
                 .Add(703, "B110").Add(704, account == null ? 0 : _book.Held(account, instrument.Isin))
                 .Add(703, "BSCZ").Add(704, Free(m))
-                .Add(269, "5").Add(271, instrument.Reference));
+                .Add(269, "5").Add(271, instrument.Reference), instrument, m.Get(120), "QTNBLKSB", "QTNBLKDB", "QTNBLKSS", "QTNBLKDS"));
         }
 
         // The form of an application that the client asks for (U31): its name (10708) and text

@@ -12,7 +12,8 @@ namespace Welralin.Tests.Host
     // and papers as Tallelio reports them, an order from a position, a credit draw and payback, a
     // transfer between accounts and one from the multi-currency account's USD, the financial
     // history, its filter and pages, and the choice of the active account, from the menu and from
-    // the wallet's header, where a sale of AAPL shows in the USD cash.
+    // the wallet's header, where a sale of AAPL settled in PLN, at the rate its summary shows,
+    // moves the PLN cash and not the USD.
     [Collection("Host")]
     public class NorsavanWalletTests
     {
@@ -253,6 +254,7 @@ tap WalletTabSummary
 tap WalletAccount
 tap 00-22-654320
 wait 1
+tap CurrencyPLN
 tap CurrencyUSD
 quit
 ");
@@ -263,10 +265,14 @@ quit
             // The wallet's header lists the accounts; the multi-currency one shows a page a currency.
             Assert.Contains("UiButton #00-22-654320: 00-22-654320", screens.First(s => s.Command == "tap WalletAccount").Screen);
             Assert.Contains("UiButton #WalletAccount: 00-22-654320 Rachunek inwestycyjny", screens.Last().Screen);
-            // The 2 AAPL sold at the start are paid in USD, less the commission.
+            // The 2 AAPL sold at the start are settled in PLN at the USD sale's rate of the
+            // session (Data/tallelio.json), and paid in PLN less the commission; the USD stays.
+            Assert.Matches(new Regex(@"#SummaryExchangeRate: Kurs wymiany 3.908\n(.*\n)*? *UiLabel: Wartość z prowizją\n *UiLabel: 1 557.10\n *UiLabel: pln"), screens[screens.FindIndex(s => s.Command == "tap SummarySend") - 1].Screen);
             double price = double.Parse(screens.Select(s => Regex.Match(s.Screen, @"#NotificationPrice: ([\d.]+)")).First(m => m.Success).Groups[1].Value, CultureInfo.InvariantCulture);
-            string cash = (3000 + 2 * price - Math.Round(Math.Max(3, 2 * price * 0.0039), 2)).ToString("0.00", CultureInfo.InvariantCulture).Insert(1, " ");
-            Assert.Matches(new Regex(@"#CurrencyUSD: \(o\) USD\n(.*\n)*? *UiLabel: Gotówka\n *UiValueLabel: " + cash + @"\n *UiLabel: Wartość rachunku USD"), screens.Last().Screen);
+            double value = Math.Round(2 * price * 3.908, 2);
+            string cash = (10000 + value - Math.Round(Math.Max(3, value * 0.0039), 2)).ToString("0.00", CultureInfo.InvariantCulture).Insert(2, " ");
+            Assert.Matches(new Regex(@"#CurrencyPLN: \(o\) PLN\n(.*\n)*? *UiLabel: Gotówka\n *UiValueLabel: " + cash + @"\n"), screens.Single(s => s.Command == "tap CurrencyPLN").Screen);
+            Assert.Matches(new Regex(@"#CurrencyUSD: \(o\) USD\n(.*\n)*? *UiLabel: Gotówka\n *UiValueLabel: 3 000.00\n *UiLabel: Wartość rachunku USD"), screens.Last().Screen);
         }
     }
 }
