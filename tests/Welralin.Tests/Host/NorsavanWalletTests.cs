@@ -266,7 +266,9 @@ quit
             Assert.Contains("UiButton #00-22-654320: 00-22-654320", screens.First(s => s.Command == "tap WalletAccount").Screen);
             Assert.Contains("UiButton #WalletAccount: 00-22-654320 Rachunek inwestycyjny", screens.Last().Screen);
             // The 2 AAPL sold at the start are settled in PLN at the USD sale's rate of the
-            // session (Data/tallelio.json), and paid in PLN less the commission; the USD stays.
+            // session (Data/tallelio.json), shown on the form, and paid in PLN less the commission;
+            // the USD stays.
+            Assert.Contains("UiLabel #OrderExchangeRate: Kurs wymiany 3.908", screens.Single(s => s.Command == "type OrderCount 2").Screen);
             Assert.Matches(new Regex(@"#SummaryExchangeRate: Kurs wymiany 3.908\n(.*\n)*? *UiLabel: Wartość z prowizją\n *UiLabel: 1 557.10\n *UiLabel: pln"), screens[screens.FindIndex(s => s.Command == "tap SummarySend") - 1].Screen);
             double price = double.Parse(screens.Select(s => Regex.Match(s.Screen, @"#NotificationPrice: ([\d.]+)")).First(m => m.Success).Groups[1].Value, CultureInfo.InvariantCulture);
             double value = Math.Round(2 * price * 3.908, 2);
