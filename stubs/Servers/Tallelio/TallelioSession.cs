@@ -550,24 +550,31 @@ namespace Servers.Tallelio
             Send(CreditInfo(m.Get(1)).Add(923, m.Get(923)));
         }
 
-        // The credit info (U5) of the account's line: what is used is the sum of its draws (plus)
-        // and paybacks (minus).
+        // The credit info (U5) of the account's line.
         FixMessage CreditInfo(string account)
         {
             double limit = _book.Data.Credits[account];
-            double used = _book.Operations.Where(o => o.Account == account && o.Type == 4).Sum(o => o.Value);
+            double used = CreditUsed(account);
             return new FixMessage("U5").Add(1, account).Add(10535, 1).Add(10587, "K/" + account).Add(10505, DateTime.Today.AddMonths(-1)).Add(10506, DateTime.Today.AddYears(1))
                 .Add(10507, limit).Add(10510, used).Add(10512, limit).Add(10513, used).Add(10514, limit - used).Add(10515, used).Add(10518, limit - used)
                 .Add(10536, 1).Add(10538, DateTime.Today);
         }
 
+        // What is used of the account's line: the sum of its draws (money paid in, kind 1, plus)
+        // and paybacks (kind 4, minus).
+        double CreditUsed(string account)
+        {
+            return _book.Operations.Where(o => o.Account == account && (o.Type == 4 || o.Type == 1 && o.Description == "Kredyt")).Sum(o => o.Value);
+        }
+
         // Draw (U8) up to what is left of the line, or pay back (U6) up to what is used: the cash
-        // moves by the amount (10537), and the new credit info is pushed.
+        // moves by the amount (10537), booked as a payment in or a repayment, and the new credit
+        // info is pushed.
         void CreditDraw(FixMessage m)
         {
             var account = _book.FindAccount(User, m.Get(1));
             double amount = m.GetDouble(10537) * (m.Type == "U8" ? 1 : -1);
-            double used = _book.Operations.Where(o => o.Account == m.Get(1) && o.Type == 4).Sum(o => o.Value);
+            double used = CreditUsed(m.Get(1));
             if (account == null || !_book.Data.Credits.TryGetValue(account.Number, out double limit) || amount == 0 || account.Cash + amount < 0
                 || used + amount > limit || used + amount < 0)
             {
@@ -577,7 +584,7 @@ namespace Servers.Tallelio
             lock (_book.SyncRoot)
             {
                 account.Cash = Math.Round(account.Cash + amount, 2);
-                _book.Operations.Add((account.Number, DateTime.Today, 4, amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu", "PLN"));
+                _book.Operations.Add((account.Number, DateTime.Today, m.Type == "U8" ? 1 : 4, amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu", "PLN"));
             }
             Send(Answer("U18", m).Add(10600, m.Type == "U8" ? "A" : "P"));
             Send(CreditInfo(account.Number));
@@ -639,7 +646,7 @@ namespace Servers.Tallelio
         }
 
         // The operations of a type (10542: 7 all, 0 all but trades) in a currency (15, none: all),
-        // each in its own.
+        // each in its own, by date, newest first.
         void Financial(FixMessage m)
         {
             int type = m.GetInt(10542, 7);
@@ -649,7 +656,7 @@ namespace Servers.Tallelio
             {
                 items = _book.Operations.Where(o => o.Account == m.Get(1) && _book.FindAccount(User, o.Account) != null && InRange(m, o.Date)
                         && (type == 7 || type == o.Type || type == 0 && o.Type != 6) && (currency == null || currency == o.Currency))
-                    .Reverse().Select((o, n) => new FixMessage("U13").Add(1, o.Account).Add(10542, o.Type).Add(10543, o.Date).Add(10545, o.Description)
+                    .Reverse().OrderByDescending(o => o.Date).Select((o, n) => new FixMessage("U13").Add(1, o.Account).Add(10542, o.Type).Add(10543, o.Date).Add(10545, o.Description)
                         .Add(10546, o.Value).Add(10547, n + 1).Add(15, o.Currency)).ToList();
             }
             SendPage(m, items, 923, new FixMessage("j").Add(372, "U11").Add(379, m.Get(923)).Add(380, 0).Add(355, "Brak operacji"));
@@ -805,8 +812,8 @@ namespace Servers.Tallelio
                     Send(new FixMessage("B").Add(10501, "O").Add(10503, "E"));
                     break;
                 case "P":
-                    // The live stream of today's news, as the client keeps only today's.
-                    foreach (var item in _book.Data.Pap.Where(p => p.Date.Date == DateTime.Today))
+                    // The live stream of today's news, as the client keeps only today's, newest first.
+                    foreach (var item in _book.Data.Pap.Where(p => p.Date.Date == DateTime.Today).OrderByDescending(p => p.Date))
                     {
                         Send(PapOf(item, false).Add(923, requestId));
                     }

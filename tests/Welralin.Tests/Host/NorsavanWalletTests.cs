@@ -92,6 +92,17 @@ wait 1
 tap MessageBoxOk
 tap WalletTabSummary
 wait 1
+tap WalletTabHistory
+wait 1
+tap Operacje
+tap Payments
+tap HistoryFilterAccept
+wait 2
+tap HistoryFilterCaption
+tap Operacje
+tap Repayments
+tap HistoryFilterAccept
+wait 2
 quit
 ");
             // Above the line's 10 000 the draw cannot be sent.
@@ -101,7 +112,11 @@ quit
             // The stand-in's new credit info lets the draw be paid back in the same session.
             Assert.Contains("UiLabel #CreditMaxAmount: 1 000.00", screens.First(s => s.Command == "tap CreditPayback").Screen);
             Assert.Matches(new Regex(@"#CreditsMaxDraw: 9 400.00\n.*\n *UiLabel #CreditsMaxPayBack: 600.00"), screens.Last(s => s.Command == "tap MessageBoxOk").Screen);
-            Assert.Contains("UiValueLabel #SummaryCash: 50 600.00", screens.Last().Screen);
+            Assert.Contains("UiValueLabel #SummaryCash: 50 600.00", screens[screens.FindIndex(s => s.Command == "tap WalletTabHistory") - 1].Screen);
+            // In the financial history the draw is money paid in, the payback a repayment.
+            Assert.Matches(new Regex(@"#HistoryFilterCaption: Wpłaty, .*\n *UiListBox #History\n *UiLabel: .*\n *UiLabel: Kredyt\n *UiLabel: 1 000.00\n *UiLabel: pln\n *UiLabel: PLN\n"),
+                screens[screens.FindLastIndex(s => s.Command == "tap HistoryFilterCaption") - 1].Screen);
+            Assert.Matches(new Regex(@"#HistoryFilterCaption: Spłaty, .*\n *UiListBox #History\n *UiLabel: .*\n *UiLabel: Splata kredytu\n *UiLabel: -400.00\n *UiLabel: pln\n *UiLabel: PLN\n"), screens.Last().Screen);
         }
 
         [Fact]
