@@ -332,7 +332,8 @@ namespace Servers.Alerts
         {
             var pushes = new List<(string Login, byte[] Body)>();
             var fired = new List<string>();
-            double bid = Market.Offers(instrument, true, 1).First().Price, ask = Market.Offers(instrument, false, 1).First().Price;
+            double? bid = Market.Offers(instrument, true, 1).Select(l => (double?)l.Price).FirstOrDefault();
+            double? ask = Market.Offers(instrument, false, 1).Select(l => (double?)l.Price).FirstOrDefault();
             lock (_lock)
             {
                 foreach (var alert in _alerts.Where(a => !a.Finished && a.Isin == instrument.Isin))

@@ -48,9 +48,9 @@ namespace Servers.Alerts
         }
 
         // The side (0 buy, 1 sell) whose condition has just become true on this trade and the book's
-        // best bid and ask after it, with the value compared, or -1. A once alert is finished by
-        // its first event.
-        public int Check(Instrument instrument, Trade trade, double bid, double ask, out double value)
+        // best bid and ask after it (none without a book), with the value compared, or -1. A once
+        // alert is finished by its first event.
+        public int Check(Instrument instrument, Trade trade, double? bid, double? ask, out double value)
         {
             value = 0;
             int fired = -1;
@@ -85,7 +85,7 @@ namespace Servers.Alerts
             return json;
         }
 
-        static double? Value(int kind, Instrument instrument, Trade trade, double bid, double ask)
+        static double? Value(int kind, Instrument instrument, Trade trade, double? bid, double? ask)
         {
             double change = trade.Price - instrument.Reference;
             double percent = instrument.Reference == 0 ? 0 : change / instrument.Reference * 100;

@@ -113,9 +113,13 @@ namespace Servers.Market
         // One side of the order book, best level first: the market's own resting orders, the
         // n-th n steps (0.1 % of the price, at least a tick) from the last price for n times the
         // last trade's volume, and the users' resting orders at their prices; a level is its
-        // price, volume and number of orders.
+        // price, volume and number of orders. An index has no book: none.
         public List<(double Price, double Volume, int Orders)> Offers(Instrument instrument, bool buy, int levels)
         {
+            if (instrument.Kind == "index")
+            {
+                return new List<(double, double, int)>();
+            }
             var orders = new List<(double Price, double Volume)>();
             lock (_lock)
             {
