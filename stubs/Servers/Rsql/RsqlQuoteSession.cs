@@ -1,7 +1,7 @@
 // Stand-in servers: one client connection of the RSQL quote server. Logs the client in (AH with
 // login/password or activation number, SH with a token the trading stand-in issued), sends the
-// symbol list, the session dates and the history host, then current state (CS), the order book
-// (OF) and trades (T2/T3) as MarketState makes them, record synchronisation (HS/HY/HE) and missed trades (SA), and answers
+// symbol list, the session dates and the history host, then current state (CS), the last trades
+// (TR), the order book (OF) and trades (T2/T3) as MarketState makes them, record synchronisation (HS/HY/HE) and missed trades (SA), and answers
 // heartbeats, and the session statistics (S2/SS) from MarketState while the client asks for them.
 using System;
 using System.Collections.Generic;
@@ -20,6 +20,10 @@ namespace Servers.Rsql
         readonly TcpClient _client;
         readonly NetworkStream _stream;
         const int OfferLines = 5;
+        const int TradeLines = 5;
+
+        static readonly object LogoutIdLock = new object();
+        static int _lastLogoutId;
 
         readonly HashSet<Instrument> _subscribed = new HashSet<Instrument>();
         string _clientListId;
@@ -119,6 +123,7 @@ namespace Servers.Rsql
                     _subscribed.Add(instrument);
                 }
                 Send(RsqlFraming.Single("CS", CurrentState(instrument)));
+                SendLastTrades(instrument);
                 SendOffers(instrument);
             }
             else if (text.StartsWith("S-") && instrument != null)
@@ -153,6 +158,16 @@ namespace Servers.Rsql
             }
             string login = Decrypt(f[1]), password = Decrypt(f[2]);
             Login(_server.Users.Check(login, password) ?? _server.Users.FindByActivation(f[3]));
+        }
+
+        // The seconds since 1970, or one more than the last id where that is not more: the ids
+        // only grow, across restarts too, as the client shows only an id it has not kept.
+        static int NextLogoutId()
+        {
+            lock (LogoutIdLock)
+            {
+                return _lastLogoutId = Math.Max(_lastLogoutId + 1, (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+            }
         }
 
         static string Decrypt(string value)
@@ -209,10 +224,11 @@ namespace Servers.Rsql
                 list.Add(RsqlFraming.Plain("LE", ""));
                 frames.Add(RsqlFraming.Many(list.ToArray()));
             }
-            // The user's notices (Data/users.json), each with its id after the text.
+            // The user's notices (Data/users.json), each with its id after the text; a forced logout
+            // is a new event at each login, with a new id.
             foreach (var notice in user.Notices)
             {
-                frames.Add(RsqlFraming.Plain("KO", "," + notice.Value + "##" + notice.Key));
+                frames.Add(RsqlFraming.Plain("KO", "," + notice.Value + "##" + (notice.Value.StartsWith("Zostałeś wylogowany") ? NextLogoutId() : notice.Key)));
             }
             frames.ForEach(Send);
         }
@@ -323,6 +339,21 @@ namespace Servers.Rsql
                 }
             }
             frames.ForEach(Send);
+        }
+
+        // TR, today's last trades (up to TradeLines), newest first: 1 short, 2 record (1 the first,
+        // 0 one between, 2 the last, 3 the only one), 3 time, 4 value, 5 volume, 6 market.
+        void SendLastTrades(Instrument i)
+        {
+            var trades = _server.Market.TodayTrades(i).TakeLast(TradeLines).Reverse().ToList();
+            if (trades.Count == 0)
+            {
+                return;
+            }
+            int Record(int n) => trades.Count == 1 ? 3 : n == 0 ? 1 : n == trades.Count - 1 ? 2 : 0;
+            var lines = trades.Select((t, n) => RsqlFraming.Plain("TR", Fields(i.Short, Record(n).ToString(CultureInfo.InvariantCulture), t.Time.ToString("HHmmss"),
+                RsqlFraming.Number(t.Price), t.Volume.ToString(CultureInfo.InvariantCulture), i.MarketName)));
+            Send(RsqlFraming.Many(lines.ToArray()));
         }
 
         // OF, the order book's first lines (0..OfferLines-1) from the market's book; indexes have

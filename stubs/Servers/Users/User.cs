@@ -15,7 +15,8 @@ namespace Servers.Users
         // P secured too (Tallelio's security info, 10500).
         [JsonProperty("deferredPayment")] public string DeferredPayment { get; set; } = "N";
         [JsonProperty("accounts")] public List<UserAccount> Accounts { get; set; } = new List<UserAccount>();
-        // The notices the RSQL server sends after each login: id and text ("##" parts a line).
+        // The notices the RSQL server sends after each login: id and text ("##" parts a line); a
+        // forced logout's id is a new one each time.
         [JsonProperty("notices")] public Dictionary<int, string> Notices { get; set; } = new Dictionary<int, string>();
     }
 }

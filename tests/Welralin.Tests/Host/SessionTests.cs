@@ -66,7 +66,7 @@ quit
         }
 
         // The RSQL server sends a user's notices after each login: one is shown once a notice id,
-        // and one telling of a logout ends the session.
+        // and one telling of a logout ends the session, at each login.
         [Fact]
         public void ServerNoticeShowsOnceAndALogoutNoticeEndsTheSession()
         {
@@ -75,14 +75,18 @@ quit
             Assert.Contains("UiLabel #MessageBoxText: W sobotę od 6:00 do 8:00 przerwa techniczna serwera notowań.", screens[4].Screen);
             Assert.DoesNotContain("#MessageBox", screens.Last().Screen);
             Assert.Contains("UiLabel: KGHM POLSKA MIEDZ", screens.Last().Screen);
-            string logout = HostRun.Run("Tornera", "type Group demo\ntype UserName piotr\ntype Password haslo321\ntap Login\nwait 2\nquit\n").Last().Screen;
-            Assert.Contains("UiLabel #MessageBoxText: Zostałeś wylogowany Hasło wymaga zmiany w serwisie.", logout);
-            Assert.Contains("UiButton #Login", logout);
+            var tornera = HostRun.Run("Tornera", "type Group demo\ntype UserName piotr\ntype Password haslo321\ntap Login\nwait 2\ntap MessageBoxOk\n"
+                + "type Password haslo321\ntap Login\nwait 2\nquit\n");
+            foreach (string ended in tornera.Where(s => s.Command == "wait 2").Select(s => s.Screen))
+            {
+                Assert.Contains("UiLabel #MessageBoxText: Zostałeś wylogowany Hasło wymaga zmiany w serwisie.", ended);
+                Assert.Contains("UiButton #Login", ended);
+            }
             // In Norsavan the notice comes while the login still waits for WAS: the session ends
             // on the login page, where another user then logs in.
             var norsavan = HostRun.Run("Norsavan", "type UserName piotr\ntype Password haslo321\ntap Login\nwait 2\ntap MessageBoxButton2\nwait 3\ntap MessageBoxOk"
                 + HostRun.NorsavanLogin + "quit\n");
-            logout = norsavan.First(s => s.Command == "wait 3").Screen;
+            string logout = norsavan.First(s => s.Command == "wait 3").Screen;
             Assert.Contains("UiLabel #MessageBoxText: Zostałeś wylogowany Hasło wymaga zmiany w serwisie.", logout);
             Assert.Contains("UiEditBoxEx #UserName: [piotr]", logout);
             Assert.Contains("UiButton #Menu", norsavan.Last().Screen);
