@@ -1495,6 +1495,16 @@ namespace Welralin.FenveTec.Controllers
 			return error;
 		}
 		
+		/// <summary>
+		/// A login screen replaced while its login waits (a forced logout shows a new one at once)
+		/// takes no more of that login's callbacks.
+		/// </summary>
+		public override void OnViewDetached()
+		{
+			base.OnViewDetached();
+			Services.Get<NorsavanServiceProvider>().AbandonLogin();
+		}
+
 		protected override bool OnBack()
 		{
 			if (ShowDisclaimer.Value)

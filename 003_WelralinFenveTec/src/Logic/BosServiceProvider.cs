@@ -156,12 +156,7 @@ namespace Welralin.FenveTec.Logic
         /// </summary>
         public override void Logout()
         {
-            // A login still waiting is abandoned: its screen's callbacks must not run after it.
-            lock (_nomServiceLock)
-            {
-                _onFinishedTallelioLogging = null;
-                _onFinishedWasLogging = null;
-            }
+            AbandonLogin();
 
             base.Logout();
             AlreadyTallelioLoggedIn = false;
@@ -169,6 +164,20 @@ namespace Welralin.FenveTec.Logic
             _tallelioClient.Disconnect();
             ResetReportsFlag();
             _wasProvider.Disconnect(false);
+        }
+
+        /// <summary>
+        /// A login still waiting is abandoned, at a logout or when its screen is replaced: its
+        /// screen's callbacks must not run after it.
+        /// </summary>
+        public void AbandonLogin()
+        {
+            lock (_nomServiceLock)
+            {
+                _onFinishedTallelioLogging = null;
+                _onFinishedRsqlLogging = null;
+                _onFinishedWasLogging = null;
+            }
         }
 
         /// <summary>

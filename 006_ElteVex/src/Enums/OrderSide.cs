@@ -14,8 +14,10 @@ namespace ElteVex.Enums
             Unknow = -1,
             Buy = 1,
             Sell = 2,
-            Any = 0,
-            // Other names callers use.
+            None = 0,
+            // Other names callers use. "Any side" of a filter is -1, as the transactions' filter
+            // takes it; None is the orders' filters' "no change".
+            Any = Unknow,
             BUY = Buy,
             buy = Buy,
             Forward = Buy,
@@ -23,8 +25,7 @@ namespace ElteVex.Enums
             SellShort = Sell,
             Revert = Sell,
             notset = Any,
-            Both = Any,
-            None = Unknow,
+            Both = None,
             Invalid = Unknow,
             NoSide = Unknow,
             NonValue = Unknow,

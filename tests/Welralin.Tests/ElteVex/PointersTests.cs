@@ -57,6 +57,8 @@ namespace Welralin.Tests.ElteVex
             // 6*0.5 + 2*0.5 = 4, 4*0.5 + 4*0.5 = 4, 8*0.5 + 4*0.5 = 6
             var ema = Create(PointerType.PointerTypeValue.EMA, Closes(), 3);
             AssertSeries(new[] { N, N, 2, 4, 4, 6 }, ema.OutputSeries(0));
+            // A chart's moving-average slot set to EMA averages the same way.
+            AssertSeries(new[] { N, N, 2, 4, 4, 6 }, Create(PointerType.PointerTypeValue.MA1EMA, Closes(), 3).OutputSeries(0));
         }
 
         [Fact]

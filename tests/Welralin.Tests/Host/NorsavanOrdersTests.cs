@@ -90,8 +90,13 @@ wait 1
         [Fact]
         public void ExecutedOrderIsListedInTheTransactions()
         {
-            string screen = Run(200, "tap OrdersTabTransactions\nwait 2\ntap TransactionsFilter\ntap Instrument\nwait 1\ntap KGHM\ntap TransactionsFilterAccept\nwait 2\n");
-            // Filtered by the instrument, the summary of its one buy: its value, commission and price.
+            var screens = HostRun.Run("Norsavan", string.Format(Buy, 200) + "tap OrdersTabTransactions\nwait 2\ntap TransactionsFilter\ntap Instrument\nwait 1\ntap KGHM\n"
+                + "tap Strona\ntap NoSide\ntap TransactionsFilterAccept\nwait 2\nquit\n");
+            // "Dowolna" is the side -1 (named NoSide), the transactions' any side: a choice closes the list.
+            Assert.DoesNotContain("#ChooseList", screens.Single(s => s.Command == "tap NoSide").Screen);
+            // Filtered by the instrument and any side, the summary of its one buy: its value,
+            // commission and price.
+            string screen = screens.Last().Screen;
             Assert.Matches(new Regex(@"UiListBox #Transactions\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiValueLabel: 10\n *UiValueLabel: (\d+\.\d\d)\n *UiLabel: Wartość \[PLN\]\n *UiValueLabel: ([\d ]+\.\d\d)\n *UiLabel: Prowizja \[PLN\]\n *UiValueLabel: (\d+\.\d\d)\n"
                 + @" *UiLabel: Podsumowanie\n *UiLabel: Kupno\n *UiLabel #TransactionsSummaryBuyValue: \2\n *UiLabel #TransactionsSummaryBuyCommision: \3\n *UiValueLabel #TransactionsSummaryBuyAvgPrice: \1\n"), screen);
         }

@@ -83,12 +83,15 @@ quit
                 Assert.Contains("UiButton #Login", ended);
             }
             // In Norsavan the notice comes while the login still waits for WAS: the session ends
-            // on the login page, where another user then logs in.
-            var norsavan = HostRun.Run("Norsavan", "type UserName piotr\ntype Password haslo321\ntap Login\nwait 2\ntap MessageBoxButton2\nwait 3\ntap MessageBoxOk"
-                + HostRun.NorsavanLogin + "quit\n");
-            string logout = norsavan.First(s => s.Command == "wait 3").Screen;
-            Assert.Contains("UiLabel #MessageBoxText: Zostałeś wylogowany Hasło wymaga zmiany w serwisie.", logout);
-            Assert.Contains("UiEditBoxEx #UserName: [piotr]", logout);
+            // on the login page, where he logs in again and is logged out again, and then another
+            // user logs in.
+            const string Piotr = "type Password haslo321\ntap Login\nwait 2\ntap MessageBoxButton2\nwait 3\ntap MessageBoxOk\n";
+            var norsavan = HostRun.Run("Norsavan", "type UserName piotr\n" + Piotr + Piotr + HostRun.NorsavanLogin + "quit\n");
+            foreach (string logout in norsavan.Where(s => s.Command == "wait 3").Take(2).Select(s => s.Screen))
+            {
+                Assert.Contains("UiLabel #MessageBoxText: Zostałeś wylogowany Hasło wymaga zmiany w serwisie.", logout);
+                Assert.Contains("UiEditBoxEx #UserName: [piotr]", logout);
+            }
             Assert.Contains("UiButton #Menu", norsavan.Last().Screen);
             Assert.Contains("UiLabel: KGHM POLSKA MIEDZ", norsavan.Last().Screen);
         }

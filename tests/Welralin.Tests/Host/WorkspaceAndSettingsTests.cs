@@ -121,13 +121,15 @@ quit
         [Fact]
         public void MyInstrumentsFromPositionsFollowTheMenuSwitch()
         {
-            // jan holds KGHM (Data/users.json): it is his own instrument in the table and cannot be removed.
+            // jan holds KGHM (Data/users.json): it is his own instrument in the table and cannot be
+            // removed. A row of the default table stays when it is no longer his own.
             var screens = HostRun.Run("Norsavan", NorsavanLogin + "tap More\ntap Menu\ntap MenuSyncMyInstruments\ntap MenuSyncMyInstruments\nquit\n");
             Assert.Contains("UiButton #Ui/Toolbar/Table/AssetDelete: Usuń (disabled)", screens[6].Screen);
             Assert.Contains("UiCheckBox #MenuSyncMyInstruments: [x]", screens[7].Screen);
-            Assert.DoesNotContain("KGHM", screens[8].Screen);
-            Assert.Contains("UiLabel: ORLEN", screens[8].Screen);
-            Assert.Contains("UiLabel: KGHM POLSKA MIEDZ", screens[9].Screen);
+            Assert.Contains("UiImage #TableOwned", screens[7].Screen);
+            Assert.DoesNotContain("#TableOwned", screens[8].Screen);
+            Assert.Contains("UiLabel: KGHM POLSKA MIEDZ", screens[8].Screen);
+            Assert.Contains("UiImage #TableOwned", screens[9].Screen);
         }
 
         [Fact]

@@ -29,8 +29,8 @@ namespace ElteVex.Pointers.Implementation
 
             // create algorigram for type of "Shift"
             PointerType.PointerTypeValue baseType = PointerType.PointerTypeValue.SMA;
-            // EMA, the EMA base variant and MACD map to an EMA average; every other type falls
-            // back to SMA.
+            // EMA, the EMA base variant and MACD map to an EMA average, and so does a moving-average
+            // slot whose hidden second parameter holds EMA; every other type falls back to SMA.
             switch (Type.Value)
             {
                 case PointerType.PointerTypeValue.EMA:
@@ -38,6 +38,11 @@ namespace ElteVex.Pointers.Implementation
                 case PointerType.PointerTypeValue.MACD:
                     baseType = PointerType.PointerTypeValue.EMA;
                     break;
+            }
+
+            if (_description.Params[1].Value == (int)PointerType.PointerTypeValue.EMA)
+            {
+                baseType = PointerType.PointerTypeValue.EMA;
             }
 
             
