@@ -11,5 +11,7 @@ namespace Servers.Market
         public double Low { get; set; }
         public double Close { get; set; }
         public long Volume { get; set; }
+        // The open interest (LOP) after the candle's last trade.
+        public long Lop { get; set; }
     }
 }

@@ -35,6 +35,9 @@ namespace Servers.Market
         // The market segment that the clients read: shares and the like trade on the cash market.
         [JsonIgnore] public string Segment => Kind == "index" ? "None" : Kind == "future" ? "Contracted" : "Cash";
 
+        // A future has an open interest (LOP), which its trades change.
+        [JsonIgnore] public bool HasLop => Kind == "future";
+
         public double Round(double price)
         {
             return Math.Round(price, Precision);

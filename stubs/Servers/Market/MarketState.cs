@@ -1,8 +1,8 @@
 // Stand-in servers: the market that every stand-in server shares. Instruments come from
 // Data/instruments.json; past sessions are generated once from a seeded walk that ends at the
 // file's price; while running, each tick makes one trade a instrument, and orders of the
-// trading stand-in trade through Execute. Quotes and history are computed from these trades, the
-// order book from the last trade and the users' resting orders.
+// trading stand-in trade through Execute. Quotes, history and a future's open interest (LOP) are
+// computed from these trades, the order book from the last trade and the users' resting orders.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -172,6 +172,7 @@ namespace Servers.Market
                 current.Low = Math.Min(current.Low, trade.Price);
                 current.Close = trade.Price;
                 current.Volume += trade.Volume;
+                current.Lop = trade.Lop;
             }
             return candles;
         }
@@ -207,7 +208,19 @@ namespace Servers.Market
             instrument.Low = Math.Min(instrument.Low, trade.Price);
             instrument.Volume += trade.Volume;
             instrument.Turnover += trade.Price * trade.Volume;
+            SetLop(instrument, trade);
             instrument.Trades.Add(trade);
+        }
+
+        // A future's trade changes its open interest (LOP): one above the last trade's price opens
+        // its volume, one below closes as much of it as is open, one at that price changes none.
+        static void SetLop(Instrument instrument, Trade trade)
+        {
+            if (instrument.HasLop)
+            {
+                var last = instrument.Trades.LastOrDefault();
+                trade.Lop = Math.Max(0, (last?.Lop ?? 0) + Math.Sign(trade.Price - (last?.Price ?? 0)) * trade.Volume);
+            }
         }
 
         // Past sessions, half-hourly trades from 9:00 to 17:00, walking back from the file's
@@ -241,6 +254,7 @@ namespace Servers.Market
                 for (int k = 0; k < perDay; k++)
                 {
                     var trade = new Trade { No = ++no, Time = d.AddHours(9).AddMinutes(30 * k), Price = instrument.Round(prices[index++]), Volume = 10 + random.Next(500) };
+                    SetLop(instrument, trade);
                     instrument.Trades.Add(trade);
                 }
             }

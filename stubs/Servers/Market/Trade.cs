@@ -9,5 +9,7 @@ namespace Servers.Market
         public DateTime Time { get; set; }
         public double Price { get; set; }
         public long Volume { get; set; }
+        // A future's open interest (LOP) after the trade; 0 for other instruments.
+        public long Lop { get; set; }
     }
 }

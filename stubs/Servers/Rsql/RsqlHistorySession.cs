@@ -59,13 +59,14 @@ namespace Servers.Rsql
                 return;
             }
             Send(RsqlFraming.Plain("HC", RsqlQuoteSession.Fields(isin, yyMMdd, "START", count, step, "0")));
-            Send(RsqlFraming.Packed("H0", Records(candles, interval)));
+            Send(RsqlFraming.Packed("H0", Records(candles, interval, instrument.HasLop)));
             Send(RsqlFraming.Plain("HC", RsqlQuoteSession.Fields(isin, yyMMdd, "END", count, step)));
         }
 
-        // Daily: "yyyyMMdd,open,max,min,close,volume,lop\r\n". Intraday: HHmmss and the doubles
-        // open, close, max, min, volume, LOP (54 bytes); ticks: HHmmss, value, volume, LOP (30 bytes).
-        static byte[] Records(List<Candle> candles, int interval)
+        // Daily: "yyyyMMdd,open,max,min,close,volume,lop\r\n", lop empty but for futures. Intraday:
+        // HHmmss and the doubles open, close, max, min, volume, LOP (54 bytes, LOP 0 but for
+        // futures); ticks: HHmmss, value, volume, LOP (30 bytes).
+        static byte[] Records(List<Candle> candles, int interval, bool lop)
         {
             var output = new MemoryStream();
             var writer = new BinaryWriter(output);
@@ -74,11 +75,12 @@ namespace Servers.Rsql
                 if (interval >= 1440)
                 {
                     writer.Write(Encoding.ASCII.GetBytes(string.Join(",", c.Time.ToString("yyyyMMdd"), RsqlFraming.Number(c.Open), RsqlFraming.Number(c.High),
-                        RsqlFraming.Number(c.Low), RsqlFraming.Number(c.Close), c.Volume.ToString(CultureInfo.InvariantCulture), "0") + "\r\n"));
+                        RsqlFraming.Number(c.Low), RsqlFraming.Number(c.Close), c.Volume.ToString(CultureInfo.InvariantCulture),
+                        lop ? c.Lop.ToString(CultureInfo.InvariantCulture) : "") + "\r\n"));
                     continue;
                 }
                 writer.Write(Encoding.ASCII.GetBytes(c.Time.ToString("HHmmss")));
-                var values = interval == 0 ? new double[] { c.Close, c.Volume, 0 } : new double[] { c.Open, c.Close, c.High, c.Low, c.Volume, 0 };
+                var values = interval == 0 ? new double[] { c.Close, c.Volume, c.Lop } : new double[] { c.Open, c.Close, c.High, c.Low, c.Volume, c.Lop };
                 foreach (var value in values)
                 {
                     writer.Write(value);

@@ -233,21 +233,21 @@ namespace Servers.Rsql
             frames.ForEach(Send);
         }
 
-        // 0L: 1 short, 2 ISIN, 3 group, 4 name, 5 market, 7/8 rounding, 10 currency, 11 precision,
-        // 13 multiplier, 14 category, 20 trading unit, 21 segment, 22 steps id, 23 operations
-        // version, 24 session decimals.
+        // 0L: 1 short, 2 ISIN, 3 group, 4 name, 5 market, 7/8 rounding (1/1 the derivatives' group,
+        // whose records have LOP), 10 currency, 11 precision, 13 multiplier, 14 category, 20 trading
+        // unit, 21 segment, 22 steps id, 23 operations version, 24 session decimals.
         static string SymbolLine(Instrument i)
         {
             string category = i.Kind == "index" ? "I" : i.Kind == "future" ? "F" : i.Kind == "etf" ? "T" : i.Kind == "bond" ? "O" : "A";
-            string precision = i.Precision.ToString(CultureInfo.InvariantCulture);
-            return Fields(i.Short, i.Isin, i.Group, i.Name, i.MarketName, "x", "0", "0", "x", i.Currency, precision, "x", "1",
+            string precision = i.Precision.ToString(CultureInfo.InvariantCulture), round = i.HasLop ? "1" : "0";
+            return Fields(i.Short, i.Isin, i.Group, i.Name, i.MarketName, "x", round, round, "x", i.Currency, precision, "x", "1",
                 category, "x", "x", "x", "x", "x", i.Kind == "index" || i.Kind == "future" ? "4" : "1", i.Segment, "K" + precision, "0", precision);
         }
 
         // CS: 1 short, 3 time, 4 date, 5 value, 6 volume, 7 total volume, 8 turnover, 9 LOP,
         // 10 open, 11 reference, 12 max, 13 min, 14 TKO, 15/16 limits, 17 settlement, 19 close,
         // 20 market, 21 TKO priority, 22 TWO, 23 status, 24 inherit, 25/26 dynamic limits,
-        // 27 transaction count.
+        // 27 transaction count; LOP only for futures.
         string CurrentState(Instrument i)
         {
             var today = _server.Market.TodayTrades(i);
@@ -257,20 +257,23 @@ namespace Servers.Rsql
                 string Trade(Func<string> value) => last == null ? "x" : value();
                 return Fields(i.Short, "x", Trade(() => last.Time.ToString("HHmmss")), Trade(() => last.Time.ToString("yyyyMMdd")),
                     Trade(() => RsqlFraming.Number(last.Price)), Trade(() => last.Volume.ToString(CultureInfo.InvariantCulture)),
-                    Trade(() => i.Volume.ToString(CultureInfo.InvariantCulture)), Trade(() => RsqlFraming.Number(i.Turnover)), "x",
+                    Trade(() => i.Volume.ToString(CultureInfo.InvariantCulture)), Trade(() => RsqlFraming.Number(i.Turnover)),
+                    i.HasLop ? i.Trades.Last().Lop.ToString(CultureInfo.InvariantCulture) : "x",
                     Trade(() => RsqlFraming.Number(i.Open)), RsqlFraming.Number(i.Reference), Trade(() => RsqlFraming.Number(i.High)),
                     Trade(() => RsqlFraming.Number(i.Low)), "x", "x", "x", "x", "x", "x", i.MarketName, "0", "x", "O", "0", "x", "x",
                     today.Count.ToString(CultureInfo.InvariantCulture));
             }
         }
 
-        // HS, then HY a trade of today (2 number, 3 time, 4 date, 5 value, 6 volume, 7 LOP), then HE.
+        // HS, then HY a trade of today (2 number, 3 time, 4 date, 5 value, 6 volume, 7 LOP, empty but
+        // for futures), then HE.
         void Synchronize(Instrument i)
         {
             var trades = _server.Market.TodayTrades(i);
             var frames = new List<byte[]> { RsqlFraming.Plain("HS", Fields(i.Short, trades.Count.ToString(CultureInfo.InvariantCulture), i.MarketName)) };
             frames.AddRange(trades.Select(t => RsqlFraming.Plain("HY", Fields(i.Short, t.No.ToString(CultureInfo.InvariantCulture),
-                t.Time.ToString("HHmmss"), t.Time.ToString("yyyyMMdd"), RsqlFraming.Number(t.Price), t.Volume.ToString(CultureInfo.InvariantCulture), "0", "x"))));
+                t.Time.ToString("HHmmss"), t.Time.ToString("yyyyMMdd"), RsqlFraming.Number(t.Price), t.Volume.ToString(CultureInfo.InvariantCulture),
+                i.HasLop ? t.Lop.ToString(CultureInfo.InvariantCulture) : "", "x"))));
             frames.Add(RsqlFraming.Plain("HE", Fields(i.Short, i.MarketName)));
             Send(RsqlFraming.Many(frames.ToArray()));
         }
@@ -390,7 +393,7 @@ namespace Servers.Rsql
                 string max = RsqlFraming.Number(i.High), min = RsqlFraming.Number(i.Low), open = RsqlFraming.Number(i.Open);
                 string last = i.LastTime.ToString("HHmmss");
                 return i.Kind == "future"
-                    ? RsqlFraming.Plain("T3", Fields(i.Short, time, date, no, price, volume, "0", total, turnover, max, min, open, i.MarketName, last, "x"))
+                    ? RsqlFraming.Plain("T3", Fields(i.Short, time, date, no, price, volume, t.Lop.ToString(CultureInfo.InvariantCulture), total, turnover, max, min, open, i.MarketName, last, "x"))
                     : RsqlFraming.Plain("T2", Fields(i.Short, time, date, no, price, volume, max, min, total, turnover, open, last, i.MarketName));
             }
         }

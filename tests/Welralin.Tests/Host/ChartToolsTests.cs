@@ -71,8 +71,8 @@ quit
 ");
             string list = screens.First(s => s.Command == "tap Ui/Toolbar/Chart/ChartSeriesAndPointers").Screen;
             Assert.Contains("UiCheckBox #RSI: [ ] RSI (14)", list);
-            // Each row has its own id; the moving-average pairs are named by their slot.
-            Assert.Matches(new Regex(@"#Wolumen: .*\n *UiCheckBox #LOP: .*\n *UiCheckBox #MA1: .*\n *UiCheckBox #MA2: .*\n *UiCheckBox #MA3: "), list);
+            // Each row has its own id, LOP off for a share; the moving-average pairs are named by their slot.
+            Assert.Matches(new Regex(@"#Wolumen: .*\n *UiCheckBox #LOP: \[ \] LOP \(disabled\)\n *UiCheckBox #MA1: .*\n *UiCheckBox #MA2: .*\n *UiCheckBox #MA3: "), list);
             // The picker lists the chart's own indicators: RSI is on it with the period typed in.
             string added = screens.Single(s => s.Command == "wait 1").Screen;
             Assert.Contains("UiCheckBox #RSI: [x] RSI (20)", added);

@@ -91,15 +91,25 @@ tap Tab2
 wait 1
 tap Tab3
 wait 2
+tap Menu
+tap MenuAddDetails
+type AssetName fw20
+tap FW20Z2620
+wait 1
+tap Tab2
+wait 3
 quit
 ");
             string details = screens.Single(s => s.Command == "tap KGHM").Screen;
             Assert.Contains("UiLabel #AssetName: KGHM POLSKA", details);
             Assert.Matches(new Regex(@"UiValueLabel #DetailsValue: \d"), details);
             Assert.Matches(new Regex(@"UiValueLabel #OfferBuy1: \d+\.\d\d\n(.*\n)* *UiValueLabel #OfferSell1: \d"), screens.Single(s => s.Command == "tap Tab1").Screen);
-            // Each trade with its time, price and volume.
-            Assert.Matches(new Regex(@"UiListBox #TransactionsPage\n *UiLabel: \d\d:\d\d:\d\d\n *UiLabel: \d+\.\d\d\n *UiLabel: \d[\d ]*\n"), screens.Single(s => s.Command == "tap Tab2").Screen);
-            string chart = screens.Last().Screen;
+            // Each trade with its time, price and volume; a share has no LOP.
+            Assert.Matches(new Regex(@"UiListBox #TransactionsPage\n *UiLabel: \d\d:\d\d:\d\d\n *UiLabel: \d+\.\d\d\n *UiLabel: \d[\d ]*\n *UiLabel: \d\d:\d\d:\d\d\n"), screens.First(s => s.Command == "tap Tab2").Screen);
+            // A future's trades each with its LOP, which the trades change.
+            var lops = Regex.Matches(screens.Last().Screen, @"UiLabel: \d\d:\d\d:\d\d\n *UiLabel: \d[\d ]*\n *UiLabel: \d[\d ]*\n *UiLabel: (\d[\d ]*)\n").Select(m => m.Groups[1].Value).ToList();
+            Assert.True(lops.Distinct().Count() > 1, string.Join(", ", lops));
+            string chart = screens[screens.FindIndex(s => s.Command == "tap Tab3") + 1].Screen;
             Assert.Contains("UiRadioButton #Tab3: (o) Wykres", chart);
             Assert.DoesNotContain("#ChartWaiting", chart);
             Assert.Matches(new Regex(@"UiLabel #ChartInfo\n"), chart);
@@ -176,7 +186,7 @@ quit
             Assert.Matches(new Regex(@"#OfferSell2: \d+\.\d\d\n *UiValueLabel #OfferSellVolume2: +\d"), offers);
             Assert.Contains("UiButton #DetailsBuy: Kup", offers);
             Assert.Contains("UiButton #DetailsSell: Sprzedaj", offers);
-            Assert.Matches(new Regex(@"UiListBox #TransactionsPage\n *UiLabel: \d\d:\d\d:\d\d\n *UiLabel: \d+\.\d\d\n *UiLabel: \d[\d ]*\n"), screens.Single(s => s.Command == "tap Tab2").Screen);
+            Assert.Matches(new Regex(@"UiListBox #TransactionsPage\n *UiLabel: \d\d:\d\d:\d\d\n *UiLabel: \d+\.\d\d\n *UiLabel: \d[\d ]*\n *UiLabel: \d\d:\d\d:\d\d\n"), screens.Single(s => s.Command == "tap Tab2").Screen);
             // Zoomed in, SAP's tick chart keeps the points in view while the feed's trades add points.
             var zoomed = Regex.Match(screens.Single(s => s.Command == "pinch Chart 2").Screen, @"UiNomChart #Chart: Linear, Tik, (\d+) of (\d+) points");
             var traded = Regex.Match(screens.Last().Screen, @"UiNomChart #Chart: Linear, Tik, (\d+) of (\d+) points");
