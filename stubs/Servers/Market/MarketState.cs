@@ -37,7 +37,7 @@ namespace Servers.Market
             SessionDate = DateTime.Today;
             foreach (var instrument in Instruments)
             {
-                GeneratePast(instrument, new Random(seed ^ instrument.Isin.GetHashCode()));
+                GeneratePast(instrument, new Random(seed ^ instrument.Isin.Aggregate(0, (hash, c) => hash * 31 + c)));
             }
         }
 

@@ -212,7 +212,7 @@ namespace Servers.Rsql
             {
                 frames.Add(RsqlFraming.Plain("KN", Fields("K" + precision, "0", "N", RsqlFraming.Number(Math.Pow(10, -precision)))));
             }
-            string listId = "L" + instruments.Count + "-" + string.Join("", instruments.Select(i => i.Short)).GetHashCode().ToString("x8");
+            string listId = "L" + instruments.Count + "-" + string.Join("", instruments.Select(i => i.Short)).Aggregate(0, (hash, c) => hash * 31 + c).ToString("x8");
             if (listId == _clientListId)
             {
                 frames.Add(RsqlFraming.Plain("LB", ""));
