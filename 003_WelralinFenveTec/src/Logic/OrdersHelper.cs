@@ -171,7 +171,7 @@ namespace Welralin.FenveTec.Logic
 
             if (commissionData.CurrentCommisionData.ActivationLimit.HasValue)
             {
-                output2 += priceLabel + " &nbsp;";
+                output2 += ", " + priceLabel + " &nbsp;";
 
                 // The first branch tests commissionData's DDM type while the later tests use
                 // order.BosDdmOrderType. If neither branch matches, only the label is written.

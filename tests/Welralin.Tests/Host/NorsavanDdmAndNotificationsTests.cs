@@ -151,7 +151,9 @@ tap OrdersArchiveTab
 wait 1
 quit
 ");
-            Assert.Contains("UiLabel #DdmSummaryKind: JEDNO ANULUJE DRUGIE", screens.Single(s => s.Command == "tap DdmProcess").Screen);
+            string summary = screens.Single(s => s.Command == "tap DdmProcess").Screen;
+            Assert.Contains("UiLabel #DdmSummaryKind: JEDNO ANULUJE DRUGIE", summary);
+            Assert.Contains("UiRichView #DdmSummaryText1: **Kupno** KGHM POLSKA MIEDZ, liczba **10**, limit **150.00**, ważne **Na sesję**", summary);
             string leg = @"(\n.*){3}\n *UiLabel: Sprzedaż\n.*\n *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: ";
             Assert.Matches(new Regex(@"UiLabel: 150.00\n *UiLabel: Wykonane" + leg + "Anulowane" + leg + "Wykonane"), screens.Last().Screen);
         }
