@@ -23,7 +23,8 @@
 // the app's and the host's logs to standard error. The app's storage is a new folder for each run,
 // or the folder WELRALIN_HOST_STORAGE names, which is kept (a second run then starts as the app
 // would after a restart; the key store's keys are kept in its KeyStore folder, the mail sink's
-// mails in Mails, the trading stand-in's fingerprint logons in Tallelio).
+// mails in Mails, what the users did on the trading stand-in and the alerts cloud in Tallelio and
+// Alerts).
 // WELRALIN_HOST_FINGERPRINT=1 makes it a phone with a fingerprint sensor and an enrolled finger.
 using System;
 using System.Collections.Concurrent;

@@ -18,11 +18,11 @@ namespace Host
         public static StandInServers Start(string brand)
         {
             // Tallelio on a free port (port 0): hosts running side by side must not share one.
-            // The mail sink stores the mails in the app's storage folder (Mails), Tallelio the
-            // state that outlives a restart (Tallelio: who turned fingerprint logon on).
+            // The mail sink stores the mails in the app's storage folder (Mails), Tallelio and the
+            // alerts cloud the state that outlives a restart (Tallelio, Alerts: what the users did).
             string storage = Sitana.Framework.IO.IsolatedStorageManager.RootFolder;
             var servers = new StandInServers(brand == "Norsavan" ? new WasConnectionData().OperationsAuthKey : null, 0, TimeSpan.FromSeconds(1),
-                System.IO.Path.Combine(storage, "Mails"), System.IO.Path.Combine(storage, "Tallelio"));
+                System.IO.Path.Combine(storage, "Mails"), System.IO.Path.Combine(storage, "Tallelio"), System.IO.Path.Combine(storage, "Alerts"));
             Defines.IPCluster1 = Defines.IPCluster2 = RsqlServer.Host;
             Defines.ClusterPort = servers.Rsql.AddressPort;
             Defines.MainServerPort = servers.Rsql.QuotePort;

@@ -30,14 +30,14 @@ namespace Servers
 
         // wasOperationsKey: the key the WAS client sends with its instruments request; null runs
         // no trading servers. tick: how often the market trades (null: only by orders). mailFolder:
-        // where the mail sink stores the mails, tallelioFolder: where the trading server keeps
-        // the state that outlives a restart (null: in memory only).
+        // where the mail sink stores the mails, tallelioFolder and alertsFolder: where the trading
+        // server and the alerts cloud keep the state that outlives a restart (null: in memory only).
         public StandInServers(string wasOperationsKey = null, int tallelioPort = TallelioServer.DefaultPort, TimeSpan? tick = null, string mailFolder = null,
-            string tallelioFolder = null)
+            string tallelioFolder = null, string alertsFolder = null)
         {
             Rsql = new RsqlServer(Market, Users);
             Rsql.Start();
-            Alerts = new AlertsCloud(Market, Users, Rsql);
+            Alerts = new AlertsCloud(Market, Users, Rsql, alertsFolder);
             Alerts.Start();
             // The account the apps send their service log and state with.
             Smtp = new SmtpSink("crashlog@reports.example", "<SMTP_PASSWORD>", mailFolder);

@@ -10,8 +10,9 @@
 // the alert's channels: e-mail to the mail stand-in (Mail), SMS to standard error (kept in Sms)
 // and a push through the FCM stand-in (Fcm) to each device the user registered
 // (user/register_mobile), its value written with the instrument's precision. A new e-mail address
-// is confirmed by opening the link mailed to it (GET confirm/<code>, no token). Replies wrap the
-// payload in one property; a refused request gives 4xx with
+// is confirmed by opening the link mailed to it (GET confirm/<code>, no token). The alerts, their
+// events and the users' profiles are kept in the state folder's Alerts.json, written at each
+// change and read at start. Replies wrap the payload in one property; a refused request gives 4xx with
 // {"error":{"status":0,"errors":{field:message}}}, an unknown or expired token 401 with no body.
 using System;
 using System.Collections.Generic;
@@ -43,6 +44,8 @@ namespace Servers.Alerts
         // notifies it).
         public event Action<string, string> Fired;
         readonly RsqlServer _rsql;
+        // Where the state kept across restarts is stored (null: in memory only).
+        readonly string _stateFolder;
         int _lastAlertId, _lastEventId;
         WebApplication _app;
 
@@ -59,11 +62,32 @@ namespace Servers.Alerts
 
         // rsql: the quote server whose sessions get the CA messages; its IP message then names
         // this cloud.
-        public AlertsCloud(MarketState market, UserStore users, RsqlServer rsql)
+        public AlertsCloud(MarketState market, UserStore users, RsqlServer rsql, string stateFolder = null)
         {
             Market = market;
             Users = users;
             _rsql = rsql;
+            _stateFolder = stateFolder;
+            var saved = StateFile.Read(stateFolder, "Alerts.json");
+            if (saved != null)
+            {
+                _alerts.AddRange(saved["alerts"].ToObject<List<CloudAlert>>());
+                _events.AddRange(saved["events"].ToObject<List<JObject>>());
+                foreach (var (login, profile) in saved["profiles"].ToObject<Dictionary<string, CloudUser>>())
+                {
+                    _profiles[login] = profile;
+                }
+                _lastAlertId = (int)saved["lastAlertId"];
+                _lastEventId = (int)saved["lastEventId"];
+            }
+        }
+
+        void Save()
+        {
+            lock (_lock)
+            {
+                StateFile.Write(_stateFolder, "Alerts.json", new { alerts = _alerts, events = _events, profiles = _profiles, lastAlertId = _lastAlertId, lastEventId = _lastEventId });
+            }
         }
 
         public void Start()
@@ -151,6 +175,10 @@ namespace Servers.Alerts
                         reply = (404, null);
                         break;
                 }
+            }
+            if (method != "GET")
+            {
+                Save();
             }
             pushes.ForEach(p => _rsql?.SendAlert(user.Login, p));
             await Reply(ctx, reply.Status, reply.Json);
@@ -365,6 +393,10 @@ namespace Servers.Alerts
                     Notify(alert, instrument, side, value, trade);
                 }
             }
+            if (fired.Count > 0)
+            {
+                Save();
+            }
             pushes.ForEach(p => _rsql?.SendAlert(p.Login, p.Body));
             fired.ForEach(login => Fired?.Invoke(login, instrument.Short));
         }
@@ -499,6 +531,7 @@ namespace Servers.Alerts
                 {
                     profile.EmailAddress = profile.NewEmail;
                     profile.NewEmail = profile.EmailCode = null;
+                    Save();
                 }
                 return profile != null;
             }

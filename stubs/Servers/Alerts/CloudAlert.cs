@@ -2,6 +2,7 @@
 // the check of its buy and sell conditions against a trade of the stand-in market and its order
 // book.
 using System;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Servers.Market;
 
@@ -16,15 +17,16 @@ namespace Servers.Alerts
         const int KindPrice = 2, KindBid = 3, KindAsk = 4, KindChange = 5, KindChangeAbs = 6, KindPercent = 7, KindPercentAbs = 8, KindVolume = 9, KindTurnover = 10;
         static readonly string[] Sides = { "buy", "sell" };
 
-        readonly bool[] _met = new bool[2];
+        // The conditions' state is kept across restarts with the alert (AlertsCloud).
+        [JsonProperty] readonly bool[] _met = new bool[2];
         // Until the first event only this side (0 buy, 1 sell) may fire; -1 either.
-        int _firstSide = -1;
+        [JsonProperty] int _firstSide = -1;
 
         public int Id { get; }
         public string Login { get; }
-        public DateTime Created { get; }
+        [JsonProperty] public DateTime Created { get; private set; }
         public JObject Data { get; private set; }
-        public bool Finished { get; private set; }
+        [JsonProperty] public bool Finished { get; private set; }
 
         public CloudAlert(int id, string login, JObject data)
         {

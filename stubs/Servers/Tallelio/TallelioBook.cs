@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Newtonsoft.Json.Linq;
 using Servers.Market;
 using Servers.Users;
 
@@ -17,7 +18,8 @@ namespace Servers.Tallelio
         readonly object _lock = new object();
         // Demo users by the device (10016) that registered them.
         readonly Dictionary<string, User> _demoDevices = new Dictionary<string, User>();
-        // Where the state kept across restarts is stored (null: in memory only).
+        // Where the state kept across restarts is stored (null: in memory only): Biometric.txt and
+        // what the users did (Book.json).
         readonly string _stateFolder;
         int _lastOrderId = 1000000000;
         int _lastExecId;
@@ -68,6 +70,50 @@ namespace Servers.Tallelio
             data.Pap = data.Pap.SelectMany(p => p.Count == 0 ? new[] { p } : Enumerable.Range(0, p.Count).Select(i => new TallelioData.Item { Id = p.Id + i, Kind = p.Kind,
                 Company = p.Company, Title = $"{p.Title} {i + 1}", Text = p.Text, Day = p.Day, Minute = p.Minute + i })).ToList();
             market.UserOrders = RestingOrders;
+            var saved = StateFile.Read(stateFolder, "Book.json");
+            if (saved != null)
+            {
+                Load(saved);
+            }
+        }
+
+        // What the users did, in place of the data's: the accounts with their cash and positions,
+        // demo registrations, orders, trades, cash operations (credit use among them), permissions
+        // that applications gave, the messages read and those to the help desk.
+        void Load(JObject saved)
+        {
+            foreach (var (login, accounts) in saved["accounts"].ToObject<Dictionary<string, List<UserAccount>>>())
+            {
+                Users.Find(login).Accounts = accounts;
+            }
+            foreach (var (device, user) in saved["demo"].ToObject<Dictionary<string, User>>())
+            {
+                Users.Users.Add(_demoDevices[device] = user);
+            }
+            Orders.Clear();
+            Orders.AddRange(saved["orders"].ToObject<List<TallelioOrder>>());
+            Executions.AddRange(saved["executions"].ToObject<List<FixMessage>>());
+            Operations.Clear();
+            Operations.AddRange(saved["operations"].ToObject<List<(string, DateTime, int, double, string, string)>>());
+            Data.Permissions = saved["permissions"].ToObject<Dictionary<string, Dictionary<string, bool>>>();
+            ReadMessages.UnionWith(saved["readMessages"].ToObject<List<(string, int)>>());
+            Helpdesk.AddRange(saved["helpdesk"].ToObject<List<(string, string, string, TallelioData.Item)>>());
+            _lastOrderId = (int)saved["lastOrderId"];
+            _lastExecId = (int)saved["lastExecId"];
+        }
+
+        // Written at each change, to the state folder's Book.json.
+        public void Save()
+        {
+            lock (_lock)
+            {
+                StateFile.Write(_stateFolder, "Book.json", new
+                {
+                    accounts = Users.Users.Except(_demoDevices.Values).ToDictionary(u => u.Login, u => u.Accounts), demo = _demoDevices, orders = Orders,
+                    executions = Executions, operations = Operations, permissions = Data.Permissions, readMessages = ReadMessages, helpdesk = Helpdesk,
+                    lastOrderId = _lastOrderId, lastExecId = _lastExecId,
+                });
+            }
         }
 
         // Fingerprint logon on or off for the login, kept in the state folder.
@@ -131,7 +177,9 @@ namespace Servers.Tallelio
                 var user = new User { Login = email, Name = firstName + " " + lastName };
                 user.Accounts.Add(new UserAccount { Number = "99-00-" + (100001 + _demoDevices.Count), Cash = Data.DemoCash });
                 Users.Users.Add(user);
-                return _demoDevices[device ?? ""] = user;
+                _demoDevices[device ?? ""] = user;
+                Save();
+                return user;
             }
         }
 
@@ -202,16 +250,17 @@ namespace Servers.Tallelio
             }
         }
 
-        public double Held(UserAccount account, string isin)
+        // The position of the instrument settled in the currency.
+        public double Held(UserAccount account, string isin, string currency)
         {
-            return account.Positions.TryGetValue(isin, out long quantity) ? quantity : 0;
+            return account.Positions.GetValueOrDefault(isin)?.GetValueOrDefault(currency) ?? 0;
         }
 
-        public double Blocked(UserAccount account, string isin)
+        public double Blocked(UserAccount account, string isin, string currency)
         {
             lock (_lock)
             {
-                return Orders.Where(o => o.Account == account.Number && o.Isin == isin && o.IsActive && !o.IsBuy).Sum(o => o.LeavesQty);
+                return Orders.Where(o => o.Account == account.Number && o.Isin == isin && o.IsActive && !o.IsBuy && CurrencyOf(account, o) == currency).Sum(o => o.LeavesQty);
             }
         }
 
@@ -234,6 +283,12 @@ namespace Servers.Tallelio
             {
                 return "Unknown instrument";
             }
+            // A derivatives account (P) trades the contracted segment (futures) only, the others
+            // the cash one.
+            if ((account.Type == "P") != (instrument.Segment == "Contracted"))
+            {
+                return "Account does not trade the instrument";
+            }
             if (order.Quantity <= 0 || (order.Type == "2" && order.Trail == null || order.Type == "4") && !(order.Price > 0))
             {
                 return "Wrong quantity or price";
@@ -241,11 +296,13 @@ namespace Servers.Tallelio
             lock (_lock)
             {
                 double price = (order.Price ?? instrument.Last) * RateOf(account, order);
-                if (!order.Waiting && order.IsBuy && order.Quantity * price + CommissionOf(order.Quantity * price) > FreeCash(account, CurrencyOf(account, order)))
+                string currency = CurrencyOf(account, order);
+                if (!order.Waiting && order.IsBuy && order.Quantity * price + CommissionOf(order.Quantity * price) > FreeCash(account, currency))
                 {
                     return "Insufficient funds";
                 }
-                if (!order.Waiting && !order.IsBuy && instrument.Kind != "future" && order.Quantity > Held(account, order.Isin) - Blocked(account, order.Isin))
+                // A sale counts from the position of the currency that it is settled in.
+                if (!order.Waiting && !order.IsBuy && instrument.Kind != "future" && order.Quantity > Held(account, order.Isin, currency) - Blocked(account, order.Isin, currency))
                 {
                     return "Insufficient securities";
                 }
@@ -335,9 +392,10 @@ namespace Servers.Tallelio
             }
         }
 
-        // Fills what is left of the order at the price: moves securities and cash (in the currency
-        // the trade is paid in, at the order's rate, which the trade reports where it is not the
-        // instrument's), books the commission, and reports the trade and the new order state.
+        // Fills what is left of the order at the price: moves securities and cash (the position and
+        // the cash of the currency the trade is paid in, at the order's rate, which the trade reports
+        // where it is not the instrument's), books the commission, and reports the trade and the new
+        // order state.
         void Fill(TallelioOrder order, double price)
         {
             FixMessage trade;
@@ -348,13 +406,14 @@ namespace Servers.Tallelio
                 double rate = RateOf(owner, order);
                 double value = Math.Round(quantity * price * rate, 2);
                 double commission = CommissionOf(value);
-                owner.Positions[order.Isin] = (long)(Held(owner, order.Isin) + (order.IsBuy ? quantity : -quantity));
-                if (owner.Positions[order.Isin] == 0)
+                string currency = CurrencyOf(owner, order);
+                var held = owner.Positions.GetValueOrDefault(order.Isin) ?? (owner.Positions[order.Isin] = new Dictionary<string, long>());
+                held[currency] = (long)(Held(owner, order.Isin, currency) + (order.IsBuy ? quantity : -quantity));
+                if (held[currency] == 0 && held.Remove(currency) && held.Count == 0)
                 {
                     owner.Positions.Remove(order.Isin);
                 }
                 var instrument = Market.Find(order.Isin);
-                string currency = CurrencyOf(owner, order);
                 AddCash(owner, currency, order.IsBuy ? -value - commission : value - commission);
                 order.CumQty += quantity;
                 order.Value += value;
@@ -381,6 +440,7 @@ namespace Servers.Tallelio
             lock (_lock)
             {
                 report = ReportOf(order, execType).Add(11, clOrdId);
+                Save();
             }
             Report?.Invoke(order.Account, report);
             AccountChanged?.Invoke(order.Account);
@@ -414,6 +474,10 @@ namespace Servers.Tallelio
                 var triggered = Orders.Where(o => o.Isin == instrument.Isin && !o.Triggered && o.Trigger(trade.Price)).ToList();
                 cancelled = triggered.Where(o => o.Exclusive).SelectMany(t => Orders.Where(o => o.Exclusive && o.DdmGroup == t.DdmGroup && !triggered.Contains(o) && o.IsActive)).ToList();
                 cancelled.ForEach(o => o.Status = "4");
+                if (triggered.Count > 0)
+                {
+                    Save();
+                }
                 reached = Orders.Where(o => o.Isin == instrument.Isin && o.Marketable(trade.Price)).ToList();
                 _executing = reached.Count > 0;
             }

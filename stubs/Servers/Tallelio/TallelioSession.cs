@@ -23,8 +23,9 @@ namespace Servers.Tallelio
         readonly object _writeLock = new object();
         // Position subscriptions (263=1): account number -> request id (710).
         readonly Dictionary<string, string> _positionSubscriptions = new Dictionary<string, string>();
-        // Instruments reported by account, so that a position sold out is reported at 0.
-        readonly HashSet<(string, string)> _reported = new HashSet<(string, string)>();
+        // Positions reported by account, instrument and settlement currency, so that a position
+        // sold out is reported at 0.
+        readonly HashSet<(string, string, string)> _reported = new HashSet<(string, string, string)>();
         SslStream _stream;
         Timer _heartbeat;
         int _sequence;
@@ -144,12 +145,18 @@ namespace Servers.Tallelio
             return m.Get(tag) == null ? (double?)null : m.GetDouble(tag);
         }
 
-        // Free cash of the account (1) in the settlement currency the request names (120), else in
-        // the one that the instrument (48) is paid in.
+        // Free cash of the account (1) in the settlement currency of the request.
         double Free(FixMessage m)
         {
             var account = _book.FindAccount(User, m.Get(1));
-            return account == null ? 0 : _book.FreeCash(account, m.Get(120) ?? TallelioBook.CashCurrency(account, _book.Market.Find(m.Get(48) ?? "")));
+            return account == null ? 0 : _book.FreeCash(account, Settlement(m, account));
+        }
+
+        // The settlement currency the request names (120), else the one that the instrument (48)
+        // is paid in.
+        string Settlement(FixMessage m, UserAccount account)
+        {
+            return m.Get(120) ?? TallelioBook.CashCurrency(account, _book.Market.Find(m.Get(48) ?? ""));
         }
 
         // The rates (10724 their count, then each one's code 10725 and rate 10726) of the
@@ -247,8 +254,8 @@ namespace Servers.Tallelio
         }
 
         // An application (U30) is confirmed: BMTBIA/BMTBIR switch the user's fingerprint logon on
-        // or off (kept across restarts), NCBOE switches CBOE quotes on and BMTORFRN foreign orders
-        // (for a user with no permissions yet too); both send the permissions again.
+        // or off, NCBOE switches CBOE quotes on and BMTORFRN foreign orders (for a user with no
+        // permissions yet too); both send the permissions again. All are kept across restarts.
         void Application(FixMessage m)
         {
             string type = m.Get(10706);
@@ -261,6 +268,7 @@ namespace Servers.Tallelio
                     _book.Data.Permissions.TryAdd(User.Login, new Dictionary<string, bool>());
                     _book.Data.Permissions[User.Login]["BMTOrderForeign"] = true;
                 }
+                _book.Save();
             }
             Send(Answer("U18", m).Add(10600, "L"));
             Send(Decision(m));
@@ -392,11 +400,11 @@ namespace Servers.Tallelio
         }
 
         // One AP for cash (BCSH cash, BCAV free, BSVL papers' value, BWVL the whole account, BFLO
-        // and BCLO bound by buy orders, BMXB and BMXO the most to buy), one a held instrument
-        // (B110 quantity, B120 blocked by sell orders, 730 and BVAL the reference price and the
-        // value at it, 10721 and BVAQ the same in the quote currency; where the cash it is paid in
-        // is another, 10718 and 10719 the two and 10720 the rate of a sale today), then the
-        // statement image end.
+        // and BCLO bound by buy orders, BMXB and BMXO the most to buy), one a position of an
+        // instrument settled in a currency (B110 quantity, B120 blocked by sell orders, 730 and BVAL
+        // the reference price and the value at it in that currency, 10721 and BVAQ the same in the
+        // quote currency; where the currency is another, 10718 and 10719 the two and 10720 the rate
+        // of a sale today), then the statement image end.
         void SendPositions(string number, string requestId)
         {
             var account = _book.FindAccount(User, number);
@@ -405,30 +413,30 @@ namespace Servers.Tallelio
                 Send(new FixMessage("B").Add(1, number).Add(10501, "S").Add(10503, "E"));
                 return;
             }
-            List<(Instrument Instrument, double Held, double Blocked)> held;
+            List<(Instrument Instrument, string Currency, double Held, double Blocked)> held;
             lock (_book.SyncRoot)
             {
-                held = account.Positions.Keys.Union(_reported.Where(r => r.Item1 == number).Select(r => r.Item2)).ToList()
-                    .Select(isin => _book.Market.Find(isin)).Where(i => i != null)
-                    .Select(i => (i, _book.Held(account, i.Isin), _book.Blocked(account, i.Isin))).ToList();
-                held.ForEach(h => _reported.Add((number, h.Instrument.Isin)));
+                held = account.Positions.SelectMany(p => p.Value.Keys.Select(currency => (p.Key, currency)))
+                    .Union(_reported.Where(r => r.Item1 == number).Select(r => (r.Item2, r.Item3))).ToList()
+                    .Select(p => (Instrument: _book.Market.Find(p.Item1), Currency: p.Item2)).Where(p => p.Instrument != null)
+                    .Select(p => (p.Instrument, p.Currency, _book.Held(account, p.Instrument.Isin, p.Currency), _book.Blocked(account, p.Instrument.Isin, p.Currency))).ToList();
+                held.ForEach(h => _reported.Add((number, h.Instrument.Isin, h.Currency)));
             }
-            // Cash first, one report a currency of the account (PLN takes the papers quoted in a
-            // currency the account has not): the client takes the first report of the account and
-            // currency as its money report.
+            // Cash first, one report a currency of the account (with the value of the papers settled
+            // in it): the client takes the first report of the account and currency as its money
+            // report.
             foreach (string currency in account.Currencies.Keys.Prepend("PLN"))
             {
                 double cash = currency == "PLN" ? account.Cash : account.Currencies[currency];
                 double free = _book.FreeCash(account, currency);
-                double value = held.Where(h => TallelioBook.CashCurrency(account, h.Instrument) == currency).Sum(h => h.Held * h.Instrument.Last * SaleRate(h.Instrument, currency));
+                double value = held.Where(h => h.Currency == currency).Sum(h => h.Held * h.Instrument.Last * SaleRate(h.Instrument, currency));
                 Send(new FixMessage("AP").Add(710, requestId).Add(1, number).Add(15, currency).Add(120, currency)
                     .Add(707, "BCSH").Add(708, cash).Add(707, "BCAV").Add(708, free).Add(707, "BSVL").Add(708, Math.Round(value, 2))
                     .Add(707, "BWVL").Add(708, Math.Round(value + cash, 2)).Add(707, "BFLO").Add(708, Math.Round(cash - free, 2))
                     .Add(707, "BCLO").Add(708, Math.Round(cash - free, 2)).Add(707, "BMXB").Add(708, free).Add(707, "BMXO").Add(708, free));
             }
-            foreach (var (instrument, quantity, blocked) in held)
+            foreach (var (instrument, currency, quantity, blocked) in held)
             {
-                string currency = TallelioBook.CashCurrency(account, instrument);
                 double rate = SaleRate(instrument, currency);
                 var report = new FixMessage("AP").Add(710, requestId).Add(1, number).Add(48, instrument.Isin).Add(55, instrument.Name).Add(455, instrument.Short)
                     .Add(15, instrument.Currency).Add(120, currency).Add(10717, instrument.MarketName).Add(167, instrument.Kind == "future" ? "Derivatives" : null)
@@ -563,6 +571,7 @@ namespace Servers.Tallelio
                     TallelioBook.AddCash(destination, currency, amount);
                     _book.Operations.Add((destination.Number, date, 1, amount, "Przelew z " + account.Number, currency));
                 }
+                _book.Save();
             }
             Send(Answer("U18", m).Add(10600, "T"));
             Send(IncomeNotice(account.Number, -amount, currency));
@@ -618,6 +627,7 @@ namespace Servers.Tallelio
             {
                 account.Cash = Math.Round(account.Cash + amount, 2);
                 _book.Operations.Add((account.Number, DateTime.Today, m.Type == "U8" ? 1 : 4, amount, m.Type == "U8" ? "Kredyt" : "Splata kredytu", "PLN"));
+                _book.Save();
             }
             Send(Answer("U18", m).Add(10600, m.Type == "U8" ? "A" : "P"));
             Send(CreditInfo(account.Number));
@@ -734,7 +744,7 @@ namespace Servers.Tallelio
                 .Add(10566, 1).Add(10567, 0).Add(10568, 1e9).Add(10569, Math.Pow(10, -instrument.Precision))
                 .Add(10576, "K").Add(10609, Math.Pow(10, -instrument.Precision)).Add(10610, Math.Pow(10, -instrument.Precision))
                 .Add(10583, "M").Add(10584, "09.00").Add(10583, "Z").Add(10584, "17.05")
-                .Add(703, "B110").Add(704, account == null ? 0 : _book.Held(account, instrument.Isin))
+                .Add(703, "B110").Add(704, account == null ? 0 : _book.Held(account, instrument.Isin, Settlement(m, account)))
                 .Add(703, "BSCZ").Add(704, Free(m))
                 .Add(269, "5").Add(271, instrument.Reference), instrument, m.Get(120), "QTNBLKSB", "QTNBLKDB", "QTNBLKSS", "QTNBLKDS"));
         }
@@ -811,6 +821,7 @@ namespace Servers.Tallelio
             {
                 answer.Id = 500 + _book.Helpdesk.Count + 1;
                 _book.Helpdesk.Add((User.Login, lines.First(), lines.Last(), answer));
+                _book.Save();
             }
             Send(new FixMessage("B").Add(10501, "H").Add(10503, "C").Add(10502, answer.Id));
             Send(NewsOf(answer, "W", "N").Add(10702, "N").Add(10612, "C"));
@@ -827,6 +838,7 @@ namespace Servers.Tallelio
                 lock (_book.SyncRoot)
                 {
                     _book.ReadMessages.Add((User.Login, m.GetInt(10502)));
+                    _book.Save();
                 }
                 return;
             }

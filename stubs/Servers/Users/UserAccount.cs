@@ -12,7 +12,7 @@ namespace Servers.Users
         // PLN cash; a multi-currency account holds its other currencies' cash in Currencies.
         [JsonProperty("cash")] public double Cash { get; set; }
         [JsonProperty("currencies")] public Dictionary<string, double> Currencies { get; set; } = new Dictionary<string, double>();
-        // Quantity held, by ISIN.
-        [JsonProperty("positions")] public Dictionary<string, long> Positions { get; set; } = new Dictionary<string, long>();
+        // Quantity held, by ISIN and the currency it is settled in.
+        [JsonProperty("positions")] public Dictionary<string, Dictionary<string, long>> Positions { get; set; } = new Dictionary<string, Dictionary<string, long>>();
     }
 }
