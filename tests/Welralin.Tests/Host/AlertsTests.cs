@@ -93,16 +93,18 @@ quit
             Assert.Matches(new Regex(@"#AlertsHistoryList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n"), After(screens, "notification 1"));
         }
 
+        // The alert left is still on the alerts cloud when the app starts again.
         [Fact]
         public void AlertsManagerFromTheMenuDeletesTheChosenAlert()
         {
-            var screens = HostRun.Run("Norsavan", HostRun.NorsavanLogin + NewAlert + NewAlert + @"
+            var runs = HostRun.Restarted("Norsavan", HostRun.NorsavanLogin + NewAlert + NewAlert + @"
 tap Menu
 tap MenuAlerts
 tap AlertDelete#1
 wait 1
 quit
-");
+", HostRun.NorsavanLogin + "tap Menu\ntap MenuAlerts\nwait 1\nquit\n");
+            var screens = runs[0];
             Assert.DoesNotContain("#AlertMail", After(screens, "tap AlertNext"));
             string manager = After(screens, "tap MenuAlerts");
             // Rows share their buttons' ids: the screen numbers them and the tap names the first.
@@ -111,6 +113,7 @@ quit
             Assert.Contains("UiLabel #AlertsDefinedCount: 1", deleted);
             Assert.Contains("KGHM POLSKA MIEDZ (2)", deleted);
             Assert.DoesNotContain("KGHM POLSKA MIEDZ (1)", deleted);
+            Assert.Matches(new Regex(@"#AlertsDefinedCount: 1\n *UiListBox #AlertsDefinedList\n *UiLabel: KGHM POLSKA MIEDZ \(2\)\n"), runs[1].Last().Screen);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 namespace Welralin.Tests.Host
 {
@@ -46,6 +47,24 @@ namespace Welralin.Tests.Host
                     screens.Add(end < 0 ? (part, "") : (part.Substring(0, end), part.Substring(end + 1)));
                 }
                 return screens;
+            }
+        }
+
+        // The scripts one after another on one storage folder (WELRALIN_HOST_STORAGE), each run a
+        // restart of the app on what the one before kept (the app's, the key store's and the
+        // stand-in servers' state).
+        public static List<List<(string Command, string Screen)>> Restarted(string brand, params string[] scripts)
+        {
+            string storage = Path.Combine(Path.GetTempPath(), "welralin-kept-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
+                return scripts.Select(script => Run(brand, script)).ToList();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", null);
+                try { Directory.Delete(storage, true); } catch (IOException) { }
             }
         }
     }

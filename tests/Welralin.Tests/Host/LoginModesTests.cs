@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -68,18 +67,14 @@ quit
         // the app on the storage of the one before (the key store's keys, Tallelio's state).
         static List<List<(string Command, string Screen)>> RunWithFinger(string brand, params string[] scripts)
         {
-            string storage = Path.Combine(Path.GetTempPath(), "welralin-finger-" + Guid.NewGuid().ToString("N"));
             try
             {
                 Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", "1");
-                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", storage);
-                return scripts.Select(script => HostRun.Run(brand, script)).ToList();
+                return HostRun.Restarted(brand, scripts);
             }
             finally
             {
                 Environment.SetEnvironmentVariable("WELRALIN_HOST_FINGERPRINT", null);
-                Environment.SetEnvironmentVariable("WELRALIN_HOST_STORAGE", null);
-                try { Directory.Delete(storage, true); } catch (IOException) { }
             }
         }
 

@@ -7,7 +7,8 @@ namespace Welralin.Tests.Host
     // Norsavan jobs on the stand-in servers: a DDM+ Stop order (buy KGHM with an activation
     // limit) made from the details toolbar through the wizard's pages, confirmed in its summary
     // and accepted by Tallelio, then a trailing stop with a limit (sell KGHM) that the market
-    // triggers and fills; an ORO order's second order (the order types Tallelio allows in
+    // triggers and fills, and a Stop order of FW20Z2620 on jan's shares account, which Tallelio
+    // refuses; an ORO order's second order (the order types Tallelio allows in
     // conditional legs) and its summary; an OCO order, from the main menu, whose main buy fills,
     // whose stop loss triggers and fills and whose take profit is cancelled; a buy that trades at
     // once comes back as an execution notice, a toast over the main screen that a swipe brings in
@@ -75,6 +76,24 @@ tap MenuOrders
 wait 1
 tap OrdersArchiveTab
 wait 1
+tap Menu
+tap MenuMakeDdmOrder
+type AssetName FW20
+tap DdmAssetItem
+wait 2
+tap DdmNext
+wait 1
+tap DdmSell
+wait 1
+type DdmCount 1
+type DdmLimit 2000
+type DdmLimitAct 2500
+tap DdmNext
+wait 1
+tap DdmProcess
+wait 2
+tap SummarySend
+wait 2
 quit
 ");
             Assert.Contains("UiCheckBox #Stop (zlecenie z limitem aktywacji): [x] Stop (zlecenie z limitem aktywacji)", screens.First(s => s.Command == "wait 2" && s.Screen.Contains("#DdmTypes")).Screen);
@@ -83,8 +102,9 @@ quit
             Assert.Contains("**Kupno** KGHM POLSKA MIEDZ, liczba **10**, limit **135.00**, cena aktywacji &nbsp;**134.00**", summary);
             Assert.Matches(new Regex(@"UiLabel: Prowizja\n *UiLabel: [\d.]+\n *UiLabel: pln\n"), summary);
             Assert.Contains("UiLabel #MessageBoxText: Zlecenie zostało przyjęte.", screens[screens.FindIndex(s => s.Command == "tap SummarySend") + 1].Screen);
-            Assert.Contains("UiLabel #DdmSummaryKind: KROCZĄCY PRÓG AKTYWACJI", screens[screens.FindLastIndex(s => s.Command == "tap DdmProcess") + 1].Screen);
-            Assert.Matches(new Regex(@"UiListBox #ArchiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Sprzedaż\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: \d+\.\d\d\n *UiLabel: Wykonane"), screens.Last().Screen);
+            Assert.Contains(screens, s => s.Screen.Contains("UiLabel #DdmSummaryKind: KROCZĄCY PRÓG AKTYWACJI"));
+            Assert.Matches(new Regex(@"UiListBox #ArchiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Sprzedaż\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: \d+\.\d\d\n *UiLabel: Wykonane"), screens[screens.FindIndex(s => s.Command == "tap OrdersArchiveTab") + 1].Screen);
+            Assert.Contains("UiLabel #MessageBoxText: Account does not trade the instrument", screens.Last().Screen);
         }
 
         [Fact]

@@ -12,8 +12,9 @@ namespace Welralin.Tests.Host
     // and papers as Tallelio reports them, an order from a position, a credit draw and payback, a
     // transfer between accounts and one from the multi-currency account's USD, the financial
     // history, its filter and pages, and the choice of the active account, from the menu and from
-    // the wallet's header, where a sale of AAPL settled in PLN, at the rate its summary shows,
-    // moves the PLN cash and not the USD.
+    // the wallet's header, where AAPL bought and then sold settled in PLN, at the rates their
+    // summaries show, move the PLN cash and position and not the USD ones, and are still there
+    // after a restart.
     [Collection("Host")]
     public class NorsavanWalletTests
     {
@@ -236,20 +237,19 @@ quit
             Assert.DoesNotContain("#HistoryMore", screens.Last().Screen);
         }
 
-        [Fact]
-        public void ChosenAccountIsShownInTheWallet()
-        {
-            var screens = HostRun.Run("Norsavan", LogIn("anna", "haslo456") + @"
+        // An AAPL order on the multi-currency account, settled in PLN: side, count and limit.
+        static string Aapl(string side, int count, int limit) => $@"
 tap MenuMakeOrder
 type AssetName AAPL
 tap OrderAssetItem
 wait 2
-tap OrderSell
+tap Order{side}
 wait 1
 tap AccountsPopupTargetWhenAlot
 tap 00-22-654320
-type OrderCount 2
-type OrderLimit 200
+wait 1
+type OrderCount {count}
+type OrderLimit {limit}
 tap OrderProcess
 wait 2
 tap SummarySend
@@ -257,6 +257,12 @@ wait 2
 tap MessageBoxOk
 drag NotificationRealisation -0.6
 tap Menu
+";
+
+        [Fact]
+        public void ChosenAccountIsShownInTheWallet()
+        {
+            var runs = HostRun.Restarted("Norsavan", LogIn("anna", "haslo456") + Aapl("Buy", 3, 300) + Aapl("Sell", 2, 200) + @"
 tap MenuWallet
 wait 2
 tap Menu
@@ -272,7 +278,8 @@ wait 1
 tap CurrencyPLN
 tap CurrencyUSD
 quit
-");
+", LogIn("anna", "haslo456") + "tap MenuWallet\nwait 2\ntap WalletAccount\ntap 00-22-654320\nwait 1\ntap WalletTabPapers\nwait 1\nquit\n");
+            var screens = runs[0];
             Assert.Contains("UiValueLabel #SummaryCash: 20 000.00", screens.First(s => s.Command == "tap MenuWallet").Screen);
             Assert.Contains("UiCheckBox #MenuAccount: [ ] Rachunek 00-22-654322", screens.First(s => s.Command == "tap 00-22-654322").Screen);
             Assert.Contains("UiValueLabel #SummaryCash: 5 000.00", screens.Last(s => s.Command == "wait 2").Screen);
@@ -280,16 +287,22 @@ quit
             // The wallet's header lists the accounts; the multi-currency one shows a page a currency.
             Assert.Contains("UiButton #00-22-654320: 00-22-654320", screens.First(s => s.Command == "tap WalletAccount").Screen);
             Assert.Contains("UiButton #WalletAccount: 00-22-654320 Rachunek inwestycyjny", screens.Last().Screen);
-            // The 2 AAPL sold at the start are settled in PLN at the USD sale's rate of the
-            // session (Data/tallelio.json), shown on the form, and paid in PLN less the commission;
-            // the USD stays.
+            // The 3 AAPL bought and the 2 sold at the start are settled in PLN at the USD buy's and
+            // sale's rates of the session (Data/tallelio.json), shown on the form, and paid in PLN
+            // with the commission; the USD stays.
             Assert.Contains("UiLabel #OrderExchangeRate: Kurs wymiany 3.908", screens.Single(s => s.Command == "type OrderCount 2").Screen);
-            Assert.Matches(new Regex(@"#SummaryExchangeRate: Kurs wymiany 3.908\n(.*\n)*? *UiLabel: Wartość z prowizją\n *UiLabel: 1 557.10\n *UiLabel: pln"), screens[screens.FindIndex(s => s.Command == "tap SummarySend") - 1].Screen);
-            double price = double.Parse(screens.Select(s => Regex.Match(s.Screen, @"#NotificationPrice: ([\d.]+)")).First(m => m.Success).Groups[1].Value, CultureInfo.InvariantCulture);
-            double value = Math.Round(2 * price * 3.908, 2);
-            string cash = (10000 + value - Math.Round(Math.Max(3, value * 0.0039), 2)).ToString("0.00", CultureInfo.InvariantCulture).Insert(2, " ");
+            Assert.Matches(new Regex(@"#SummaryExchangeRate: Kurs wymiany 3.908\n(.*\n)*? *UiLabel: Wartość z prowizją\n *UiLabel: 1 557.10\n *UiLabel: pln"), screens[screens.FindLastIndex(s => s.Command == "tap SummarySend") - 1].Screen);
+            // The trades' prices from their toasts.
+            var prices = new[] { "Kupno", "Sprzedaż" }.Select(side => double.Parse(screens.Select(s => Regex.Match(s.Screen, "UiLabel: " + side + @"\n.*\n.*\n *UiLabel #NotificationPrice: ([\d.]+)"))
+                .First(m => m.Success).Groups[1].Value, CultureInfo.InvariantCulture)).ToList();
+            double bought = Math.Round(3 * prices[0] * 3.952, 2), sold = Math.Round(2 * prices[1] * 3.908, 2);
+            string cash = (10000 - bought - Math.Round(Math.Max(3, bought * 0.0039), 2) + sold - Math.Round(Math.Max(3, sold * 0.0039), 2))
+                .ToString("0.00", CultureInfo.InvariantCulture).Insert(1, " ");
             Assert.Matches(new Regex(@"#CurrencyPLN: \(o\) PLN\n(.*\n)*? *UiLabel: Gotówka\n *UiValueLabel: " + cash + @"\n"), screens.Single(s => s.Command == "tap CurrencyPLN").Screen);
             Assert.Matches(new Regex(@"#CurrencyUSD: \(o\) USD\n(.*\n)*? *UiLabel: Gotówka\n *UiValueLabel: 3 000.00\n *UiLabel: Wartość rachunku USD"), screens.Last().Screen);
+            // After a restart the papers: the USD position as it was, and the one AAPL left settled
+            // in PLN in a row of its own, valued at the reference price and the sale's rate.
+            Assert.Matches(new Regex(@"UiLabel: AAPL\n *UiValueLabel: 5\n *UiValueLabel: 1 157.00\n(.*\n)* *UiLabel: AAPL\n *UiValueLabel: 1\n *UiValueLabel: 904.31\n(.*\n)* *UiLabel: PLN\n *UiValueLabel: 904.31\n"), runs[1].Last().Screen);
         }
     }
 }
