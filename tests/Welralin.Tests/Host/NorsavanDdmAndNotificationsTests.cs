@@ -33,24 +33,28 @@ tap Norsavan/Ui/Toolbar/MakeOrderDdm
 wait 2
 ";
 
-        [Fact]
-        public void StopOrderIsAcceptedAndATrailingStopFilled()
-        {
-            var screens = HostRun.Run("Norsavan", OpenDdm + @"
+        // A Stop order from the wizard's first page, with its side, count, limit and activation
+        // limit, sent from its summary.
+        static string Stop(string side, int count, int limit, int activation) => $@"
 tap DdmNext
 wait 1
-tap DdmBuy
+tap Ddm{side}
 wait 1
-type DdmCount 10
-type DdmLimit 135
-type DdmLimitAct 134
+type DdmCount {count}
+type DdmLimit {limit}
+type DdmLimitAct {activation}
 tap DdmNext
 wait 1
 tap DdmProcess
 wait 2
 tap SummarySend
 wait 2
-tap MessageBoxOk
+";
+
+        [Fact]
+        public void StopOrderIsAcceptedAndATrailingStopFilled()
+        {
+            var screens = HostRun.Run("Norsavan", OpenDdm + Stop("Buy", 10, 135, 134) + @"tap MessageBoxOk
 tap Menu
 tap MenuMakeDdmOrder
 type AssetName kghm
@@ -81,21 +85,7 @@ tap MenuMakeDdmOrder
 type AssetName FW20
 tap DdmAssetItem
 wait 2
-tap DdmNext
-wait 1
-tap DdmSell
-wait 1
-type DdmCount 1
-type DdmLimit 2000
-type DdmLimitAct 2500
-tap DdmNext
-wait 1
-tap DdmProcess
-wait 2
-tap SummarySend
-wait 2
-quit
-");
+" + Stop("Sell", 1, 2000, 2500) + "quit\n");
             Assert.Contains("UiCheckBox #Stop (zlecenie z limitem aktywacji): [x] Stop (zlecenie z limitem aktywacji)", screens.First(s => s.Command == "wait 2" && s.Screen.Contains("#DdmTypes")).Screen);
             string summary = screens[screens.FindIndex(s => s.Command == "tap DdmProcess") + 1].Screen;
             Assert.Contains("UiLabel #DdmSummaryKind: ZLECENIE Z LIMITEM AKTYWACJI", summary);
