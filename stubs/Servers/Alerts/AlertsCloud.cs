@@ -82,6 +82,7 @@ namespace Servers.Alerts
             }
         }
 
+        // Written at each change, to the state folder's Alerts.json.
         void Save()
         {
             lock (_lock)
