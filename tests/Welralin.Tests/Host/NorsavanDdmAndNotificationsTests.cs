@@ -7,7 +7,8 @@ namespace Welralin.Tests.Host
     // Norsavan jobs on the stand-in servers: a DDM+ Stop order (buy KGHM with an activation
     // limit) made from the details toolbar through the wizard's pages, confirmed in its summary
     // and accepted by Tallelio, then a trailing stop with a limit (sell KGHM) that the market
-    // triggers and fills; an ORO order's second order (the order types Tallelio allows in
+    // triggers and fills, and a Stop order of FW20Z2620 on jan's shares account, which Tallelio
+    // refuses; an ORO order's second order (the order types Tallelio allows in
     // conditional legs) and its summary; an OCO order, from the main menu, whose main buy fills,
     // whose stop loss triggers and fills and whose take profit is cancelled; a buy that trades at
     // once comes back as an execution notice, a toast over the main screen that a swipe brings in
@@ -32,24 +33,28 @@ tap Norsavan/Ui/Toolbar/MakeOrderDdm
 wait 2
 ";
 
-        [Fact]
-        public void StopOrderIsAcceptedAndATrailingStopFilled()
-        {
-            var screens = HostRun.Run("Norsavan", OpenDdm + @"
+        // A Stop order from the wizard's first page, with its side, count, limit and activation
+        // limit, sent from its summary.
+        static string Stop(string side, int count, int limit, int activation) => $@"
 tap DdmNext
 wait 1
-tap DdmBuy
+tap Ddm{side}
 wait 1
-type DdmCount 10
-type DdmLimit 135
-type DdmLimitAct 134
+type DdmCount {count}
+type DdmLimit {limit}
+type DdmLimitAct {activation}
 tap DdmNext
 wait 1
 tap DdmProcess
 wait 2
 tap SummarySend
 wait 2
-tap MessageBoxOk
+";
+
+        [Fact]
+        public void StopOrderIsAcceptedAndATrailingStopFilled()
+        {
+            var screens = HostRun.Run("Norsavan", OpenDdm + Stop("Buy", 10, 135, 134) + @"tap MessageBoxOk
 tap Menu
 tap MenuMakeDdmOrder
 type AssetName kghm
@@ -75,16 +80,21 @@ tap MenuOrders
 wait 1
 tap OrdersArchiveTab
 wait 1
-quit
-");
+tap Menu
+tap MenuMakeDdmOrder
+type AssetName FW20
+tap DdmAssetItem
+wait 2
+" + Stop("Sell", 1, 2000, 2500) + "quit\n");
             Assert.Contains("UiCheckBox #Stop (zlecenie z limitem aktywacji): [x] Stop (zlecenie z limitem aktywacji)", screens.First(s => s.Command == "wait 2" && s.Screen.Contains("#DdmTypes")).Screen);
             string summary = screens[screens.FindIndex(s => s.Command == "tap DdmProcess") + 1].Screen;
             Assert.Contains("UiLabel #DdmSummaryKind: ZLECENIE Z LIMITEM AKTYWACJI", summary);
             Assert.Contains("**Kupno** KGHM POLSKA MIEDZ, liczba **10**, limit **135.00**, cena aktywacji &nbsp;**134.00**", summary);
             Assert.Matches(new Regex(@"UiLabel: Prowizja\n *UiLabel: [\d.]+\n *UiLabel: pln\n"), summary);
             Assert.Contains("UiLabel #MessageBoxText: Zlecenie zostało przyjęte.", screens[screens.FindIndex(s => s.Command == "tap SummarySend") + 1].Screen);
-            Assert.Contains("UiLabel #DdmSummaryKind: KROCZĄCY PRÓG AKTYWACJI", screens[screens.FindLastIndex(s => s.Command == "tap DdmProcess") + 1].Screen);
-            Assert.Matches(new Regex(@"UiListBox #ArchiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Sprzedaż\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: \d+\.\d\d\n *UiLabel: Wykonane"), screens.Last().Screen);
+            Assert.Contains(screens, s => s.Screen.Contains("UiLabel #DdmSummaryKind: KROCZĄCY PRÓG AKTYWACJI"));
+            Assert.Matches(new Regex(@"UiListBox #ArchiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Sprzedaż\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: \d+\.\d\d\n *UiLabel: Wykonane"), screens[screens.FindIndex(s => s.Command == "tap OrdersArchiveTab") + 1].Screen);
+            Assert.Contains("UiLabel #MessageBoxText: Account does not trade the instrument", screens.Last().Screen);
         }
 
         [Fact]
