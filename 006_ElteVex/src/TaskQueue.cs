@@ -61,7 +61,7 @@ namespace ElteVex
 				// order even when earlier ones fault. An action that starts async work and returns
 				// does not hold back the next one.
 				newTask = this._task.TryGetTarget(out last) ? 
-					last.ContinueWith(_ => action(), TaskContinuationOptions.ExecuteSynchronously) : 
+					last.ContinueWith(_ => action(), TaskScheduler.Default) : 
 					Task.Run(action);
 
 				this._task.SetTarget(newTask);
