@@ -29,6 +29,7 @@ namespace EvroMex
 		/// </summary>
 		internal bool IsSubscribeStockCalendar => _stockCalendarReceiver != null && _commentsCalendarsRequest != null && !_commentsCalendarsRequest.StopProcess;
 		internal bool IsSubscribeMacroCalendar => _macroCalendarReceiver != null && _commentsCalendarsRequest != null && !_commentsCalendarsRequest.StopProcess;
+		internal bool IsSubscribeComments => _marketCommentReceiver != null && _commentsCalendarsRequest != null && !_commentsCalendarsRequest.StopProcess;
 		internal bool IsSubscribePap => _papReceiver != null && _papRequest != null && !_papRequest.StopProcess;
 
 		internal void Clear()

@@ -1919,6 +1919,14 @@ namespace EvroMex
 			}
 		}
 
+		public bool IsSubscribeComments()
+		{
+			lock (_tallelioClientSynchronization)
+			{
+				return _informationServicesManager.IsSubscribeComments;
+			}
+		}
+
 		public bool IsSubscribePap()
 		{
 			lock (_tallelioClientSynchronization)

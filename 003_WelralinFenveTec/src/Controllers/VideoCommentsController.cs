@@ -80,12 +80,15 @@ namespace Welralin.FenveTec.Controllers
         public void OnViewAdded()
         {
             _videoGetTimer.Callback += OnVideoGetTimer;
+            // The playlist ids arrive at login, after a tab kept from the last run is added.
+            _tallelioClient.YoutubePlayListIdsChangedHandler += OnVideoGetTimer;
             _ = RefreshList();
         }
 
         public void OnViewRemoved()
         {
             _videoGetTimer.Callback -= OnVideoGetTimer;
+            _tallelioClient.YoutubePlayListIdsChangedHandler -= OnVideoGetTimer;
             _videoGetTimer.Stop();
         }
 

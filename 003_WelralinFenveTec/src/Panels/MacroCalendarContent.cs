@@ -27,13 +27,16 @@ namespace Welralin.FenveTec.Panels
 
         protected override MacroCalendarController CreateController(string panelId)
         {
-            // The controller is told whether headers may be shown for the given panel id.
-            return new MacroCalendarController(CanShowHeaders(panelId));
+            // The controller is told whether headers may be shown for the given panel id, and
+            // whether the tab is visible: a tab restored visible changed before its controller was.
+            var controller = new MacroCalendarController(CanShowHeaders(panelId));
+            controller.OnMacroCalendarVisibleChanged(Visible);
+            return controller;
         }
 
         private void MacroCalendarVisibleChanged(object sender, EventArgs e)
         {
-            base.Controller.OnMacroCalendarVisibleChanged(base.Visible);
+            base.Controller?.OnMacroCalendarVisibleChanged(base.Visible);
         }
     }
 }

@@ -28,13 +28,16 @@ namespace Welralin.FenveTec.Panels
 
         protected override StockCalendarController CreateController(string panelId)
         {
-            // The controller is told whether headers may be shown for the given panel id.
-            return new StockCalendarController(CanShowHeaders(panelId));
+            // The controller is told whether headers may be shown for the given panel id, and
+            // whether the tab is visible: a tab restored visible changed before its controller was.
+            var controller = new StockCalendarController(CanShowHeaders(panelId));
+            controller.OnStockCalendarVisibleChanged(Visible);
+            return controller;
         }
 
         private void StockCalendarVisibleChanged(object sender, EventArgs e)
         {
-            base.Controller.OnStockCalendarVisibleChanged(base.Visible);
+            base.Controller?.OnStockCalendarVisibleChanged(base.Visible);
         }
     }
 }

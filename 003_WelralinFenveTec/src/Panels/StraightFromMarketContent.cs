@@ -312,7 +312,7 @@ namespace Welralin.FenveTec.Panels
 
 		private void RsqlClientStatusEventHandler(Object sender, ProviderStatusEventArgs args)
 		{
-			if (args.Status == ElteVex.Enums.MainServerStatus.Disconnected)
+			if (args.Status == ElteVex.Enums.MainServerStatus.Logged)
 			{
 				SubscribeWhenVisibleDisconect();
 			}
@@ -320,7 +320,7 @@ namespace Welralin.FenveTec.Panels
 
 		private void TallelioClientStatusChangedHandler(Object sender, TallelioClientStatusEventArgs args)
 		{
-			if (args.NorsavanClientStatus == TallelioClientStatus.Disconnected)
+			if (args.NorsavanClientStatus == TallelioClientStatus.Login)
 			{
 				SubscribeWhenVisibleDisconect();
 			}
@@ -330,7 +330,7 @@ namespace Welralin.FenveTec.Panels
 		{
 			if (_tallelioClient != null)
 			{
-				if (!_tallelioClient.IsSubscribeMacroCalendar() || !_tallelioClient.IsSubscribeStockCalendar())
+				if (!_tallelioClient.IsSubscribeComments())
 				{
 					SubscribeWhenVisibleDisconect();
 				}

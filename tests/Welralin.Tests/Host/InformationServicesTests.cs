@@ -27,13 +27,17 @@ namespace Welralin.Tests.Host
         [Fact]
         public void VideoCommentsListTheRecentVideosAndSwitchToOnePlaylist()
         {
-            var screens = HostRun.Run("Norsavan", Login + "tap MenuVideo\nwait 2\ntap ChangePlayList\ntap PlayList\nquit\n");
+            var runs = HostRun.Restarted("Norsavan", Login + "tap MenuVideo\nwait 2\ntap ChangePlayList\ntap PlayList\nquit\n",
+                HostRun.NorsavanLogin + "wait 1\nquit\n");
+            var screens = runs[0];
             string all = screens.Last(s => s.Command == "wait 2").Screen;
             Assert.Contains("UiButton #Video: Morning comment: banks lead the index", all);
             Assert.DoesNotContain("Index futures expiry", all);
             string school = screens.Last().Screen;
             Assert.Contains("UiLabel #PlayListTitle: Trading school", school);
             Assert.DoesNotContain("Morning comment", school);
+            // The tab kept at quit lists the videos once the playlist ids come with the login.
+            Assert.Contains("UiButton #Video: Morning comment: banks lead the index", runs[1].Last().Screen);
         }
 
         [Fact]
@@ -93,7 +97,7 @@ quit
         [Fact]
         public void StraightFromMarketOpensTodaysCommentWithItsLinkAndAttachmentAndTheArchive()
         {
-            var screens = HostRun.Run("Norsavan", Login + @"tap MenuStraightFromMarket
+            var runs = HostRun.Restarted("Norsavan", Login + @"tap MenuStraightFromMarket
 wait 2
 tap Comment
 tap CommentBody
@@ -104,7 +108,8 @@ wait 1
 tap CommentsArchive
 wait 2
 quit
-");
+", HostRun.NorsavanLogin + "wait 1\nquit\n");
+            var screens = runs[0];
             Assert.Contains("UiLabel #UnreadComments: 2", screens[screens.FindIndex(s => s.Command == "tap Comment") - 1].Screen);
             string screen = screens.Single(s => s.Command == "tap Comment").Screen;
             Assert.Contains("UiLabel #UnreadComments: 1", screen);
@@ -114,12 +119,14 @@ quit
             Assert.Contains("Platform: DownloadAndOpenFile https://127.0.0.1/zalaczniki/2010/raport-poranny.pdf", screens.Single(s => s.Command == "tap CommentBody").Screen);
             Assert.Contains("Platform: OpenWebsite https://127.0.0.1/zalaczniki/2010/raport-poranny.pdf", screens.Single(s => s.Command == "tap 2010").Screen);
             Assert.Contains("UiButton #Comment: Komentarz wczorajszy (Dzial analiz)", screens.Last().Screen);
+            // The tab shown at quit subscribes again at the next login.
+            Assert.Contains("UiButton #Comment: Komentarz poranny (Dzial analiz)", runs[1].Last().Screen);
         }
 
         [Fact]
         public void CalendarsShowTheirNearestDayAndAnotherChosenOne()
         {
-            var screens = HostRun.Run("Norsavan", Login + @"tap MenuStockCalendar
+            var runs = HostRun.Restarted("Norsavan", Login + @"tap MenuStockCalendar
 wait 2
 tap StockCalendarDate
 wait 2
@@ -128,8 +135,17 @@ tap MenuMacroCalendar
 wait 2
 tap MacroCalendarDate
 wait 2
+tap Menu
+tap MenuStraightFromMarket
+wait 2
+tap Welralin.FenveTec.Panels.StockCalendarContent
+quit
+", HostRun.NorsavanLogin + @"wait 1
+tap Welralin.FenveTec.Panels.MacroCalendarContent
+wait 1
 quit
 ");
+            var screens = runs[0];
             string last = System.DateTime.Today.AddDays(2).ToString("dd.MM.yy");
             Assert.Contains("UiLabel #StockCalendarSymbol: KGHM", screens[screens.FindIndex(s => s.Command == "tap StockCalendarDate") - 1].Screen);
             string stock = screens.Single(s => s.Command == "tap StockCalendarDate").Screen;
@@ -141,10 +157,16 @@ quit
             Assert.Contains("UiFlag #MacroCalendarCountry: PL", macro);
             Assert.Contains("UiImage #MacroCalendarImportance: Norsavan/Ui/MacroCalendarDataImportance_3", macro);
             Assert.Contains("UiMacroCalendarRow #MacroCalendarValues: 5.75 | 5.75 | 5.75 | " + System.DateTime.Today.ToString("dd.MM.yyyy"), macro);
-            string other = screens.Last().Screen;
+            string other = screens[screens.FindLastIndex(s => s.Command == "tap Menu") - 1].Screen;
             Assert.Contains("UiLabel #MacroCalendarDay: " + last, other);
             Assert.Contains("UiCheckBox #MacroCalendarItem: [ ] Stopa bezrobocia", other);
             Assert.Contains("UiMacroCalendarRow #MacroCalendarValues: 5.1 | 5.0 | " + System.DateTime.Today.AddDays(2).ToString("dd.MM.yyyy"), other);
+            // Straight from market opened after both calendars has its own subscription.
+            Assert.Contains("UiButton #Comment: Komentarz poranny (Dzial analiz)", screens.Last(s => s.Command == "wait 2").Screen);
+            // After a restart the stock calendar shown at quit and the macro one kept hidden are
+            // back with their days.
+            Assert.Contains("UiLabel #StockCalendarSymbol: KGHM", runs[1].First(s => s.Command == "wait 1").Screen);
+            Assert.Contains("UiCheckBox #MacroCalendarItem: [ ] Decyzja RPP", runs[1].Last().Screen);
         }
     }
 }
