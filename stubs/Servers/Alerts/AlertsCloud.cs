@@ -9,7 +9,8 @@
 // sessions, and every definition change sends a "definitions changed" CA. An event also goes by
 // the alert's channels: e-mail to the mail stand-in (Mail), SMS to standard error (kept in Sms)
 // and a push through the FCM stand-in (Fcm) to each device the user registered
-// (user/register_mobile), its value written with the instrument's precision. A new e-mail address
+// (user/register_mobile; a push token is taken from whoever registered it before), its value
+// written with the instrument's precision. A new e-mail address
 // is confirmed by opening the link mailed to it (GET confirm/<code>, no token). The alerts, their
 // events and the users' profiles are kept in the state folder's Alerts.json, written at each
 // change and read at start. Replies wrap the payload in one property; a refused request gives 4xx with
@@ -268,6 +269,14 @@ namespace Servers.Alerts
                     if (string.IsNullOrEmpty((string)mobile?["token"]))
                     {
                         return (400, Error("register_mobile", "missing token"));
+                    }
+                    // A push token belongs to the user who registered it last.
+                    foreach (var other in _profiles.Values)
+                    {
+                        foreach (var device in other.Mobiles.Where(m => (string)m.Value["token"] == (string)mobile["token"]).Select(m => m.Key).ToList())
+                        {
+                            other.Mobiles.Remove(device);
+                        }
                     }
                     profile.Mobiles[(string)mobile["devicetoken"] ?? ""] = mobile;
                     break;

@@ -73,21 +73,25 @@ quit
             Assert.Contains("UiButton #AlertModify: Zmień (disabled)", After(screens, "tap AlertsDefined"));
         }
 
-        // The alert (KGHM's change below 0 %) fires with the app in the background: its push is a
-        // notification, its value written with the instrument's precision, whose tap brings the app
-        // back on the alert history.
+        // The alert (KGHM's change below -0.1 %, met as the price falls through 128.50 the second
+        // time) fires with the app in the background: its push is a notification, its value written
+        // with the instrument's precision, whose tap brings the app back on the alert history. jan
+        // and anna each saved theirs in a run before; anna logs in on this phone and disconnects
+        // before jan logs in, so only jan's push reaches it.
         [Fact]
         public void AlertFiredInTheBackgroundIsANotificationThatOpensTheHistory()
         {
-            var screens = HostRun.Run("Tornera", TorneraLogin + Alert("ChangePrc", "0") + @"tap AlertSave
-wait 1
-background
-wait 25
+            const string AnnaLogin = "\ntype Group pro\ntype UserName anna\ntype Password haslo456\ntap Login\nwait 2\n";
+            string saved = Alert("ChangePrc", "-0.1") + "tap AlertSave\nwait 1\nquit\n";
+            var runs = HostRun.Restarted("Tornera", TorneraLogin + saved, AnnaLogin + saved, AnnaLogin + "tap Menu\ntap MenuConnection\n" + TorneraLogin + @"background
+wait 30
 notifications
 notification 1
 quit
 ");
+            var screens = runs[2];
             string listed = After(screens, "notifications");
+            Assert.Single(Regex.Matches(listed, "Notification: "));
             Assert.Matches(@"\nNotification: KGHM POLSKA MIEDZ \(1\): KGHM sprzedaż -\d+\.\d\d \([\d:]+\)$", listed);
             Assert.DoesNotContain("#AlertsHistoryList", listed);
             Assert.Matches(new Regex(@"#AlertsHistoryList\n *UiLabel: KGHM POLSKA MIEDZ \(1\)\n"), After(screens, "notification 1"));
