@@ -27,7 +27,7 @@ namespace Sitana.Framework.Cs
 
         public string StringValue
         {
-            get { return _builder.ToString(); }
+            get { lock (_builder) return _builder.ToString(); }
             set { Change(sb => sb.Append(value)); }
         }
 
@@ -43,22 +43,33 @@ namespace Sitana.Framework.Cs
 
         public void AppendFormat(string format, params object[] args)
         {
-            string old = _builder.ToString();
-            _builder.AppendFormat(format, args);
-            if (_builder.Length != old.Length)
+            int old;
+            lock (_builder)
+            {
+                old = _builder.Length;
+                _builder.AppendFormat(format, args);
+            }
+            if (_builder.Length != old)
                 ValueChanged?.Invoke();
         }
 
-        public override string ToString() => _builder.ToString();
+        public override string ToString() => StringValue;
 
-        // Rebuilds the text from scratch and raises ValueChanged only if it differs from before.
+        // Builds the new text aside, then replaces the old one in one step (threads may set a text
+        // at once), and raises ValueChanged only if it differs from before.
         private void Change(Action<StringBuilder> build)
         {
-            string old = _builder.ToString();
-            _builder.Clear();
-            build(_builder);
+            var text = new StringBuilder();
+            build(text);
+            bool changed;
+            lock (_builder)
+            {
+                changed = !_builder.Equals(text);
+                if (changed)
+                    _builder.Clear().Append(text);
+            }
 
-            if (!_builder.Equals(old.AsSpan()))
+            if (changed)
                 ValueChanged?.Invoke();
         }
     }

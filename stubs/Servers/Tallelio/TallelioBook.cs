@@ -79,7 +79,8 @@ namespace Servers.Tallelio
 
         // What the users did, in place of the data's: the accounts with their cash and positions,
         // demo registrations, orders, trades, cash operations (credit use among them), permissions
-        // that applications gave, the messages read and those to the help desk.
+        // that applications gave, the outlook's news of orders, the messages read and those to the
+        // help desk.
         void Load(JObject saved)
         {
             foreach (var (login, accounts) in saved["accounts"].ToObject<Dictionary<string, List<UserAccount>>>())
@@ -96,6 +97,7 @@ namespace Servers.Tallelio
             Operations.Clear();
             Operations.AddRange(saved["operations"].ToObject<List<(string, DateTime, int, double, string, string)>>());
             Data.Permissions = saved["permissions"].ToObject<Dictionary<string, Dictionary<string, bool>>>();
+            Data.Outlook.AddRange(saved["outlook"].ToObject<List<TallelioData.Item>>());
             ReadMessages.UnionWith(saved["readMessages"].ToObject<List<(string, int)>>());
             Helpdesk.AddRange(saved["helpdesk"].ToObject<List<(string, string, string, TallelioData.Item)>>());
             _lastOrderId = (int)saved["lastOrderId"];
@@ -110,7 +112,7 @@ namespace Servers.Tallelio
                 StateFile.Write(_stateFolder, "Book.json", new
                 {
                     accounts = Users.Users.Except(_demoDevices.Values).ToDictionary(u => u.Login, u => u.Accounts), demo = _demoDevices, orders = Orders,
-                    executions = Executions, operations = Operations, permissions = Data.Permissions, readMessages = ReadMessages, helpdesk = Helpdesk,
+                    executions = Executions, operations = Operations, permissions = Data.Permissions, outlook = Data.Outlook.Where(i => i.Time != null), readMessages = ReadMessages, helpdesk = Helpdesk,
                     lastOrderId = _lastOrderId, lastExecId = _lastExecId,
                 });
             }
@@ -440,6 +442,12 @@ namespace Servers.Tallelio
             lock (_lock)
             {
                 report = ReportOf(order, execType).Add(11, clOrdId);
+                // A cancelled order is news of the outlook, kept with the rest; its id is the order's.
+                if (execType == "4")
+                {
+                    Data.Outlook.Add(new TallelioData.Item { Id = int.Parse(order.Id), Account = order.Account, Time = DateTime.Now,
+                        Text = $"[Zlecenia] Zlecenie {report.Get(455)} na {report.Get(38)} szt. zostalo anulowane." });
+                }
                 Save();
             }
             Report?.Invoke(order.Account, report);

@@ -42,8 +42,10 @@ namespace Servers.Tallelio
             [JsonProperty("values")] public List<string> Values { get; set; } = new List<string>();
             [JsonProperty("unit")] public string Unit { get; set; }
             [JsonProperty("points")] public List<double> Points { get; set; } = new List<double>();
+            // When an outlook notice that the users' orders made came, in place of Day and Minute.
+            [JsonProperty("time")] public DateTime? Time { get; set; }
 
-            public DateTime Date => DateTime.Today.AddDays(Day).AddHours(9).AddMinutes(Minute);
+            public DateTime Date => Time ?? DateTime.Today.AddDays(Day).AddHours(9).AddMinutes(Minute);
         }
 
         // Cancelled orders of a past day, Count alike a minute apart from 9:00.

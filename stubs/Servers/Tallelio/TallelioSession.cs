@@ -469,7 +469,12 @@ namespace Servers.Tallelio
                 // A cancelled order is news of the outlook (category H), shown and notified.
                 if (report.Get(150) == "4")
                 {
-                    Send(Notice(account, "H", "B", NextNoticeId(), $"[Zlecenia] Zlecenie {report.Get(455)} na {report.Get(38)} szt. zostalo anulowane."));
+                    TallelioData.Item news;
+                    lock (_book.SyncRoot)
+                    {
+                        news = _book.Data.Outlook.Last(i => i.Id.ToString() == report.Get(37));
+                    }
+                    Send(Notice(account, "H", "B", news.Id, news.Text));
                 }
             }
         }
@@ -854,7 +859,12 @@ namespace Servers.Tallelio
             switch (type)
             {
                 case "O":
-                    foreach (var item in _book.Data.Outlook.Where(i => _book.FindAccount(User, i.Account) != null && (m.Get(10503) == "A" ? i.Account == m.Get(1) : i.Day == 0)))
+                    List<TallelioData.Item> outlook;
+                    lock (_book.SyncRoot)
+                    {
+                        outlook = _book.Data.Outlook.Where(i => _book.FindAccount(User, i.Account) != null && (m.Get(10503) == "A" ? i.Account == m.Get(1) : i.Date.Date == DateTime.Today)).ToList();
+                    }
+                    foreach (var item in outlook)
                     {
                         Send(NewsOf(item, "O", "N").Add(1, item.Account).Add(10702, "O"));
                     }

@@ -132,7 +132,7 @@ tap OrderProcess").Replace("OrderLimit 100", "OrderLimit 145\ntype OrderLimitAct
         [Fact]
         public void RestingOrderIsCancelledAndArchived()
         {
-            var screens = HostRun.Run("Norsavan", BuyAndOpenOrders + @"
+            var runs = HostRun.Restarted("Norsavan", BuyAndOpenOrders + @"
 tap OrderCancel
 wait 1
 tap SummarySend
@@ -143,7 +143,8 @@ wait 1
 doubletap NotificationOutlook
 wait 1
 quit
-");
+", Login + "tap Menu\ntap MenuOrders\nwait 1\ntap OrdersTabOutlook\nwait 2\nquit\n");
+            var screens = runs[0];
             string summary = screens.First(s => s.Command == "tap OrderCancel").Screen;
             Assert.Contains("UiLabel #SummaryHeader: Anulowanie zlecenia", summary);
             Assert.Contains("UiLabel #SummaryValidity: Na sesję", summary);
@@ -153,6 +154,8 @@ quit
             Assert.DoesNotContain("#OrderCancel", archive);
             Assert.Matches(new Regex(@"UiListBox #ArchiveOrders\n *UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: Kupno\n *UiLabel: \d+\n *UiLabel: 10\n *UiLabel: 100.00\n *UiLabel: Anulowane"), archive);
             Assert.Contains("UiLabel: Zlecenie KGHM na 10 szt. zostalo anulowane.", screens.Last().Screen);
+            // The outlook still lists it after a restart.
+            Assert.Contains("UiLabel: Zlecenie KGHM na 10 szt. zostalo anulowane.", runs[1].Last().Screen);
         }
     }
 }
