@@ -310,6 +310,8 @@ namespace Servers.Tallelio
                 }
                 order.Id = (++_lastOrderId).ToString();
                 order.TradeDate = order.TradeDate == default ? DateTime.Today : order.TradeDate;
+                // A leg whose main order a trade of the market has filled since it was placed waits no more.
+                order.Waiting = order.Waiting && !Orders.Any(o => o.Id == order.DdmGroup && o.Status == "2");
                 Orders.Add(order);
             }
             Emit(order, "0", order.ClOrdId);
