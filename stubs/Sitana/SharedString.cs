@@ -43,13 +43,14 @@ namespace Sitana.Framework.Cs
 
         public void AppendFormat(string format, params object[] args)
         {
-            int old;
+            bool changed;
             lock (_builder)
             {
-                old = _builder.Length;
+                int old = _builder.Length;
                 _builder.AppendFormat(format, args);
+                changed = _builder.Length != old;
             }
-            if (_builder.Length != old)
+            if (changed)
                 ValueChanged?.Invoke();
         }
 
