@@ -19,8 +19,8 @@ namespace ElteVex
 	//Enqueue( () => {awaiting some work} )    queue
 	//Enqueue( () => {run3} )   queue
 	//result execution: run1
-	//<after task ends> (in same thread!): run2
-	//<after task ends> (in same thread!): run3
+	//<after task ends> (next, on a pool thread, never inline under the queue's lock): run2
+	//<after task ends> (next, on a pool thread, never inline under the queue's lock): run3
 	//It often used for operations on passed resource or just for writes subscriptions in serial port communication
 	//
 
