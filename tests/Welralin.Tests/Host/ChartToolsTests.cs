@@ -31,10 +31,11 @@ wait 3
 quit
 ");
             Assert.Contains("UiRadioButton #ChartRange1R: ( ) 1R (disabled)", screens.First(s => s.Command == "tap Ui/Toolbar/Chart/ChartSettings").Screen);
-            // The wait label shows until the chart has applied the interval; the chart then gives
-            // its range for daily bars, and the long ranges are offered.
+            // The chart takes the daily interval at once and the long ranges are offered; the wait
+            // label may show until the chart has its daily data, and is gone once it gives its range.
             string day = screens.Single(s => s.Command == "tap ChartIntervalDay").Screen;
-            Assert.Contains("UiLabel #ChartPropertiesWait", day);
+            Assert.Contains("UiNomChart #Chart: Linear, Dzienny, ", day);
+            Assert.Contains("UiRadioButton #ChartIntervalDay: (o) 1 dzień", day);
             Assert.Contains("UiRadioButton #ChartRange5R: ( ) 5R\n", day);
             string applied = screens.Single(s => s.Command == "wait 2.5").Screen;
             Assert.DoesNotContain("#ChartPropertiesWait", applied);

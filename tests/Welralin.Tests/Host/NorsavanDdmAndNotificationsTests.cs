@@ -164,8 +164,12 @@ quit
             string summary = screens.Single(s => s.Command == "tap DdmProcess").Screen;
             Assert.Contains("UiLabel #DdmSummaryKind: JEDNO ANULUJE DRUGIE", summary);
             Assert.Contains("UiRichView #DdmSummaryText1: **Kupno** KGHM POLSKA MIEDZ, liczba **10**, limit **150.00**, ważne **Na sesję**", summary);
-            string leg = @"(\n.*){3}\n *UiLabel: Sprzedaż\n.*\n *UiLabel: 10\n *UiLabel: PKC\n *UiLabel: ";
-            Assert.Matches(new Regex(@"UiLabel: 150.00\n *UiLabel: Wykonane" + leg + "Anulowane" + leg + "Wykonane"), screens.Last().Screen);
+            // The three orders may share one second, so each row is found on its own, by the number
+            // that the main order, its take-profit and its stop-loss get in that order.
+            string archive = screens.Last().Screen, row = @"UiLabel: KGHM POLSKA MIEDZ\n *UiLabel: {0}\n *UiLabel: {1}\n *UiLabel: 10\n *UiLabel: {2}\n *UiLabel: {3}\n";
+            Assert.Matches(string.Format(row, "Kupno", "1000000001", "150.00", "Wykonane"), archive);
+            Assert.Matches(string.Format(row, "Sprzedaż", "1000000002", "PKC", "Anulowane"), archive);
+            Assert.Matches(string.Format(row, "Sprzedaż", "1000000003", "PKC", "Wykonane"), archive);
         }
 
         [Fact]
