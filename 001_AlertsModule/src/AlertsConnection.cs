@@ -32,6 +32,7 @@ public class AlertsConnection : IAlertsConnection
 
     private readonly object _alertConnectionLock = new object();
     private readonly object _connectInProgressLock = new object();
+    private readonly object _reconnectInProgressLock = new object();
 
     private readonly IAlertsConnectionTokenProvider _tokenProvider;
     private IExceptionHelper ExceptionHelper { get; }
@@ -126,9 +127,9 @@ public class AlertsConnection : IAlertsConnection
     {
         try
         {
-            // Shares the lock object with ConnectAsync, but the event it waits on is a separate
-            // one, so a reconnect and a connect are not serialized against each other.
-            lock (_connectInProgressLock)
+            // Uses its own lock object and its own event, so a reconnect and a connect are not
+            // serialized against each other.
+            lock (_reconnectInProgressLock)
             {
                 _reconnectInProgress.Wait();
                 _reconnectInProgress.Reset();
