@@ -37,6 +37,7 @@ namespace AlertsModule.Helpers
                 {
                     MessageProvider.SendServiceError(response.StatusCode);
                 }
+                response.Close();
             }
             else
             {
