@@ -50,6 +50,7 @@ namespace EvroMex.MessagesReceived
 				// Add.
 				case FixDefines.TagTotNumReports:
 					int totNumReports = int.Parse(value);
+					TotalNumberReports = totNumReports;
 					if (totNumReports > 0)
 						ListPapNews = new List<PapNews>(totNumReports);
 					return true;
