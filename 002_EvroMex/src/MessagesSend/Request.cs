@@ -210,8 +210,8 @@ namespace EvroMex.MessagesSend
         {
             // Tags 9 and then 8 are both inserted at index 0, so the final order is 8, 9, header.
             // The length covers everything after the 9 field and before the 10 field. It counts
-            // chars rather than bytes, so it matches the byte count only for single-byte text.
-            InsertFieldValue(header, 0, 9, header.Length + _messageBody.Length);
+            // the bytes as they are sent.
+            InsertFieldValue(header, 0, 9, Encoding.UTF8.GetByteCount(header.ToString()) + _messageBodyBuffer.Count);
             InsertFieldValue(header, 0, 8, "FIXT.1.1");
         }
 
