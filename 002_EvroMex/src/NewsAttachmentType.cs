@@ -19,9 +19,9 @@ namespace EvroMex
 				n = stringValue[0] | (stringValue[1] << 8);
 			var sn = $"{n}";
 			var legalValue = _defaultValue;
-			// The number is parsed as a decimal string, so only values declared in the enum
+			// The number is parsed as a decimal string, and only values declared in the enum
 			// succeed.
-			if (Enum.TryParse(sn, out legalValue))
+			if (Enum.TryParse(sn, out legalValue) && Enum.IsDefined(typeof(NewsAttachmentTypeValue), legalValue))
 			{
 				_value = legalValue;
 				return true;
