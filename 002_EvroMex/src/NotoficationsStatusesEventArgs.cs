@@ -9,6 +9,14 @@ namespace EvroMex
 	{
 		private List<NotificationStatus> _notoficationStatuses;
 
+		public List<NotificationStatus> NotoficationStatuses
+		{
+			get
+			{
+				return _notoficationStatuses;
+			}
+		}
+
 		public override bool IsValid
 		{
 			get
