@@ -51,7 +51,7 @@ namespace EvroMex
         /// </summary>
         private void RecalculateHashCode()
         {
-            _hashCode = (Account + Isin + Market?.ShortName + Currency).GetHashCode();
+            _hashCode = (Account + Isin?.ToUpperInvariant() + Market?.ShortName + Currency).GetHashCode();
         }
     }
 }
