@@ -32,6 +32,8 @@ namespace EvroMex
 
 		private readonly object _synchObject = new object();
 
+		private readonly object _parseSynchObject = new object();
+
 		private readonly Encoding _isoEncoding = new IsoLatin2Encoding();
 
 		private Queue<byte[]> _dataToProcess = new Queue<byte[]>();
@@ -73,7 +75,7 @@ namespace EvroMex
 			_messageProcessor = messageProcessor;
 			// The worker starts here, but its loop exits at once while _run is false;
 			// StartWorkingThread must be called to begin processing.
-			TaskHelper.HandleTaskExceptionIfOccurr(Task.Factory.StartNew(ProcessMessage, TaskCreationOptions.LongRunning, _messageProcessorCancelationToken.Token));
+			TaskHelper.HandleTaskExceptionIfOccurr(Task.Factory.StartNew(ProcessMessage, _messageProcessorCancelationToken.Token, _messageProcessorCancelationToken.Token));
 		}
 
 		public void ClearParser()
@@ -106,16 +108,22 @@ namespace EvroMex
 
 		private void ProcessMessage(object state)
 		{
+			CancellationToken token = (CancellationToken)state;
 			byte[] receivedData = null;
-			while (_run)
+			while (_run && !token.IsCancellationRequested)
 			{
 				try
 				{
-					if (GetMessage(out receivedData))
+					bool got;
+					lock (_parseSynchObject)
 					{
-						ParseMessage(receivedData);
+						got = !token.IsCancellationRequested && GetMessage(out receivedData);
+						if (got)
+						{
+							ParseMessage(receivedData);
+						}
 					}
-					else
+					if (!got)
 					{
 						// The timeout bounds the wait so a stop is noticed even if the event is
 						// missed.
@@ -175,8 +183,9 @@ namespace EvroMex
 				_run = true;
 			}
 			// A new token source is needed because the previous one may already be cancelled.
+			_messageProcessorCancelationToken.Cancel();
 			_messageProcessorCancelationToken = new CancellationTokenSource();
-			TaskHelper.HandleTaskExceptionIfOccurr(Task.Factory.StartNew(ProcessMessage, TaskCreationOptions.LongRunning, _messageProcessorCancelationToken.Token));
+			TaskHelper.HandleTaskExceptionIfOccurr(Task.Factory.StartNew(ProcessMessage, _messageProcessorCancelationToken.Token, _messageProcessorCancelationToken.Token));
 		}
 
 		public void StopWorkingThread()
@@ -271,11 +280,11 @@ namespace EvroMex
 							AddCodeField();
 							ClearCodeValue();
 						}
-						else if (c == '=')
+						else if (c == '=' && !_receiveCode)
 						{
 							_receiveCode = true;
 							// Everything before '=' is the numeric tag; a later '=' in the value
-							// will re-parse the tag.
+							// is kept as part of the value.
 							_code = StringBuilderParsers.ParseInt32(_codeBuffer);
 							if (IsEncodedFieldCode())
 							{
