@@ -213,6 +213,9 @@ namespace Welralin.FenveTec.Controllers
                 RsqlStatus.StringValue = UiStatusAnalyzer.StatusToString(status, delayInSecond);
                 UpdateVisibilityRsqlIcon(status, ProviderStatus.IsDelayed(delayInSecond));
                 UpdateVisibilityButtons(status, _bosServiceProvider.TallelioClientStatus);
+                var wasStatus = _bosServiceProvider.WasClientStatus;
+                WasStatus.StringValue = UiStatusAnalyzer.StatusToString(wasStatus, delayInSecond);
+                UpdateVisibilityWasIcon(wasStatus, ProviderStatus.IsDelayed(delayInSecond));
             });
         }
 
