@@ -161,12 +161,12 @@ namespace Welralin.FenveTec.Controllers
                             int idx2 = ~idx;
                             if (idx2 < availableDates.Count)
                             {
-                                _currentDate = availableDates[idx2];
+                                UpdateCurrentDate(availableDates[idx2]);
                                 subscribe = true;
                             }
                             else if (idx2 == availableDates.Count)
                             {
-                                _currentDate = availableDates[idx2 - 1];
+                                UpdateCurrentDate(availableDates[idx2 - 1]);
                                 subscribe = true;
                             }
                         }
