@@ -1226,9 +1226,8 @@ namespace Welralin.FenveTec.Controllers
         {
             if (!CheckTimeValidity(time))
                 return;
-            // The chosen time is placed on the server's trade date, not on the date chosen as the
-            // start.
-            _data.ExpireDate =  _data.SecInfoResponse.TradeDate.GetValueOrDefault() + time;
+            // The chosen time is placed on the date chosen as the start.
+            _data.ExpireDate =  _data.CurrentCommisionData.TradeDate.Date + time;
             UpdateUi();
         }
 
