@@ -618,13 +618,12 @@ namespace Welralin.FenveTec.Controllers
             bool change = UpdateOrdersList(orders, _activeOrdersUnfiltered);
 
             // Drops items whose Order is no longer in the server list. When orders is null,
-            // everything is removed, including the show-all button; it is added back below if
-            // still needed.
+            // every order item is removed. The show-all button is kept here and handled below.
             int i = 0;
             while (i < _activeOrdersUnfiltered.Count)
             {
                 OrderItem orderItem = _activeOrdersUnfiltered[i];
-                if (orders == null || orderItem != null && !orders.Contains(orderItem.Order))
+                if (orderItem != _showAllButton && (orders == null || orderItem != null && !orders.Contains(orderItem.Order)))
                 {
                     change = true;
                     _activeOrdersUnfiltered.RemoveAt(i);
