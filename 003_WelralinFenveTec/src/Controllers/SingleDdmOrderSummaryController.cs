@@ -136,8 +136,9 @@ namespace Welralin.FenveTec.Controllers
         public void Send()
         {
             ShowWaitForResponse(true);
-            // Subscribed before sending so a fast reply is not missed; it is removed only on a
-            // valid reply or a non-disconnect error.
+            // Subscribed before sending so a fast reply is not missed; an earlier subscription is
+            // dropped first, and it is otherwise removed on a valid reply or a non-disconnect error.
+            Summary.Order.OrderMultilegHandler -= OnOrderSent;
             Summary.Order.OrderMultilegHandler += OnOrderSent;
             Services.Get<TallelioClient>().NewOrderDDM(Summary.Order);
         }
