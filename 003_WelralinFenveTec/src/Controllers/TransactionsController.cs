@@ -236,7 +236,10 @@ namespace Welralin.FenveTec.Controllers
             if (_transRequest?.OrderId != null && !string.IsNullOrEmpty(_transRequest.OrderId.ToString()) &&
                 !isRequestFilter)
             {
-                ClearData();
+                lock (_transLock)
+                {
+                    ClearData();
+                }
                 RequestArchiveTransactions();
             }
             else
@@ -809,6 +812,11 @@ namespace Welralin.FenveTec.Controllers
             {
                 lock (_transLock)
                 {
+                    if (!ReferenceEquals(sender, _transRequest))
+                    {
+                        return;
+                    }
+
                     if (args.IsValid && args.Transactions.Count > 0)
                     {
                         // When no page is pending, the received list is adopted as it is. It is
