@@ -365,12 +365,14 @@ namespace Welralin.FenveTec.Controllers
             
 			// Always parsed with the en-US culture, so the dot is the decimal separator whatever
 			// the device locale.
-			double.TryParse(text, NumberStyles.Float, EditNumberCulture, out _ammount);
-			if (_ammount < 0d || 99999999.99d < _ammount)
+			double parsed;
+			double.TryParse(text, NumberStyles.Float, EditNumberCulture, out parsed);
+			if (parsed < 0d || 99999999.99d < parsed)
 			{
 				return Amount.StringValue;
 			}
 
+			_ammount = parsed;
 			ChangeAvailabilityAcceptButton(false);
 			Amount.StringValue = text;
 			return text;
@@ -400,6 +402,11 @@ namespace Welralin.FenveTec.Controllers
 			if (Services.Get<AuthorizationSettingsNorsavan>().Demo)
 			{
 				MessageBox.Message(":demoModeText", ":demoModeCaption");
+				return;
+			}
+
+			if (_currentDestination == null)
+			{
 				return;
 			}
 
