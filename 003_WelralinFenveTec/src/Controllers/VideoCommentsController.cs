@@ -102,6 +102,7 @@ namespace Welralin.FenveTec.Controllers
             }
             catch (Exception)
             {
+                _videoGetTimer.Start();
             }
             finally
             {
@@ -156,6 +157,8 @@ namespace Welralin.FenveTec.Controllers
                     }
                     currentItems.ForEach((itr) =>
                     {
+                        _playLists[AllPlayList].Remove(itr);
+                        VideoCommentItems.Remove(itr);
                         itr.Dispose();
                     });
                     currentItems.Clear();
@@ -312,7 +315,7 @@ namespace Welralin.FenveTec.Controllers
                     itr.Dispose();
                 }
             });
-            // The timer restarts only after a completed pass, so a failing pass leaves it stopped.
+            // The timer restarts after a completed pass; a failing pass restarts it in RefreshList.
             _videoGetTimer.Start();
         }
 
