@@ -43,7 +43,7 @@ namespace Welralin.FenveTec.DataObject
         {
             if (this._playList == VideoCommentsController.AllPlayList)
             {
-                return -1;
+                return other._playList == VideoCommentsController.AllPlayList ? 0 : -1;
             }
 
             if (other._playList == VideoCommentsController.AllPlayList)
