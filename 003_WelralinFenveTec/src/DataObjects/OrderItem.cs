@@ -305,7 +305,7 @@ namespace Welralin.FenveTec.DataObjects
          if (specificBrokerAccount != null)
             {
             string accDesc = $"{specificBrokerAccount.Number} {specificBrokerAccount.NumberDescription(false)}";
-            account = specificBrokerAccount.IsMulticurrencyAccount ? $"{accDesc} ({_orderObject.SettlementCurrency.ValueDesc})" : accDesc;
+            account = specificBrokerAccount.IsMulticurrencyAccount && _orderObject.SettlementCurrency != null ? $"{accDesc} ({_orderObject.SettlementCurrency.ValueDesc})" : accDesc;
             }
          // After a confirmed cancel the displayed values are refreshed. The second callback does
          // nothing.
