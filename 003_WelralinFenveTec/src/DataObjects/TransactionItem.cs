@@ -118,8 +118,8 @@ namespace Welralin.FenveTec.DataObjects
         }
 
         /// <summary>
-        /// The triple .Value unwraps the shared field down to the raw double and throws if the
-        /// value or commission is null, for example after a zero exchange rate.
+        /// The shared fields are unwrapped down to the raw double. A null value or commission,
+        /// for example after a zero exchange rate, counts as zero.
         /// </summary>
         public override void UpdateSummaryData(TransactionSummaryItem summaryItem)
         {
