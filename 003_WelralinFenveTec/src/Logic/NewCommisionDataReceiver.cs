@@ -192,8 +192,8 @@ namespace Welralin.FenveTec.Logic
             for (int i = 0; i < offersLines.OffersLine.Count; ++i)
             {
                 var item = offersLines.OffersLine[i];
-                // A zero price on one side leaves that level's stored value unchanged and does not
-                // clear it; only level 0 also resets the displayed fields.
+                // A zero price on one side clears that level's stored value; only level 0 also
+                // resets the displayed fields.
                 if (item.Sell != 0)
                 {
                     _sellValue[i] = item.Sell;
@@ -207,10 +207,15 @@ namespace Welralin.FenveTec.Logic
                         SellVolume.Set(fieldValue);
                     }
                 }
-                else if (i == 0)
+                else
                 {
-                    SellValue.Set(default(FieldValue));
-                    SellVolume.Set(default(FieldValue));
+                    _sellValue[i] = 0.0;
+                    _sellVolume[i] = 0.0;
+                    if (i == 0)
+                    {
+                        SellValue.Set(default(FieldValue));
+                        SellVolume.Set(default(FieldValue));
+                    }
                 }
                 if (item.Buy != 0)
                 {
@@ -225,10 +230,15 @@ namespace Welralin.FenveTec.Logic
                         BuyVolume.Set(fieldValue);
                     }
                 }
-                else if (i == 0)
+                else
                 {
-                    BuyValue.Set(default(FieldValue));
-                    BuyVolume.Set(default(FieldValue));
+                    _buyValue[i] = 0.0;
+                    _buyVolume[i] = 0.0;
+                    if (i == 0)
+                    {
+                        BuyValue.Set(default(FieldValue));
+                        BuyVolume.Set(default(FieldValue));
+                    }
                 }
             }
             // Levels beyond those received are zeroed so shorter books don't leave old offers
