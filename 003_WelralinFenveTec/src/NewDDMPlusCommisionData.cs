@@ -1424,7 +1424,7 @@ namespace Welralin.FenveTec
             {
                 var ActLimit = GetActivationLimit();
 
-                if (ActLimit >= SecInfoResponse.NorsavanActConditionMin)
+                if (ActLimit >= SecInfoResponse?.NorsavanActConditionMin)
                     return true;
                 else
                     return false;
