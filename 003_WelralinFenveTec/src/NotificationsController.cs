@@ -130,7 +130,8 @@ namespace Welralin.FenveTec
 		/// </summary>
 		protected override void Update(float time)
 		{
-			while (_notificationsToAdd.Count > 0)
+			int count = _notificationsToAdd.Count;
+			while (count-- > 0)
 				PushNotification(_notificationsToAdd.Dequeue());
 		}
 	}
