@@ -41,7 +41,7 @@ namespace Welralin.FenveTec.Panels
 		private List<DateTime> _availableMarketDates;
 		private List<DateTime> _availableSessionDates;
 		private ArchiveItem _archiveItem;
-		private static bool _canAddArchiveItem = true;
+		private bool _canAddArchiveItem = true;
 
 		protected override string SmallPanelPath
 		{
@@ -91,6 +91,8 @@ namespace Welralin.FenveTec.Panels
 			base.Trashed();
 
 			CommonSettings.Instance.ThemeChanged -= StraightFromMarketContent_ThemeChanged;
+
+			_prepareItemsTimer.Dispose();
 
 			_tallelioClient.StopSubscribeComments();
 
