@@ -35,6 +35,8 @@ namespace Welralin.FenveTec.Views
 
             _chartArea = rc;
 
+            _blocks.Clear();
+
             // Each bar takes 60% of a time unit: 50 pixels per unit gives 30 pixel bars.
             int blockSize = timeUnitWidth * 6 / 10;
 
