@@ -155,10 +155,14 @@ namespace Welralin.FenveTec.Views
             // With equal min and max the tick search is skipped and fraction stays at half the
             // padded span.
             oneValue = (minValue == maxValue);
-            // Padding by 1% each way keeps extreme points off the frame; for negative values this
-            // scaling narrows the range instead of widening it.
-            minValue *= 0.99;
-            maxValue *= 1.01;
+            // Padding by 1% of each magnitude widens the range and keeps extreme points off the frame.
+            minValue -= Math.Abs(minValue) * 0.01;
+            maxValue += Math.Abs(maxValue) * 0.01;
+            if (minValue == maxValue)
+            {
+                minValue = -1;
+                maxValue = 1;
+            }
             // Starting exponent is one power of ten above the span, e.g. span 37 gives Log10 about
             // 1.57, so exponent 2 and the first step 100/2 = 50.
             int exponent = (int)Math.Log10(Math.Abs(maxValue - minValue)) + 1;
@@ -195,7 +199,7 @@ namespace Welralin.FenveTec.Views
             exponent = (int)Math.Ceiling(-Math.Log10(fraction));
             exponent = Math.Max(0, exponent);
             string numericFormat = string.Format("{{0:n{0}}}", exponent);
-            int numberOfFractions = (int)((end - start) / fraction);
+            int numberOfFractions = (int)Math.Round((end - start) / fraction);
             int halfTicHeight = (int)Math.Ceiling(_font.MeasureString("00").Y);
             // Leaves half a line above the top tick label plus a line for the dates below, minus
             // the configured axes space.
@@ -208,9 +212,9 @@ namespace Welralin.FenveTec.Views
             int yOffset = axisLength;
             int  yOffsetForChartArea = axisLength;
             int ticCount = 0;
-            // Epsilon lets the last tick survive float accumulation error when currentValue lands
-            // almost exactly on end.
-            for (double currentValue = start; currentValue <= end + double.Epsilon; currentValue += fraction)
+            // Half a step of tolerance lets the last tick survive float accumulation error when
+            // currentValue lands almost exactly on end.
+            for (double currentValue = start; currentValue <= end + fraction / 2; currentValue += fraction)
             {
                 var ticText = string.Format(NumericCulture, numericFormat, currentValue);
                 int ticWidth = (int)Math.Ceiling(_font.MeasureString(ticText).X);
