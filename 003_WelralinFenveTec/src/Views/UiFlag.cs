@@ -200,6 +200,13 @@ namespace Welralin.FenveTec.Views
 
 			Rectangle bounds = ScreenBounds;
 
+			int textHeight = (int)_font.MeasureString("...").Y;
+
+			if (_verticalContentAlignment == VerticalContentAlignment.Center)
+				bounds.Y += (bounds.Height - textHeight) / 2;
+			else if (_verticalContentAlignment == VerticalContentAlignment.Bottom)
+				bounds.Y += bounds.Height - textHeight;
+
 			if (_image != null)
 			{
 				Vector2 imageSize = new Vector2(_image.Width, _image.Height) * ImageScale;
