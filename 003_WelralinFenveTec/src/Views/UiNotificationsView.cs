@@ -323,9 +323,9 @@ namespace Welralin.FenveTec.Views
                         {
                             _sortList[top_index] = type;
                             _sortList[index] = above;
-                            // Moving up one slot shifts the row's rest position up by a row, so
-                            // the offset grows by the row height to keep it under the finger.
-                            dragged.OffsetY += dragged.Bounds.Height;
+                            // Moving up one slot shifts the row's rest position up by the passed
+                            // row's slot, so the offset grows by that height to keep it under the finger.
+                            dragged.OffsetY += _positions[above].Height;
                             retry = true;
 
                             continue;
@@ -348,7 +348,7 @@ namespace Welralin.FenveTec.Views
                             _sortList[bottom_index] = type;
                             _sortList[index] = bellow;
                             retry = true;
-                            dragged.OffsetY -= dragged.Bounds.Height;
+                            dragged.OffsetY -= _positions[bellow].Height;
                             continue;
                         }
                     }
