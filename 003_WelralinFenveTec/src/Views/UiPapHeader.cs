@@ -234,7 +234,7 @@ namespace Welralin.FenveTec.Views
                 drawPos.Y += _titleTextLineHeight;
             }
 
-            if (_unavaliable.Value)
+            if (_unavaliable.Value && _unavaliableImage != null)
             {
                 float scale = _unavaliableImageScale.Value( true);
                 // The unavailable image is centred between the start of the second column and the
