@@ -24,6 +24,7 @@ namespace Welralin.CommonUi
 	{
 		private Chart _chart;
 		private InstrumentContent _content;
+		private bool _readingBack;
 
 		public static void Show(Side side, InstrumentContent content)
 			{
@@ -66,6 +67,7 @@ namespace Welralin.CommonUi
 				(
 				(v) =>
 					{
+					if (_readingBack) return;
 					// The wait indicator is shown before the change request and hidden only when
 					// the chart raises its change event.
 					WaitForResponseVisible.Value = true;
@@ -94,6 +96,7 @@ namespace Welralin.CommonUi
 				(
 				(v) =>
 					{
+					if (_readingBack) return;
 					WaitForResponseVisible.Value = true;
 					
 					_chart.ChangeSessionCount(ChartHelper.RangeIndexToSessions((ChartRangeIndex)v));
@@ -124,8 +127,10 @@ namespace Welralin.CommonUi
 			{
 			Task.Factory.StartNew(() =>
 				{
+				_readingBack = true;
 				CurrentRange.Value = (int)ChartHelper.SessionsToRangeIndex(_chart.CurrentSessionCount);
 				CurrentType.Value = (int)_chart.ChartType;
+				_readingBack = false;
 				WaitForResponseVisible.Value = false;
 				});
 			}
