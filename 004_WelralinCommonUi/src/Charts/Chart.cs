@@ -168,7 +168,7 @@ namespace Welralin.CommonUi.Charts
         private readonly object _actionSynchronization = new object();
         private readonly AutoResetEvent _processDataEvent = new AutoResetEvent(false);
         private readonly LinkedList<Action> _actionToDo = new LinkedList<Action>();
-        private readonly CancellationTokenSource _messageProcessorCancelationToken = new CancellationTokenSource();
+        private CancellationTokenSource _messageProcessorCancelationToken = new CancellationTokenSource();
         private volatile bool _run;
 
         #endregion Message Processing
@@ -1423,6 +1423,7 @@ namespace Welralin.CommonUi.Charts
         /// </summary>
         public void StartWorkingThread()
         {
+            CancellationToken token;
             lock (_actionSynchronization)
             {
                 if (!_symbolPropertiesReceived)
@@ -1431,11 +1432,13 @@ namespace Welralin.CommonUi.Charts
                 if (_run)
                     return;
                 _run = true;
+                // The token is cancelled by StopWorkingThread, so a new source is created before
+                // the worker is started again.
+                if (_messageProcessorCancelationToken.IsCancellationRequested)
+                    _messageProcessorCancelationToken = new CancellationTokenSource();
+                token = _messageProcessorCancelationToken.Token;
             }
-            // The token is cancelled by StopWorkingThread and never recreated. After that,
-            // StartNew with the same token may produce a task that never runs, even though _run is
-            // already true.
-            Task.Factory.StartNew(ProcessMessage, TaskCreationOptions.LongRunning, _messageProcessorCancelationToken.Token);
+            Task.Factory.StartNew(ProcessMessage, TaskCreationOptions.LongRunning, token);
         }
 
         /// <summary>
