@@ -654,7 +654,7 @@ namespace Welralin.CommonUi.Charts
                 // value, or by 1 when the value is zero. Example: 50 gives 45 to 55.
                 if (minValue == maxValue)
                 {
-                    var value = maxValue * 0.1f;
+                    var value = Math.Abs(maxValue * 0.1f);
                     if (value == 0)
                     {
                         value = 1;
