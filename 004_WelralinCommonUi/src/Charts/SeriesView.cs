@@ -116,6 +116,11 @@ namespace Welralin.CommonUi.Charts
             _leastValue = float.MaxValue;
             _mostValue = float.MinValue;
 
+            if (_serieOhlc == null)
+            {
+                return;
+            }
+
             foreach (Ohlc candle in _serieOhlc)
             {
                 if (candle.IsFilled)
@@ -153,15 +158,16 @@ namespace Welralin.CommonUi.Charts
                 // With nothing to show, the Ohlc array is dropped and false tells the caller to
                 // skip aggregation.
                 _serieOhlc = null;
+                _aggregationParams.DisplayCount = 0;
                 return false;
             }
 
-            if (_serieOhlc.Length != newSize)
+            if (_serieOhlc == null || _serieOhlc.Length != newSize)
             {
                 _serieOhlc = new Ohlc[newSize];
             }
 
-            _aggregationParams.stepSize = (int)Math.Ceiling(newSize / (double)recordDisplayCount);
+            _aggregationParams.stepSize = (int)Math.Ceiling(recordDisplayCount / (double)newSize);
 
             int i = firstIndex;
 
