@@ -74,6 +74,13 @@ namespace Welralin.CommonUi
 			_showAllSubscribedSymbolsWhenEmpty = parameters.Get<bool>("ShowAllSubscribedSymbolsWhenEmpty");
 			_initialSymbolList = parameters.Get<IEnumerable<Symbol>>("InitialSymbolList");
 			_closeOnAsset = parameters.Get<bool>("CloseOnAsset");
+
+			if (_assetListController != null)
+				{
+				_assetListController.ShowAllSubscribedSymbolsWhenEmpty = _showAllSubscribedSymbolsWhenEmpty;
+				_assetListController.InitialSymbolList = _initialSymbolList;
+				_assetListController.Clear();
+				}
 			}
 		
 		/// <summary>
