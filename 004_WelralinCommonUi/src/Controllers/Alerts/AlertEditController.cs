@@ -249,7 +249,7 @@ namespace Welralin.CommonUi.Controllers.Alerts
                         return;
                     }
 
-                    OnCancel();
+                    UiTask.BeginInvoke(() => { OnCancel(); });
                 }
                 catch (Exception)
                 {
@@ -542,7 +542,7 @@ namespace Welralin.CommonUi.Controllers.Alerts
 
                 _userData = await Singleton<CloudService>.Instance.GetProfileAsync();
 
-                // Alert data is only (re)built when the ISIN differs from the first symbol picked.
+                // Alert data is only (re)built when the ISIN differs from the previous symbol picked.
                 // Choosing the same asset again keeps the conditions already entered, and the ISIN
                 // check ignores case.
                 if (_prevSelectSymbol == null || !string.Equals(_prevSelectSymbol.Isin, symbol.Isin, StringComparison.InvariantCultureIgnoreCase))
@@ -563,13 +563,9 @@ namespace Welralin.CommonUi.Controllers.Alerts
                     }
                 }
 
-                // _prevSelectSymbol only ever holds the first symbol chosen during this screen's
-                // life. A later switch to a different asset is compared against that first one, so
-                // switching back to it leaves the data as it is.
-                if (_prevSelectSymbol == null)
-                {
-                    _prevSelectSymbol = symbol;
-                }
+                // _prevSelectSymbol holds the last symbol chosen during this screen's life. A later
+                // switch to a different asset is compared against that one.
+                _prevSelectSymbol = symbol;
 
                 // Clearing the group separator makes values such as 12345.5 render as "12345.5"
                 // and not "12,345.5", so the hint and the limit text stay in the form the limit
