@@ -328,6 +328,7 @@ namespace Welralin.CommonUi.Controllers.Alerts
             if (_refreshTime <= 0)
             {
                 _refreshTime = 15;
+                lock (_collectionAlertsSync)
                 for (int i = 0; i < GeneratedAlerts.Count; i++)
                 {
                     GeneratedAlerts[i].SetUnread();
