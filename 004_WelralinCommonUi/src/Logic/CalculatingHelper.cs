@@ -29,17 +29,17 @@ namespace Welralin.CommonUi.Logic
                 decimal div = (decimal)value / (decimal)tick;
                 decimal mod = (decimal)value % (decimal)tick;
                 CorectionAlgorytm(ref correction, mod, sign);
-                // The int cast truncates, so values above 2^31 ticks overflow.
-                value = (((int)div) + (sign + correction)) * tick;
+                // The quotient is floored before the int cast, so values above 2^31 ticks overflow.
+                value = (((int)Math.Floor(div)) + (sign + correction)) * tick;
             }
             else
             {
                 value += sign;
             }
             
-            // For tick 0.05, Log10(0.005) is about -2.3, which rounds to -2, so the result is
-            // rounded to 2 decimals; with tick 0 or less this is NaN and the rounding is skipped.
-            var roundDigits = (int)Math.Round(Math.Log10(tick / 10.0));
+            // The result is rounded to as many decimals as the tick has, e.g. 2 for tick 0.05 and
+            // 3 for tick 0.125; with tick 0 or less the rounding is skipped.
+            var roundDigits = tick > 0 ? -((decimal.GetBits((decimal)tick)[3] >> 16) & 0xFF) : 0;
 
             if (tick > 0 && roundDigits < 0)
                 value = Math.Round(value, -roundDigits);
