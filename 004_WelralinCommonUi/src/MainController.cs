@@ -207,9 +207,9 @@ namespace Welralin.CommonUi
         private static bool OnCertificateNotVerified(X509Certificate2 cert, SslPolicyErrors errors)
         {
             // Takes the first comma-separated part starting with "CN="; a subject or issuer
-            // without one makes Find return null and this line throws.
-            string commonName = Array.Find(cert.Subject.Split(','), str => str.StartsWith("CN=")).Replace("CN=", "");
-            string issuerCommonName = Array.Find(cert.Issuer.Split(','), str => str.StartsWith("CN=")).Replace("CN=", "");
+            // without one gives an empty name.
+            string commonName = (Array.Find(cert.Subject.Split(','), str => str.Trim().StartsWith("CN=")) ?? "").Trim().Replace("CN=", "");
+            string issuerCommonName = (Array.Find(cert.Issuer.Split(','), str => str.Trim().StartsWith("CN=")) ?? "").Trim().Replace("CN=", "");
 
             DateTime validFrom = cert.NotBefore;
             DateTime validTo = cert.NotAfter;
