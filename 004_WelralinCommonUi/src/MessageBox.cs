@@ -99,6 +99,11 @@ namespace Welralin.CommonUi
 
         public static void Close()
         {
+            if (MessageBoxController.Current == null)
+            {
+                return;
+            }
+
             // Queued like the show calls. It runs after any show call queued before it.
             UiTask.BeginInvoke(() => MessageBoxController.Current.CloseMessageBox());
         }
