@@ -239,9 +239,8 @@ namespace Welralin.CommonUi
 				return;
 			}
 
-			// The bound values are written off the calling thread, unlike OnIndexChange, which
-			// goes through UiTask.
-			Task.Factory.StartNew(() => {
+			// The bound values are written on the UI thread through UiTask, as in OnIndexChange.
+			UiTask.BeginInvoke(() => {
 				SymbolsCountIncreaseValue.Value = sessionStatistics.IncreaseData.SymbolCount;
 				SymbolsCountNoChangeValue.Value = sessionStatistics.NoChangeData.SymbolCount;
 				SymbolsCountDecreaseValue.Value = sessionStatistics.DecreaseData.SymbolCount;
