@@ -819,6 +819,10 @@ namespace Welralin.CommonUi
                             x.SlidePosition = OldSlidePositionToNew(item.SlidePosition);
                         }
                     }
+
+                    // The imported list is saved to XML and the old file is removed, so it is read only once.
+                    Singleton<PanelsContentManager>.Instance.SerializePanel(this);
+                    new IsolatedStorageManager().DeleteFile("MainListState");
                 });
             }
         }
