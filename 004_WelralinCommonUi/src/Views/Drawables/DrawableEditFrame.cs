@@ -52,7 +52,7 @@ namespace Welralin.CommonUi.Views.Drawables
             Update(info.EllapsedTime, info.ButtonState);
             var color = ColorFromState * info.Opacity * Opacity;
 
-            var drawState = info.ButtonState;
+            var drawState = (EditState)info.ButtonState;
             NinePatchImage toDraw = null;
 
             // Invalid takes precedence over Required when both flags are set.
