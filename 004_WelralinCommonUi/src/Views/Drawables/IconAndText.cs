@@ -146,13 +146,13 @@ namespace Welralin.CommonUi.Views.Drawables
                 {
                     char c = text[i];
 
-                    if (c=='\n')
+                    if (c=='\n' && index == 0)
                     {
                         index++;
                         continue;
                     }
 
-                    // A third line, after a second newline, would index past the two buffers.
+                    // Any further newlines stay in the second buffer with the rest of the text.
                     _temporaryText[index].Append(c);
                 }
             }
