@@ -234,7 +234,7 @@ namespace Welralin.CommonUi.Views
 				// width.
 				if ((_shadowSides & DispositionSide) != Side.None)
 				{
-					if (dispositionVisibility > 0)
+					if (dispositionVisibility > 0 && _shadow != null)
 					{
 						Point sz = GraphicsHelper.TextureSize (_shadow, UiUnit.Unit);
 						Rectangle bounds1 = _dispositionView.ScreenBounds;
