@@ -163,6 +163,7 @@ namespace Welralin.CommonUi.Views
             if (_pushed != null && gesture.PointerCapturedBy != null)
             {
                 _pushed = null;
+                _pointerId = 0;
             }
 
             switch (gesture.GestureType)
