@@ -175,7 +175,7 @@ namespace Welralin.CommonUi.Views
             
             // With no item type, the label shows only the configured empty string, if there is
             // one. Cropping is skipped.
-            if (_buyItemType.Value == AlertsModule.DataObjects.BuySellItemType.None)
+            if (_buyItemType == null || _buyItemType.Value == AlertsModule.DataObjects.BuySellItemType.None)
             {
                 if (!string.IsNullOrEmpty(_emptyString))
                 {
