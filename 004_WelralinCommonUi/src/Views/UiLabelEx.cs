@@ -113,6 +113,12 @@ namespace Welralin.CommonUi.Views
 		protected override void OnRemoved()
 		{
 			_postfixIconVisibility.ValueChanged -= _postfixIconVisibility_ValueChanged;
+			if (Enabled != null)
+			{
+				Enabled.ValueChanged -= Enabled_ValueChanged;
+			}
+			Text.ValueChanged -= OnText_ValueChanged;
+			base.OnRemoved();
 		}
 
 		private void Enabled_ValueChanged(bool newValue)
@@ -230,13 +236,13 @@ namespace Welralin.CommonUi.Views
 					float spacing = _font.Spacing;
 					float lineHeight = (float)_lineHeight / 100f;
 					string value = Text.StringValue;
-					// The margin is part of every measured size so the comparison is against the
-					// full bounds.
+					// The bounds already exclude the margin, so measured sizes leave it out; it is
+					// added back only for the icon position.
 					Vector2 offset = new Vector2(_textMargin.Width, _textMargin.Height);
 
 					string postfix = "...";
 					Vector2 postfixSize = _font.Font.MeasureString(postfix, spacing, lineHeight) * scale;
-					var rawTextSize = _font.Font.MeasureString(value, spacing, lineHeight) * scale + offset;
+					var rawTextSize = _font.Font.MeasureString(value, spacing, lineHeight) * scale;
 					if (rawTextSize.X > bounds.Width)
 					{
 						if (_cutIfNeed)
@@ -256,7 +262,7 @@ namespace Welralin.CommonUi.Views
 						}
 
 						value = value.Substring(0, count);
-						rawTextSize = _font.Font.MeasureString(value, spacing, lineHeight) * scale + offset + postfixSize;
+						rawTextSize = _font.Font.MeasureString(value, spacing, lineHeight) * scale + postfixSize;
 						while (rawTextSize.X > bounds.Width)
 						{
 							count--;
@@ -267,15 +273,19 @@ namespace Welralin.CommonUi.Views
 							}
 
 							value = value.Substring(0, count);
-							rawTextSize = _font.Font.MeasureString(value, spacing, lineHeight) * scale + offset + postfixSize;
+							rawTextSize = _font.Font.MeasureString(value, spacing, lineHeight) * scale + postfixSize;
 						}
 
 						value += postfix;
 						_croppedText = value;
 					}
 					// The icon is placed right after the measured text, cropped or not.
-					_iconOffset = (int)(rawTextSize.X + _textMargin.Right);
+					_iconOffset = (int)(rawTextSize.X + offset.X + _textMargin.Right);
 				}
+			}
+			else if (Text.Length > 0 && _postfixIcon != null)
+			{
+				_iconOffset = (int)(_font.Font.MeasureString(Text.StringValue, _font.Spacing, (float)_lineHeight / 100f).X * _font.Scale + _textMargin.Width + _textMargin.Right);
 			}
 		}
 	}
