@@ -239,9 +239,9 @@ namespace Welralin.CommonUi.Views
             int currentHourWidth = (int)Math.Ceiling(_hourMinutesFont.MeasureString(_hour.ToString()).X);
             int currentMinutesWidth = (int)Math.Ceiling(_hourMinutesFont.MeasureString(_minutes.ToString()).X);
 
-            // Requires a status icon. The null check further down comes after this dereference.
-            int statusIconWidth = (int)Math.Ceiling(_statusIcon.Width * iconScale);
-            int statusIconHeight = (int)Math.Ceiling(_statusIcon.Height * iconScale);
+            // Without a status icon the icon takes no width or height.
+            int statusIconWidth = _statusIcon != null ? (int)Math.Ceiling(_statusIcon.Width * iconScale) : 0;
+            int statusIconHeight = _statusIcon != null ? (int)Math.Ceiling(_statusIcon.Height * iconScale) : 0;
 
             int totalWidth = numberWidth + separatorHourMinutesWidth + hourMinutesWidth + secondsWidth + separatorSecondsWidth;
             // The icon takes 7/4 of its width, leaving three quarters of an icon as a gap before
