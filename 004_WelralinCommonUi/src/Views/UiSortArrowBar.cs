@@ -131,6 +131,10 @@ namespace Welralin.CommonUi.Views
             }
 
             int column = (int)_selection.Value;
+            if (column < 0 || column >= _columnPositions.Count || column >= _columnAligns.Count)
+            {
+                return;
+            }
             Length columnLength = _columnPositions[column];
             // The column position is resolved against the view's width, so percentage lengths
             // track resizing.
