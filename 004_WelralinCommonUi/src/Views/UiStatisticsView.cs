@@ -311,6 +311,8 @@ namespace Welralin.CommonUi.Views
 
             _decreaseTriangles.Clear();
             _decreaseTextureTriangles.Clear();
+
+            _smallImagesData.Clear();
             
             var increaseValue = _increaseValue.Value;
             var noChangeValue = _noChangeValue.Value;
@@ -318,7 +320,7 @@ namespace Welralin.CommonUi.Views
             var total = increaseValue + noChangeValue + decreaseValue;
             
             // With all counts zero there is nothing to divide by. The triangle lists stay empty
-            // and DrawPie skips them. The old badge list is not cleared here.
+            // and DrawPie skips them. The badge list was already cleared above.
             if (total == 0)
                 return;
             
