@@ -61,11 +61,11 @@ namespace Welralin.CommonUi.Views
         {
             get
             {
-                // ONE_LINE is set when the title is empty, not the subtitle, so a tab with only a
-                // subtitle is reported to drawables as a one-line button.
+                // ONE_LINE is set when the subtitle is empty, so a tab with only a
+                // title is reported to drawables as a one-line button.
                 return base.ButtonState |
                    (_selected.Value ? ButtonState.SELECTED : 0) |
-                   (_title.Length == 0 ? ButtonState.ONE_LINE : 0);
+                   (_subtitle.Length == 0 ? ButtonState.ONE_LINE : 0);
             }
         }
         #endregion
@@ -116,11 +116,11 @@ namespace Welralin.CommonUi.Views
                 DefinitionResolver.Get(Controller, Binding, style["TwoLineVerticalOffset"], Length.Zero);
 
             // The title falls back to an empty SharedString, so the length checks and measuring
-            // never see a null title; the subtitle gets no such fallback.
+            // never see a null title; the subtitle gets the same fallback.
             _title =
                 DefinitionResolver.GetSharedString(Controller, Binding, style["Title"]) ?? new SharedString();
             _subtitle =
-                DefinitionResolver.GetSharedString(Controller, Binding, style["Subtitle"]);
+                DefinitionResolver.GetSharedString(Controller, Binding, style["Subtitle"]) ?? new SharedString();
             _selected =
                 DefinitionResolver.GetShared(Controller, Binding, style["Selected"], false);
             _locked =
