@@ -236,6 +236,8 @@ namespace ElteVex.Containers
             _dailyMin.ClearValueAndChange();
             _limitMin.ClearValueAndChange();
             _limitMax.ClearValueAndChange();
+            _dynamicMax.ClearValueAndChange();
+            _dynamicMin.ClearValueAndChange();
             _settlement.ClearValueAndChange();
             _status.ClearValueAndChange();
 
@@ -263,6 +265,8 @@ namespace ElteVex.Containers
             _dailyMin.ClearChange();
             _limitMin.ClearChange();
             _limitMax.ClearChange();
+            _dynamicMax.ClearChange();
+            _dynamicMin.ClearChange();
             _settlement.ClearChange();
             _status.ClearChange();
             _dateTime.ClearChange();
