@@ -75,7 +75,7 @@ namespace ElteVex.Containers
         return false;
 
       int n = Size;
-      if (n == 0 || (dateFrom <= _timeSeries[0] && _timeSeries[n - 1] <= dateTo))
+      if (n == 0 || (dateFrom <= _timeSeries[0] && _timeSeries[n - 1] < dateTo))
       {
         history = this.Clone();
         return true;
