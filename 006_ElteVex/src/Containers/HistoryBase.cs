@@ -155,8 +155,8 @@ namespace ElteVex.Containers
     }
 
     /// <summary>
-    /// The target's registry is given the source's lists rather than its own copies, so
-    /// ResetAllSeries on a clone clears the source's data.
+    /// The target's registry is given its own copies of the series, so ResetAllSeries on a
+    /// clone leaves the source's data intact.
     /// </summary>
     protected void CopyTo(HistoryBase output)
     {
@@ -175,7 +175,7 @@ namespace ElteVex.Containers
       if (_maxSeries != null)
         output._maxSeries = new List<double>(_maxSeries);
 
-      output._allDataSeries.AddRange(_allDataSeries);
+      output.InitContainerAllDataSeries();
       output.IntervalData = IntervalData;
     }
 
