@@ -38,13 +38,13 @@ namespace ElteVex.Containers
 
 		    lastRecord.SetTransactionNumber(_lastTransactionNumber);
 		    lastRecord.SetTime(_timeSeries[index]);
-		    // Optional series are read at the time series index, which assumes every present
-		    // series got a value for each added record.
-		    if (_valueSeries != null)
+		    // Optional series are read at the time series index only when they got a value for
+		    // each added record, so that index belongs to the last record.
+		    if (_valueSeries != null && _valueSeries.Count == _timeSeries.Count)
 		        lastRecord.SetValue(_valueSeries[index]);
-		    if (_volumeSeries != null)
+		    if (_volumeSeries != null && _volumeSeries.Count == _timeSeries.Count)
 		        lastRecord.SetVolume(_volumeSeries[index]);
-		    if (_lopSeries != null)
+		    if (_lopSeries != null && _lopSeries.Count == _timeSeries.Count)
 		        lastRecord.SetLop(_lopSeries[index]);
 		    return true;
 		}
