@@ -308,7 +308,7 @@ namespace ElteVex
                             }
 
                             string histDir = historyFiles[i];
-                            string[] files = isolatedStorage.GetFileNames(Path.Combine(historyDir, histDir, string.Format("*{0}{1}",interval,FilenameExtension)));                            
+                            string[] files = isolatedStorage.GetFileNames(Path.Combine(historyDir, histDir, string.Format("*{0}{1}{2}",FilenameSeparator,interval,FilenameExtension)));                            
                             // Names start with yyyyMMdd, so ordinal comparison orders them by
                             // date. Example: cutoff "20240101_1.dat" deletes "20231231_1.dat" but
                             // keeps "20240101_1.dat".
