@@ -46,7 +46,7 @@ namespace ElteVex.Pointers.Implementation
             double Yc_Th = Math.Abs(a_dTh - a_dYc);
 
             if (Yc_Th > th_tl)
-                return Yc_Th;
+                th_tl = Yc_Th;
 
             double yc_tl = Math.Abs(a_dTl - a_dYc);
             if (yc_tl > th_tl)
