@@ -86,6 +86,7 @@ namespace ElteVex.Pointers.Implementation
             if (_inputLength != _lastLength)
             {
                 _outputIndex++;
+                OutputLength = _outputIndex;
                 _lastLength = _inputLength;
             }
         }
