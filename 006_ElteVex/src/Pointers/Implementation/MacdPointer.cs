@@ -291,6 +291,7 @@ namespace ElteVex.Pointers.Implementation
 
                 _macdOutputIndex++;
                 _arrunOutputLength[0] = _macdOutputIndex;
+                OutputLength++;
             }
 
             /* Calculate the third EMA */
