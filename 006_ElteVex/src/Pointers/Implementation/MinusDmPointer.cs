@@ -156,9 +156,9 @@ namespace ElteVex.Pointers.Implementation
 
                     _outputSeries[0][unLookbackTotal] = _dPrevMinusDM;
                     unLookbackTotal++;
-                    // Compared with OutputLength, which still holds the previous run's value at
-                    // this point.
-                    if (today == OutputLength - 2)
+                    // Saves the state before the final bar so OnCalculateLast can redo that bar
+                    // when it changes.
+                    if (today == _inputLength - 2)
                     {
                         _dDiffPLast = _dDiffP;
                         _dPrevHighLast = _dPrevHigh;
