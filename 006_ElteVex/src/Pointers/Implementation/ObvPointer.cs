@@ -96,7 +96,7 @@ namespace ElteVex.Pointers.Implementation
 
             ++i;
             _lastLength = _inputLength;
-            OutputLength = i;
+            OutputLength = i - 1;
         }
     }
 }
