@@ -50,11 +50,11 @@ namespace ElteVex.Pointers.Implementation
             dDownWildersMA = dDownWildersMA / period;
 
             int dst = 0;
-            // With no losses the output is 0, not 100.
+            // With no losses the output is 100, or 0 when there are no gains either.
             if (dDownWildersMA != 0)
                 _outputSeries[0][dst] = 100 - (100 / (1 + (dUpWildersMA / dDownWildersMA)));
             else
-                _outputSeries[0][dst] = 0;
+                _outputSeries[0][dst] = dUpWildersMA != 0 ? 100 : 0;
             dst++;
 
             m_dCurrUpWIMA = dUpWildersMA;
@@ -85,7 +85,7 @@ namespace ElteVex.Pointers.Implementation
                 }
                 else
                 {
-                    _outputSeries[0][dst] = 0;
+                    _outputSeries[0][dst] = m_dCurrUpWIMA != 0 ? 100 : 0;
                 }
 
                 i++; dst++;
@@ -138,11 +138,11 @@ namespace ElteVex.Pointers.Implementation
             }
             else
             {
-                _outputSeries[0][lastIdx] = 0;
+                _outputSeries[0][lastIdx] = m_dCurrUpWIMA != 0 ? 100 : 0;
             }
 
            
-            OutputLength = lastIdx + 1;
+            OutputLength += _inputLength - _lastLength;
             _lastLength = _inputLength;
         }
 
