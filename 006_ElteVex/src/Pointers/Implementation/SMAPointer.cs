@@ -19,7 +19,7 @@ namespace ElteVex.Pointers.Implementation
             Param periodValue = _description.Params[0];
 
             // Too few bars for one window leaves OutputLength as it was.
-            if (_inputLength < periodValue.Value)
+            if (_inputLength < periodValue.Value + _description.InputStartIndex)
             {
                 return;
             }
@@ -67,6 +67,7 @@ namespace ElteVex.Pointers.Implementation
             {
                 // Example: period 3, length 10: adds bar 9 and drops bar 6.
                 _temporarySum -= prices[_inputLength - period - 1];
+                ++OutputLength;
             }
             output[_inputLength - 1] = _temporarySum / period;
             _lastLength = _inputLength;
