@@ -31,13 +31,13 @@ namespace ElteVex.Pointers.Implementation
             double unStochSPeriodValue = _description.Params[1].Value;
 
             _maPointer = null;
-            // The description is created from the MA type in parameter 2, but the pointer itself
-            // is always created as SMA.
+            // The description and the pointer itself are both created from the MA type in
+            // parameter 2.
             PointerDescription params_ = PointerFactory.CreateDescription((PointerType.PointerTypeValue)(int)maType);
             params_.ChangeParamValue(0, unStochSPeriodValue);
             params_.InputStartIndex = inputStartIndex;
 
-            _maPointer = PointerFactory.CreatePointer(PointerType.PointerTypeValue.SMA, params_);
+            _maPointer = PointerFactory.CreatePointer((PointerType.PointerTypeValue)(int)maType, params_);
 
             // The average runs over this pointer's own %K series, so %K must be filled before it
             // is initialised.
