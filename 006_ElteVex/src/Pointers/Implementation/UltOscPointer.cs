@@ -137,6 +137,21 @@ namespace ElteVex.Pointers.Implementation
 
             while (unLookback < _inputLength)
             {
+                // Saves state before the last bar is added, so a later in-place update of the last
+                // bar can restart from here.
+                if (unLookback == _inputLength - 1)
+                {
+                    _unTrailingIdx1Last = _unTrailingIdx1;
+                    _unTrailingIdx2Last = _unTrailingIdx2;
+                    _unTrailingIdx3Last = _unTrailingIdx3;
+                    _dA1TotalLast = _dA1Total;
+                    _dB1TotalLast = _dB1Total;
+                    _dA2TotalLast = _dA2Total;
+                    _dB2TotalLast = _dB2Total;
+                    _dA3TotalLast = _dA3Total;
+                    _dB3TotalLast = _dB3Total;
+                }
+
                 CalcTerms(unLookback);
 
                 _dA1Total += _dCloseMinusTrueLow;
@@ -180,21 +195,6 @@ namespace ElteVex.Pointers.Implementation
                 // 7 is the sum of the weights 4 + 2 + 1. Example: ratios 0.5 for all three periods
                 // give 100 * 3.5 / 7 = 50.
                 _outputSeries[0][outputRange] = 100.0 * (dNumerator / 7.0);
-
-                // Saves state one bar before the end, so a later in-place update of the last bar
-                // can restart from here.
-                if (unLookback == _inputLength - 2)
-                {
-                    _unTrailingIdx1Last = _unTrailingIdx1;
-                    _unTrailingIdx2Last = _unTrailingIdx2;
-                    _unTrailingIdx3Last = _unTrailingIdx3;
-                    _dA1TotalLast = _dA1Total;
-                    _dB1TotalLast = _dB1Total;
-                    _dA2TotalLast = _dA2Total;
-                    _dB2TotalLast = _dB2Total;
-                    _dA3TotalLast = _dA3Total;
-                    _dB3TotalLast = _dB3Total;
-                }
 
                 outputRange++;
                 unLookback++;
