@@ -44,6 +44,7 @@ namespace ElteVex
         {
             lock (_renlavikTimerLocker)
             {
+                _autoRise = false;
                 if (_timer != null)
                 {
                     _timer.Dispose();
@@ -92,16 +93,20 @@ namespace ElteVex
             try
             {
                 this.Callback?.Invoke(this, EventArgs.Empty);
-
-                // The restart runs after the handler returns, so intervals count from the end of
-                // the handler and firings never overlap.
-                if (AutoRise)
-                {
-                    Start();
-                }
             }
             catch (Exception ex)
             {
+                System.Diagnostics.Trace.TraceError(ex.ToString());
+            }
+
+            // The restart runs after the handler returns, so intervals count from the end of
+            // the handler and firings never overlap.
+            lock (_renlavikTimerLocker)
+            {
+                if (_autoRise)
+                {
+                    Start();
+                }
             }
         }
     }
