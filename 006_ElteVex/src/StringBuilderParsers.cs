@@ -30,9 +30,8 @@ namespace ElteVex
 
                 if (c == '-')
                 {
-                    // The minus sign is allowed only at absolute position 0, so with index above
-                    // zero any minus fails.
-                    if (i != 0)
+                    // The minus sign is allowed only at the start of the range (position index).
+                    if (i != index)
                     {
                         throw new FormatException("Znak - nie znajduje się na pozycji 0");
                     }
@@ -93,7 +92,7 @@ namespace ElteVex
                 {
                     if (c == '-')
                     {
-                        if (i != 0)
+                        if (i != startIndex)
                         {
                             throw new FormatException();
                         }
