@@ -259,6 +259,17 @@ namespace RSQLClient
             {
                 // An empty compressed payload has nothing to decompress. The parser goes back to
                 // waiting for the next class byte.
+                if (_class == _fileCompressed || _class == _singleBigCompressed)
+                {
+                    if (_typeSize < _declaredTypeSize)
+                    {
+                        CopyTypeData(ref receiveData);
+                    }
+                    if (_typeSize < _declaredTypeSize)
+                    {
+                        return;
+                    }
+                }
                 ClearBuffers();
                 return;
             }
@@ -492,6 +503,7 @@ namespace RSQLClient
                 }
                 catch (System.Exception)
                 {
+                    ClearBuffers();
                 }
             }
         }
