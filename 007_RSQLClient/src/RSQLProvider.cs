@@ -1932,6 +1932,8 @@ namespace RSQLClient {
           HistoryStatus = HistoryServerStatus.Connected;
           ClearHistoryData();
           _historyDataParser.StartWorkingThread();
+          SetTimeRreceiveHistoryMessage();
+          _checkHistoryConnectionTimer.Start();
           ReSubScribeHistory();
           SubscribeDataOperationForAllSymbols();
         } else {
@@ -2104,6 +2106,12 @@ namespace RSQLClient {
           }
 
           index = indexB + 1; //	Czas	  HH:MM:SS
+          indexB = message.IndexOf(",", index);
+          if (indexB == -1) {
+            return;
+          }
+
+          index = indexB + 1;
           indexB = message.IndexOf(",", index);
           if (indexB == -1) {
             return;
