@@ -681,6 +681,8 @@ namespace RSQLClient
                     {
                         _currentHistoryData = null;
                     }
+
+                    _historyDataEod = null;
                 }
             }
 
