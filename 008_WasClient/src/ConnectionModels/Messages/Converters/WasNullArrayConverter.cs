@@ -35,11 +35,11 @@ namespace WasClient.ConnectionModels.Messages.Converters
             }
 
             // ReadAsString moves onto the first element. An empty array or a null first element
-            // returns null for the whole array, and the extra Read moves past the closing bracket.
+            // returns null for the whole array, and the reader is advanced to the closing bracket.
             var el = reader.ReadAsString();
             if (reader.TokenType == JsonToken.Null || el == null)
             {
-                reader.Read();
+                while (reader.TokenType != JsonToken.EndArray && reader.Read()) { }
                 return null;
             }
 
