@@ -151,12 +151,11 @@ namespace WasClient.History
 
                     DateTime t = historyData[i].t.Value.ToLocalTime();
 
-                    // Ticks with equal timestamps are pushed apart by 1 ms so that Times stays
-                    // unique. Three ticks at 10:00:00.000 become .000, .001 and .001, because only
-                    // the last time is compared.
-                    if (data.Times.Count > 0 && data.Times.Last() == t)
+                    // A tick not later than the last stored time is placed 1 ms after it so that
+                    // Times stays unique. Three ticks at 10:00:00.000 become .000, .001 and .002.
+                    if (data.Times.Count > 0 && data.Times.Last() >= t)
                     {
-                        t = t.AddMilliseconds(1);
+                        t = data.Times.Last().AddMilliseconds(1);
                     }
 
                     data.Times.Add(t);
