@@ -70,9 +70,9 @@ namespace WasClient
 
 				lock (_stepSync)
 				{
-					// Add throws if the symbol already has steps, so each symbol can be updated
-					// only once.
-					_symbolsStepLists.Add(symbol, steps);
+					// Replaces any steps the symbol already has, so each update stores the latest
+					// ranges.
+					_symbolsStepLists[symbol] = steps;
 				}
 			}
 		}
