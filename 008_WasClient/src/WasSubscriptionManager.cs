@@ -252,7 +252,9 @@ namespace WasClient
                     {
                         IsActive = true,
                         Receiver = currentSubscribtionParams.DataReceiver,
-                        SymbolData = subData.SymbolData
+                        SymbolData = subData.SymbolData,
+                        NeedsHistory = currentSubscribtionParams.SubscribeDataTypeAndInterval.SubscribeHistory,
+                        NeedsSync = currentSubscribtionParams.SubscribeDataTypeAndInterval.SubscribeRecords,
                     });
                 }
 
