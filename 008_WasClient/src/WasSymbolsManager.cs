@@ -88,13 +88,13 @@ namespace WasClient
                     _symbols = newSymbols;
                 }
 
-                _symbolId2Symbols.Clear();
-                // Dictionary.Add throws if two symbols share a SymbolId.
-                _symbols.ForEach(item => _symbolId2Symbols.Add(item.SymbolId, item));
-
                 // Sorting must happen after every change to _symbols, because GetSymbolFromCode
                 // and UpdateSymbolInfo depend on binary search.
                 _symbols.Sort(new CodeComparer());
+
+                _symbolId2Symbols.Clear();
+                // Dictionary.Add throws if two symbols share a SymbolId.
+                _symbols.ForEach(item => _symbolId2Symbols.Add(item.SymbolId, item));
             }
         }
 
@@ -125,7 +125,9 @@ namespace WasClient
                 int foundIndex = _symbols.BinarySearch(newSymbol, new CodeComparer());
                 if (foundIndex >= 0)
                 {
+                    _symbolId2Symbols.Remove(_symbols[foundIndex].SymbolId);
                     _symbols[foundIndex] = newSymbol;
+                    _symbolId2Symbols[newSymbol.SymbolId] = newSymbol;
                 }
             }
         }
@@ -141,8 +143,10 @@ namespace WasClient
         public Symbol FindBySymbolId(SymbolId symbolId)
         {
             Symbol found;
-            // This lookup does not take _symbolsSync, unlike the other members.
-            return _symbolId2Symbols.TryGetValue(symbolId, out found) ? found : null;
+            lock (_symbolsSync)
+            {
+                return _symbolId2Symbols.TryGetValue(symbolId, out found) ? found : null;
+            }
         }
 
         SymbolProperties Interfaces.ISymbolsManager.FindSymbolProperties(string code)
