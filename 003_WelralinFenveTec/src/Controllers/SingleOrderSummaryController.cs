@@ -98,8 +98,9 @@ namespace Welralin.FenveTec.Controllers
             WaitForResponseVisible.Value = true;
 
             // The handler is attached before NewOrder is called so that a reply cannot arrive
-            // before anyone is listening. It stays attached until a valid reply or a
-            // non-disconnect rejection comes in.
+            // before anyone is listening. An earlier attachment is dropped first; it stays
+            // attached until a valid reply or a non-disconnect rejection comes in.
+            Summary.Order.OrderStatusHandler -= OnOrderSent;
             Summary.Order.OrderStatusHandler += OnOrderSent;
             var client = Services.Get<TallelioClient>();
             client.NewOrder(Summary.Order);
