@@ -650,6 +650,11 @@ namespace Welralin.FenveTec.Controllers
 				{
 					lock( _ordersLock )
 					{
+						if( ! ReferenceEquals( sender, _orderHistoryRequest ) )
+						{
+							return;
+						}
+
 						// The "more" button row is dropped first so merging compares against the
 						// last real order, then re-added at the end only if the server reports
 						// more rows remain.

@@ -953,6 +953,11 @@ namespace Welralin.FenveTec.Controllers
             {
                 lock (_ordersLock)
                 {
+                    if (!ReferenceEquals(sender, _orderHistoryRequest))
+                    {
+                        return;
+                    }
+
                     if (e.IsValid && e.HistoryOrders.Count > 0)
                     {
                         List<Order> orders = Services.Get<TallelioClient>().GetArchiveOrdesForAccount(NorsavanSettings.Instance.ActiveAccountNumber);
