@@ -663,8 +663,8 @@ namespace Welralin.CommonUi
                     for (int i = 0; i < offersLines.OffersLine.Count; i++)
                     {
                         var offer = offersLines.OffersLine[i];
-                        // A zero price counts as no offer. At level 0 the shared fields are reset
-                        // to default.
+                        // A zero price counts as no offer and clears that level. At level 0 the
+                        // shared fields are reset to default.
                         if (offer.Sell != 0)
                         {
                             _sellValue[i] = offer.Sell;
@@ -679,10 +679,15 @@ namespace Welralin.CommonUi
                                 SellVolume.Set(fieldValue);
                             }
                         }
-                        else if (i == 0)
+                        else
                         {
-                            SellValue.Set(default(FieldValue));
-                            SellVolume.Set(default(FieldValue));
+                            _sellValue[i] = 0;
+                            _sellVolume[i] = 0;
+                            if (i == 0)
+                            {
+                                SellValue.Set(default(FieldValue));
+                                SellVolume.Set(default(FieldValue));
+                            }
                         }
 
                         if (offer.Buy != 0)
@@ -700,10 +705,15 @@ namespace Welralin.CommonUi
                                 BuyVolume.Set(fieldValue);
                             }
                         }
-                        else if (i == 0)
+                        else
                         {
-                            BuyValue.Set(default(FieldValue));
-                            BuyVolume.Set(default(FieldValue));
+                            _buyValue[i] = 0;
+                            _buyVolume[i] = 0;
+                            if (i == 0)
+                            {
+                                BuyValue.Set(default(FieldValue));
+                                BuyVolume.Set(default(FieldValue));
+                            }
                         }
                     }
 
