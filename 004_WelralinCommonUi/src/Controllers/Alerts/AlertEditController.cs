@@ -619,7 +619,7 @@ namespace Welralin.CommonUi.Controllers.Alerts
 
         void AlertManager_ModifyAlertHandler(AlertDefinitionData Data)
         {
-            EndingProcessEventResponse(AppDictionary.Instance[":newAlertDefinitionModifed"], Data != null);
+            UiTask.BeginInvoke(() => { EndingProcessEventResponse(AppDictionary.Instance[":newAlertDefinitionModifed"], Data != null); });
         }
 
         /// <summary>
@@ -627,8 +627,11 @@ namespace Welralin.CommonUi.Controllers.Alerts
         /// </summary>
         void AlertManager_AddAlertHandler(AlertDefinitionData Data)
         {
-            EndingProcessEventResponse(AppDictionary.Instance[":newAlertAddNewDefinition"], Data != null);
-            AlertsManagerContent.ShowDefined();
+            UiTask.BeginInvoke(() =>
+            {
+                EndingProcessEventResponse(AppDictionary.Instance[":newAlertAddNewDefinition"], Data != null);
+                AlertsManagerContent.ShowDefined();
+            });
         }
 
         /// <summary>
