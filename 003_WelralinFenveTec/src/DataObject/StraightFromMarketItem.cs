@@ -160,9 +160,10 @@ namespace Welralin.FenveTec.DataObject
                     });
                 }
             }
-            catch (WebException)
+            catch (WebException ex)
             {
             	// This exception will be raised if the server didn't return 200 - OK
+            	ex.Response?.Dispose();
             } 
         }        
 
