@@ -111,6 +111,11 @@ namespace Welralin.CommonUi.Views
             base.OnRemoved();
 
             _value.Value.ValueChanged -= Value_ValueChanged;
+            if (Enabled != null)
+            {
+                Enabled.ValueChanged -= Enabled_ValueChanged;
+            }
+            Text.ValueChanged -= this.OnText_ValueChanged;
         }
 
         void Enabled_ValueChanged(bool newValue)
@@ -215,8 +220,6 @@ namespace Welralin.CommonUi.Views
                 string typeString = _buyItemType.Value.GetLabel();
                 string compareOperatorString = _compareOperator.Value.Label();
 
-                Vector2 margin = new Vector2(_textMargin.Width, _textMargin.Height);
-
                 // The value is formatted at full width first, so its size can be measured before
                 // deciding how to shorten it.
                 switch (_buyItemType.Value)
@@ -230,9 +233,9 @@ namespace Welralin.CommonUi.Views
                         break;
                 }
                 
-                Vector2 valueSize = _font.Font.MeasureString(Text.StringValue, spacing, height) * scale + margin;
-                Vector2 typeSize = _font.Font.MeasureString(typeString, spacing, height) * scale + margin;
-                Vector2 opSize = _font.Font.MeasureString(compareOperatorString + "  ", spacing, height) * scale + margin;
+                Vector2 valueSize = _font.Font.MeasureString(Text.StringValue, spacing, height) * scale;
+                Vector2 typeSize = _font.Font.MeasureString(typeString, spacing, height) * scale;
+                Vector2 opSize = _font.Font.MeasureString(compareOperatorString + "  ", spacing, height) * scale;
 
                 // When type, operator and value together do not fit, CutIfNeed hides the text
                 // completely and only the background is drawn. Otherwise the short type label is
@@ -246,7 +249,7 @@ namespace Welralin.CommonUi.Views
                     }
 
                     typeString = _buyItemType.Value.GetShortLabel();
-                    typeSize = _font.Font.MeasureString(typeString, spacing, height) * scale + margin;
+                    typeSize = _font.Font.MeasureString(typeString, spacing, height) * scale;
 
                     if (opSize.X + valueSize.X + typeSize.X > width)
                     {
@@ -267,7 +270,7 @@ namespace Welralin.CommonUi.Views
                                 {
                                     target = source.Substring(0, i) + "...";
 
-                                    if (opSize.X + _font.Font.MeasureString(target, spacing, height).X * scale + margin.X + typeSize.X < width)
+                                    if (opSize.X + _font.Font.MeasureString(target, spacing, height).X * scale + typeSize.X < width)
                                         break;
                                 }                            
 
