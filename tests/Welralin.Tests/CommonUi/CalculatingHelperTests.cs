@@ -15,6 +15,11 @@ namespace Welralin.Tests.CommonUi
             Assert.Equal(10.00, CalculatingHelper.ComputeStep(-1, 10.03, 0.05), 9);
             Assert.Equal(9.95, CalculatingHelper.ComputeStep(-1, 10.00, 0.05), 9);
             Assert.Equal(0, CalculatingHelper.ComputeStep(-1, 0.01, 0.05), 9);
+            // Below zero, as an alert's change may be, the grid is the same.
+            Assert.Equal(-10.00, CalculatingHelper.ComputeStep(1, -10.03, 0.05), 9);
+            Assert.Equal(-10.05, CalculatingHelper.ComputeStep(-1, -10.03, 0.05), 9);
+            // A tick of an eighth keeps its three decimals.
+            Assert.Equal(10.125, CalculatingHelper.ComputeStep(1, 10.0, 0.125), 9);
             Assert.Equal(4, CalculatingHelper.ComputeStep(1, 3, 0), 9); // no tick: steps by one
         }
 

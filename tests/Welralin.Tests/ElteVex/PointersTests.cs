@@ -69,6 +69,8 @@ namespace Welralin.Tests.ElteVex
             // gain (8/3+4)/3 = 20/9, loss (16/9)/3 = 16/27, RS 3.75 -> 100-100/4.75.
             var rsi = Create(PointerType.PointerTypeValue.RSI, Closes(), 3);
             AssertSeries(new[] { N, N, N, 100 - 100 / 7.0, 60, 100 - 100 / 4.75 }, rsi.OutputSeries(0));
+            // Gains and no losses: RS is infinite, so RSI is 100.
+            AssertSeries(new[] { N, N, N, 100, 100 }, Create(PointerType.PointerTypeValue.RSI, new List<double> { 1, 2, 3, 4, 5 }, 3).OutputSeries(0));
         }
 
         [Fact]
@@ -112,6 +114,38 @@ namespace Welralin.Tests.ElteVex
             pointer.CalculateLast(closes.Count);
 
             var full = Create(type, new List<double>(closes), 3);
+            AssertSeries(full.OutputSeries(0).ToArray(), pointer.OutputSeries(0));
+        }
+
+        [Fact]
+        public void LastBarChangeAndNewBarUpdateUltimateOscillatorLikeFullCalculation()
+        {
+            // A live tick changes the last bar in place and the chart calls CalculateLast with the
+            // same length, then a new bar comes; ULTOSC(2,3,4) must then equal a full pass.
+            static PointerBase UltOsc(List<double> max, List<double> min, List<double> closes)
+            {
+                var description = PointerFactory.CreateDescription(PointerType.PointerTypeValue.ULTOSC);
+                description.ChangeParamValue(0, 2);
+                description.ChangeParamValue(1, 3);
+                description.ChangeParamValue(2, 4);
+                var pointer = PointerFactory.CreatePointer(description);
+                Assert.True(pointer.Init(new InputSeries { Max = max, Min = min, Close = closes }));
+                pointer.Calculate(closes.Count);
+                return pointer;
+            }
+            var max = new List<double> { 2, 4, 3, 7, 5, 9, 6 };
+            var min = new List<double> { 1, 2, 1, 5, 3, 6, 4 };
+            var closes = new List<double> { 1, 3, 2, 6, 4, 8, 5 };
+            var pointer = UltOsc(max, min, closes);
+            closes[6] = 4.5;
+            min[6] = 3.5;
+            pointer.CalculateLast(closes.Count);
+            max.Add(7);
+            min.Add(4);
+            closes.Add(6);
+            pointer.CalculateLast(closes.Count);
+
+            var full = UltOsc(new List<double>(max), new List<double>(min), new List<double>(closes));
             AssertSeries(full.OutputSeries(0).ToArray(), pointer.OutputSeries(0));
         }
     }

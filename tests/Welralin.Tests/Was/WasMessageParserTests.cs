@@ -15,7 +15,8 @@ namespace Welralin.Tests.Was
         {
             var message = (Data)ReceivedMessageParser.ProcessMessageData(
                 "{\"op\":\"data\",\"data\":{\"XNAS:US0378331005\":{\"data3\":{\"t\":1700000000,\"p\":231.5,\"v\":7}," +
-                "\"trades\":[{\"t\":1700000000,\"p\":231.5,\"v\":7,\"n\":3}],\"lastTradeNo\":4,\"status\":\"O\"}," +
+                "\"trades\":[{\"t\":1700000000,\"p\":231.5,\"v\":7,\"n\":3}],\"offers\":{\"ap\":[],\"as\":[],\"bp\":[231.4],\"bs\":[5]}," +
+                "\"lastTradeNo\":4,\"status\":\"O\"}," +
                 "\"XNASstat\":{\"up\":{\"ct\":2},\"gainers\":[{\"isin\":\"US0378331005\",\"chg\":1.5}]}}}");
 
             var instrument = message.Instruments.Single();
@@ -23,6 +24,11 @@ namespace Welralin.Tests.Was
             Assert.Equal(231.5, instrument.Value.data3.Price);
             Assert.Equal(DateTimeOffset.FromUnixTimeSeconds(1700000000).UtcDateTime, instrument.Value.trades[0].TransactionTime);
             Assert.Equal(3, instrument.Value.trades[0].RecordNumber);
+            // A book with no sell offers: its empty arrays are null, and the fields after them are read.
+            Assert.Null(instrument.Value.offers.Sell);
+            Assert.Equal(new[] { 231.4 }, instrument.Value.offers.Buy);
+            Assert.Equal(4, instrument.Value.lastTradeNo);
+            Assert.Equal("O", instrument.Value.status);
             var statistics = message.Statistics.Single();
             Assert.Equal("XNASstat", statistics.Key);
             Assert.Equal(2, statistics.Value.up.ct);
