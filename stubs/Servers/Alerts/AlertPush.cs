@@ -1,5 +1,5 @@
 // Stand-in servers: the binary bodies of the CA messages that the alerts cloud stand-in sends on
-// the RSQL quote connection, in the layout of 006 ElteVex AlertEventBase / AlertEventGenerate.
+// the RSQL quote connection, in the layout of ElteVex AlertEventBase / AlertEventGenerate.
 // The client skips the body's first byte (',').
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stand-in servers: the alerts cloud (REST, JSON) that 001 AlertsModule talks to, on 127.0.0.1 and
+// Stand-in servers: the alerts cloud (REST, JSON) that AlertsModule talks to, on 127.0.0.1 and
 // a free port, base <BaseUrl> = http://127.0.0.1:<port>/rest/. POST token takes the Basic
 // credential of a UserStore user ("login:password", or "_key_<brand>:<token the trading stand-in
 // issued>") and gives a token that expires; the other requests send Basic "_token:<token>".

@@ -1,4 +1,4 @@
-// Stand-in servers: the RSQL servers that 007 RSQLClient talks to, on 127.0.0.1 and free ports:
+// Stand-in servers: the RSQL servers that RSQLClient talks to, on 127.0.0.1 and free ports:
 // the address service (the quote server's address, ending with a zero byte), the quote server
 // (RsqlQuoteSession) and the history server (RsqlHistorySession). Quotes come from MarketState,
 // users from UserStore.

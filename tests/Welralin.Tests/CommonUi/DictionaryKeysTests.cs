@@ -17,26 +17,26 @@ namespace Welralin.Tests.CommonUi
 
         static readonly Dictionary<string, string> BrandContent = new Dictionary<string, string>
         {
-            ["Norsavan"] = "003_WelralinFenveTec/Content/Norsavan",
-            ["Tornera"] = "005_WelralinZalviZa/Content/Tornera",
+            ["Norsavan"] = "Welralin.FenveTec/Content/Norsavan",
+            ["Tornera"] = "Welralin.ZalviZa/Content/Tornera",
         };
 
         static readonly Dictionary<string, string[]> Modules = new Dictionary<string, string[]>
         {
-            ["001_AlertsModule"] = new[] { "Norsavan", "Tornera" },
-            ["002_EvroMex"] = new[] { "Norsavan" },
-            ["003_WelralinFenveTec"] = new[] { "Norsavan" },
-            ["004_WelralinCommonUi"] = new[] { "Norsavan", "Tornera" },
-            ["005_WelralinZalviZa"] = new[] { "Tornera" },
-            ["006_ElteVex"] = new[] { "Norsavan", "Tornera" },
-            ["007_RSQLClient"] = new[] { "Norsavan", "Tornera" },
-            ["008_WasClient"] = new[] { "Norsavan" },
+            ["AlertsModule"] = new[] { "Norsavan", "Tornera" },
+            ["EvroMex"] = new[] { "Norsavan" },
+            ["Welralin.FenveTec"] = new[] { "Norsavan" },
+            ["Welralin.CommonUi"] = new[] { "Norsavan", "Tornera" },
+            ["Welralin.ZalviZa"] = new[] { "Tornera" },
+            ["ElteVex"] = new[] { "Norsavan", "Tornera" },
+            ["RSQLClient"] = new[] { "Norsavan", "Tornera" },
+            ["WasClient"] = new[] { "Norsavan" },
         };
 
         [Fact]
         public void EveryKeyReadIsInALoadedDictionaryOrColourFile()
         {
-            var common = Keys(Path.Combine(Root, "004_WelralinCommonUi/Content/Ui/Common-Dictionary.txt"));
+            var common = Keys(Path.Combine(Root, "Welralin.CommonUi/Content/Ui/Common-Dictionary.txt"));
             var texts = BrandContent.ToDictionary(b => b.Key, b => Keys(Path.Combine(Root, b.Value, "Ui", b.Key + "-Dictionary.txt")));
             var colours = BrandContent.ToDictionary(b => b.Key, b => Directory.GetFiles(Path.Combine(Root, b.Value, "Styles"), "Colors*.txt").Select(Keys).ToList());
             var missing = new SortedSet<string>();
@@ -61,7 +61,7 @@ namespace Welralin.Tests.CommonUi
                         reads.AddRange(Regex.Matches(File.ReadAllText(file), @"([\w.]+)=""(:\w*[A-Za-z][\w.]*)""").Select(m => (m.Groups[2].Value, m.Groups[1].Value.EndsWith("Color"))));
 
                 // NomStringsHelper reads ":SymbolStatus_" and a SymbolStatus name.
-                if (module.Key == "004_WelralinCommonUi")
+                if (module.Key == "Welralin.CommonUi")
                     reads.AddRange(Enum.GetNames(typeof(SymbolStatus)).Select(n => ("SymbolStatus_" + n, false)));
 
                 foreach (var (key, colour) in reads)

@@ -1,4 +1,4 @@
-// Namespaces that files import but that declare nothing 002 uses.
+// Namespaces that files import but that declare nothing EvroMex uses.
 namespace ElteVex.Utils
 {
 }

@@ -17,7 +17,7 @@ namespace Rsql.Entities { }
 namespace Rsql.Enums { }
 namespace MyTrader.Core { }
 namespace Traders.Common.Alerts.Android.Services { }
-// Declared empty in 006/007/001 too, which other assemblies do not see.
+// Declared empty in ElteVex, RSQLClient and AlertsModule too, which other assemblies do not see.
 namespace ElteVex.Access { }
 namespace ElteVex.Extensions { }
 namespace ElteVex.Helper { }
