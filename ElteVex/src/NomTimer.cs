@@ -12,20 +12,20 @@ namespace ElteVex
         public event EventHandler Callback;
         public int ElpaseTime { get; private set; }
 
-        readonly object _renlavikTimerLocker = new object();
+        readonly object _nomTimerLocker = new object();
 
         public bool AutoRise
         {
             get
             {
-                lock (_renlavikTimerLocker)
+                lock (_nomTimerLocker)
                 {
                     return _autoRise;
                 }
             }
             set
             {
-                lock (_renlavikTimerLocker)
+                lock (_nomTimerLocker)
                 {
                     this._autoRise = value;
                 }
@@ -42,7 +42,7 @@ namespace ElteVex
 
         public void Dispose()
         {
-            lock (_renlavikTimerLocker)
+            lock (_nomTimerLocker)
             {
                 _autoRise = false;
                 if (_timer != null)
@@ -61,7 +61,7 @@ namespace ElteVex
         {
             Stop();
 
-            lock (_renlavikTimerLocker)
+            lock (_nomTimerLocker)
             {
                 if (_timer == null)
                 {
@@ -77,7 +77,7 @@ namespace ElteVex
         }
         public void Stop()
         {
-            lock (_renlavikTimerLocker)
+            lock (_nomTimerLocker)
             {
                 if (_timer != null)
                 {
@@ -101,7 +101,7 @@ namespace ElteVex
 
             // The restart runs after the handler returns, so intervals count from the end of
             // the handler and firings never overlap.
-            lock (_renlavikTimerLocker)
+            lock (_nomTimerLocker)
             {
                 if (_autoRise)
                 {
