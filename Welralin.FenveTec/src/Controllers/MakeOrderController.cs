@@ -947,11 +947,11 @@ namespace Welralin.FenveTec.Controllers
 			ValidityEnabled.Value = PropertiesEnabled.Value && _avaliableValidityTimes.Length > 1;
 			OtpEnabled.Value = _data.Data.OrderSide.Value == OrderSide.SideValue.Buy && hasSecInfo && _data.SecInfoResponse.DeferredPaymentType.Value != DeferredPayment.DeferredPaymentValue.CV && !_data.IsModifying;
 			bool toEnabled = (_data.Data.TimeInForce == TimeInForceInternal.ValueType.ToTime || _data.Data.TimeInForce == TimeInForceInternal.ValueType.ToDay);
-			// Outside the Swi segment, DateFrom is locked and only the ToTime validity shows a
-			// "to" field.
-			var swiEnabled = hasRequestedProperties && !_data.RequestedProperties.MarketSegment.Value.Equals(MarketSegment.ValueMarket.Swi);
+			// In the Swi segment, and until the properties arrive, DateFrom is locked and only the
+			// ToTime validity shows a "to" field.
+			var dateFromEnabled = hasRequestedProperties && !_data.RequestedProperties.MarketSegment.Value.Equals(MarketSegment.ValueMarket.Swi);
 
-			if(!swiEnabled)
+			if(!dateFromEnabled)
 			{
 				toEnabled = (_data.Data.TimeInForce == TimeInForceInternal.ValueType.ToTime);
 			}
@@ -961,7 +961,7 @@ namespace Welralin.FenveTec.Controllers
 			{
 				_data.Data.DateTo = _data.Data.DateFrom;
 			}
-			FromEnabled.Value = swiEnabled && !_data.IsModifying;
+			FromEnabled.Value = dateFromEnabled && !_data.IsModifying;
 			ToEnabled.Value = toEnabled;
 		}
 
