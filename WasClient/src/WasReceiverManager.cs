@@ -588,7 +588,7 @@ namespace WasClient
 						                  	{
 												RecordTime = trade.TransactionTime == null ? new DateTime() : trade.TransactionTime.Value.ToLocalTime(),
 						                  		Value = trade.TransactionPrice.GetValueOrDefault(),
-						                  		Volume = (double)(trade.TransactionVolume == null ? trade.TransactionTurnover.GetValueOrDefault() : trade.TransactionVolume.GetValueOrDefault())
+						                  		Volume = trade.TransactionVolume == null ? trade.TransactionTurnover.GetValueOrDefault() : trade.TransactionVolume.GetValueOrDefault()
 						                  	};
 						transactions.AddTransaction(ref transaction);
 
