@@ -329,9 +329,11 @@ namespace Welralin.CommonUi.Controllers.Alerts
             {
                 _refreshTime = 15;
                 lock (_collectionAlertsSync)
-                for (int i = 0; i < GeneratedAlerts.Count; i++)
                 {
-                    GeneratedAlerts[i].SetUnread();
+                    for (int i = 0; i < GeneratedAlerts.Count; i++)
+                    {
+                        GeneratedAlerts[i].SetUnread();
+                    }
                 }
             }
         }
