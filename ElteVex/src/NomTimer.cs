@@ -96,7 +96,7 @@ namespace ElteVex
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Trace.TraceError(ex.ToString());
+                Debugging.Logger.WriteLine(ex.ToString());
             }
 
             // The restart runs after the handler returns, so intervals count from the end of

@@ -182,7 +182,8 @@ namespace EvroMex
 				}
 				_run = true;
 			}
-			// A new token source is needed because the previous one may already be cancelled.
+			// The previous worker's token is cancelled, so that worker ends, and a new source is
+			// made for the new one.
 			_messageProcessorCancelationToken.Cancel();
 			_messageProcessorCancelationToken = new CancellationTokenSource();
 			TaskHelper.HandleTaskExceptionIfOccurr(Task.Factory.StartNew(ProcessMessage, _messageProcessorCancelationToken.Token, _messageProcessorCancelationToken.Token));
