@@ -224,8 +224,8 @@ namespace Welralin.FenveTec.DataObject
         }
 
         /// <summary>
-        /// Both branches wrap the text in the same html and body tags; only the view selected
-        /// differs.
+        /// The HTML view gets the text wrapped in html and body tags; the rich view gets it without
+        /// its markup, as the chapters' path gives it.
         /// </summary>
         private void ProcessPapBody(bool containsTableMark)
         {
@@ -239,7 +239,7 @@ namespace Welralin.FenveTec.DataObject
             {
                 IsRichViewVisible.Value = true;
                 IsHtmlViewVisible.Value = false;
-                Body.StringValue = "<html><body>" + _papNews.NorsavanPapText + "</body></html>";
+                Body.StringValue = HtmlHelper.RemoveHtml(_papNews.NorsavanPapText);
             }
 
             ReceivedBody = true;

@@ -75,7 +75,8 @@ quit
             // Each news row with its day and hour.
             Assert.Matches(new Regex(@"UiButton #PapItem: ORLEN: raport biezacy \(PapItem#1\)\n *UiLabel: " + Regex.Escape(System.DateTime.Today.ToString("dd.MM.yyyy")) + @"\n *UiLabel: \d\d:\d\d\n"),
                 screens.Single(s => s.Command == "tap PapItem#1").Screen);
-            Assert.Contains("UiRichView #PapBody: <html><body>Zarzad poinformowal o umowie.</body></html>",
+            // A body with no table is shown in the rich view as plain text, without the HTML wrapper.
+            Assert.Contains("UiRichView #PapBody: Zarzad poinformowal o umowie.\n",
                 screens.First(s => s.Command == "wait 1").Screen);
             Assert.Contains("UiLabel #PapMessage: Brak wiadomości spełniających kryteria", screens[screens.FindIndex(s => s.Command == "tap PapSearchInBody") - 2].Screen);
             string found = screens[screens.FindIndex(s => s.Command == "tap PapItem") - 1].Screen;
