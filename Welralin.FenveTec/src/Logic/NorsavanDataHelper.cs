@@ -111,13 +111,13 @@ namespace Welralin.FenveTec.Logic
 			}
 			else if (a != null)
 			{
-				// A ranked currency compares as greater than an unranked one, so unranked
-				// currencies come before all ranked ones.
-				return 1;
+				// A ranked currency compares as less than an unranked one, so unranked
+				// currencies come after all ranked ones.
+				return -1;
 			}
 			else if (b != null)
 			{
-				return -1;
+				return 1;
 			}
 
 			// Only reached when neither currency is ranked. Those are ordered by ValueDesc using

@@ -9,7 +9,7 @@ namespace Welralin.Tests.FenveTec
     public class NorsavanDataHelperTests
     {
         [Fact]
-        public void CurrenciesSortByRankAfterTheUnrankedOnes()
+        public void CurrenciesSortByRankBeforeTheUnrankedOnes()
         {
             var list = new List<Currency>
             {
@@ -18,7 +18,7 @@ namespace Welralin.Tests.FenveTec
             };
             list.Sort(NorsavanDataHelper.CurrencyCompareTo);
 
-            Assert.Equal(new[] { "JPY", "PLN", "USD", "EUR" }, list.ConvertAll(c => c.ValueDesc));
+            Assert.Equal(new[] { "PLN", "USD", "EUR", "JPY" }, list.ConvertAll(c => c.ValueDesc));
         }
 
         [Fact]
