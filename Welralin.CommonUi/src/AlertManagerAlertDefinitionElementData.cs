@@ -42,6 +42,9 @@ namespace Welralin.CommonUi
 
     private void InternalUpdate()
     {
+      // Ending a pending update restores the state saved when it began, so it is ended before the
+      // fresh values below are set.
+      IsAboutToUpdate.Value = false;
       var provider = Services.Get<NomServiceProvider>();
       _symbol = provider.FindAlertSymbolByIsin(AlertData.Isin);
 
@@ -87,7 +90,6 @@ namespace Welralin.CommonUi
       // Overwrites the IsRemoved set above, so removal follows Status2 alone.
       IsRemoved.Value = AlertData.Status2 == 1;
 
-      IsAboutToUpdate.Value = false;
       Repeat.Value = AlertData.Once == 0;
       Once.Value = AlertData.Once == 1;
 
