@@ -103,8 +103,7 @@ namespace Welralin.CommonUi
 
 		public void RequestTransactions()
 		{
-			// Subscribes once per instance; the flag is never cleared in Dettach, so transactions
-			// are not re-requested after a later attach.
+			// Subscribes once; Dettach stops it and clears the flag.
 			if (!_transactionsRequested)
 			{
 				ProvidersManager.Instance.Get(Symbol.ProviderCode).SubscribeSymbol(new SubscribeParams() { DataReceiver = Data, Symbol = Symbol, SubscribeDataTypeAndInterval = SubscribeType.Transactions });
@@ -189,9 +188,11 @@ namespace Welralin.CommonUi
 				_chart.StopWorkingThread();
 				_chart.Unsubscribe();
 			}
-			// Cleared so that RequestChart and RequestOffers subscribe again after a later attach.
+			// Cleared so that RequestChart, RequestOffers and RequestTransactions subscribe again
+			// after a later attach.
 			_chartRequested = false;
 			_offersRequested = false;
+			_transactionsRequested = false;
 		}
 
 		/// <summary>
