@@ -559,6 +559,8 @@ namespace Welralin.FenveTec.Controllers
 			string lastName						= GetTextFromControlWithoutWhiteSpace(LASTNAME);
 			string email						= GetTextFromControlWithoutWhiteSpace(EMAIL);
 			string mobile						= GetTextFromControlWithoutWhiteSpace(MOBILE);
+			// Without the country box the stored country code stays.
+			string mobileCountry				= Find<UiEditBoxEx>(MOBILECOUNTRY)?.Text.StringValue ?? settings.MobileCountry;
 			bool remember						= Find<UiCheckBox>(REMEMBER).Checked.Value;
 
 			settings.Demo						= DemoMode.Value;
@@ -566,6 +568,7 @@ namespace Welralin.FenveTec.Controllers
 			settings.LastName					= lastName;
 			settings.Email						= email;
 			settings.Mobile						= mobile;
+			settings.MobileCountry				= mobileCountry;
 			settings.UserName					= userName;
 			// The password is kept in settings only in developer builds; otherwise null is stored.
 			settings.Password					= DeveloperRelease ? password : null;
