@@ -253,10 +253,11 @@ namespace Welralin.FenveTec
 		{
 
 			SecInfoResponse = response;
+			// Cleared before the recalculation, which sets it again while the limit stays zero.
 			if (_waitForOfferFromSecInfo)
 			{
-				UpdateLimitAndType();
 				_waitForOfferFromSecInfo = false;
+				UpdateLimitAndType();
 			}
 		}
 
