@@ -648,10 +648,11 @@ namespace Welralin.FenveTec.Panels
 
         /// <summary>
         /// Replaces the list with a new server search built from the current filter; SearchInBody
-        /// switches to a full-text search.
+        /// switches to a full-text search. An earlier search is stopped and unhooked first.
         /// </summary>
         private void ApplyFilter()
         {
+            ClearFilterRequest();
             if (Controller != null)
             {
                 Controller.UpdateFilterTexts(_currentFilter);
