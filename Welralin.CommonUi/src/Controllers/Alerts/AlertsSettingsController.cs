@@ -108,20 +108,16 @@ namespace Welralin.CommonUi.Controllers.Alerts
         /// </summary>
         public async Task Process()
         {
+            // Only one save or token confirmation runs at a time; a second call while one is
+            // running returns at once and leaves the flag and the wait overlay to the first.
+            lock (_alertSettingLock)
+            {
+                if (_processing) return;
+                _processing = true;
+            }
             try
             {
-                // The wait overlay is shown before the busy check, so a rejected second call still
-                // hides it again through the finally block.
                 ShowWaitForResponse();
-                // Only one save or token confirmation runs at a time; a second call while one is
-                // running returns at once, and the finally block still clears the flag and hides
-                // the wait overlay.
-                lock (_alertSettingLock)
-                {
-                    if (_processing) return;
-                    _processing = true;
-                }
-
                 // The edit fields are written into the baseline copy first, so the comparison
                 // below sees only differences in the channel switches and options, not in the
                 // address fields.
