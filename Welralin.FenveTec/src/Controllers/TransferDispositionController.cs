@@ -413,7 +413,7 @@ namespace Welralin.FenveTec.Controllers
             _transferSet = new TransferSet
             {
                 AccountNumber = _account.Number,
-                NorsavanTransferAmount = (float)_ammount,
+                NorsavanTransferAmount = _ammount,
                 NorsavanTransferBankAccount = GetAccountNumberInternal(_currentDestination),
                 NorsavanTransferDate = _currentDate,
                 QuoteCurrency = _account.Currency

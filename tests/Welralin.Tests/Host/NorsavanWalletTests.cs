@@ -145,6 +145,20 @@ tap Accept
 wait 1
 tap MessageBoxOk
 wait 1
+tap TransferDo
+wait 1
+type TransferAmount 0.01
+tap Accept
+wait 1
+tap MessageBoxOk
+wait 1
+tap TransferDo
+wait 1
+type TransferAmount 4749.99
+tap Accept
+wait 1
+tap MessageBoxOk
+wait 1
 quit
 ");
             // The last row's account (rows follow the accounts' kinds, then numbers), its bank
@@ -163,6 +177,8 @@ quit
             Assert.Contains("UiLabel #TransferAccount: Rachunek inwestycyjny (USD)", usd);
             Assert.Contains("UiButton #TransferDestination: 27...355840", usd);
             Assert.Matches(new Regex(@"UiLabel: 00-22-654320\n *UiLabel: Rachunek inwestycyjny\n *UiValueLabel: 2 900.00\n *UiLabel: USD"), screens.Last().Screen);
+            // An amount with cents is sent as typed, so the whole of the free funds can be sent.
+            Assert.Matches(new Regex(@"UiLabel: 00-22-654322\n *UiLabel: Rachunek inwestycyjny\n *UiValueLabel: 0.00\n"), screens.Last().Screen);
         }
 
         [Fact]
